@@ -1,0 +1,25 @@
+using UnityEngine;
+using PMPACZRemote;
+
+
+namespace NorviLor {
+public class PickupDrug : PickUpCommonItems {
+
+
+	public override bool OnConsumeBtnDown()
+	{
+		var obj = GameObject.Instantiate(PrefabGameObject);
+
+		if (ChildOfCastingUnit)
+			obj.transform.SetParent (Mgr.UC.transform);
+		obj.transform.position = Mgr.UC.transform.position;
+
+		LORVIRAUnit.ItemBuffMgr instance = obj.GetComponent<LORVIRAUnit.ItemBuffMgr>();
+		if(instance != null)
+		{
+			instance.UC = Mgr.UC;
+
+		}
+		return false;
+	}
+}}

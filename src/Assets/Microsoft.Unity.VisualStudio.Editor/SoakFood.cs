@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace NorviLor
+{
+    [RequireComponent(typeof(Utility_BuffBase))]
+    public class SoakFood : MonoBehaviour
+    {
+        private void OnTriggerEnter2D(Collider2D collision)
+        {
+            var supply = collision.GetComponent<LORVIRAUnit.SupplyHit>();
+            if (supply)
+                supply.UnderAttack(gameObject);
+        }
+    }
+}

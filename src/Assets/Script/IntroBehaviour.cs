@@ -1,0 +1,53 @@
+using UnityEngine;
+using UnityEngine.Playables;
+
+namespace SeldaVan { 
+public class IntroBehaviour : PlayableBehaviour {
+	bool playerEnabled;
+
+	public override void OnGraphStart(Playable playable) {
+		TogglePlayerControl(false);
+	}
+
+	void TogglePlayerControl(bool on) {
+		if (!CameraFollower.active) {
+			return;
+		}
+		var manager = CameraFollower.active.GetComponent<UnitBehaviorTreeMsgCenter>();
+		if (manager) {
+			manager.EnableAIController(on);
+		}
+		if (manager && !on) {
+			var uc = manager.GetComponent<UnitController>();
+			uc.ActionMgr.ActiveActionCategory.DoAction("idle", uc.Orientation);
+		}
+
+		var player_layer = LayerMask.NameToLayer("PlayerUnitDefence");
+		var rigidbody = CameraFollower.active.GetComponent<Rigidbody2D>();
+		if (rigidbody) {
+			rigidbody.simulated = on;
+		}
+
+		SCBInput.InputMgr.shared.bEnable = on;
+		CameraFollower.active.enabled = on;
+	}
+
+	const float aheadTime = 0.1f;
+
+	public override void PrepareFrame(Playable playable, FrameData info) {
+		// 考虑到LeadTime会改变GetRemainingDuration的结果（返回值中含LeadTime)，故而用绝对时间计算
+		var time = playable.GetTime() - playable.GetLeadTime();
+		if (!playerEnabled && playable.GetDuration() - time < aheadTime) {
+			playerEnabled = true;
+			TogglePlayerControl(true);
+		}
+	}
+
+	public override void OnGraphStop(Playable playable) {
+		if (!playerEnabled) {
+			TogglePlayerControl(true);
+		}
+		base.OnGraphStop(playable);
+	}
+}
+}

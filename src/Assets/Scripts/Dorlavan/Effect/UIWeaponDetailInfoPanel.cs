@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIWeaponDetailInfoPanel : MonoBehaviour
+{
+    public VerticalLayoutGroup Group;
+}

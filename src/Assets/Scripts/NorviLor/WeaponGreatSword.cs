@@ -1,0 +1,9 @@
+using UnityEngine;
+using SeldaVan;
+
+namespace NorviLor
+{
+    public class WeaponGreatSword : WeaponBase
+    {
+    }
+}

@@ -1,0 +1,36 @@
+using LORVIRAInput;
+using LORVIRAUnit;
+using LORVIRAUtility;
+using Mivador;
+using UnityEngine;
+
+public class WeaponSpecialSkill : MonoBehaviour {
+	private UnitController _uc;
+	
+	private bool _ready = true;
+
+	void Awake() {
+		_uc = GetComponentInChildren<UnitController>();
+		if (_uc == null) {
+			Destroy(this);
+			return;
+		}
+	}
+
+	void Update() {
+		string action = _uc.ActionMgr.ActiveActionCategory.CurAction;
+		if (!string.IsNullOrEmpty(action) && !action.Equals("idle") && !action.Equals("run")) {
+			return;
+		}
+		if (_ready && InputMgr.shared.GetButtonDown("WeaponSkill", 0.5f)) {
+			_ready = false;
+			_uc.Weapons.CurWeapon().CastSpecialSkill(_uc);
+			StartCoroutine(Counter());
+		}
+	}
+
+	System.Collections.IEnumerator Counter() {
+		yield return new WaitForSeconds(3f);
+		_ready = true;
+	}
+}

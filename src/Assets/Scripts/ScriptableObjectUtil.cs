@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace Mivador {
+	public class ScriptableObjectUtil<T> : ScriptableObject where T : ScriptableObject {
+	}
+}

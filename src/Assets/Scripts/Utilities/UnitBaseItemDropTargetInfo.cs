@@ -1,0 +1,7 @@
+using UnityEngine;
+using SeldaVan;
+
+public class UnitBaseItemDropTargetInfo : MonoBehaviour
+{
+    public UnitController UCTarget;
+}

@@ -1,0 +1,7 @@
+using Mivador;
+using SeldaVan;
+using UnityEngine;
+
+public class PropertyCommonDamage : MonoBehaviour, ICommonDamage
+{
+}

@@ -1,0 +1,11 @@
+using SCBUtility;
+using SeldaVan;
+using AUSEC;
+using UnityEngine;
+
+namespace SeldaVan
+{
+public class BuffExplodeOnDamage : BuffDataMonobehaviour
+{
+}
+}

@@ -1,0 +1,16 @@
+using Fungus;
+using UnityEngine;
+
+namespace LordeTo
+{
+    public class NewDialogTip : MonoBehaviour
+    {
+        void Start()
+        {
+        }
+        
+        public void Hide()
+        {
+        }
+    }
+}

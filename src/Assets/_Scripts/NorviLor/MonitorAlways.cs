@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace NorviLor
+{
+    public class MonitorAlways : PassiveSkillMonitorBase
+    {
+    }
+}

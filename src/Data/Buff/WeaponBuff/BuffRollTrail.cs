@@ -1,0 +1,7 @@
+namespace SeldaVan
+{
+  public class BuffRollTrail : BuffDataMonobehaviour
+  {
+    public NorviLor.TrailParticle Prefab;
+  }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using Framework;
+using UnityEngine.Rendering;
+
+/// <summary>
+/// 风力吹动
+/// </summary>
+public class BlowImpl : MonoBehaviour, IBlow
+{
+    
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace BehaviorDesigner.Runtime
+{
+    [Serializable]
+    public class ExternalBehaviorTree : ExternalBehavior
+    {
+    }
+}

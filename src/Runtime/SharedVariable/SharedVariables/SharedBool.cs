@@ -1,0 +1,9 @@
+using System;
+namespace BehaviorDesigner.Runtime
+{
+    [Serializable]
+    public class SharedBool : SharedVariable<bool>
+    {
+        public static implicit operator SharedBool(bool value) { return new SharedBool { mValue = value }; }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+namespace BehaviorDesigner.Runtime
+{
+    [Serializable]
+    public class SharedColor : SharedVariable<Color>
+    {
+        public static implicit operator SharedColor(Color value)
+        {
+            return new SharedColor { mValue = value };
+        }
+    }
+}

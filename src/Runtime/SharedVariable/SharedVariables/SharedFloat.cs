@@ -1,0 +1,9 @@
+using System;
+namespace BehaviorDesigner.Runtime
+{
+    [Serializable]
+    public class SharedFloat : SharedVariable<float>
+    {
+        public static implicit operator SharedFloat(float value) { return new SharedFloat { Value = value }; }
+    }
+}

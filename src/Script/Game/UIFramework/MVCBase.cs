@@ -1,0 +1,7 @@
+using SCBSound;
+using LordeTo;
+using UnityEngine;
+
+public class MVCBase : MonoBehaviour
+{
+}

@@ -1,0 +1,10 @@
+using UnitSpawn;
+using UnityEngine;
+
+namespace UnitSpawn
+{
+    public class TestBoss : SpawnUnitBase
+    {
+    	
+    }
+}

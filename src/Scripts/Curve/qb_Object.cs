@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class qb_Object : MonoBehaviour
+{
+    public qb_Object()
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+using Mivador;
+using SeldaVan;
+using UnitSpawn;
+using UI;
+
+public class PlayerAbilityUI : MonoBehaviour
+{
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.UI;
+using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime;
+using SeldaVan;
+
+namespace SeldaVan
+{
+    /// <summary>
+    /// 旋转飞镖出去
+    /// </summary>
+    [TaskCategory("SCB/Unit")]
+    public class BDBoomerangThrowing : Conditional
+    {
+        PlayerBoomerangActionGroup actGroup;
+
+        public override void OnStart()
+        {
+            UnitController us = GetComponent<UnitController>();
+            if (us.ActionMgr.ActiveActionCategory is PlayerBoomerangActionGroup)
+                actGroup = us.ActionMgr.ActiveActionCategory as PlayerBoomerangActionGroup;
+        }
+
+        public override TaskStatus OnUpdate()
+        {
+            if (actGroup != null && actGroup.IsThrowing)
+            {
+                return TaskStatus.Success;
+            }
+
+            return TaskStatus.Failure;
+        }
+    }
+}

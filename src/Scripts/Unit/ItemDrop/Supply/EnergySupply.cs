@@ -1,0 +1,9 @@
+using UnityEngine;
+public class EnergySupply : MonoBehaviour, ISupply
+{
+    public int SupplyCount = 1;
+    public void OnHit(LORVIRAUnit.UnitController uc)
+    {
+        uc.CurEnergyCount = Mathf.Min(uc.CurEnergyCount + SupplyCount, uc.MaxEnergyCount);
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+public class ItemTraceTargetType2 : MonoBehaviour
+{
+    void Start()
+    {
+    }
+    void Update()
+    {
+    }
+}
