@@ -1,4 +1,4 @@
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine;
 using UnityEngine.UI;
 

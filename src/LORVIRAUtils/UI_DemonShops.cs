@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using LORVIRAUnit;
+using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine.EventSystems;
 

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LordeTo;
-using LORVIRAUnit;
+using SeldaVan;
 
 namespace NorviLor {
     public class ApplePickup : MonoBehaviour {

@@ -22,9 +22,9 @@ namespace NorviLor
 
         public override void OnPickUp()
         {
-            if (OtherId > 0 && !LORVIRAUnit.PlayerAbility.Blueprints.Contains(OtherId))
+            if (OtherId > 0 && !SeldaVan.PlayerAbility.Blueprints.Contains(OtherId))
             {
-                LORVIRAUnit.PlayerAbility.Blueprints.Add(OtherId);
+                SeldaVan.PlayerAbility.Blueprints.Add(OtherId);
                 MessageCenter.shared.SendMessage(PickupMessage, this, null);
             }
             base.OnPickUp();

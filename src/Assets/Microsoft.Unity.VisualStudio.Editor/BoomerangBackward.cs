@@ -12,7 +12,7 @@ namespace NorviLor
         void OnTriggerEnter2D(Collider2D other)
         {
             if (dealed) { return; }
-            var unit = other.GetComponentInParent<LORVIRAUnit.UnitController>();
+            var unit = other.GetComponentInParent<SeldaVan.UnitController>();
             var boomerang = GetComponentInParent<Boomerang>();
             if (boomerang.Thrower == unit && boomerang.Thrower != null)
             {

@@ -14,7 +14,7 @@ namespace NorviLor
         }
         public override bool OnConsumeBtnDown()
         {
-            foreach (var customProperty in GetComponentsInChildren<LORVIRAUnit.BuffCustomProperties>())
+            foreach (var customProperty in GetComponentsInChildren<SeldaVan.BuffCustomProperties>())
             {
                 customProperty.Apply(this);
             }

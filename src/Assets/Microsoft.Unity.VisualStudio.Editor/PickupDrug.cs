@@ -14,7 +14,7 @@ public class PickupDrug : PickUpCommonItems {
 			obj.transform.SetParent (Mgr.UC.transform);
 		obj.transform.position = Mgr.UC.transform.position;
 
-		LORVIRAUnit.ItemBuffMgr instance = obj.GetComponent<LORVIRAUnit.ItemBuffMgr>();
+		SeldaVan.ItemBuffMgr instance = obj.GetComponent<SeldaVan.ItemBuffMgr>();
 		if(instance != null)
 		{
 			instance.UC = Mgr.UC;

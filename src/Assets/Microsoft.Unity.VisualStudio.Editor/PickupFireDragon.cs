@@ -3,9 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using Mivador;
 using UnityEngine;
-using LORVIRAUnit;
-using LORVIRAInput;
+using SeldaVan;
+using SCBInput;
 using LORVIRAUtility;
+using SCBUtility;
 namespace NorviLor {
     public class PickupFireDragon : PickUpCommonItems
     {

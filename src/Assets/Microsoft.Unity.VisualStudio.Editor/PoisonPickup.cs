@@ -33,7 +33,7 @@ namespace NorviLor
             GameObject go = UnitMgr.shared.GetUnit(GameNetWorkMgr.shared.ClientIndex);
             if (go)
             {
-                var uc = go.GetComponent<LORVIRAUnit.UnitController>();
+                var uc = go.GetComponent<SeldaVan.UnitController>();
                 if (uc)
                     uc.CurrentHP = 0;
             }

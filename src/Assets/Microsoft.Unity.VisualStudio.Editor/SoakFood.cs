@@ -7,7 +7,7 @@ namespace NorviLor
     {
         private void OnTriggerEnter2D(Collider2D collision)
         {
-            var supply = collision.GetComponent<LORVIRAUnit.SupplyHit>();
+            var supply = collision.GetComponent<SeldaVan.SupplyHit>();
             if (supply)
                 supply.UnderAttack(gameObject);
         }

@@ -3,7 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using NorviLor;
-using LORVIRAUnit;
+using SeldaVan;
 using System;
 using System.Collections.Generic;
 using ProceduralDungeon;

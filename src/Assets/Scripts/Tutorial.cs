@@ -1,6 +1,6 @@
 using Rewired;
 using Rewired.Integration.UnityUI;
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine;
 
 namespace LordeTo {
@@ -39,7 +39,7 @@ public class Tutorial : MonoBehaviour
         }
 
         inputMudule.enabled = true;
-        LORVIRAUtility.UnitUtility.EnableInput(false, "Dialog");
+        SCBUtility.UnitUtility.EnableInput(false, "Dialog");
     }
 
     System.Collections.IEnumerator CoSpawnPlayer() {
@@ -90,7 +90,7 @@ public class Tutorial : MonoBehaviour
         }
 
         if (enable) {
-            LORVIRAUtility.UnitUtility.EnableInput(true, "Dialog");
+            SCBUtility.UnitUtility.EnableInput(true, "Dialog");
         }
     }
 }

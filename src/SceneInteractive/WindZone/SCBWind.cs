@@ -66,9 +66,9 @@ public class SCBWind : MonoBehaviour
             return;
         }
 
-        if ( Mivador.CurrentBaseT<SCBWindZoneMgr>.current != null )
+        if ( Mivador.CurrentBaseT<LORVIRAWindZoneMgr>.current != null )
         {
-            sa.timeScale = Mivador.CurrentBaseT<SCBWindZoneMgr>.current.HorizontalWindForce( trans.position ); 
+            sa.timeScale = Mivador.CurrentBaseT<LORVIRAWindZoneMgr>.current.HorizontalWindForce( trans.position ); 
         }
     }
 

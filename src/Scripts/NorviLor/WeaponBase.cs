@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Mivador;
-using LORVIRA;
+using SCB;
 using SCBUI;
-using LORVIRAUnit;
+using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine;
 
@@ -441,7 +441,7 @@ namespace NorviLor {
         private static GameObject _PanelPrefab;
         private List<UIPanelPropertiesToolTips> currentTips = new List<UIPanelPropertiesToolTips>();
 
-        private LORVIRAEase<Vector3> _ease = new LORVIRAEase<Vector3>();
+        private SCBEase<Vector3> _ease = new SCBEase<Vector3>();
 
         public bool Highlight(bool focus)
         {

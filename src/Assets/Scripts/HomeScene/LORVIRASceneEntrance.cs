@@ -1,7 +1,7 @@
 using Spine;
 using AnimationState = Spine.AnimationState;
 using Spine.Unity;
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine;
 
 namespace LordeTo {

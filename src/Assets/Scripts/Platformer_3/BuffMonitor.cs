@@ -1,5 +1,5 @@
-using LORVIRAInput;
-using LORVIRAUnit;
+using SCBInput;
+using SeldaVan;
 using LORVIRAUtility;
 using NorviLor;
 using Mivador;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using cakeslice;
-using LORVIRAInput;
-using LORVIRAUnit;
+using SCBInput;
+using SeldaVan;
 using LORVIRAUtility;
 using NorviLor;
 using Mivador;
@@ -19,7 +19,7 @@ public class ItemPick : MonoBehaviour, IComparer<KeyValuePair<Collider2D, IItemP
 		}
 	}
 	
-	private LORVIRA.LORVIRAEase _ease = new LORVIRA.LORVIRAEase();
+	private SCB.SCBEase _ease = new SCB.SCBEase();
 
 	[SerializeField]
 	private AK.Wwise.Event sound;
@@ -97,7 +97,7 @@ public class ItemPick : MonoBehaviour, IComparer<KeyValuePair<Collider2D, IItemP
 			PlayerExecute pe = uc.GetComponentInChildren<PlayerExecute>();
 			if (pe != null && pe.SelectExecuteTarget()) {
 				uc.GetComponent<UnitBehaviorTreeMsgCenter>().PostAIMessage("Execute", null);
-				_ease.StartEasing(1f, LORVIRA.LORVIRAEase.EaseType.linear);
+				_ease.StartEasing(1f, SCB.SCBEase.EaseType.linear);
 				return;
 			}
 			string last = uc.ActionMgr.ActiveActionCategory.LastAction;
@@ -125,7 +125,7 @@ public class ItemPick : MonoBehaviour, IComparer<KeyValuePair<Collider2D, IItemP
 		current.TriggerUnitController = uc;
 		current.OnPickUp();
 		sound.Post(uc.gameObject);
-		_ease.StartEasing(0.15f, LORVIRA.LORVIRAEase.EaseType.linear);
+		_ease.StartEasing(0.15f, SCB.SCBEase.EaseType.linear);
 		if (current.ShowSfx) {
 			ShowDivineLight();
 		}
@@ -188,7 +188,7 @@ public class ItemPick : MonoBehaviour, IComparer<KeyValuePair<Collider2D, IItemP
 		else if (pickup.Equippable & isItemPickupMount) {
 			go.transform.SetParent(transform);
 		}
-		_ease.StartEasing(0.15f, LORVIRA.LORVIRAEase.EaseType.linear);
+		_ease.StartEasing(0.15f, SCB.SCBEase.EaseType.linear);
 		InputMgr.shared.ClearButtonDown("Interact");
 	}
 

@@ -1,5 +1,5 @@
-using LORVIRAInput;
-using LORVIRAUnit;
+using SCBInput;
+using SeldaVan;
 using LORVIRAUtility;
 using Mivador;
 using UnityEngine;
@@ -9,7 +9,7 @@ public class ItemSwitchAndConsume : MonoBehaviour {
 	
 	public float SwitchInterval = 0.15f;
 	
-	private LORVIRA.LORVIRAEase _ease = new LORVIRA.LORVIRAEase();
+	private SCB.SCBEase _ease = new SCB.SCBEase();
 
 	private CanvasGroup itemPanel;
 	
@@ -104,11 +104,11 @@ public class ItemSwitchAndConsume : MonoBehaviour {
 		} else if (InputMgr.shared.GetButtonDown("PreItem")) {
 			switched = true;
 			_uc.Items.PreItem();
-			_ease.StartEasing(SwitchInterval, LORVIRA.LORVIRAEase.EaseType.linear);
+			_ease.StartEasing(SwitchInterval, SCB.SCBEase.EaseType.linear);
 		} else if (InputMgr.shared.GetButtonDown("NextItem")) {
 			switched = true;
 			_uc.Items.NextItem();
-			_ease.StartEasing(SwitchInterval, LORVIRA.LORVIRAEase.EaseType.linear);
+			_ease.StartEasing(SwitchInterval, SCB.SCBEase.EaseType.linear);
 		}
 
 		return switched;

@@ -1,5 +1,5 @@
-using LORVIRAInput;
-using LORVIRAUnit;
+using SCBInput;
+using SeldaVan;
 using LORVIRAUtility;
 using Mivador;
 using UnityEngine;
@@ -11,7 +11,7 @@ public class WeaponSwitch : MonoBehaviour {
 	
 	public float SwitchInterval = 0.15f;
 	
-	private LORVIRA.LORVIRAEase _ease = new LORVIRA.LORVIRAEase();
+	private SCB.SCBEase _ease = new SCB.SCBEase();
 
 	private void Awake() {
 		_uc = GetComponentInChildren<UnitController>();
@@ -45,6 +45,6 @@ public class WeaponSwitch : MonoBehaviour {
 		if (_uc.Weapons.CurWeapon() != null) {
 			Sound.Post(_uc.gameObject);
 		}
-		_ease.StartEasing(SwitchInterval, LORVIRA.LORVIRAEase.EaseType.linear);
+		_ease.StartEasing(SwitchInterval, SCB.SCBEase.EaseType.linear);
 	}
 }

@@ -1,5 +1,4 @@
 using Mivador;
-using Mono.Data.Sqlite;
 using NorviLor;
 using System;
 using System.Linq;

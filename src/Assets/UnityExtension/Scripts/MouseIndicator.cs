@@ -1,5 +1,5 @@
 using UnityEngine;
-using LORVIRAInput;
+using SCBInput;
 
 
 namespace SeldaVan

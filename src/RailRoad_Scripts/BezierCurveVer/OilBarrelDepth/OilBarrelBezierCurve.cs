@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using LORVIRA;
+using SCB;
 
 public class OilBarrelBezierCurve : LORVIRABezierCurve
 {
@@ -14,7 +14,7 @@ public class OilBarrelBezierCurve : LORVIRABezierCurve
     private List<Vector3> _v2;
     private List<Vector3> _v3;
 
-    private LORVIRAEase _ease = new LORVIRAEase();
+    private SCBEase _ease = new SCBEase();
     public float Duration = 2;
 
     void Awake()
@@ -55,6 +55,6 @@ public class OilBarrelBezierCurve : LORVIRABezierCurve
         RandomFactor = RandomFactorStart;
         _v1 = GenerateRandomVertices();
         _v.AddRange(_v1);
-        _ease.StartEasing(Duration, LORVIRAEase.EaseType.linear, null);
+        _ease.StartEasing(Duration, SCBEase.EaseType.linear, null);
     }
 }

@@ -7,7 +7,7 @@ public class PlayerPropertiesDebug : CurrentBaseT<PlayerPropertiesDebug>
 {
     public Dictionary<string, string> Dict = new Dictionary<string, string>();
     public Text TheText;
-    LORVIRAUnit.UnitController _uc;
+    SeldaVan.UnitController _uc;
     BehaviorTree _bt;
     void Start()
     {
@@ -26,7 +26,7 @@ public class PlayerPropertiesDebug : CurrentBaseT<PlayerPropertiesDebug>
             {
                 if (!Singleton<GameNetWorkMgr>.shared.IsConnected) return;
                 var go = Singleton<UnitSpawn.UnitMgr>.shared.GetUnit(Singleton<GameNetWorkMgr>.shared.ClientIndex);
-                _uc = go.GetComponentInChildren<LORVIRAUnit.UnitController>();
+                _uc = go.GetComponentInChildren<SeldaVan.UnitController>();
             }
             catch {}
             if (_uc == null) return;
@@ -44,7 +44,7 @@ public class PlayerPropertiesDebug : CurrentBaseT<PlayerPropertiesDebug>
         s += string.Format("\n 移动速度 {0}", string.Format("{0:0.##} %", cms * 100));
         if (_bt == null)
         {
-            var bts = _uc.GetComponent<LORVIRAUnit.UnitBehaviorTreeMsgCenter>().AIControllers;
+            var bts = _uc.GetComponent<SeldaVan.UnitBehaviorTreeMsgCenter>().AIControllers;
             if (bts != null && bts.Count > 0)
                 _bt = bts[0];
         }
@@ -56,7 +56,7 @@ public class PlayerPropertiesDebug : CurrentBaseT<PlayerPropertiesDebug>
             if(curSpeed != null) s += string.Format("\n curSpeed {0}", (float)curSpeed.GetValue());
         }
         s += string.Format("\n 移动方向 {0} <> {1}", string.Format("{0:0.####}", _uc.UnitMovementDirection.x), string.Format("{0:0.####}", _uc.UnitMovementDirection.y));
-        s += string.Format("\n 手柄输入 {0} <> {1}", string.Format("{0:0.####}", Singleton<LORVIRAInput.InputMgr>.shared.Horizontal), string.Format("{0:0.####}", Singleton<LORVIRAInput.InputMgr>.shared.Vertical));
+        s += string.Format("\n 手柄输入 {0} <> {1}", string.Format("{0:0.####}", Singleton<SCBInput.InputMgr>.shared.Horizontal), string.Format("{0:0.####}", Singleton<SCBInput.InputMgr>.shared.Vertical));
 
         foreach (var kv in Dict)
         {

@@ -18,7 +18,7 @@ public class InputButtonTooltip : MonoBehaviour
 	}
 	private void LateUpdate()
 	{
-		bool joystickInUse = Mivador.Singleton<LORVIRAInput.InputMgr>.shared.JoystickInUse;
+		bool joystickInUse = Mivador.Singleton<SCBInput.InputMgr>.shared.JoystickInUse;
 		if (lastJoystick.HasValue && lastJoystick.Value == joystickInUse)
 		{
 			return;

@@ -1,6 +1,6 @@
 using Mivador;
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 using Pathfinding.Poly2Tri;
 
 namespace NorviLor

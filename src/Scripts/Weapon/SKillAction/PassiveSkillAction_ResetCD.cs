@@ -1,5 +1,5 @@
 using Mivador;
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine.Events;
 
 namespace NorviLor

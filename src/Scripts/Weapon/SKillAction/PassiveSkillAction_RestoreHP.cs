@@ -1,6 +1,6 @@
 using Mivador;
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine.Events;
 
 namespace NorviLor

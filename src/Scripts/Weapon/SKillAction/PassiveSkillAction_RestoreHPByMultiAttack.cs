@@ -1,7 +1,7 @@
 using Mivador;
 using UnityEngine;
 using System.Linq;
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine.Events;
 
 namespace NorviLor

@@ -1,6 +1,6 @@
 using UnityEngine;
 using Mivador;
-using LORVIRAUnit;
+using SeldaVan;
 
 namespace NorviLor
 {

@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 using Mivador;
 
 namespace NorviLor

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 using Mivador;
 
 namespace NorviLor

@@ -1,7 +1,7 @@
 using System.Collections;
 using Mivador;
 using LORVIRA;
-using LORVIRAUnit;
+using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using NorviLor;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Mono.Data.Sqlite;
 using MoonSharp.Interpreter;
 using UnitSpawn;
 

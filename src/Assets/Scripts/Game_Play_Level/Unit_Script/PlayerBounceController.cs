@@ -2,7 +2,7 @@ namespace SeldaVan
 {
     using BehaviorDesigner.Runtime;
     using Mivador;
-    using LORVIRAInput;
+    using SCBInput;
     using System.Collections.Generic;
     using UnityEngine;
 

@@ -2,8 +2,9 @@ using UnityEngine;
 using Dreamteck.Splines;
 using Spine.Unity;
 using LORVIRAUtility;
+using SCBUtility;
 using Mivador;
-using LORVIRAInput;
+using SCBInput;
 using Rewired;
 
 namespace SeldaVan

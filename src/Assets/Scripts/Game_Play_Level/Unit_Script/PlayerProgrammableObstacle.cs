@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime;
 using Mivador;
-using LORVIRAInput;
+using SCBInput;
 using Spine.Unity.Modules;
 using UnityEngine;
 

@@ -40,7 +40,7 @@ public class SCBTreeLeavesSim : MonoBehaviour
             {
                 SelfSR.sortingOrder = ParentSR.sortingOrder + 1;
 
-                var WindZoneMgr = Mivador.CurrentBaseT<LordeTo.SCBWindZoneMgr>.current;
+                var WindZoneMgr = Mivador.CurrentBaseT<LordeTo.LORVIRAWindZoneMgr>.current;
                 float Ratio = 1.0f;
                 if (WindZoneMgr != null)
                 {

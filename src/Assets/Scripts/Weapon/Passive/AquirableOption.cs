@@ -1,4 +1,3 @@
-using Mono.Data.Sqlite;
 using NorviLor;
 using System;
 using System.Collections.Generic;

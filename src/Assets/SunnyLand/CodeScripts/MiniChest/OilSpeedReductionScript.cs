@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 using LORVIRAUtility;
 
 public class OilSpeedReduction : Marsh

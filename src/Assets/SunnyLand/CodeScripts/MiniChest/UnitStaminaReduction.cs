@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using LORVIRAUnit;
+using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine;
 

@@ -2,7 +2,7 @@ using System.Collections;
 using Fungus;
 using Spine.Unity;
 using LordeTo;
-using LORVIRAUnit;
+using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine;
 using UnityEngine.Events;

@@ -8,8 +8,8 @@ namespace SeldaVan
     {
       if (owner.GetUnitProperty("PLAYER_ATTACK_INDEX", 0.0f).Equals((float) this._data.LastAttackIndex))
       {
-        float horizontal = Mivador.Singleton<LORVIRAInput.InputMgr>.shared.Horizontal;
-        float vertical = Mivador.Singleton<LORVIRAInput.InputMgr>.shared.Vertical;
+        float horizontal = Mivador.Singleton<SCBInput.InputMgr>.shared.Horizontal;
+        float vertical = Mivador.Singleton<SCBInput.InputMgr>.shared.Vertical;
         Vector2 normalized = new Vector2(horizontal, vertical);
         if (normalized == Vector2.zero)
           normalized = (Vector2) owner.UnitMovementDirection;

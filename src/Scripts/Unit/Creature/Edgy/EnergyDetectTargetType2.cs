@@ -1,6 +1,6 @@
 using System.Collections;
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 public class EnergyDetectTargetType2 : MonoBehaviour
 {
 	public GameObject ParentGameObject;

@@ -2,7 +2,7 @@ using UnityEngine;
 public class EnergySupply : MonoBehaviour, ISupply
 {
     public int SupplyCount = 1;
-    public void OnHit(LORVIRAUnit.UnitController uc)
+    public void OnHit(SeldaVan.UnitController uc)
     {
         uc.CurEnergyCount = Mathf.Min(uc.CurEnergyCount + SupplyCount, uc.MaxEnergyCount);
     }

@@ -9,7 +9,7 @@ public class ItemTraceTarget : MonoBehaviour
     public float RotateSpeedHigh = 1f;
     public float RotateSpeedLow = 10f;
     public float LifeTime = 10f;
-    LORVIRAUnit.UnitController _UCTarget;
+    SeldaVan.UnitController _UCTarget;
     float _timer;
     Vector3 _direction;
     float _angle = 180f;

@@ -9,7 +9,7 @@ using LORVIRACommand;
 using Rewired;
 using LORVIRAUtility;
 using LORVIRACharacter;
-using LORVIRAInput;
+using SCBInput;
 using LordeTo;
 
 namespace SeldaVan {

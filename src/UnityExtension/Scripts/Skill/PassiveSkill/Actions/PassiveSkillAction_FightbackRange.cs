@@ -1,5 +1,5 @@
 using Mivador;
-using LORVIRAUnit;
+using SeldaVan;
 using System.Collections;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using LORVIRAUnit;
+using SeldaVan;
 using Mivador;
 
 namespace NorviLor {

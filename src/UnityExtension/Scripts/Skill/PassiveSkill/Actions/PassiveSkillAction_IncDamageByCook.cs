@@ -1,6 +1,6 @@
 using System.Collections;
 using Mivador;
-using LORVIRAUnit;
+using SeldaVan;
 using UnityEngine;
 
 namespace NorviLor {

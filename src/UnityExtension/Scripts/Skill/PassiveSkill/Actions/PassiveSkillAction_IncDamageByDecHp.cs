@@ -1,5 +1,5 @@
 using UnityEngine;
-using LORVIRAUnit;
+using SeldaVan;
 
 namespace NorviLor {
     public class PassiveSkillAction_IncDamageByDecHp : PassiveSkillActionBase {

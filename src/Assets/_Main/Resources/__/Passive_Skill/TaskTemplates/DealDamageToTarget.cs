@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using BehaviorDesigner.Runtime.Tasks;
+using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using BehaviorDesigner.Runtime;
 using SeldaVan;
 using NorviLor;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime.Tasks;
+using Tooltip = BehaviorDesigner.Runtime.Tasks.TooltipAttribute;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 

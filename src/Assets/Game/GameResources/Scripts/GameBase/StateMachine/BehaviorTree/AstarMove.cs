@@ -97,7 +97,7 @@ namespace SeldaVan
                         //上下行走动作保持不变
                         Vector2 offsetXDimension = offset2D;
                         offsetXDimension.y = 0;
-                        var orientation = LORVIRAUtility.UnitUtility.Direction2UnitOrientation(offsetXDimension);
+                        var orientation = SCBUtility.UnitUtility.Direction2UnitOrientation(offsetXDimension);
 
                         if (orientation != UnitOrientation.None)
                         {

@@ -32,7 +32,7 @@ namespace SeldaVan
             if (unitCtrl)
             {
                 var direction = (Vector2)(nextPosition - agent.FeetPosition);
-                unitCtrl.Orientation = LORVIRAUtility.UnitUtility.Direction2UnitOrientation(direction);
+                unitCtrl.Orientation = SCBUtility.UnitUtility.Direction2UnitOrientation(direction);
             }
 
             return TaskStatus.Success;

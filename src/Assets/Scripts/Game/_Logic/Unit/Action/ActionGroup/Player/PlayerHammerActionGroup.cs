@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime;
 using Mivador;
-using LORVIRAInput;
+using SCBInput;
 using LORVIRAUtility;
 using Spine;
 using UnityEngine;

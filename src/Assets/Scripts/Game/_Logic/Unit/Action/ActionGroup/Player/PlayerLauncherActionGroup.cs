@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Mivador;
-using LORVIRAInput;
+using SCBInput;
 using SCBUI;
 using LORVIRAUtility;
 using NorviLor;
@@ -134,7 +134,7 @@ namespace SeldaVan
                     _guideLine.ShowAnim(true, false);
                     _guideLine.ToggleMouseAutoUpdate(true);
                     var dir = RandomRotationOffset() * _guideLine.AimDirection;
-                    var newOri = LORVIRAUtility.UnitUtility.Direction2UnitOrientation(dir,
+                    var newOri = SCBUtility.UnitUtility.Direction2UnitOrientation(dir,
                         _uc.ActionMgr.ActiveActionCategory.D2O);
                     base.DoAction("attack", newOri, false);
                     EmitProjectile(dir, newOri);
@@ -230,7 +230,7 @@ namespace SeldaVan
             {
                 var dir = _guideLine.AimDirection;
                 var d2O = _uc.ActionMgr.ActiveActionCategory.D2O;
-                _uc.Orientation = LORVIRAUtility.UnitUtility.Direction2UnitOrientation(dir, d2O);
+                _uc.Orientation = SCBUtility.UnitUtility.Direction2UnitOrientation(dir, d2O);
             }
 
             if (keepHoldingWeapon == true && actionName.Equals("idle"))

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Mivador;
-using LORVIRAInput;
+using SCBInput;
 using LORVIRAUtility;
 using UnityEngine;
 
@@ -88,7 +88,7 @@ namespace SeldaVan
                     dir = end - (_guideLine.transform.position + _guideLine.PlayerAimingOffset);
                 }
 
-                orientation = LORVIRAUtility.UnitUtility.Direction2UnitOrientation(dir,
+                orientation = SCBUtility.UnitUtility.Direction2UnitOrientation(dir,
                     uc.ActionMgr.ActiveActionCategory.D2O);
                 uc.Orientation = orientation;
                 Fire(dir, orientation);

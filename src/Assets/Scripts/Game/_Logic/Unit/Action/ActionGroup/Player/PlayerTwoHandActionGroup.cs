@@ -1,7 +1,7 @@
 using System;
 using BehaviorDesigner.Runtime;
 using Mivador;
-using LORVIRAInput;
+using SCBInput;
 using LORVIRAUtility;
 using Spine;
 using Spine.Unity;

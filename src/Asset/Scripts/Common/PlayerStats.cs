@@ -1,0 +1,6 @@
+namespace SCBUtility
+{
+    public class PlayerStats
+    {
+    }
+}

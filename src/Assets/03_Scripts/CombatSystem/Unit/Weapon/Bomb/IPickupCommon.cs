@@ -1,0 +1,6 @@
+namespace NorviLor
+{
+    public interface IPickupCommon
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace NorviLor
+{
+    public interface IThrowItem
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace LordeTo
+{
+    public interface IUnitSpawner
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SeldaVan
+{
+    public enum UnitOrientation
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace SCBUtility
+{
+    public static class UnitUtility
+    {
+    }
+}

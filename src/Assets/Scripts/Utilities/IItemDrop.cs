@@ -1,0 +1,6 @@
+namespace SeldaVan
+{
+    public interface IItemDrop
+    {
+    }
+}

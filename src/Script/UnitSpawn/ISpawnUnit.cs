@@ -1,0 +1,6 @@
+namespace UnitSpawn
+{
+    public interface ISpawnUnit
+    {
+    }
+}

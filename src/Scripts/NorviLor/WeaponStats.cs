@@ -1,0 +1,6 @@
+namespace NorviLor
+{
+    public class WeaponStats
+    {
+    }
+}

@@ -1,0 +1,53 @@
+-- 游戏数据库结构. DbUtil首次运行时用此文件在Application.persistentDataPath下建立game.db.
+-- 每张表只含游戏查询用到的列; 数据只有启动需要的记录.
+
+-- 防沉迷: 累计在线小时数, 最后下线时间(UTC ticks). 只有一条记录.
+create table anti_indulgence (duration real not null default 0, last_time integer not null default 0);
+insert into anti_indulgence (duration, last_time) values (0, 0);
+
+-- 本地化
+create table localization (cn text, en text);
+create table control_map (en text, cn text);
+create table level_name (name_cn text, name_en text);
+create table loading_tip (id integer primary key, condition integer not null default 0, text_cn text, text_en text);
+
+-- 物品
+create table item (id integer primary key, name_cn text, name_en text, desc_cn text, desc_en text, story_cn text, story_en text,
+    prefab text, unlock integer not null default 0, price integer not null default 0, limited integer not null default 0,
+    quantity integer not null default 0, prob_decrease real not null default 0);
+create table item_level_cost (id integer, field text, level integer, value real, cost integer);
+create table item_buff (id text primary key, cn text, en text);
+
+-- 武器
+create table weapon (name text primary key, category text, prefab text, sale integer not null default 0);
+create table weapon_grade (name text, grade text);
+create table weapon_level_damage (category text, level integer, lower_min integer, lower_max integer, upper_min integer, upper_max integer);
+create table weapon_category (id text primary key, cn text, en text);
+create table weapon_description (name_cn text, name_en text, desc_cn text, desc_en text);
+create table weapon_buff (id text primary key, cn text, en text);
+create table weapon_buff_config (type text, grade text, fields text);
+create table third_attack_ratio (grade text primary key, ratio real);
+
+-- 被动技能(遗物)
+create table passive_skill (id integer primary key, category integer, name_cn text, name_en text, desc_cn text, desc_en text);
+create table skill_level_cost (id integer, level integer, cost integer);
+create table skill_category (id integer primary key, name_cn text, name_en text);
+
+-- 音效: 名称 -> Wwise事件名(去掉Play_/Stop_前缀)
+create table wwise_event (name text primary key, event text);
+
+insert into localization (cn, en) values
+    ('存档', 'Save'),
+    ('文件', 'File'),
+    ('空', 'Empty'),
+    ('删除', 'Delete'),
+    ('状态', 'Status'),
+    ('冷却时间', 'Cooldown'),
+    ('秒', 's'),
+    ('攻击力', 'Attack'),
+    ('等级', 'Level'),
+    ('取消', 'Cancel');
+
+insert into loading_tip (id, condition, text_cn, text_en) values
+    (1, 0, '翻滚可以躲避攻击。', 'Roll to dodge attacks.'),
+    (2, 0, '在庇护所可以用遗物解锁新的物品。', 'Unlock new items with relics at the shelter.');

@@ -1,0 +1,6 @@
+namespace Test
+{
+    public interface ITestItem
+    {
+    }
+}

@@ -1,0 +1,94 @@
+// Stand-in for Unity's animation components (Animator, legacy Animation) and assets: no poses are
+// evaluated; an Animator keeps its parameters, layer weights and the state last played, and an Animation
+// plays its clip for a placeholder clip's length.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class AnimationClip : Object
+    {
+        /// <summary>Length of a placeholder clip (seconds).</summary>
+        public const float PlaceholderLength = 1f;
+        AnimationClip() { }
+    }
+
+    public class RuntimeAnimatorController : Object { }
+
+    public struct AnimatorStateInfo { }
+
+    public abstract class StateMachineBehaviour : ScriptableObject
+    {
+        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+    }
+
+    public sealed class Animator : Behaviour
+    {
+        readonly Dictionary<int, object> m_Params = new Dictionary<int, object>();
+        readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
+        readonly Dictionary<int, int> m_States = new Dictionary<int, int>();
+
+        // FNV-1a: a stable id per name.
+        public static int StringToHash(string name)
+        {
+            unchecked
+            {
+                uint h = 2166136261;
+                foreach (char c in name ?? "") { h ^= c; h *= 16777619; }
+                return (int)h;
+            }
+        }
+
+        public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
+        public void SetBool(int id, bool value) { m_Params[id] = value; }
+        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+        public bool GetBool(int id) { return m_Params.TryGetValue(id, out var v) && v is bool b && b; }
+        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+        public void SetTrigger(int id) { m_Params[id] = true; }
+        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
+        public void ResetTrigger(int id) { m_Params[id] = false; }
+        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
+        public void SetFloat(int id, float value) { m_Params[id] = value; }
+        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+        public float GetFloat(int id) { return m_Params.TryGetValue(id, out var v) && v is float f ? f : 0f; }
+        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
+        public void SetInteger(int id, int value) { m_Params[id] = value; }
+        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+        public int GetInteger(int id) { return m_Params.TryGetValue(id, out var v) && v is int i ? i : 0; }
+
+        public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
+        public float GetLayerWeight(int layerIndex) { return m_LayerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f; }
+
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { m_States[Mathf.Max(layer, 0)] = StringToHash(stateName); }
+        /// <summary>Whether stateName was the state last played on the layer (for the host and tests).</summary>
+        public bool IsPlayingState(string stateName, int layer = 0) { return m_States.TryGetValue(layer, out var s) && s == StringToHash(stateName); }
+    }
+
+    public sealed class Animation : Behaviour
+    {
+        [SerializeField] AnimationClip m_Clip;
+        [SerializeField] bool m_PlayAutomatically = true;
+        bool m_Playing;
+        float m_StartedAt;
+
+        public AnimationClip clip { get { return m_Clip; } set { m_Clip = value; } }
+        public bool isPlaying
+        {
+            get
+            {
+                if (m_Playing && Time.time - m_StartedAt >= AnimationClip.PlaceholderLength) m_Playing = false;
+                return m_Playing;
+            }
+        }
+        public bool Play()
+        {
+            if (m_Clip == null || !isActiveAndEnabled) return false;
+            m_Playing = true; m_StartedAt = Time.time;
+            return true;
+        }
+
+        internal override void OnEngineEnable() { if (m_PlayAutomatically) Play(); }
+        internal override void OnEngineDisable() { m_Playing = false; }
+    }
+}
