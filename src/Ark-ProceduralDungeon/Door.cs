@@ -104,7 +104,7 @@ namespace ProceduralDungeon
             }
         }
 
-        public static Door Create(Dir dir, Room room, float val)
+        public static Door Create(Dir dir, Room room, float val = 0)
         {
             var ret = new Door()
             {

@@ -4,7 +4,6 @@ using Spine;
 
 namespace SeldaVan
 {
-    using Status;
 
     public class EnemyStepEffect : MonoBehaviour
     {

@@ -3,7 +3,6 @@ using UnityEngine;
 
 namespace SeldaVan
 {
-	using Status;
 
 	public class HammerUnitHitSpecailEffect : UnitHitSpecialEffect
 	{

@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace SeldaVan
 {
-	using Status;
 
 	public class SingleHandSwordUnitHitSpecialEffect : UnitHitBloodEffect
 	{

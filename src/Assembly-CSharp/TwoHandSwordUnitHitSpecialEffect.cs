@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace SeldaVan
 {
-	using Status;
 
 	public class TwoHandSwordUnitHitSpecialEffect : SingleHandSwordUnitHitSpecialEffect
     {

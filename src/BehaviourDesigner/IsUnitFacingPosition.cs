@@ -2,6 +2,7 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using LORVIRAUtility;
 using UnityEngine;
+using SCBUtility;
 
 namespace SeldaVan
 {

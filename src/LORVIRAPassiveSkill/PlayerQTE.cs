@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 using Mivador;
-using LORVIRAUpdate;
-using LORVIRASound;
 using Spine.Unity;
 using Rewired;
 using LORVIRAUtility;

@@ -7,7 +7,6 @@ using LORVIRABehaviorTree;
 using Mivador;
 
 using NorviLor;
-using LORVIRASkill;
 using BehaviorDesigner.Runtime;
 
 

@@ -9,6 +9,7 @@ using System.Collections;
 using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine.EventSystems;
+using SCBUtility;
 
 public class UIRelicShop : MonoBehaviour, ISubmitHandler, ICancelHandler, IMoveHandler
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Mivador;
 using SeldaVan;
 using UnitSpawn;
-using UI;
 
 public class PlayerAbilityUI : MonoBehaviour
 {

@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using Mivador;
 using SeldaVan;
 using UnitSpawn;
-using UI;
+using SCBInput;
 using BehaviorDesigner.Runtime;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using UnityEngine;
 using Debug=UnityEngine.Debug;
 using Mivador;
-using SCBProject;
 
 [DisallowMultipleComponent]
 [RequireComponent(typeof(Camera))]

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using Wenzil.Console;
 using UnitSpawn;
 using SeldaVan;
 using System.Linq;

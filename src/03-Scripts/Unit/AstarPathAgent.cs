@@ -1,6 +1,5 @@
 using System;
 using Pathfinding;
-using Pathfinding.Util;
 using Pathfinding.RVO;
 using System.Linq;
 using UnityEngine;

@@ -34,7 +34,7 @@ namespace NorviLor
             if (uh)
             {
                 int damage = Mathf.RoundToInt(p.Value * Multiplier);
-                uh.DealDamage(damage, w as UnitController, destroyHit: HitFx);
+                uh.DealDamage(damage, w as UnitController, hitFx: HitFx);
             }
 
             if (fx && fx.isPlaying)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PMPACZRemote;
 /// <summary>
 /// 虎影可露丽
 /// </summary>

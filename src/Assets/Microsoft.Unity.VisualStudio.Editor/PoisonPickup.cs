@@ -1,5 +1,4 @@
 using UnityEngine;
-using PMPACZRemote;
 using UnitSpawn;
 using Spine.Unity;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using SimpleJSON;
-using Pathfinding.Serialization.JsonFx;
 using System.IO;
 
 namespace Mivador

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Fungus;
-using HighlightPlus;
 using Mivador;
 using Rewired;
 using SCBInput;

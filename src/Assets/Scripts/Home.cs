@@ -12,6 +12,7 @@ using Mivador;
 using Fungus;
 using Rewired;
 using Rewired.Integration.UnityUI;
+using SCBUtility;
 
 namespace LordeTo {
 

@@ -1,6 +1,4 @@
 using UnityEngine;
-using SimpleJSON;
-using Pathfinding.Serialization.JsonFx;
 using System.Collections.Generic;
 using System.IO;
 using SeldaVan;

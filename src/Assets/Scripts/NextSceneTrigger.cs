@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using SCB;
 using LordeTo;
+using Room = LordeTo.Room;
 using SCBUI;
 using SeldaVan;
 

@@ -1,17 +1,13 @@
   using System.Collections;
   using System.Collections.Generic;
   using UnityEngine;
-  using RuntimeBlueprint.Timeline;
   using System;
   using NorviLor;
   using BehaviorDesigner.Runtime;
   using SCBUtility;
   using PassiveSkill;
   using Mivador;
-  using EGameEffectType = ChapterData.EGameEffectType;
   using static SCBUtility.UnitUtility;
-  using static TimelinePlayer.TimelinePlayer;
-  using static legend.game.LegendCommonFuncs;
 
   namespace SeldaVan
   {
@@ -844,7 +840,7 @@
               Share<MessageCenter>.shared.UnRegister("IceMelt", Sink);
           }
 
-          public void DealDamage(int damage, UnitController attacker, IBuff buff, bool isExtraDamage = true, GameObject hitFx = null)
+          public void DealDamage(int damage, UnitController attacker, IBuff buff = null, bool isExtraDamage = true, GameObject hitFx = null)
           {
               var nd = DoDamage(damage);
 
@@ -857,7 +853,7 @@
                   {
                       Value = nd,
                       Heavy = true,
-                      Buff = (BuffMgr.BuffEnum)(buff?.BuffType ?? BuffMgr.BuffEnum.PHYSICAL)
+                      Buff = (BuffMgr.BuffEnum)(buff?.BuffType ?? BuffMgr.BuffEnum.OTHER)
                   };
                   if (isExtraDamage)
                   {

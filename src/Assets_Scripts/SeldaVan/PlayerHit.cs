@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using BehaviorDesigner.Runtime;
-using SCBAction;
 using Mivador;
 
 namespace SeldaVan

@@ -2,11 +2,10 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using LORVIRAUpdate;
 using System;
-using LORVIRATerrainModel;
 using Spine.Unity;
 using System.Linq;
+using SCBUtility;
 
 namespace SeldaVan
 {

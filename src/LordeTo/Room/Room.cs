@@ -1,6 +1,4 @@
 using ProceduralDungeon;
-using SCBGame;
-using SCBGame.Behavior;
 using SeldaVan;
 using SCBInput;
 using ProtoBuf;
@@ -9,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using LitJson;
 using UnityEngine;
 using Pathfinding;
 using UnitSpawn;

@@ -8,12 +8,9 @@ using UnityEngine.EventSystems;
 using UnitSpawn;
 using Mivador;
 using SCBUtility;
-using SCBGame;
 
 using SeldaVan;
-using LearnUtility.Extension;
 using LordeTo;
-using SCBUserData;
 
 namespace SCBUI
 {

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using SCBUtility;
 using Mivador;
-using LearnUtility.Extension;
 
 namespace SCBUI
 {

@@ -70,6 +70,11 @@ namespace Mivador
             _objects.Remove(obj);
         }
 
+        public void SendMessage<T>(string msgID, T w, object l = null)
+        {
+            SendMessage(msgID, (object)w, l);
+        }
+
         public void SendMessage(string msgID, object w = null, object l = null)
         {
             if (!_handlers.TryGetValue(msgID, out var list) || list.Count == 0)

@@ -74,7 +74,7 @@ namespace SeldaVan
             }
         }
 
-        public void PostAIMessage(string msgName, List<object> Parameters) {
+        public void PostAIMessage(string msgName, List<object> Parameters = null) {
             if (AIControllers != null)
             {
                 foreach (var t in AIControllers)

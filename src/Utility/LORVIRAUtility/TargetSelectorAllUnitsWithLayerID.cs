@@ -1,13 +1,9 @@
-using LORVIRATerrainModel;
 using Spine.Unity;
 using System.Collections.Generic;
-using LORVIRAProperty;
-using LORVIRASpine;
 
 using UnityEngine;
 using Mivador;
 using NorviLor;
-using LORVIRAUpdate;
 using SeldaVan;
 
 namespace LORVIRAUtility

@@ -425,7 +425,7 @@ namespace SCBInput {
 			}
 		}
 
-		public void CacheButtonDown(string btnName, float timer, bool clearOthersCache = true) {
+		public void CacheButtonDown(string btnName, float timer = 0f, bool clearOthersCache = true) {
 			if (clearOthersCache) {
 				DictBtnDownCached.Clear();
 			}

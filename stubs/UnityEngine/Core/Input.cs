@@ -14,7 +14,9 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1 = 324, Mouse2 = 325
     }
 
-    public struct Touch { public int fingerId; public Vector2 position; }
+    public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
+
+    public struct Touch { public int fingerId; public Vector2 position; public TouchPhase phase; }
 
     public static class Input
     {

@@ -21,7 +21,7 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded { get { return m_Data != null && m_Data.loaded; } }
         public bool IsValid() { return m_Data != null; }
         public int handle { get { return m_Data?.handle ?? 0; } }
-        public int buildIndex { get { return -1; } }
+        public int buildIndex { get { return m_Data == null ? -1 : SceneManager.BuildIndexOf(m_Data.name); } }
         public string path { get { return name; } }
         public int rootCount { get { return GetRootGameObjects().Length; } }
         public GameObject[] GetRootGameObjects() { var d = m_Data; return GameObject.Roots().Where(g => g.m_Scene == d).ToArray(); }
@@ -82,6 +82,9 @@ namespace UnityEngine.SceneManagement
             return op;
         }
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(new Scene(s_Scenes.FirstOrDefault(s => BuildIndexOf(s.name) == sceneBuildIndex))); }
+        /// <summary>The build index is the order in which the host registered the scenes.</summary>
+        internal static int BuildIndexOf(string name) { return s_Builders.Keys.ToList().IndexOf(name); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
             var op = new AsyncOperation();

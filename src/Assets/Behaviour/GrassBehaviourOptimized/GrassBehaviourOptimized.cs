@@ -1,10 +1,9 @@
-using SCBCore;
 using SeldaVan;
 using System;
 using System.Collections;
 using BehaviorDesigner.Runtime;
 using Mivador;
-using PlayerWallet;
+using static PlayerWallet;
 using LordeTo;
 using SCBUtility;
 using NorviLor;
@@ -14,6 +13,21 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 
 public class GrassBehaviourOptimized : MonoBehaviour, Ignitable {
+    /// <summary>
+    /// 行为树变量index的取值: 草的状态
+    /// </summary>
+    public enum COLLIDER_TYPE {
+        FIRE = 0,
+        MOVING = 1,
+        NORMAL_ATTACK = 2,
+        DAMAGE = 3,
+        BROKEN = 4,
+        ICE = 5,
+        ICE_HIT = 6,
+        UITL_POISON = 7,
+        SPECIAL_ATTACK = 8,
+    }
+
 
     public event Action<int, bool> OnIndexChanged;
     

@@ -235,7 +235,7 @@ namespace SCBUI
         // button event
         public void Play()
         {
-            if (!AppConfig.IsBoss && PrefsUtil.CurSaveData.TutorialStage == TutorialMgr.Stage.None)
+            if (!AppConfig.IsBoss && PrefsUtil.CurSaveData.TutorialStage == LordeTo.Tutorial.Stage.Pending)
             {
                 LoadingImageEffect.LoadScene(TutorialScene, true, null);
                 enabled = false;

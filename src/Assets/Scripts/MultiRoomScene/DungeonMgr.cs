@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mivador;
-using MultiRoomScene;
 using SeldaVan;
 using UnityEngine;
 
@@ -153,7 +152,7 @@ namespace LordeTo
                     room.CanSpawnUnits = true;
                     room.DoorConfig = Room.DoorType.AutoGen;
                     room.UnitConfig = configList[idx];
-                    if (room.UnitConfig.Category == Category.Normal)
+                    if (room.UnitConfig.Category == UnitCategory.Normal)
                         // normal enemies sent once
                         configList.RemoveAt(idx);
                 }
@@ -165,7 +164,7 @@ namespace LordeTo
             var configList = Resources.LoadAll<UnitConfig>("UnitConfig").ToList();
             var idx = UnityEngine.Random.Range(0, configList.Count);
             room.UnitConfig = configList[idx];
-            if (room.UnitConfig.Category == Category.Normal)
+            if (room.UnitConfig.Category == UnitCategory.Normal)
                 // normal enemies sent once
                 configList.RemoveAt(idx);
         }

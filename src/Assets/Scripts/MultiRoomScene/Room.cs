@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mivador;
-using MultiRoomScene;
 using SeldaVan;
 using Pathfinding;
-using Pathfinding.Util;
 using UnityEngine;
 using UnityEngine.Events;
 

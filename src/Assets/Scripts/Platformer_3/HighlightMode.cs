@@ -1,3 +1,8 @@
+/// <summary>
+/// 可拾取物被选中时的描边方式
+/// </summary>
 public enum HighlightMode
 {
+    FilledOnly,
+    OutlineFilled,
 }

@@ -8,6 +8,7 @@ using LORVIRAUtility;
 using NorviLor;
 using Mivador;
 using UnityEngine;
+using SCBUtility;
 
 public class ItemPick : MonoBehaviour, IComparer<KeyValuePair<Collider2D, IItemPickUp>> {
 	public static List<string> Unlocked {

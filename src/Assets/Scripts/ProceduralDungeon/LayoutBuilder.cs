@@ -21,7 +21,7 @@ namespace ProceduralDungeon
         protected override IEnumerable<Room> GetConnectableVertices(Graph<Room, Door> graph, Door door)
         {
             var category = door.Room.Config.Category;
-            var vertices = graph.Vertices;
+            IEnumerable<Room> vertices = graph.Vertices;
             if (vertices.Count() <= 1)
             {
                 return vertices;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using LTInfo;
 using NorviLor;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,8 +9,6 @@ using SCB;
 using LordeTo;
 using UnitSpawn;
 using UnityEngine.Assertions;
-using SCBConfig;
-using Cine;
 
 namespace SeldaVan
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnitSpawn;
 using UnityEngine;
+using SCBUtility;
 
 namespace SeldaVan
 {
@@ -850,7 +851,7 @@ namespace SeldaVan
 
         protected Dictionary<string, float> _dictUnitProperties = new Dictionary<string, float>();
 
-        public float GetUnitProperty(string key, float defaultValue)
+        public float GetUnitProperty(string key, float defaultValue = 0f)
         {
             float value = defaultValue;
             if(!string.IsNullOrEmpty(key))
@@ -902,7 +903,7 @@ namespace SeldaVan
             }
         }
 
-        public float AddUnitProperty(string key, float value)
+        public float AddUnitProperty(string key, float value = 1f)
         {
             float oldValue;
             float newValue = 0;

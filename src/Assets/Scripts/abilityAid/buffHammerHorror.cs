@@ -4,8 +4,6 @@ using SeldaVan;
 using NorviLor;
 using UnityEngine;
 using Spine;
-using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 
 public class Utility_BuffHammerHorror : Utility_BuffBase {
 

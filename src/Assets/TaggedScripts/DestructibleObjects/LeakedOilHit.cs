@@ -1,4 +1,5 @@
 using UnityEngine;
+using SeldaVan;
 using Spine.Unity;
 using System.Collections;
  

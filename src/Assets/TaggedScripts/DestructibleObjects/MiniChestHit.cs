@@ -1,4 +1,5 @@
 using UnityEngine;
+using SeldaVan;
 
 public class MiniChestHit : UnitHit
 {

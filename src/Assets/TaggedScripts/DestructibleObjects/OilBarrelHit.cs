@@ -1,4 +1,5 @@
 using UnityEngine;
+using SeldaVan;
 using System.Collections;
 using BehaviorDesigner.Runtime;
  

@@ -1,4 +1,3 @@
-using HeavyDutyInspector;
 using NorviLor;
 using System.Collections.Generic;
 using UnityEngine;

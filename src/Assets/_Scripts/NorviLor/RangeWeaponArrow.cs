@@ -1,6 +1,3 @@
-using Rewired.ComponentControls.Effects;
-using SCB_ResMgr;
-using SCB_SFX;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,11 +1,8 @@
-using DragonBones;
 using Mivador;
 using SCBUI;
-using SCB_ResMgr;
 using UnityEngine;
 using SeldaVan;
 using SCB;
-using DG.Tweening;
 using System.Linq;
 
 namespace NorviLor

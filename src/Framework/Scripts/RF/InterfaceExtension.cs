@@ -1,5 +1,4 @@
 using UnityEngine;
-using Framework;
 using UnityEngine.Rendering;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using BehaviorDesigner.Runtime;
 using UnitSpawn;
 using UnityEngine;
-using Unity.Linq;
 using Mivador;
 using SeldaVan;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Pathfinding;
-using SCBConfig;
 using LordeTo;
 using UnityEngine;
 

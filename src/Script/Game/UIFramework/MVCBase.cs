@@ -1,4 +1,3 @@
-using SCBSound;
 using LordeTo;
 using UnityEngine;
 

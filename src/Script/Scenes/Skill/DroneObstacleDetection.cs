@@ -1,7 +1,5 @@
 using Mivador;
-using SCBRuntime;
 using SeldaVan;
-using SCBUnitEnemy;
 using UnityEngine;
 using UnityEngine.Events;
 

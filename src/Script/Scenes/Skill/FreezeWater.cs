@@ -1,4 +1,3 @@
-using SCBRuntime;
 using UnityEngine;
 
 public class FreezeWater : MonoBehaviour

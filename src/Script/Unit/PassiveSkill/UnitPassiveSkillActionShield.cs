@@ -20,7 +20,7 @@ namespace PassiveSkill
             AddShield.Create(this.uc, this.Id.Value, this.Amount.Value, this.Duration.Value);
         }
 
-        public static void Create(UnitController unit, string id, int amount, float duration)
+        public static void Create(UnitController unit, string id, int amount = 1, float duration = 0f)
         {
             var shield = new ShieldBase();
             shield.ID = id;

@@ -7,11 +7,7 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
 using Mivador;
-using RuntimeScript.BattlePage;
-using RuntimeScript.CharacterSelect;
-using RuntimeScript.Stair;
 
 namespace SCBUI
 {

@@ -11,12 +11,9 @@ using Mivador;
 
 using SCBUtility;
 using SeldaVan;
-using LearnUtility.Extension;
 using NorviLor;
 using LordeTo;
 using UnitSpawn;
-using DataID;
-using SCBView;
 
 namespace SCBUI
 {

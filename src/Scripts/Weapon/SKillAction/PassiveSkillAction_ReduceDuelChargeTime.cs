@@ -1,7 +1,6 @@
 using Mivador;
 using UnityEngine;
 using SeldaVan;
-using Pathfinding.Poly2Tri;
 
 namespace NorviLor
 {

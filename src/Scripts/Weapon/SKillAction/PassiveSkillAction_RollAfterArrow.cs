@@ -2,6 +2,7 @@ using UnityEngine;
 using SeldaVan;
 using Mivador;
 using LORVIRAUtility;
+using SCBUtility;
 
 namespace NorviLor
 {

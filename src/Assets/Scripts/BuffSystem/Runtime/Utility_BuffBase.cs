@@ -1,6 +1,5 @@
 using System.Collections;
 using Mivador;
-using LORVIRA;
 using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine;

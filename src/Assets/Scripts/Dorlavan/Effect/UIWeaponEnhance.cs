@@ -10,7 +10,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UnitSpawn;
-using Slate;
 
 public class UIWeaponEnhance : MonoBehaviour, IMoveHandler, ISubmitHandler, ICancelHandler
 {

@@ -1,4 +1,3 @@
-using BT;
 using ProceduralDungeon;
 using Rewired;
 using LordeTo;

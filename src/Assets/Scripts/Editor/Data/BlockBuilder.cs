@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using Utils;
 
 namespace ProceduralDungeon {
     using REdge = Tuple<DoorConfiguration, DoorConfiguration>;

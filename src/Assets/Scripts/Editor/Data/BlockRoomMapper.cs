@@ -2,7 +2,6 @@ using LordeTo;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Utils;
 
 namespace ProceduralDungeon {
     /// <summary>
@@ -12,9 +11,9 @@ namespace ProceduralDungeon {
         RoomConfiguration roomToLock;
 
         public GameObject Root { get; private set; }
-        public Graph<Room, RoomExit> Graph { get; private set; }
+        public Graph<LordeTo.Room, RoomExit> Graph { get; private set; }
 
-        public BlockRoomMapper(Graph<RoomConfiguration, DoorConfiguration> graph, Queue<Room> rooms, Dictionary<string, Vector2> roomPosMap) {
+        public BlockRoomMapper(Graph<RoomConfiguration, DoorConfiguration> graph, Queue<LordeTo.Room> rooms, Dictionary<string, Vector2> roomPosMap) {
             Root = new GameObject();
             Root.SetActive(false);
             if(roomPosMap.Count > 0) {
@@ -23,11 +22,11 @@ namespace ProceduralDungeon {
                 average.y = roomPosMap.Sum(m => m.Value.y);
                 Root.transform.position = average / roomPosMap.Count;
             }
-            Graph = new Graph<Room, RoomExit>(graph.Vertices.Count);
+            Graph = new Graph<LordeTo.Room, RoomExit>(graph.Vertices.Count);
 
             //assuming principle: index in vertices == index in rooms
             for(int i = 0; i < graph.Vertices.Count; i++) {
-                Room room = rooms.Dequeue();
+                LordeTo.Room room = rooms.Dequeue();
                 if(roomPosMap.ContainsKey(room.name)) {
                     room.transform.SetParent(Root.transform);
                     room.transform.position = roomPosMap[room.name];
@@ -90,7 +89,7 @@ namespace ProceduralDungeon {
         /// <param name="door"></param>
         /// <returns></returns>
         private RoomExit FindDoor(DoorConfiguration door) {
-            IEnumerable<Room> rs = Graph.Vertices.Where(m => m.name.Equals(door.Room.SceneName));
+            IEnumerable<LordeTo.Room> rs = Graph.Vertices.Where(m => m.name.Equals(door.Room.SceneName));
             if(rs.Any()) {
                 IEnumerable<RoomExit> rms = rs.First().Exits.Where(m => m.GetDir() == door.Dir);
                 if(rms.Any()) {

@@ -1,11 +1,8 @@
 using UnityEngine;
-using RoboRyanTron.Unite2017.Events;
 using LORVIRAUtility;
 using Spine.Unity;
 using Mivador;
 using Rewired;
-using Spine.Unity.Modules.AttachmentTools;
-using fixMath.NET;
 
 namespace SeldaVan
 {

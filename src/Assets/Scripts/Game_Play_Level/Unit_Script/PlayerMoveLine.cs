@@ -214,7 +214,7 @@ namespace SeldaVan
         }
 
 
-        public void ShowAnim(bool show, bool loop = false)
+        public void ShowAnim(bool show, bool isCritical = false)
         {
             this.Activate(show);
             if (show)
@@ -226,7 +226,7 @@ namespace SeldaVan
                 }
                 else
                 {
-                    this.curSpineAnim.AnimationState.SetAnimation(0, this.animName, loop);
+                    this.curSpineAnim.AnimationState.SetAnimation(0, this.animName, isCritical);
                 }
             }
             else
@@ -251,9 +251,9 @@ namespace SeldaVan
             }
         }
 
-        public void ShowAccum(bool show, float showTimeMax = 1f)
+        public void ShowAccum(bool showAccum, float showTimeMax = 1f)
         {
-            this._accum.ShowAccum(show, showTimeMax);
+            this._accum.ShowAccum(showAccum, showTimeMax);
         }
 
         public void UpdateAccum(float percent)

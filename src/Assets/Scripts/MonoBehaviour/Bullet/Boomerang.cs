@@ -1,14 +1,9 @@
 using System.Collections;
-using AlriTorFramework;
-using SCBManager;
 using SeldaVan;
 using SCBUtility;
 using NorviLor;
-using NorviLor.Hero;
 using TMPro;
-using Caltafen.FloatingText;
 using UnityEngine;
-using UnityExtension;
 
 [RequireComponent(typeof(AkGameObj))]
 public class Boomerang : MonoBehaviour, IThrowItem {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SeldaVan;
-using NorviLor.Hero;
 using UnityEngine;
 
 [RequireComponent(typeof(Collider2D))]

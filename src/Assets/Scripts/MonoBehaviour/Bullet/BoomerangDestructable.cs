@@ -1,5 +1,6 @@
 using SeldaVan;
 using UnityEngine;
+using NorviLor;
 
 public class BoomerangDestructable : MonoBehaviour {
 

@@ -3,19 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Mivador;
 using SCB;
-using SCB.Events;
 using SeldaVan;
 using NorviLor;
-using NorviLor.TESTING;
-using Caltafen;
 using UnityEngine;
 using UnityEngine.Events;
-using BulletSpawner = SCBUnit.BulletSpawner;
-using LoadManager = SCBManager.LoadManager;
-using PlayerManager = SCBManager.PlayerManager;
-using UnityExtension;
-using AttackInfo = SCBUnit.AttackInfo;
-using SearchType = SCBUnit.AttackRandomBehavior.SearchType;
 
 public class BulletObstacleDetection : MonoBehaviour {
 

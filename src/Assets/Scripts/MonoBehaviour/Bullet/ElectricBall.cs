@@ -1,8 +1,6 @@
-using SCBManager;
 using SeldaVan;
 using NorviLor;
 using UnityEngine;
-using UnityExtension;
 
 public class ElectricBall : MonoBehaviour, IThrowItem {
 

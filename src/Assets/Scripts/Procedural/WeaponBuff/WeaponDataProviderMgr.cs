@@ -6,7 +6,6 @@ using System.Linq;
 using System;
 using Random = UnityEngine.Random;
 using System.Reflection;
-using SCBLayout;
 using ProceduralDungeon;
 
 namespace SeldaVan {

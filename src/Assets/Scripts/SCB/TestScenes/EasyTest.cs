@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Mivador;
-using Mivador.ObjectPool;
 using Pathfinding;
 using LordeTo;
 using SeldaVan;

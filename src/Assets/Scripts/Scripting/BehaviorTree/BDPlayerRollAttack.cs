@@ -5,7 +5,6 @@ using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using Mivador;
 using SCBInput;
-using SCBItem;
 using NorviLor;
 
 namespace SeldaVan

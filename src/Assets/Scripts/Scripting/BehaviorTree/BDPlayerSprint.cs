@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using SCBItem;
 using NorviLor;
 using Spine.Unity.Modules;
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
-using SCBItem;
 using NorviLor;
 using Spine.Unity.Modules;
 using Rewired;

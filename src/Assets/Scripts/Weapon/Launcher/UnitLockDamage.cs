@@ -1,4 +1,3 @@
-using HeavyDutyInspector;
 using UnityEngine;
 
 namespace SeldaVan

@@ -1,3 +1,6 @@
+/// <summary>
+/// 可破坏石头 (标记)
+/// </summary>
 public interface IStoneBreaker
 {
 }

@@ -1,4 +1,3 @@
-using DG.Tweening;
 using SeldaVan;
 using NorviLor;
 using UnityEngine;

@@ -3,8 +3,6 @@ using Spine.Unity;
 using System.Collections;
 using UnityEngine;
 using SeldaVan;
-using DG.Tweening;
-using BehaviorDesigner.Runtime.Tasks.SCBTask;
 
 public class RabbitHoleEffect : MonoBehaviour
 {

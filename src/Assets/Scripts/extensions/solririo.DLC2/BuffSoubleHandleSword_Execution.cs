@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using SCBUtility;
 using SeldaVan;
-using AUSEC;
 using UnityEngine;
 
 namespace SeldaVan

@@ -1,7 +1,6 @@
 using System.Linq;
 using SCBUtility;
 using SeldaVan;
-using AUSEC;
 using UnityEngine;
 
 namespace SeldaVan

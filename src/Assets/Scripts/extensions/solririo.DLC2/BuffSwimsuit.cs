@@ -1,6 +1,5 @@
 using SCBUtility;
 using SeldaVan;
-using AUSEC;
 using UnityEngine;
 
 namespace SeldaVan

@@ -183,7 +183,7 @@ namespace SeldaVan
             var p = triggeringUnit.GetComponent<UnitController>();
             if (p)
             {
-                if (p.Orientation != Owl2DUtility.OWL_DIRECTION.NONE)
+                if (p.Orientation != UnitOrientation.NONE)
                 {
                     direction = SCBUtility.UnitUtility.Oritation2Direction(p.Orientation);
                 }

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using Mivador;
 using Nanolink;
-using ProBuilder2.Common;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using WyrmTale;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 

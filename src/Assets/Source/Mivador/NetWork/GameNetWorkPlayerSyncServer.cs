@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Policy;
 using Mivador;
-using ProBuilder2.Common;
 using SeldaVan;
 using UnityEngine;
 

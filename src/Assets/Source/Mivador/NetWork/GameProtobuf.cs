@@ -24,7 +24,7 @@ public class Vector3_Proto
     }
 
     #region operator
-    public static explicit operator Vector3(Vector3_Proto rhs) => new Vector3 { x = rhs.x, y = rhs.y, z = rhs.z };
+    public static implicit operator Vector3(Vector3_Proto rhs) => new Vector3 { x = rhs.x, y = rhs.y, z = rhs.z };
     public static explicit operator Vector3_Proto(Vector3 rhs) => new Vector3_Proto { x = rhs.x, y = rhs.y, z = rhs.z };
     #endregion
 }

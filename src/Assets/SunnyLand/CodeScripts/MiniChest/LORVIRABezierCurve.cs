@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using LORVIRA;
 
 public class LORVIRABezierCurve : MonoBehaviour
 {

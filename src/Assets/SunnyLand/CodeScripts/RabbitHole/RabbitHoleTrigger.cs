@@ -5,6 +5,7 @@ using LordeTo;
 using SeldaVan;
 using LORVIRAUtility;
 using UnityEngine;
+using SCBUtility;
 using UnityEngine.Events;
 using ProceduralDungeon;
 

@@ -1,6 +1,5 @@
 using Mivador;
 using ProceduralDungeon;
-using SCBDB67;
 using SeldaVan;
 using UnityEngine;
 

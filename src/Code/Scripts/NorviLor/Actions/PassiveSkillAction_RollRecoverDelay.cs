@@ -40,7 +40,7 @@ namespace NorviLor
 			}
 			if (current_multiplier_fix == 0f && uc_player != null)
 			{
-				stamina_rec_boost = UnitPropBoost.Create(uc_player, Boost, is_permanent: true);
+				stamina_rec_boost = UnitPropBoost.Create(uc_player, Boost, false);
 				uc_player.AddProperty("IncreaseRollIncSpeed", stamina_rec_boost);
 				current_multiplier_fix = fix_value;
 			}

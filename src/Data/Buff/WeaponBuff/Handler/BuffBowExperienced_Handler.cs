@@ -66,7 +66,7 @@ namespace SeldaVan
         speedHandler.Duration = this.buffDuration;
         speedHandler.MaxBuffCount = this.MaxBuffCount;
         speedHandler.DamageInterval = 1f;
-        this.Parent.UC.TheBuffMgr.AddBuff((BuffHandlerBase) speedHandler);
+        this.Parent.UC.TheBuffMgr.AddBuff((BuffProperties) speedHandler);
       }
       catch
       {

@@ -45,7 +45,7 @@ namespace SeldaVan
         buffPeriodicDamageHandler.DamageInterval = 1f;
         buffPeriodicDamageHandler.BuffType = BuffMgr.BuffEnum.STUN;
         buffPeriodicDamageHandler.MaxBuffCount = 1;
-        target.TheBuffMgr.AddBuff((BuffHandlerBase) buffPeriodicDamageHandler);
+        target.TheBuffMgr.AddBuff((BuffProperties) buffPeriodicDamageHandler);
       }
       return 0.0f;
     }

@@ -43,7 +43,7 @@ namespace SeldaVan
       if (!this._PlayerRoll)
         return 0.0f;
       this._PlayerRoll = false;
-      if ((Object) target != (Object) null && (Object) target.TheBuffMgr != (Object) null && !target.TheBuffMgr.HasBuffType(this.BuffType))
+      if ((Object) target != (Object) null && (Object) target.TheBuffMgr != (Object) null && target.TheBuffMgr.HasBuffType(this.BuffType) == 0)
       {
         BuffPeriodicDamage_Handler periodicDamageHandler = new BuffPeriodicDamage_Handler();
         periodicDamageHandler.Damage = this._data.DamagePerSecond;
@@ -52,7 +52,7 @@ namespace SeldaVan
         periodicDamageHandler.Target = IBuffTargetEnum.TARGET;
         periodicDamageHandler.MaxBuffCount = 1;
         periodicDamageHandler.BuffType = this._data.BuffType;
-        target.TheBuffMgr.AddBuff((BuffHandlerBase) periodicDamageHandler);
+        target.TheBuffMgr.AddBuff((BuffProperties) periodicDamageHandler);
       }
       return 0.0f;
     }

@@ -55,7 +55,7 @@ namespace SeldaVan
         UnitDamageParam unitDamageParam = w as UnitDamageParam;
         if ((Object) this.Parent.UC != (Object) unitDamageParam.Source)
           return;
-        this.Parent.UC.TheBuffMgr.AddBuff((BuffHandlerBase) new BuffPeriodicIncreaseAtk_Handler()
+        this.Parent.UC.TheBuffMgr.AddBuff((BuffProperties) new BuffPeriodicIncreaseAtk_Handler()
         {
           Target = IBuffTargetEnum.OWNER,
           Damage = this.Damage,

@@ -1,4 +1,3 @@
-using Eleven;
 using NorviLor;
 
 namespace SeldaVan

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DG.Tweening;
 using Mivador;
 using Rewired;
-using RuntimeScript.Mission;
-using RuntimeScript.Overworld;
-using RuntimeScript.Stair;
 using SeldaVan;
 using NorviLor;
 using UnitSpawn;

@@ -2,7 +2,6 @@ using UnityEngine;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using SCB;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnitySprite;
 using SCBInput;
 using SeldaVan;
 

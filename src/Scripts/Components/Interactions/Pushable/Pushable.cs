@@ -228,7 +228,7 @@ namespace LordeTo
             }
         }
 
-        public void HideFx(bool push)
+        public void HideFx(bool push = true)
         {
             if (push)
                 pfx.Stop();
@@ -240,7 +240,7 @@ namespace LordeTo
         {
         }
 
-        public void IgnoreColliders(Collider2D other, bool ignore)
+        public void IgnoreColliders(Collider2D other, bool ignore = true)
         {
             foreach (var c in pushColliders)
                 Physics2D.IgnoreCollision(other, c, ignore);

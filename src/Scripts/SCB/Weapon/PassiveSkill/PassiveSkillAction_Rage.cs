@@ -1,4 +1,3 @@
-using SCBSerialization;
 using SeldaVan;
 using UnityEngine;
 

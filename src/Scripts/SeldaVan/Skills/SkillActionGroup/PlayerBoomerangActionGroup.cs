@@ -33,7 +33,7 @@ namespace SeldaVan
 		protected override void OnActivate(bool active)
 		{
 			UnitController unitController = GetUnitController();
-			if ((bool)unitController && unitController.Weapons.CurWeapon().Grade == WeaponGrade.Normal)
+			if ((bool)unitController && unitController.Weapons.CurWeapon().Grade == WeaponGradeEnum.WHITE)
 			{
 				_fixedDir = true;
 			}

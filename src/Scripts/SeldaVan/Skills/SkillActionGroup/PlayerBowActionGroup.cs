@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Mivador;
 using SCBInput;
-using SCBManager;
 using SCBUtility;
 using NorviLor;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using SCBAI;
 using SeldaVan;
 using SCBUtility;
 using NorviLor;

@@ -34,7 +34,7 @@ namespace NorviLor
         public int ItemPickUpPriority = 50;
         public int price = 50;
         [Header("最大数量")]
-        [NorviLor.ItemConfig(Param = "数量")]
+        [ItemConfig(Param = "数量")]
         public int ItemCountOrg;
         [SerializeField]
         private int dbId;

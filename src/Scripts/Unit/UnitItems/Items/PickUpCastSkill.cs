@@ -1,5 +1,4 @@
 using Mivador;
-using SCBBehaviorTree;
 using SCB;
 using UnityEngine;
 

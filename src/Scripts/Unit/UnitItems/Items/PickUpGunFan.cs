@@ -1,6 +1,5 @@
 using Mivador;
 using UnityEngine;
-using SCBBehaviorTree;
 using SCB;
 
 namespace NorviLor

@@ -6,7 +6,6 @@ using Mivador;
 using Pathfinding;
 using BehaviorDesigner.Runtime;
 using Spine.Unity;
-using SCBUnit.BehaviorTreeAction;
 using System.Collections;
 using System.Collections.Generic;
 

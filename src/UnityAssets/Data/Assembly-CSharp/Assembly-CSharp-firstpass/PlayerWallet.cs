@@ -1,7 +1,6 @@
 using System;
 using Mivador;
 using UnityEngine;
-using Data;
 
 public class PlayerWallet : MonoBehaviour
 {

@@ -7,6 +7,7 @@ using Fungus;
 using UnityEngine;
  
 using UnityEngine.UI;
+using SeldaVan;
  
 public class CombatSkillNpc : MonoBehaviour
 {

@@ -1,16 +1,12 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LORVIRAGame;
-using LORVIRASound;
-using LORVIRAUpdate;
 using Spine.Unity;
 using Mivador;
-using LORVIRACommand;
 using Rewired;
 using LORVIRAUtility;
-using LORVIRACharacter;
 using SCBInput;
 using LordeTo;
+using SCBUtility;
 
 namespace SeldaVan {
 	public class PlayerPushController : MonoBehaviour {

@@ -1,16 +1,9 @@
 using Mivador;
-using Mivador.EditorUI;
-using Mivador.MathUtils;
 using UnityEngine;
-using HTFrameWork;
-using Pathfinding.Serialization.JsonFx;
 using ProtoBuf;
 using NorviLor;
-using drawLine;
-using Cinemachine.Utility;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
-using Mivador.Collider;
 using System;
 using System.Diagnostics;
 using Object = UnityEngine.Object;

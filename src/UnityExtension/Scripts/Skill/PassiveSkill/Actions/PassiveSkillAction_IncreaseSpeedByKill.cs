@@ -1,5 +1,6 @@
 using SeldaVan;
 using UnityEngine;
+using Mivador;
 
 namespace NorviLor {
     public class PassiveSkillAction_IncreseSpeedByKill : PassiveSkillActionBase {

@@ -1,0 +1,9 @@
+namespace ProceduralDungeon
+{
+    public static class Kruskal
+    {
+        public class Edge
+        {
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace NorviLor
+{
+    /// <summary>
+    /// 遗物类别, 按位组合; 数值即 skill_category 表的 id
+    /// </summary>
+    [Flags]
+    public enum PassiveSkillCategory
+    {
+        通用 = 1,
+    }
+}
