@@ -1,26 +1,196 @@
 // What the game's scenes and prefabs hold, as code: Unity would load these objects from
 // scene and prefab files, which are engine assets and not part of the scripts.
+using System;
+using System.Collections.Generic;
+using BehaviorDesigner.Runtime;
+using BehaviorDesigner.Runtime.Tasks;
+using Fungus;
+using LordeTo;
+using Rewired.Integration.UnityUI;
+using SCBUI;
+using SeldaVan;
+using Spine.Unity;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Scenes
 {
     public static void Register()
     {
         Resources.Register("Autoload/RewiredInputManager", Prefab("RewiredInputManager", typeof(Rewired.InputManager)));
+        Resources.Register("Misc/LoadingFx", LoadingFx());
 
-        SceneManager.Register("Boot", () =>
+        SceneManager.Register("Boot", Boot);
+        SceneManager.Register("Menu", Menu);
+        SceneManager.Register(Home.SceneName, Hub);
+    }
+
+    /// <summary>The first scene: the anti-indulgence system (its Awake loads "Menu") beside GameInit.</summary>
+    static void Boot()
+    {
+        new GameObject("GameInit").AddComponent<GameInit>();
+        var canvas = new GameObject("AntiIndulgence", typeof(RectTransform), typeof(Canvas));
+        var tip = UI("Tip", canvas, typeof(Image));
+        UI("Text", tip, typeof(Text));
+        canvas.SetActive(false);
+        Set(canvas.AddComponent<AntiIndulgenceSystem>(), "m_tip", tip.GetComponent<Image>());
+        canvas.SetActive(true);
+    }
+
+    /// <summary>The title screen: the menu's buttons, settings and save slots.</summary>
+    static void Menu()
+    {
+        new GameObject("EventSystem", typeof(EventSystem), typeof(RewiredStandaloneInputModule));
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        var root = new GameObject("Menu", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+        root.SetActive(false);
+        var menu = root.AddComponent<Menu>();
+        var options = UI("MenuOptions", root);
+        var play = UI("PlayOptions", root);
+        var lang = UI("LanguageOptions", root);
+        Button(options, "Play", menu.Play);
+        Button(options, "Settings", menu.ShowSettings);
+        Button(options, "Language", menu.ShowLanguageOptions);
+        Button(options, "Quit", menu.Quit);
+        Button(play, "Continue", menu.ResumeLastGame);
+        Button(play, "Home", menu.GoHome);
+        Button(lang, "中文", () => menu.SetLanguage("cn"));
+        Button(lang, "English", () => menu.SetLanguage("en"));
+        var settings = UI("Settings", root);
+        settings.SetActive(false);
+        Set(menu, "healthAdvice", UI("HealthAdvice", root, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+        Set(menu, "healthGamingAdvice", new GameObject[0]);
+        Set(menu, "localizedObjects", new[] { options });
+        Set(menu, "logo", UI("Logo", root, typeof(SkeletonGraphic)).AddComponent<LocalizedSpine>());
+        Set(menu, "GameScene", "home2");
+        Set(menu, "TutorialScene", "home2");
+        Set(menu, "version", UI("Version", root, typeof(Text)).GetComponent<Text>());
+        Set(menu, "playButton", UI("PlayText", root, typeof(Text)).GetComponent<Text>());
+        Set(menu, "saveButton", UI("SaveText", root, typeof(Text)).GetComponent<Text>());
+        Set(menu, "steamButton", UI("Steam", root));
+        Set(menu, "menuOptions", options);
+        Set(menu, "playOptions", play);
+        Set(menu, "langOptions", lang);
+        Set(menu, "settings", settings.AddComponent<UISettings>());
+        Set(menu, "buttonGroup", root.GetComponent<CanvasGroup>());
+        root.SetActive(true);
+    }
+
+    /// <summary>The hub: Home spawns the player prefab; a new save first plays the tutorial plot, whose end wakes the player.</summary>
+    static void Hub()
+    {
+        new GameObject("EventSystem", typeof(EventSystem), typeof(RewiredStandaloneInputModule));
+        var camera = new GameObject("Main Camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(0f, 0f, -10f);
+        var root = new GameObject("Home");
+        root.SetActive(false);
+        var home = root.AddComponent<Home>();
+        var plot = new GameObject("TutorialPlot").AddComponent<Flowchart>();
+        var wake = plot.gameObject.AddComponent<Fungus.SendMessage>();
+        Set(wake, "Target", new GameObjectData { gameObjectVal = root });
+        Set(wake, "Message", new StringData { stringVal = "EnablePlayer" });
+        var talk = plot.gameObject.AddComponent<Wait>();
+        talk._duration = 3f;
+        plot.AddBlock("sleep talk").CommandList.AddRange(new Command[] { talk, wake });
+        Set(home, "PlayerPrefab", Player());
+        Set(home, "SpawnPosition", new GameObject("SpawnPosition").transform);
+        Set(home, "tutorialPlot", plot);
+        Set(home, "mainCamera", camera);
+        Set(home, "pauseUI", new GameObject("PauseUI", typeof(Animator)).GetComponent<Animator>());
+        Set(home, "itemPivot", new GameObject("ItemPivot").transform);
+        root.SetActive(true);
+    }
+
+    /// <summary>The player prefab: body, skeleton and action groups, the "Action" tree that moves it with the stick, the camera follower.</summary>
+    static GameObject Player()
+    {
+        var go = new GameObject("Player");
+        go.SetActive(false);
+        go.tag = "Player";
+        go.layer = LayerMask.NameToLayer("PlayerUnit");
+        go.AddComponent<Rigidbody2D>().gravityScale = 0f;
+        go.AddComponent<CircleCollider2D>().radius = 0.2f;
+        go.AddComponent<UnitController>().HP = 100;
+        var skeleton = UI("Skeleton", go, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
+        var actions = go.AddComponent<UnitActionMgr>();
+        actions.SpineAnim = skeleton;
+        var anims = new List<UnitSpineAnimScriptObject>();
+        foreach (var key in new[] { "idle", "run", "Sit", "Lookup", "Getup" })
         {
-            new GameObject("GameInit").AddComponent<GameInit>();
-        });
+            var anim = ScriptableObject.CreateInstance<UnitSpineAnimScriptObject>();
+            anim.Key = key;
+            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.RIGHT, SpineAnimName = key + "_side" });
+            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = key + "_side" });
+            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.UP, SpineAnimName = key + "_back" });
+            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.DOWN, SpineAnimName = key + "_front" });
+            anims.Add(anim);
+        }
+        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = anims });
+        go.AddComponent<UnitBehaviorTreeMsgCenter>();
+        var tree = go.AddComponent<BehaviorTree>();
+        tree.BehaviorName = "Action";
+        var move = new Sequence();
+        move.AddChild(new BDUpdatePlayerOrientation(), 0);
+        move.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "run", Loop = true }, 1);
+        move.AddChild(new BDUnitMove { Speed = 3f, Duration = 0.1f, UpdateDirectionOnStart = true }, 2);
+        tree.GetBehaviorSource().RootTask = move;
+        tree.RestartWhenComplete = true;
+        go.AddComponent<CameraFollower>();
+        return Resources.MakeAsset(go);
+    }
+
+    /// <summary>The loading screen prefab that LoadingImageEffect.LoadScene puts up between scenes.</summary>
+    static GameObject LoadingFx()
+    {
+        var go = new GameObject("LoadingFx", typeof(RectTransform), typeof(Canvas));
+        go.SetActive(false);
+        var foreground = UI("Foreground", go, typeof(Image), typeof(Animation));
+        UI("Girl", go, typeof(SkeletonGraphic));
+        var tip = go.AddComponent<LoadingTip>();
+        Set(tip, "tipUI", UI("Tip", go, typeof(Text)).GetComponent<Text>());
+        var fx = go.AddComponent<LoadingImageEffect>();
+        Set(fx, "shader", Shader.Find("LoadingImageEffect"));
+        Set(fx, "foreground", foreground.GetComponent<Image>());
+        Set(fx, "healthyGamingAdvice", UI("HealthyGamingAdvice", go));
+        Set(fx, "footstep", UI("Footstep", go, typeof(Text)).GetComponent<Text>());
+        return Resources.MakeAsset(go);
+    }
+
+    static void Button(GameObject group, string name, UnityEngine.Events.UnityAction onClick)
+    {
+        var go = UI(name, group, typeof(Button), typeof(Animator), typeof(MenuButton));
+        UI("Text", go, typeof(Text)).GetComponent<Text>().text = name;
+        go.GetComponent<Button>().onClick.AddListener(onClick);
+    }
+
+    static GameObject UI(string name, GameObject parent, params Type[] components)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent.transform, false);
+        foreach (var c in components) go.AddComponent(c);
+        return go;
     }
 
     /// <summary>A prefab: built inactive, then taken out of the scene.</summary>
-    static GameObject Prefab(string name, params System.Type[] components)
+    static GameObject Prefab(string name, params Type[] components)
     {
         var go = new GameObject(name);
         go.SetActive(false);
         foreach (var c in components) go.AddComponent(c);
         return Resources.MakeAsset(go);
+    }
+
+    /// <summary>A serialized field as the scene file holds it.</summary>
+    static void Set(object target, string field, object value)
+    {
+        for (var t = target.GetType(); t != null; t = t.BaseType)
+        {
+            var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+            if (f != null) { f.SetValue(target, value); return; }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

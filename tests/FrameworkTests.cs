@@ -12,7 +12,7 @@ public class FrameworkTests : TestWorld
         typeof(GameInit).GetField("bInit", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
         Scenes.Register();
         SceneManager.LoadScene("Boot");
-        Engine.Step(2);
+        Engine.Step(5);
     }
 
     [Fact]

@@ -51,3 +51,14 @@ insert into localization (cn, en) values
 insert into loading_tip (id, condition, text_cn, text_en) values
     (1, 0, '翻滚可以躲避攻击。', 'Roll to dodge attacks.'),
     (2, 0, '在庇护所可以用遗物解锁新的物品。', 'Unlock new items with relics at the shelter.');
+
+-- 武器词条: 按品质覆盖数据组件的字段 ("字段=值;字段=值"), 及词条描述
+insert into weapon_buff_config (type, grade, fields) values
+    ('BuffExtraDamage_Handler', 'BLUE', 'RandomExtraDamageMin=0.2;RandomExtraDamageMax=0.2');
+insert into weapon_buff (id, cn, en) values
+    ('BuffExtraDamage_Handler', '造成{0}%额外伤害', 'Deals {0}% extra damage');
+
+-- 掉落武器: 名称/类别, 可出现的品质, 按等级的伤害区间
+insert into weapon (name, category, prefab, sale) values ('SingleSword01', 'SingleHandSword', 'Weapon/SingleSword01', 0);
+insert into weapon_grade (name, grade) values ('SingleSword01', 'BLUE');
+insert into weapon_level_damage (category, level, lower_min, lower_max, upper_min, upper_max) values ('SingleHandSword', 2, 8, 8, 12, 12);

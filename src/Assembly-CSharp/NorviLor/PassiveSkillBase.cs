@@ -8,7 +8,7 @@ namespace NorviLor
         public Sprite Icon { get; set; }
         public IRelicObserver Observer { get; set; }
 
-        public string Category { get; set; }
+        public string Category { get { return LocalizeUtil.GetLocalized("skill_category", "name_" + LocalizeUtil.Suffix, "id", m_category.ToString()); } }
 
         [SerializeField]
         private int m_category;

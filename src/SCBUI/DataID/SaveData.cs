@@ -77,7 +77,7 @@ namespace SCBUI
 
         public void SetupDeleteDialog()
         {
-            var text = deleteTip.GetComponentInChildren<Text>();
+            var text = deleteTip.GetComponentInChildren<Text>(true);
             if (text)
             {
                 var num = GetCurrentIndex();

@@ -31,7 +31,7 @@ namespace SeldaVan
             SpineAnim = SpineAnim ?? GetComponentInChildren<SkeletonAnimation>();
             foreach (var item in AllActionCategories) {
                 if (!string.IsNullOrEmpty(item.ActionGroupClassName)) {
-                    var idGroupClass = Type.GetType("SCBUnit." + item.ActionGroupClassName);
+                    var idGroupClass = Type.GetType("SeldaVan." + item.ActionGroupClassName);
                     if (idGroupClass != null) {
                         var group = System.Activator.CreateInstance( idGroupClass ) as IUnitActionGroup;
                         if (group != null ) {

@@ -23,6 +23,9 @@ namespace UnityEngine
                 for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
                     if (File.Exists(Path.Combine(d.FullName, "Assembly-CSharp.csproj")))
                         return s_DataPath = Path.Combine(d.FullName, "src");
+                foreach (var m in typeof(Application).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false))
+                    if (m is System.Reflection.AssemblyMetadataAttribute a && a.Key == "ProjectRoot")
+                        return s_DataPath = Path.Combine(a.Value, "src");
                 return s_DataPath = AppContext.BaseDirectory;
             }
             set { s_DataPath = value; }

@@ -66,7 +66,8 @@ namespace UnityEngine
                 if (value) Engine.AwakeAndEnable(this); else Engine.Disable(this);
             }
         }
-        public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy && !m_Destroyed; } }
+        /// <summary>As in Unity: true from the moment OnEnable is sent until OnDisable.</summary>
+        public bool isActiveAndEnabled { get { return m_EnabledCalled && m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy && !m_Destroyed; } }
     }
 
     public class MonoBehaviour : Behaviour

@@ -46,6 +46,7 @@ namespace UnityEngine
             s_DestroyQueue.Clear(); s_Delayed.Clear(); s_EndOfFrame.Clear();
             ScriptableObject.s_All.Clear();
             SceneManagement.SceneManager.Reset();
+            Resources.Clear();
             Time.Reset();
             FrameStarted = null;
             FrameEnded = null;

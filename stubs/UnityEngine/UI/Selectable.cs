@@ -59,7 +59,8 @@ namespace UnityEngine.UI
             if (m_IsOn == value) return;
             m_IsOn = value;
             // In an active group a toggle turns the others off, and the last one on stays on unless the group allows none.
-            if (m_Group != null && isActiveAndEnabled && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+            // As in Unity, a toggle or group whose OnEnable has not run yet (e.g. during a parent's Awake) is not active.
+            if (m_Group != null && m_Live && m_Group.m_Live && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
             {
                 m_IsOn = true;
                 m_Group.NotifyToggleOn(this);
@@ -71,15 +72,16 @@ namespace UnityEngine.UI
         {
             if (m_Group != null) m_Group.UnregisterToggle(this);
             if (keep) m_Group = newGroup;
-            if (newGroup != null && isActiveAndEnabled)
+            if (newGroup != null && m_Live)
             {
                 newGroup.RegisterToggle(this);
                 if (m_IsOn) newGroup.NotifyToggleOn(this);
             }
         }
 
-        internal override void OnEngineEnable() { JoinGroup(m_Group, false); }
-        internal override void OnEngineDisable() { JoinGroup(null, false); }
+        bool m_Live;
+        internal override void OnEngineEnable() { m_Live = true; JoinGroup(m_Group, false); }
+        internal override void OnEngineDisable() { m_Live = false; JoinGroup(null, false); }
 
         void Flip() { if (isActiveAndEnabled && IsInteractable()) isOn = !isOn; }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Flip(); }
@@ -90,6 +92,10 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_AllowSwitchOff;
         readonly List<Toggle> m_Toggles = new List<Toggle>();
+        internal bool m_Live;
+
+        internal override void OnEngineEnable() { m_Live = true; }
+        internal override void OnEngineDisable() { m_Live = false; }
 
         public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 

@@ -117,7 +117,7 @@ namespace SCBUtility {
 			}
 			else if ( ProceduralDungeon.LayoutMgr.Graph != null ) {
 				var config = ProceduralDungeon.LayoutMgr.Config;
-				var _ = ProceduralDungeon.LayoutMgr.Graph;
+				Layout = ProceduralDungeon.LayoutSerializer.Serialize( config.name, ProceduralDungeon.LayoutMgr.Graph );
 				var lang = LocalizeUtil.Suffix;
 				Chapter = LocalizeUtil.GetLocalized( "localization", lang, "cn", config.ChapterTitle );
 				LayoutQueue = NextSceneTrigger.LayoutQueue.Select( m => m.name ).ToArray();

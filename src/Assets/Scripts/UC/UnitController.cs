@@ -788,7 +788,8 @@ namespace SeldaVan
 
         public void WalkInShadow()
         {
-            DefaultBrightness = UnitMeshRenderer.material.GetFloat("_MinBrightness");
+            if (UnitMeshRenderer.material.GetFloat("_MinBrightness") > 0.0f)
+                DefaultBrightness = UnitMeshRenderer.material.GetFloat("_MinBrightness");
             UnitMeshRenderer.material.SetFloat("_MinBrightness", 0.0f);
         }
 

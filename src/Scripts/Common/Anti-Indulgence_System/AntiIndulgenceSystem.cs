@@ -32,6 +32,7 @@ public class AntiIndulgenceSystem : MonoBehaviour
     private const string tiredTip = "您已进入不健康游戏时间，为了您的健康，请您立即下线休息。\n如不下线，您的身体将受到损害，您的收益已降为<color=red>零</color>，直到您的累计下线时间满 <color=red>5</color> 小时后，才能恢复正常。";
 
     private float totalHours;
+    private float loginHours;
     private Queue<string> tipQueue;
     private Coroutine warning;
     private DateTime? loginTime;
@@ -54,7 +55,7 @@ public class AntiIndulgenceSystem : MonoBehaviour
         if (loginTime.HasValue)
         {
             var duration = DateTime.UtcNow - loginTime.Value;
-            var total = duration.TotalSeconds / SecondsPerHour;
+            var total = loginHours + duration.TotalSeconds / SecondsPerHour;
             var now = DateTime.UtcNow.Ticks;
             DbUtil.active.Execute(string.Format(CultureInfo.InvariantCulture, "update anti_indulgence set duration = {0}, last_time = {1}", total, now));
         }
@@ -76,6 +77,7 @@ public class AntiIndulgenceSystem : MonoBehaviour
                 totalHours = (float)duration;
             }
         });
+        loginHours = totalHours;
         
         tipQueue.Enqueue(string.Format(loginTip, UserName));
         StartCoroutine(CoShowTips());
@@ -176,7 +178,7 @@ public class AntiIndulgenceSystem : MonoBehaviour
 
     private IEnumerator CoShowTips(string tips)
     {
-        m_tip.GetComponentInChildren<Text>().text = tips;
+        m_tip.GetComponentInChildren<Text>(true).text = tips;
         var pos = new Vector2(0, 1000);
         m_tip.rectTransform.anchoredPosition = pos;
         m_tip.gameObject.SetActive(true);

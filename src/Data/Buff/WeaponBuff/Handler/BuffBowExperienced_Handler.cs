@@ -61,6 +61,7 @@ namespace SeldaVan
           return;
         BuffPeriodicIncreaseAtkSpeed_Handler speedHandler = new BuffPeriodicIncreaseAtkSpeed_Handler();
         speedHandler.Target = IBuffTargetEnum.OWNER;
+        speedHandler.Owner = this.Owner;
         speedHandler.atkSpeedPercent = this.atkSpeedPercent;
         speedHandler.Damage = 0.0f;
         speedHandler.Duration = this.buffDuration;

@@ -58,6 +58,7 @@ namespace SeldaVan
         this.Parent.UC.TheBuffMgr.AddBuff((BuffProperties) new BuffPeriodicIncreaseAtk_Handler()
         {
           Target = IBuffTargetEnum.OWNER,
+          Owner = this.Owner,
           Damage = this.Damage,
           Duration = this.Duration,
           MaxBuffCount = this.MaxBuffCount,

@@ -32,7 +32,7 @@ namespace SeldaVan
                 var args = new List<object>();
                 foreach (var sharedVariable in Parameters)
                 {
-                    args.Add(sharedVariable);
+                    args.Add(sharedVariable.GetValue());
                 }
 
                 com.PostAIMessage(msgName.Value, args);

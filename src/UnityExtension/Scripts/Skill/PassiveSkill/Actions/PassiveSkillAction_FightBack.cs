@@ -28,7 +28,7 @@ namespace NorviLor {
 
         protected override void OnDeactive(UnitController uc) {
             owner = null;
-            PlayerDuelSystem.FightbackEnabled = true;
+            PlayerDuelSystem.FightbackEnabled = false;
         }
     }
 }
