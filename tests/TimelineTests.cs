@@ -207,7 +207,7 @@ public class TimelineTests : TestWorld
         var target = new GameObject("Target").transform;
         target.position = new Vector3(4f, 3f, 0f);
         var noise = new Texture2D(4, 4);
-        for (int i = 0; i < 16; i++) noise.SetPixel(i % 4, i / 4, Color.white * (i % 3 == 0 ? 1f : 0f));
+        for (int i = 0; i < 16; i++) noise.SetPixel(i % 4, i / 4, Color.white);
         var tl = ScriptableObject.CreateInstance<TimelineAsset>();
         ((LordeTo.CameraFocusAsset)Clip<LordeTo.CameraFocusAsset>(tl, 0, 1).asset).target = new ExposedReference<Transform> { exposedName = "target" };
         var shake = (LordeTo.CameraShakeAsset)Clip<LordeTo.CameraShakeAsset>(tl, 1.1, 0.5).asset;

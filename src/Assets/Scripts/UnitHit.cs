@@ -208,8 +208,8 @@
 
               if (oldHp != newHp)
               {
-                  FlashWhite();
                   DoHitAction(oldHp - newHp);
+                  FlashWhite();
                   OnHitSpecialEffect(otherGo);
               }
 
