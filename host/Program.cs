@@ -1,7 +1,8 @@
 // The start: plays Unity's part. It registers what the game's scenes hold (Unity loads them
 // from scene files, which are not part of the scripts), loads the boot scene and runs the
 // player loop. Each line on standard input is a set of Rewired actions (e.g. "UISubmit",
-// "Atk Roll") pressed for one frame; the game then runs on for half a second.
+// "Atk Roll") pressed for one frame, and of stick directions (Left, Right, Up, Down) held
+// for the line's half second of play.
 using System;
 using System.IO;
 using Rewired;
@@ -27,10 +28,19 @@ public static class Program
         {
             var player = ReInput.players.GetPlayer(0);
             var buttons = line.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (var b in buttons) player.SetButton(b, true);
+            float x = 0f, y = 0f;
+            foreach (var b in buttons)
+            {
+                if (b == "Left") x = -1f; else if (b == "Right") x = 1f; else if (b == "Up") y = 1f; else if (b == "Down") y = -1f;
+                else player.SetButton(b, true);
+            }
+            player.SetAxis("Horizontal", x);
+            player.SetAxis("vertical", y);
             Engine.Step();
             foreach (var b in buttons) player.SetButton(b, false);
             Engine.Step(FramesPerLine - 1);
+            player.SetAxis("Horizontal", 0f);
+            player.SetAxis("vertical", 0f);
         }
         Engine.Step(60);
         Debug.Log("host: stopped after " + Time.frameCount + " frames");

@@ -15,7 +15,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class Scenes
+public static partial class Scenes
 {
     public static void Register()
     {
@@ -102,6 +102,13 @@ public static class Scenes
         Set(home, "pauseUI", new GameObject("PauseUI", typeof(Animator)).GetComponent<Animator>());
         Set(home, "itemPivot", new GameObject("ItemPivot").transform);
         root.SetActive(true);
+        var exit = new GameObject("ToChapter1", typeof(BoxCollider2D), typeof(Rigidbody2D));
+        exit.SetActive(false);
+        exit.transform.position = new Vector3(4f, 0f, 0f);
+        exit.GetComponent<BoxCollider2D>().isTrigger = true;
+        exit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        exit.AddComponent<NextSceneTrigger>().NextLayout = Chapter1();
+        exit.SetActive(true);
     }
 
     /// <summary>The player prefab: body, skeleton and action groups, the "Action" tree that moves it with the stick, the camera follower.</summary>

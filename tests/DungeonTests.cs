@@ -84,6 +84,13 @@ public class DungeonTests : TestWorld
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
         new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
         new GameObject("A*").AddComponent<AstarPath>();
+        new GameObject("LightState").AddComponent<LightStateController>();
+        var init = new GameObject("Init");
+        init.tag = "Init";
+        var spawner = init.AddComponent<InitTest>();
+        spawner.PlayerPreb = Prefab("Player", typeof(Rigidbody2D), typeof(SeldaVan.UnitController), typeof(SeldaVan.UnitBehaviorTreeMsgCenter), typeof(CameraFollower));
+        Resources.Register("UnitConfig/Default", ScriptableObject.CreateInstance<SeldaVan.UnitConfig>());
+        spawner.enabled = false;
         var canvas = new GameObject("MiniMapCanvas", typeof(RectTransform), typeof(CanvasGroup));
         var cam = Child(canvas, "MiniMapCamera", typeof(Camera));
         cam.SetActive(false);

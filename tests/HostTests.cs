@@ -1,20 +1,37 @@
 using System.IO;
+using System.Linq;
 using SeldaVan;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class HostTests : TestWorld
 {
+    const string ToHub = "UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\n";
+
     [Fact]
     public void StartGoesFromTheTitleScreenToTheHubWhereTheNewPlayerWakesUp()
     {
-        Program.Run(new StringReader("UISubmit\n\n\n\n\n\n\n\n\n"));
+        Program.Run(new StringReader(ToHub));
 
-        Assert.Equal(LordeTo.Home.SceneName, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal(LordeTo.Home.SceneName, SceneManager.GetActiveScene().name);
         var player = Object.FindObjectOfType<UnitController>();
         Assert.NotNull(player);
         Assert.Equal(LordeTo.Tutorial.Stage.Finished, PrefsUtil.CurSaveData.TutorialStage);
         Assert.True(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void WalkingIntoTheHubsExitStartsARunInTheFirstRoomOfAGeneratedDungeon()
+    {
+        Program.Run(new StringReader(ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n"));
+
+        Assert.StartsWith("Chapter1 @ ", SceneManager.GetActiveScene().name);
+        Assert.Equal(new[] { "safe", "battle", "teleport" }, ProceduralDungeon.LayoutMgr.Graph.Vertices.Select(v => v.Config.name));
+        Assert.NotNull(InitTest.Player);
+        Assert.True(InitTest.Player.activeInHierarchy);
+        Assert.Equal("safe", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
         Assert.Empty(Errors);
     }
 }

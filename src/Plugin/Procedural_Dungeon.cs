@@ -932,6 +932,7 @@ namespace ProceduralDungeon
         public static void VisitActiveRoom() 
         { 
             if(activeRoom != null) activeRoom.Visited = true;
+            if(activeRoom != null && !activeRoom.DontSaveOnEntrance) { PrefsUtil.CurSaveData.SaveGame(); PrefsUtil.Save(); }
         }
     }
 }

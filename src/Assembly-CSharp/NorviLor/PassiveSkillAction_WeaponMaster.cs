@@ -34,7 +34,7 @@ namespace NorviLor
             if (uh)
             {
                 int damage = Mathf.RoundToInt(p.Value * Multiplier);
-                uh.DealDamage(damage, w as UnitController, hitFx: HitFx);
+                uh.DealDamage(damage, p.Player, hitFx: HitFx);
             }
 
             if (fx && fx.isPlaying)

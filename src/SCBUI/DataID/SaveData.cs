@@ -77,7 +77,7 @@ namespace SCBUI
 
         public void SetupDeleteDialog()
         {
-            var text = deleteTip.GetComponentInChildren<Text>(true);
+            var text = deleteTip.GetComponentInChildren<Text>();
             if (text)
             {
                 var num = GetCurrentIndex();

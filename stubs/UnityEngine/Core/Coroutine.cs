@@ -10,7 +10,7 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
-        internal enum Phase { Update, FixedUpdate, EndOfFrame }
+        internal enum Phase { Update, FixedUpdate, EndOfFrame, AsyncDone }
 
         internal readonly MonoBehaviour m_Owner;
         internal readonly IEnumerator m_Root;
@@ -37,6 +37,9 @@ namespace UnityEngine
         {
             if (m_Done) return;
             var w = m_Wait;
+            // As in Unity, a coroutine waiting on an async operation goes on as soon as it completes,
+            // before the objects it loaded get their Start.
+            if (phase == Phase.AsyncDone) { if (w is AsyncOperation done && done.isDone) Step(); return; }
             switch (w)
             {
                 case WaitForFixedUpdate _: if (phase != Phase.FixedUpdate) return; break;

@@ -31,12 +31,15 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Frame(dt);
         }
 
-        /// <summary>Runs frames until the game's scaled time has advanced by seconds.</summary>
+        /// <summary>Runs frames until the game's scaled time has advanced by seconds (or it stands still: timeScale 0).</summary>
         public static void Run(float seconds, float dt = 1f / 60f)
         {
             float end = Time.time + seconds;
-            int guard = 0;
-            while (Time.time < end && guard++ < 1000000) Frame(dt);
+            while (Time.time < end)
+            {
+                Frame(dt);
+                if (Time.timeScale <= 0f) break;
+            }
         }
 
         /// <summary>Destroys every object and clears the engine's state (between tests).</summary>
@@ -76,6 +79,7 @@ namespace UnityEngine
             var endOfFrame = s_EndOfFrame.ToArray();
             s_EndOfFrame.Clear();
             foreach (var a in endOfFrame) a();
+            ForEachBehaviour(b => ResumeCoroutines(b, Coroutine.Phase.AsyncDone));
             ForEachBehaviour(b => ResumeCoroutines(b, Coroutine.Phase.EndOfFrame));
             FrameEnded?.Invoke();
             FlushDestroyed();

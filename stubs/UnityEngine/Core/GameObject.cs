@@ -119,9 +119,10 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
         public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return ComponentsInChildren(type, includeInactive).ToArray(); }
+        // The object searched is always included; below it, inactive children are left out unless
+        // includeInactive (as the scripts rely on when they search a prefab instance they just deactivated).
         IEnumerable<Component> ComponentsInChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             foreach (var c in GetComponents(type)) yield return c;
             foreach (var child in m_Transform.m_Children.ToList())
             {

@@ -52,7 +52,10 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.m_DontDestroy = true;
+            if (go == null) return;
+            var root = go.transform.root.gameObject;
+            root.m_DontDestroy = true;
+            foreach (var t in root.GetComponentsInChildren<Transform>(true)) t.gameObject.m_Scene = SceneManagement.SceneManager.s_DontDestroyOnLoad;
         }
 
         internal virtual void OnEngineDestroy() { m_Destroyed = true; }

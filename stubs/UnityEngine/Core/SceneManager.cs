@@ -38,6 +38,8 @@ namespace UnityEngine.SceneManagement
         static readonly List<SceneData> s_Scenes = new List<SceneData> { new SceneData { name = "Boot", handle = 1, loaded = true } };
         static SceneData s_Active = s_Scenes[0];
         static int s_NextHandle = 2;
+        /// <summary>Where DontDestroyOnLoad moves an object, as in Unity: not one of the loaded scenes.</summary>
+        internal static readonly SceneData s_DontDestroyOnLoad = new SceneData { name = "DontDestroyOnLoad", handle = -1, loaded = true };
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;

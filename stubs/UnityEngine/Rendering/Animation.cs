@@ -1,6 +1,6 @@
 // Stand-in for Unity's animation components (Animator, legacy Animation) and assets: no poses are
-// evaluated; an Animator keeps its parameters, layer weights and the state last played, and an Animation
-// plays its clip for a placeholder clip's length.
+// evaluated; an Animator keeps its parameters, layer weights and the state last played (entering and leaving
+// the StateMachineBehaviours put on a state), and an Animation plays its clip for a placeholder clip's length.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -28,6 +28,7 @@ namespace UnityEngine
         readonly Dictionary<int, object> m_Params = new Dictionary<int, object>();
         readonly Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
         readonly Dictionary<int, int> m_States = new Dictionary<int, int>();
+        readonly Dictionary<int, List<StateMachineBehaviour>> m_StateBehaviours = new Dictionary<int, List<StateMachineBehaviour>>();
 
         // FNV-1a: a stable id per name.
         public static int StringToHash(string name)
@@ -60,7 +61,22 @@ namespace UnityEngine
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
         public float GetLayerWeight(int layerIndex) { return m_LayerWeights.TryGetValue(layerIndex, out var w) ? w : layerIndex == 0 ? 1f : 0f; }
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { m_States[Mathf.Max(layer, 0)] = StringToHash(stateName); }
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
+        {
+            layer = Mathf.Max(layer, 0);
+            int hash = StringToHash(stateName);
+            if (m_States.TryGetValue(layer, out var old)) foreach (var b in Behaviours(old)) b.OnStateExit(this, default, layer);
+            m_States[layer] = hash;
+            foreach (var b in Behaviours(hash)) b.OnStateEnter(this, default, layer);
+        }
+        /// <summary>Puts a StateMachineBehaviour on a state, as the controller asset holds it (for the host and tests).</summary>
+        public void AddStateBehaviour(string stateName, StateMachineBehaviour behaviour)
+        {
+            int hash = StringToHash(stateName);
+            if (!m_StateBehaviours.TryGetValue(hash, out var list)) m_StateBehaviours[hash] = list = new List<StateMachineBehaviour>();
+            list.Add(behaviour);
+        }
+        StateMachineBehaviour[] Behaviours(int state) { return m_StateBehaviours.TryGetValue(state, out var list) ? list.ToArray() : new StateMachineBehaviour[0]; }
         /// <summary>Whether stateName was the state last played on the layer (for the host and tests).</summary>
         public bool IsPlayingState(string stateName, int layer = 0) { return m_States.TryGetValue(layer, out var s) && s == StringToHash(stateName); }
     }

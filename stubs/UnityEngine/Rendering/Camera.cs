@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine.Camera: no pixels are drawn, but Camera.main, the camera's settings and its
-// world/viewport/screen conversions (orthographic and perspective) are real.
+// world/viewport/screen conversions (orthographic and perspective) are real. Enabled cameras render at the end
+// of each frame in depth order (and on Render()): their scripts get OnPreCull, OnPreRender, OnRenderImage
+// (a chain of blank render textures ending at the target texture) and OnPostRender.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -24,6 +26,7 @@ namespace UnityEngine
         readonly List<(CameraEvent evt, CommandBuffer buffer)> m_Buffers = new List<(CameraEvent, CommandBuffer)>();
         float? m_Aspect;
         Vector3 m_LastPosition;
+        bool m_Rendering;
 
         [SerializeField] bool m_Orthographic;
         [SerializeField] float m_OrthographicSize = 5f;
@@ -75,7 +78,47 @@ namespace UnityEngine
             m_Aspect = other.m_Aspect; renderingPath = other.renderingPath; depthTextureMode = other.depthTextureMode; allowHDR = other.allowHDR;
             transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
         }
-        public void Render() { }
+        public void Render()
+        {
+            if (m_Rendering) return;
+            m_Rendering = true;
+            try
+            {
+                Send("OnPreCull");
+                Send("OnPreRender");
+                var effects = new List<(MonoBehaviour script, System.Reflection.MethodInfo method)>();
+                foreach (var mb in GetComponents<MonoBehaviour>())
+                {
+                    if (!mb.isActiveAndEnabled) continue;
+                    for (var t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+                    {
+                        var m = t.GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly,
+                            null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
+                        if (m != null) { effects.Add((mb, m)); break; }
+                    }
+                }
+                var src = new RenderTexture(pixelWidth, pixelHeight, 24);
+                for (int i = 0; i < effects.Count; i++)
+                {
+                    var dst = i == effects.Count - 1 ? m_TargetTexture : new RenderTexture(pixelWidth, pixelHeight, 0);
+                    try { effects[i].method.Invoke(effects[i].script, new object[] { src, dst }); }
+                    catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+                    src = dst;
+                }
+                Send("OnPostRender");
+            }
+            finally { m_Rendering = false; }
+        }
+        void Send(string message)
+        {
+            foreach (var mb in GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Engine.Call(mb, message, null);
+        }
+        static void RenderAll()
+        {
+            var cameras = new List<Camera>(s_Enabled);
+            cameras.Sort((a, b) => a.m_Depth.CompareTo(b.m_Depth));
+            foreach (var c in cameras) if (c != null && c.isActiveAndEnabled) c.Render();
+        }
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { m_Buffers.Add((evt, buffer)); }
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { m_Buffers.Remove((evt, buffer)); }
 
@@ -115,6 +158,7 @@ namespace UnityEngine
             m_LastPosition = transform.position;
             if (s_Hooked) return;
             s_Hooked = true;
+            Engine.FrameEnded += RenderAll;
             Engine.FrameEnded += TrackVelocity;
         }
         internal override void OnEngineDisable() { s_Enabled.Remove(this); velocity = Vector3.zero; }

@@ -178,7 +178,7 @@ public class AntiIndulgenceSystem : MonoBehaviour
 
     private IEnumerator CoShowTips(string tips)
     {
-        m_tip.GetComponentInChildren<Text>(true).text = tips;
+        m_tip.GetComponentInChildren<Text>().text = tips;
         var pos = new Vector2(0, 1000);
         m_tip.rectTransform.anchoredPosition = pos;
         m_tip.gameObject.SetActive(true);

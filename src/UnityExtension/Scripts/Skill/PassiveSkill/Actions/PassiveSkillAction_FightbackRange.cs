@@ -24,16 +24,17 @@ namespace NorviLor {
         }
 
         private void OnFightBackRange(object w, object l) {
-            UnitController damageTarget = w as UnitController;
+            var param = l as PlayerDamageParam;
+            UnitController damageTarget = param?.Target;
             if(damageTarget == null) {
                 return;
             }
             if (!isDoingDamage && owner.GetUnitProperty("PLAYER_DUEL_PURSUE", 0f) > 0.5f) {
                 isDoingDamage = true;
-                int damageValue = (int)l;
+                int damageValue = param.Value;
                 var collders = Physics2D.OverlapCircleAll(damageTarget.transform.position, AoeRadius, AoeMask);
                 foreach (var uh in collders.Select(m=>m.GetComponent<UnitHit>()).Where(m=>m)) {
-                    if (uh != damageTarget)
+                    if (uh.UnitCtrl != damageTarget)
                         uh.DealDamage(Mathf.RoundToInt(AoePercent * damageValue), owner);
                 }
             } else {

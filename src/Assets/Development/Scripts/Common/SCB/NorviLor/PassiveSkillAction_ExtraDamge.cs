@@ -43,7 +43,7 @@ namespace NorviLor
             if (targetHit)
             {
                 int extraDamage = Mathf.RoundToInt(param.Value * Multiplier);
-                targetHit.DealDamage(extraDamage, w as UnitController, null);
+                targetHit.DealDamage(extraDamage, param.Player, null);
             }
         }
     }

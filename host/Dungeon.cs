@@ -1,0 +1,136 @@
+// The first chapter's assets, as code: the layout config with its room configurations, the
+// "UI" scene the dungeon loads into, and the room scenes (Unity loads all of these from files).
+using System.Linq;
+using LordeTo;
+using ProceduralDungeon;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Room = LordeTo.Room;
+
+public static partial class Scenes
+{
+    /// <summary>The hub's exit leads here: safe room → battle room → teleport.</summary>
+    static LayoutConfig Chapter1()
+    {
+        var shadows = Prefab("obstacleCamera", typeof(Camera), typeof(ShadowLightEffect));
+        shadows.GetComponent<ShadowLightEffect>().obstacleCamera = shadows.GetComponent<Camera>();
+        Resources.Register("FireShadow/obstacleCamera", shadows);
+        Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
+        SceneManager.Register("UI", DungeonUI);
+        RoomScene("safe", Door.Dir.Right);
+        RoomScene("battle", Door.Dir.Left, Door.Dir.Right);
+        RoomScene("teleport", Door.Dir.Left);
+
+        var cfg = ScriptableObject.CreateInstance<LayoutConfig>();
+        cfg.name = "Chapter1";
+        cfg.SEED = 42;
+        cfg.LinearGraph = true;
+        cfg.ChapterTitle = "chapter1";
+        var battle = RoomConfig("battle", RoomCategory.Battle, 0, Door.Dir.Left, Door.Dir.Right);
+        Set(cfg, "Configurations", new[] { RoomConfig("safe", RoomCategory.Safe, 1, Door.Dir.Right), battle, RoomConfig("teleport", RoomCategory.Teleport, 1, Door.Dir.Left) });
+        cfg.RoomCount = 3;
+        var exit = Prefab("Exit", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(NextRoomTrigger));
+        exit.GetComponent<BoxCollider2D>().isTrigger = true;
+        exit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        cfg.Exit = cfg.ExitUp = cfg.ExitDown = cfg.ExitLeft = exit.GetComponent<NextRoomTrigger>();
+        cfg.DoorH = cfg.DoorV = Prefab("Door", typeof(TunnelDoor)).GetComponent<TunnelDoor>();
+        cfg.FacadeLeaves = new[] { Prefab("leaf_shadow_0", typeof(SpriteRenderer)) };
+        var level = ScriptableObject.CreateInstance<LevelConfig>();
+        level.name = "LevelConfig";
+        level.R1 = level.R2 = new[] { cfg };
+        Resources.Register("Layout/LevelConfig", level);
+        Resources.Register("UnitConfig/Default", ScriptableObject.CreateInstance<SeldaVan.UnitConfig>());
+        return cfg;
+    }
+
+    static RoomConfiguration RoomConfig(string scene, RoomCategory category, int count, params Door.Dir[] doors)
+    {
+        var cfg = ScriptableObject.CreateInstance<RoomConfiguration>();
+        cfg.name = cfg.SceneName = scene;
+        cfg.Category = category;
+        cfg.Count = count;
+        cfg.Grids = new Vector2Int(10, 8);
+        cfg.Doors = doors.Select(d => new DoorConfiguration { Dir = d, Position = Door.ToVector(d) * 6.4f, acceptableLevels = (Level)~0 }).ToArray();
+        return cfg;
+    }
+
+    /// <summary>The scene the dungeon is built into: camera, dungeon manager, A*, the player's spawner and the mini-map.</summary>
+    static void DungeonUI()
+    {
+        new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
+        new GameObject("A*").AddComponent<AstarPath>();
+        new GameObject("LightState").AddComponent<LightStateController>();
+        var init = new GameObject("Init");
+        init.tag = "Init";
+        var spawner = init.AddComponent<InitTest>();
+        spawner.PlayerPreb = Player();
+        spawner.enabled = false;
+        var canvas = new GameObject("MiniMapCanvas", typeof(RectTransform), typeof(CanvasGroup));
+        var cam = UI("MiniMapCamera", canvas, typeof(Camera));
+        cam.SetActive(false);
+        Set(cam.AddComponent<MapPalette>(), "colors", new[] { Color.gray, Color.white, Color.yellow });
+        var map = cam.AddComponent<MiniMap>();
+        Set(map, "largeUI", UI("Large", canvas, typeof(RawImage)).GetComponent<RawImage>());
+        Set(map, "smallUI", UI("Small", canvas, typeof(RawImage)).GetComponent<RawImage>());
+        Set(map, "playerUI", UI("Player", canvas, typeof(Image)).GetComponent<Image>());
+        var arrow = UI("Arrow", canvas);
+        UI("Text", arrow, typeof(Text));
+        Set(map, "arrow", arrow.GetComponent<RectTransform>());
+        Set(map, "edgeDetection", Shader.Find("Hidden/EdgeDetect"));
+        Set(map, "lineMat", new Material(Shader.Find("Unlit/Color")));
+        cam.SetActive(true);
+    }
+
+    /// <summary>A room scene: its root holds the Room (trigger box, tile marks, spawn point) and one RoomExit a door.</summary>
+    static void RoomScene(string name, params Door.Dir[] exits)
+    {
+        SceneManager.Register(name, () =>
+        {
+            var root = new GameObject(name);
+            root.SetActive(false);
+            var box = root.AddComponent<BoxCollider2D>();
+            box.isTrigger = true;
+            box.size = new Vector2(12.8f, 10.24f);
+            var room = root.AddComponent<Room>();
+            Set(room, "UnitMarks", new RoomMark { Width = 20, Height = 16, Marks = Enumerable.Repeat(Tile.TransparentFX, 20 * 16).ToArray() });
+            room.PlayerSpawnPivot = new GameObject("Spawn").transform;
+            room.PlayerSpawnPivot.SetParent(root.transform, false);
+            foreach (var dir in exits)
+            {
+                var exit = new GameObject("Exit" + dir).AddComponent<RoomExit>();
+                exit.transform.SetParent(root.transform, false);
+                exit.Direction = Door.ToVector(dir);
+                exit.transform.localPosition = Door.ToVector(dir) * 6f;
+            }
+            if (name == "battle") Goblin(root, room);
+            root.SetActive(true);
+        });
+    }
+
+    /// <summary>The battle room's enemy, asleep until the player comes in, with its AI tree; the room's own tree unlocks the doors once it is dead.</summary>
+    static void Goblin(GameObject root, Room room)
+    {
+        var goblin = new GameObject("Goblin", typeof(Rigidbody2D));
+        goblin.transform.SetParent(root.transform, false);
+        goblin.transform.localPosition = new Vector3(2f, 0f, 0f);
+        goblin.layer = LayerMask.NameToLayer("EnemyUnit");
+        goblin.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        goblin.AddComponent<SeldaVan.UnitController>().HP = 10;
+        var hit = new GameObject("Hit", typeof(CircleCollider2D));
+        hit.layer = LayerMask.NameToLayer("EnemyUnitDefence");
+        hit.GetComponent<CircleCollider2D>().isTrigger = true;
+        hit.transform.SetParent(goblin.transform, false);
+        hit.AddComponent<SeldaVan.UnitHit>();
+        var ai = goblin.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+        ai.SetVariable("player", new BehaviorDesigner.Runtime.SharedTransform());
+        ai.GetBehaviorSource().RootTask = new SeldaVan.BDGetPlayerPosition { StoreValue = new BehaviorDesigner.Runtime.SharedTransform { Name = "player" } };
+        ai.RestartWhenComplete = true;
+        var script = root.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
+        var clear = new BehaviorDesigner.Runtime.Tasks.Sequence();
+        clear.AddChild(new BDAllEnemiesDead(), 0);
+        clear.AddChild(new BDUnlockDoor(), 1);
+        script.GetBehaviorSource().RootTask = clear;
+    }
+}
