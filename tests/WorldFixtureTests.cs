@@ -101,8 +101,84 @@ public class WorldFixtureTests : TestWorld
         tutorial.EnablePlayer(true);
         Assert.True(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
         Assert.True(GameplayInput());
-        // the stand-in RewiredStandaloneInputModule has no Awake for Tutorial's SendMessage("Awake") (see report)
-        Assert.All(Errors, e => Assert.StartsWith("SendMessage Awake has no receiver", e));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void BackAtTheHubAFinishedTutorialPlayerGetsUpOnHisOwnAndCanPause()
+    {
+        Scenes.Register();
+        PrefsUtil.Initialize();
+        PrefsUtil.CurSaveData.TutorialStage = Tutorial.Stage.Finished;
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Home.SceneName);
+        Engine.Run(0.5f);
+        // (the host's player prefab has an "Action" tree that always runs, so the Sit/Lookup/Getup poses are overplayed)
+        var player = UnityEngine.Object.FindObjectOfType<UnitController>();
+        Assert.Equal(999999, player.HPMAX);
+        Assert.False(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
+        Assert.False(UnityEngine.Object.FindObjectOfType<Fungus.Block>().IsExecuting());
+        Engine.Run(1.6f);
+        Assert.False(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
+        Engine.Run(1.6f);
+        Assert.True(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
+        Assert.True(GameplayInput());
+
+        var pad = ReInput.players.GetPlayer(0);
+        pad.SetButton("Pause", true);
+        Engine.Step();
+        pad.SetButton("Pause", false);
+        Assert.True(GameObject.Find("PauseUI").GetComponent<Animator>().GetBool("FadeIn"));
+        Assert.False(GameplayInput());
+        Assert.False(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void ThePlayerIsSpawnedOnceAndCarriedIntoTheNextLevelWithHisItemsAndWeaponsAnnounced()
+    {
+        MainCamera();
+        var prefab = PlayerPrefab();
+        InitTest Level(Vector2 spawn)
+        {
+            var init = new GameObject("Init");
+            init.SetActive(false);
+            var it = init.AddComponent<InitTest>();
+            it.PlayerPreb = prefab;
+            it.SpawnPosition = spawn;
+            init.SetActive(true);
+            return it;
+        }
+        var first = Level(new Vector2(1f, 1f));
+        Engine.Step(2);
+        var player = InitTest.Player;
+        Assert.Equal("Player", player.name);
+        Assert.Equal(new Vector3(1f, 1f, 0f), player.transform.position);
+        Assert.Equal(GameNetWorkMgr.shared.ClientIndex, player.GetComponent<UnitController>().UnitInstanceID);
+
+        var announced = new List<object>();
+        System.Action<object, object> onItems = (w, l) => announced.Add(w), onWeapons = (w, l) => announced.Add(w);
+        MessageCenter.shared.Register("SYSTEM_PLAYER_INIT_ITEM", onItems);
+        MessageCenter.shared.Register("SYSTEM_PLAYER_INIT_WEAPON", onWeapons);
+        try
+        {
+            UnityEngine.Object.Destroy(first.gameObject);   // the next level's scene replaces the first
+            Engine.Step();
+            Level(new Vector2(-3f, 2f)).DisablePlayerByDefault = true;
+            Engine.Step(2);
+        }
+        finally
+        {
+            MessageCenter.shared.UnRegister("SYSTEM_PLAYER_INIT_ITEM", onItems);
+            MessageCenter.shared.UnRegister("SYSTEM_PLAYER_INIT_WEAPON", onWeapons);
+        }
+        Assert.Same(player, InitTest.Player);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<UnitController>(true));
+        var uc = player.GetComponent<UnitController>();
+        Assert.Equal(new object[] { uc.Items, uc.Weapons }, announced);
+        Assert.Equal(new Vector3(-3f, 2f, 0f), player.transform.position);
+        Assert.False(player.activeSelf);
+        Assert.Same(player, UnitMgr.shared.GetUnit(GameNetWorkMgr.shared.ClientIndex));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
     [Fact]
@@ -425,7 +501,7 @@ public class WorldFixtureTests : TestWorld
     }
 
     [Fact]
-    public void RandomObjectsTakeDistinctRandomSpotsAndExtraSpotsStayEmpty()
+    public void RandomObjectsEachTakeADifferentRandomSpot()
     {
         var spots = Enumerable.Range(0, 4).Select(i => new GameObject("Spot" + i).transform).ToArray();
         for (var i = 0; i < spots.Length; i++) spots[i].position = new Vector3(i * 2f, 1f, 0f);
@@ -559,7 +635,7 @@ public class WorldFixtureTests : TestWorld
         var shrine = new GameObject("Shrine");
         shrine.SetActive(false);
         var chart = shrine.AddComponent<Fungus.Flowchart>();
-        var confirm = chart.AddBlock("Confirm");
+        chart.AddBlock("Confirm");
         chart.AddBlock("Cancel");
         var recycle = shrine.AddComponent<FoodRecycle>();
         Set(recycle, "configurations", new[] { new FoodRecycle.Config { ItemName = "Skewer", DbId = 7001, Effect = FoodRecycle.FoodEffect.MoveSpeed, Count = 0.2f } });
@@ -577,7 +653,7 @@ public class WorldFixtureTests : TestWorld
             Assert.Equal("Skewer", menu.CachedButtons[0].GetComponentInChildren<UnityEngine.UI.Text>(true).text);
             Assert.Equal(2, menu.CachedButtons.Length);
             menu.Choose(0);
-            Assert.True(confirm.IsExecuting() || menu.LastSelected == 0);
+            Assert.Equal(0, menu.LastSelected);
 
             recycle.OfferFood("Skewer");
             Assert.Equal(new object[] { food }, started);

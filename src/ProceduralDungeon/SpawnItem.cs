@@ -22,6 +22,7 @@ namespace Fungus
         /// </summary>
         public static void ThrowOut(GameObject obj, Transform from, Transform to, bool detach)
         {
+            obj.SetActive(true);
             var t = obj.transform;
             t.SetParent(to, true);
             t.position = from.position;

@@ -15,7 +15,7 @@ namespace Spine.Unity
 
         public AnimationState AnimationState { get { Initialize(); return m_State; } }
 
-        void Awake() { Initialize(); }
+        protected override void Awake() { Initialize(); }
 
         void Initialize()
         {

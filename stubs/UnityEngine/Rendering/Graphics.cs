@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Graphics, Gizmos, RenderSettings and UnityEngine.Rendering's CommandBuffer and
-// AsyncGPUReadbackRequest: drawing calls are accepted and do nothing; settings are kept.
+// AsyncGPUReadbackRequest: drawing calls are accepted and do nothing; settings are kept. An async readback
+// completes at the end of the frame with blank data the size of its source.
 using System;
 using System.Collections.Generic;
 
@@ -50,8 +51,13 @@ namespace UnityEngine.Rendering
         public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) { }
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex = 0, int shaderPass = -1, MaterialPropertyBlock properties = null) { }
         public void DrawRenderer(Renderer renderer, Material material, int submeshIndex = 0, int shaderPass = -1) { }
-        // No GPU runs here, so a readback never completes and its callback is not called.
-        public void RequestAsyncReadback(Texture src, Action<AsyncGPUReadbackRequest> callback) { }
+        public void RequestAsyncReadback(Texture src, Action<AsyncGPUReadbackRequest> callback)
+        {
+            var request = new AsyncGPUReadbackRequest { done = true, width = src.width, height = src.height };
+            Action complete = null;
+            complete = () => { Engine.FrameEnded -= complete; callback(request); };
+            Engine.FrameEnded += complete;
+        }
     }
 
     public struct AsyncGPUReadbackRequest

@@ -5,7 +5,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour { }
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+    }
 
     public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
 

@@ -121,17 +121,17 @@ namespace SeldaVan
         }
 
         /// <summary>
-        /// 道具字段升到 level 的下一级
+        /// 道具字段升到 level 级 (ItemUpgradeOption.Level 是要买的那一级)
         /// </summary>
         public static void UpgradeItem(long id, string param, long level)
         {
             var index = AquiredItemList.FindIndex(m => m.Id == id && m.Param == param);
             if (index < 0)
             {
-                AquiredItemList.Add(new ItemData { Id = id, Param = param, Level = level + 1 });
+                AquiredItemList.Add(new ItemData { Id = id, Param = param, Level = level });
                 return;
             }
-            AquiredItemList[index].Level = level + 1;
+            AquiredItemList[index].Level = level;
         }
 
         public static void AquireSkill(long id)

@@ -243,7 +243,7 @@ public class BombGrassBehaviourOptimized : MonoBehaviour,Ignitable
     {
         if (_LastFireCoroutine != null)
         {
-            StopCoroutine(_LastFireCoroutine);
+            Mivador.CoroutineUtil.shared.StopCoroutine(_LastFireCoroutine);
             _LastFireCoroutine = null;
         }
 
