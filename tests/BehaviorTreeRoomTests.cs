@@ -17,8 +17,6 @@ using Room = LordeTo.Room;
 
 public class BehaviorTreeRoomTests : TestWorld
 {
-    static Rewired.Player Pad { get { return Rewired.ReInput.players.GetPlayer(0); } }
-    static bool GameInputOn => Pad.controllers.maps.GetAllMapsInCategory(0).All(m => m.enabled);
 
     static BehaviorTree Tree(GameObject go, Task root, string name = "Behavior")
     {

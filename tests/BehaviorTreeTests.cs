@@ -30,7 +30,6 @@ public class BehaviorTreeTests : TestWorld, IDisposable
         base.Dispose();
     }
 
-    static Rewired.Player Pad { get { return Rewired.ReInput.players.GetPlayer(0); } }
 
     static UnitSpineAnimScriptObject Anim(string key, params string[] spine)
     {

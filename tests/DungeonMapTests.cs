@@ -198,7 +198,6 @@ public class DungeonMapTests : TestWorld
         return safe;
     }
 
-    static Player Pad { get { return ReInput.players.GetPlayer(0); } }
 
     static void Press(string button)
     {

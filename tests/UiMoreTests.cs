@@ -14,29 +14,12 @@ using Xunit;
 
 public class UiMoreTests : TestWorld
 {
-    static Rewired.Player Pad => Rewired.ReInput.players.GetPlayer(0);
-    static bool GameInputOn => Pad.controllers.maps.GetAllMapsInCategory(0).All(m => m.enabled);
 
     static void Boot()
     {
         new GameObject("DbUtil").AddComponent<DbUtil>();
         PrefsUtil.Initialize();
         new GameObject("EventSystem", typeof(EventSystem));
-    }
-
-    static void Move(GameObject target, MoveDirection dir)
-    {
-        ExecuteEvents.Execute(target, new AxisEventData(EventSystem.current) { moveDir = dir }, ExecuteEvents.moveHandler);
-    }
-
-    static void Submit(GameObject target)
-    {
-        ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
-    }
-
-    static void Cancel(GameObject target)
-    {
-        ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.cancelHandler);
     }
 
     static Text Label(GameObject parent, string name)

@@ -14,24 +14,12 @@ using Xunit;
 
 public class UiPanelTests : TestWorld
 {
-    static Rewired.Player Pad => Rewired.ReInput.players.GetPlayer(0);
-    static bool GameInputOn => Pad.controllers.maps.GetAllMapsInCategory(0).All(m => m.enabled);
 
     static void Boot()
     {
         new GameObject("DbUtil").AddComponent<DbUtil>();
         PrefsUtil.Initialize();
         new GameObject("EventSystem", typeof(EventSystem));
-    }
-
-    static void Move(GameObject target, MoveDirection dir)
-    {
-        ExecuteEvents.Execute(target, new AxisEventData(EventSystem.current) { moveDir = dir }, ExecuteEvents.moveHandler);
-    }
-
-    static void Submit(GameObject target)
-    {
-        ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
     }
 
     /// The local player as the run holds it: registered with UnitMgr under the client index, with a wallet.

@@ -14,7 +14,6 @@ using Xunit;
 
 public class UiShopTests : TestWorld
 {
-    static Rewired.Player Pad => Rewired.ReInput.players.GetPlayer(0);
 
     /// The game's database and saves, as GameInit loads them.
     static void Boot()
@@ -29,16 +28,6 @@ public class UiShopTests : TestWorld
         Engine.Step();
         Pad.SetButton(button, false);
         Engine.Step();
-    }
-
-    static void Move(GameObject target, MoveDirection dir)
-    {
-        ExecuteEvents.Execute(target, new AxisEventData(EventSystem.current) { moveDir = dir }, ExecuteEvents.moveHandler);
-    }
-
-    static void Submit(GameObject target)
-    {
-        ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
     }
 
     static List<object[]> Listen(string msg)
@@ -242,7 +231,6 @@ public class UiShopTests : TestWorld
     }
 
     /// Whether the player's "Default" (gameplay) input maps are on; dialogs switch to their own.
-    static bool GameInputOn => Pad.controllers.maps.GetAllMapsInCategory(0).All(m => m.enabled);
 
     /// An item prefab under Resources/Item with its row in the item table.
     static ItemBase ShopItem(int dbId, string id, int price, int quantity)

@@ -222,7 +222,6 @@ public class UnitCombatTests : TestWorld
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
-    static Rewired.Player Pad { get { return Rewired.ReInput.players.GetPlayer(0); } }
 
     static void Press(string button)
     {

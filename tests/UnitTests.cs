@@ -54,7 +54,6 @@ public class UnitTests : TestWorld
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
     }
 
-    static Rewired.Player Pad { get { return Rewired.ReInput.players.GetPlayer(0); } }
 
     // ---- issue 5 ----
 
