@@ -27,14 +27,6 @@ public class BuffTests : TestWorld, IDisposable
         base.Dispose();
     }
 
-    static GameObject Prefab(string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var c in components) go.AddComponent(c);
-        return Resources.MakeAsset(go);
-    }
-
     /// <summary>The buff icons BuffMgr loads from Resources "VisualEffect/Buff/(Type)".</summary>
     static void RegisterIcons()
     {

@@ -39,14 +39,6 @@ public class EffectTests : TestWorld
         return uc;
     }
 
-    static GameObject Prefab(string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var c in components) go.AddComponent(c);
-        return Resources.MakeAsset(go);
-    }
-
     static List<object> Listen(string msg)
     {
         var got = new List<object>();

@@ -52,14 +52,6 @@ public class WorldTests : TestWorld, IDisposable
         return uc;
     }
 
-    static GameObject Prefab(string name, params Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var c in components) go.AddComponent(c);
-        return Resources.MakeAsset(go);
-    }
-
     static BoxCollider2D Zone(string name, Vector2 size, string layer = null)
     {
         var go = new GameObject(name);
