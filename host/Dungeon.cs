@@ -17,6 +17,9 @@ public static partial class Scenes
         shadows.GetComponent<ShadowLightEffect>().obstacleCamera = shadows.GetComponent<Camera>();
         Resources.Register("FireShadow/obstacleCamera", shadows);
         Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
+        Resources.Register("VisualEffect/tong_qi_b", Prefab("tong_qi_b", typeof(ParticleSystem)));
+        Resources.Register("VisualEffect/Blood", Prefab("Blood"));
+        Resources.Register("VisualEffect/BloodFirstTime", Prefab("BloodFirstTime"));
         SceneManager.Register("UI", DungeonUI);
         RoomScene("safe", Door.Dir.Right);
         RoomScene("battle", Door.Dir.Left, Door.Dir.Right);
@@ -28,13 +31,14 @@ public static partial class Scenes
         cfg.LinearGraph = true;
         cfg.ChapterTitle = "chapter1";
         var battle = RoomConfig("battle", RoomCategory.Battle, 0, Door.Dir.Left, Door.Dir.Right);
+        battle.Big = true;
         Set(cfg, "Configurations", new[] { RoomConfig("safe", RoomCategory.Safe, 1, Door.Dir.Right), battle, RoomConfig("teleport", RoomCategory.Teleport, 1, Door.Dir.Left) });
         cfg.RoomCount = 3;
         var exit = Prefab("Exit", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(NextRoomTrigger));
         exit.GetComponent<BoxCollider2D>().isTrigger = true;
         exit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         cfg.Exit = cfg.ExitUp = cfg.ExitDown = cfg.ExitLeft = exit.GetComponent<NextRoomTrigger>();
-        cfg.DoorH = cfg.DoorV = Prefab("Door", typeof(TunnelDoor)).GetComponent<TunnelDoor>();
+        cfg.DoorH = cfg.DoorV = LockDoor();
         cfg.FacadeLeaves = new[] { Prefab("leaf_shadow_0", typeof(SpriteRenderer)) };
         var level = ScriptableObject.CreateInstance<LevelConfig>();
         level.name = "LevelConfig";
@@ -42,6 +46,19 @@ public static partial class Scenes
         Resources.Register("Layout/LevelConfig", level);
         Resources.Register("UnitConfig/Default", ScriptableObject.CreateInstance<SeldaVan.UnitConfig>());
         return cfg;
+    }
+
+    /// <summary>The door a big room locks while its enemies live: a blocking box and the door's skeleton.</summary>
+    static TunnelDoor LockDoor()
+    {
+        var door = Prefab("Door", typeof(BoxCollider2D));
+        door.GetComponent<BoxCollider2D>().size = new Vector2(0.64f, 1.28f);
+        var skeleton = new GameObject("Skeleton", typeof(Spine.Unity.SkeletonAnimation));
+        skeleton.transform.SetParent(door.transform, false);
+        var tunnel = door.AddComponent<TunnelDoor>();
+        Set(tunnel, "OpenAnim", "door0{0}_open");
+        Set(tunnel, "CloseAnim", "door0{0}_close");
+        return tunnel;
     }
 
     static RoomConfiguration RoomConfig(string scene, RoomCategory category, int count, params Door.Dir[] doors)
@@ -83,18 +100,19 @@ public static partial class Scenes
         cam.SetActive(true);
     }
 
-    /// <summary>A room scene: its root holds the Room (trigger box, tile marks, spawn point) and one RoomExit a door.</summary>
+    /// <summary>A room scene: its root holds the Room (trigger box, on a layer the A* obstacle rays pass; tile marks: a floor units walk on; spawn point) and one RoomExit a door.</summary>
     static void RoomScene(string name, params Door.Dir[] exits)
     {
         SceneManager.Register(name, () =>
         {
             var root = new GameObject(name);
             root.SetActive(false);
+            root.layer = LayerMask.NameToLayer("Ignore Raycast");
             var box = root.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(12.8f, 10.24f);
             var room = root.AddComponent<Room>();
-            Set(room, "UnitMarks", new RoomMark { Width = 20, Height = 16, Marks = Enumerable.Repeat(Tile.TransparentFX, 20 * 16).ToArray() });
+            Set(room, "UnitMarks", new RoomMark { Width = 80, Height = 64, Marks = Enumerable.Repeat(Tile.Unit | Tile.TransparentFX, 80 * 64).ToArray() });
             room.PlayerSpawnPivot = new GameObject("Spawn").transform;
             room.PlayerSpawnPivot.SetParent(root.transform, false);
             foreach (var dir in exits)

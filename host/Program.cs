@@ -21,6 +21,8 @@ public static class Program
     public static void Run(TextReader input)
     {
         Scenes.Register();
+        // The project's Physics2D layer matrix: the player's offence triggers don't touch his own defence.
+        Physics2D.IgnoreLayerCollision(LayerMask.NameToLayer("PlayerUnitOffence"), LayerMask.NameToLayer("PlayerUnitDefence"));
         SceneManager.LoadScene("Boot");
         Engine.Step(60);
         string line;

@@ -21,6 +21,9 @@ public static partial class Scenes
     {
         Resources.Register("Autoload/RewiredInputManager", Prefab("RewiredInputManager", typeof(Rewired.InputManager)));
         Resources.Register("Misc/LoadingFx", LoadingFx());
+        var tutorial = Prefab("Tutorials", typeof(CircleCollider2D), typeof(PlayerIntroduction));
+        tutorial.GetComponent<CircleCollider2D>().isTrigger = true;
+        Resources.Register("Tutorials", tutorial);
 
         SceneManager.Register("Boot", Boot);
         SceneManager.Register("Menu", Menu);
@@ -111,7 +114,9 @@ public static partial class Scenes
         exit.SetActive(true);
     }
 
-    /// <summary>The player prefab: body, skeleton and action groups, the "Action" tree that moves it with the stick, the camera follower.</summary>
+    /// <summary>The player prefab: body, skeleton and action groups, the sword he starts with and the weapon skeleton whose
+    /// attack animations carry the offence trigger, the defence trigger, the "Action" tree that attacks on "Atk" and else
+    /// moves him while the stick is held, the camera follower.</summary>
     static GameObject Player()
     {
         var go = new GameObject("Player");
@@ -120,12 +125,31 @@ public static partial class Scenes
         go.layer = LayerMask.NameToLayer("PlayerUnit");
         go.AddComponent<Rigidbody2D>().gravityScale = 0f;
         go.AddComponent<CircleCollider2D>().radius = 0.2f;
-        go.AddComponent<UnitController>().HP = 100;
         var skeleton = UI("Skeleton", go, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
         var actions = go.AddComponent<UnitActionMgr>();
         actions.SpineAnim = skeleton;
+        var uc = go.AddComponent<UnitController>();
+        uc.HP = 100;
+        uc.DefaultWeapon = Sword();
+        var weapon = UI("Weapon", go, typeof(SkeletonAnimation));
+        var slashes = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        slashes.animationNames = new[] { "attack1_side", "attack1_back", "attack1_front" };
+        weapon.GetComponent<SkeletonAnimation>().skeletonDataAsset = slashes;
+        actions.ListSpineAnimAssociated.Add(weapon.GetComponent<SkeletonAnimation>());
+        var atk = UI("atk", weapon, typeof(BoxCollider2D), typeof(NorviLor.PlayerDamageNotify));
+        atk.layer = LayerMask.NameToLayer("PlayerUnitOffence");
+        atk.GetComponent<BoxCollider2D>().isTrigger = true;
+        atk.GetComponent<BoxCollider2D>().size = new Vector2(1.2f, 1.2f);
+        atk.transform.localPosition = new Vector3(0.6f, 0f, 0f);
+        var hit = UI("Hit", go, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(PlayerHit));
+        hit.layer = LayerMask.NameToLayer("PlayerUnitDefence");
+        hit.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        hit.GetComponent<CircleCollider2D>().isTrigger = true;
+        var duel = UI("Duel", go, typeof(CircleCollider2D), typeof(PlayerDuelSystem));
+        duel.GetComponent<CircleCollider2D>().isTrigger = true;
+        hit.GetComponent<PlayerHit>().Duel = duel.GetComponent<PlayerDuelSystem>();
         var anims = new List<UnitSpineAnimScriptObject>();
-        foreach (var key in new[] { "idle", "run", "Sit", "Lookup", "Getup" })
+        foreach (var key in new[] { "idle", "run", "Sit", "Lookup", "Getup", "attack1" })
         {
             var anim = ScriptableObject.CreateInstance<UnitSpineAnimScriptObject>();
             anim.Key = key;
@@ -136,16 +160,35 @@ public static partial class Scenes
             anims.Add(anim);
         }
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = anims });
+        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerSwordActionGroup", WeapoonCategoryName = "SingleHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
         go.AddComponent<UnitBehaviorTreeMsgCenter>();
         var tree = go.AddComponent<BehaviorTree>();
         tree.BehaviorName = "Action";
+        var attack = new Sequence();
+        attack.AddChild(new BDConditoinCheckInput { buttonName = "Atk", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 0);
+        attack.AddChild(new BDPlayerAttack { AnimName = "attack1" }, 1);
         var move = new Sequence();
-        move.AddChild(new BDUpdatePlayerOrientation(), 0);
-        move.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "run", Loop = true }, 1);
-        move.AddChild(new BDUnitMove { Speed = 3f, Duration = 0.1f, UpdateDirectionOnStart = true }, 2);
-        tree.GetBehaviorSource().RootTask = move;
+        move.AddChild(new BDConditoinCheckAxis(), 0);
+        move.AddChild(new BDUpdatePlayerOrientation(), 1);
+        move.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "run", Loop = true }, 2);
+        move.AddChild(new BDUnitMove { Speed = 3f, Duration = 0.1f, UpdateDirectionOnStart = true }, 3);
+        var root = new Selector();
+        root.AddChild(attack, 0);
+        root.AddChild(move, 1);
+        tree.GetBehaviorSource().RootTask = root;
         tree.RestartWhenComplete = true;
         go.AddComponent<CameraFollower>();
+        return Resources.MakeAsset(go);
+    }
+
+    /// <summary>The sword the player starts with (UnitController.DefaultWeapon).</summary>
+    static GameObject Sword()
+    {
+        var go = new GameObject("Weapon_Sword");
+        go.SetActive(false);
+        var sword = go.AddComponent<NorviLor.WeaponSingleHandSword>();
+        sword.WeaponCategoryName = "SingleHandSword";
+        sword.DamageMin = sword.DamageMax = 10;
         return Resources.MakeAsset(go);
     }
 

@@ -1,6 +1,7 @@
 // Stand-in for Spine's SkeletonData, Skeleton and Bone. The data is a placeholder: it has every
 // animation asked for by a non-empty name, each SkeletonData.DefaultAnimationDuration (1 second)
 // long until its Duration is set, and a skeleton has every bone asked for, under its root bone.
+// Data given animation names holds only those (FindAnimation gives null for others).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,13 +13,22 @@ namespace Spine
         /// The length of a placeholder animation, in seconds, until the host or a test sets its Duration.
         public const float DefaultAnimationDuration = 1f;
 
+        readonly bool m_Named;
+
         public ExposedList<Animation> Animations { get; } = new ExposedList<Animation>();
+
+        public SkeletonData(params string[] animationNames)
+        {
+            foreach (var n in animationNames) Animations.Add(new Animation(n, DefaultAnimationDuration));
+            m_Named = animationNames.Length > 0;
+        }
 
         public Animation FindAnimation(string animationName)
         {
             if (animationName == null) throw new ArgumentNullException(nameof(animationName));
             if (animationName.Length == 0) return null;
             foreach (var a in Animations) if (a.name == animationName) return a;
+            if (m_Named) return null;
             var created = new Animation(animationName, DefaultAnimationDuration);
             Animations.Add(created);
             return created;
