@@ -13,9 +13,7 @@ public static partial class Scenes
     /// <summary>The hub's exit leads here: safe room → battle room → teleport.</summary>
     static LayoutConfig Chapter1()
     {
-        var shadows = Prefab("obstacleCamera", typeof(Camera), typeof(ShadowLightEffect));
-        shadows.GetComponent<ShadowLightEffect>().obstacleCamera = shadows.GetComponent<Camera>();
-        Resources.Register("FireShadow/obstacleCamera", shadows);
+        Resources.Register("FireShadow/obstacleCamera", ObstacleCamera());
         Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
         Resources.Register("VisualEffect/tong_qi_b", Prefab("tong_qi_b", typeof(ParticleSystem)));
         Resources.Register("VisualEffect/Blood", Prefab("Blood"));
@@ -59,6 +57,14 @@ public static partial class Scenes
         Set(tunnel, "OpenAnim", "door0{0}_open");
         Set(tunnel, "CloseAnim", "door0{0}_close");
         return tunnel;
+    }
+
+    /// <summary>The fire-shadow camera prefab the dungeon's shadow map loads: a camera whose ShadowLightEffect renders through it.</summary>
+    public static GameObject ObstacleCamera()
+    {
+        var shadows = Prefab("obstacleCamera", typeof(Camera), typeof(ShadowLightEffect));
+        shadows.GetComponent<ShadowLightEffect>().obstacleCamera = shadows.GetComponent<Camera>();
+        return shadows;
     }
 
     static RoomConfiguration RoomConfig(string scene, RoomCategory category, int count, params Door.Dir[] doors)

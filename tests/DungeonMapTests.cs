@@ -15,15 +15,6 @@ public class DungeonMapTests : TestWorld
 {
     // ---- the "UI" scene, the player and the room scenes, as the project holds them ----
 
-    static GameObject Prefab(string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var c in components) go.AddComponent(c);
-        if (go.GetComponent<ShadowLightEffect>()) go.GetComponent<ShadowLightEffect>().obstacleCamera = go.GetComponent<Camera>();
-        return Resources.MakeAsset(go);
-    }
-
     /// The player prefab InitTest spawns: body, skeleton, AI message centre, camera follower, hit box, fog edge detector.
     static GameObject PlayerPrefab()
     {
@@ -132,7 +123,7 @@ public class DungeonMapTests : TestWorld
     static LayoutConfig Dungeon()
     {
         Scenes.Register();
-        Resources.Register("FireShadow/obstacleCamera", Prefab("obstacleCamera", typeof(Camera), typeof(ShadowLightEffect)));
+        Resources.Register("FireShadow/obstacleCamera", Scenes.ObstacleCamera());
         Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
         var player = PlayerPrefab();
         SceneManager.Register("UI", () => UIScene(player));

@@ -145,15 +145,6 @@ public class DungeonRoomTests : TestWorld
 
     // ---- a playable dungeon: the "UI" scene with the player's Init, room scenes, exit/door prefabs ----
 
-    static GameObject Prefab(string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var c in components) go.AddComponent(c);
-        if (go.GetComponent<ShadowLightEffect>()) go.GetComponent<ShadowLightEffect>().obstacleCamera = go.GetComponent<Camera>();
-        return Resources.MakeAsset(go);
-    }
-
     /// The player prefab InitTest spawns: body, skeleton with idle/run, AI message centre, camera follower, hit box.
     static GameObject PlayerPrefab()
     {
@@ -251,7 +242,7 @@ public class DungeonRoomTests : TestWorld
     static LayoutConfig Dungeon()
     {
         Scenes.Register();
-        Resources.Register("FireShadow/obstacleCamera", Prefab("obstacleCamera", typeof(Camera), typeof(ShadowLightEffect)));
+        Resources.Register("FireShadow/obstacleCamera", Scenes.ObstacleCamera());
         Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
         var player = PlayerPrefab();
         UnityEngine.SceneManagement.SceneManager.Register("UI", () => UIScene(player));

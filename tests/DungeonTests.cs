@@ -64,18 +64,9 @@ public class DungeonTests : TestWorld
     static void Dungeon()
     {
         Scenes.Register();
-        Resources.Register("FireShadow/obstacleCamera", Prefab("obstacleCamera", typeof(Camera), typeof(ShadowLightEffect)));
+        Resources.Register("FireShadow/obstacleCamera", Scenes.ObstacleCamera());
         Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
         new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
-    }
-
-    static GameObject Prefab(string name, params System.Type[] components)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        foreach (var c in components) go.AddComponent(c);
-        if (go.GetComponent<ShadowLightEffect>()) go.GetComponent<ShadowLightEffect>().obstacleCamera = go.GetComponent<Camera>();
-        return Resources.MakeAsset(go);
     }
 
     /// The "UI" scene the dungeon loads into: the dungeon manager and the mini-map camera with its images.

@@ -272,7 +272,7 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Invoke(MonoBehaviour target, string method, object arg, bool needs)
+        internal static bool Invoke(MonoBehaviour target, string method, object arg)
         {
             if (FindMethod(target.GetType(), method) == null) return false;
             Call(target, method, arg);

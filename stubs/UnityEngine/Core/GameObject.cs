@@ -155,7 +155,7 @@ namespace UnityEngine
             bool any = false;
             foreach (var c in m_Components.ToList())
                 if (c is MonoBehaviour mb && !mb.m_Destroyed)
-                    any |= Engine.Invoke(mb, methodName, value, true);
+                    any |= Engine.Invoke(mb, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
