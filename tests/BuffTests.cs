@@ -365,7 +365,7 @@ public class BuffTests : TestWorld, IDisposable
         var green = WeaponPropertiesActivator.shared.CreateBuff(new BuffExtraDamage_Handler(), WeaponGradeEnum.GREEN);
         var extra = green.CalDamage(null, null, 100f);
         Assert.InRange(extra, 30f, 100f);
-        Assert.StartsWith("Not 1 config found for buff BuffExtraDamage", Assert.Single(Errors));
+        Assert.Empty(Errors);
     }
 
     [Fact]

@@ -177,6 +177,7 @@ public class DungeonMapTests : TestWorld
     /// after the room's Start, so the first room's SpawnPlayerOnStart comes too late: spawn as Room.SpawnPlayer does.
     Room Play()
     {
+        Engine.Step();   // the thread that steps the frames is the main thread (Unity's synchronization context)
         LayoutMgr.Generate(Dungeon());
         Engine.Run(1f);
         GameObject.FindWithTag("Init").GetComponent<InitTest>().enabled = true;
@@ -206,6 +207,12 @@ public class DungeonMapTests : TestWorld
         MiniMap.SplinePath = false;     // the game's line-renderer corridors, whose points can be read back
         var safe = Play();
         var graph = LayoutMgr.Graph;
+        // a built game loads a room as the player enters it: go through the rooms and back
+        foreach (var room in new[] { graph.Vertices[1], graph.Vertices[2], graph.Vertices[0] })
+        {
+            LayoutMgr.ChangeActiveRoom(room);
+            Engine.Run(1f);
+        }
         var mapRoot = GameObject.Find("MINI-MAP").transform;
         var rooms = mapRoot.GetComponentsInChildren<RoomGUI>(true);
         Assert.Equal(graph.Vertices.Select(m => m.Name), rooms.Select(m => m.name));

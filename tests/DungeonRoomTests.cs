@@ -294,12 +294,12 @@ public class DungeonRoomTests : TestWorld
         level.R1 = level.R2 = new[] { cfg };
         Resources.Register("Layout/LevelConfig", level);
         PrefsUtil.CurSaveData.TutorialStage = LordeTo.Tutorial.Stage.Finished;
+        Engine.Step();   // the thread that steps the frames is the main thread (Unity's synchronization context)
         LayoutMgr.Generate(cfg);
         Engine.Run(1f);
         var graph = LayoutMgr.Graph;
         var safe = graph.Vertices[0].SceneRooms.First();
         var block = (Block)graph.Vertices[1];
-        var hall = block.SceneRooms.First();
         Assert.Same(graph.Vertices[0], LayoutMgr.ActiveRoom);
         // The stand-in's LoadSceneAsync resumes the loader after the room's Start has run, so the first room's
         // SpawnPlayerOnStart comes too late: spawn the player as Room.SpawnPlayer does (Init's InitTest, then EnterFromDoor).
@@ -327,6 +327,7 @@ public class DungeonRoomTests : TestWorld
         Engine.Run(1.5f);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         Assert.Same(block, LayoutMgr.ActiveRoom);
+        var hall = block.SceneRooms.First();
         Assert.False(safe.gameObject.activeSelf);
         Assert.True(hall.gameObject.activeSelf);
         Assert.True(player.activeSelf);

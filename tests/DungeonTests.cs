@@ -163,7 +163,10 @@ public class DungeonTests : TestWorld
         Dungeon();
         var cfg = LinearLayout();
 
+        Engine.Step();   // the thread that steps the frames is the main thread (Unity's synchronization context)
+
         LayoutMgr.Generate(cfg);
+        Engine.Step();
 
         var graph = LayoutMgr.Graph;
         Assert.Equal(new[] { "safe", "cave", "teleport" }, graph.Vertices.Select(m => m.Config.name));
@@ -187,6 +190,8 @@ public class DungeonTests : TestWorld
         Dungeon();
         var cfg = PlayableLayout();
 
+        Engine.Step();   // the thread that steps the frames is the main thread (Unity's synchronization context)
+
         LayoutMgr.Generate(cfg);
         Engine.Run(1f);
 
@@ -195,17 +200,16 @@ public class DungeonTests : TestWorld
         var roots = scene.GetRootGameObjects().ToDictionary(m => m.name);
         var graph = LayoutMgr.Graph;
         var block = (Block)graph.Vertices[1];
+        // a built game loads the first room; the others load as the player enters them
         Assert.True(roots["safe"].activeSelf);
-        Assert.False(roots[block.Name].activeSelf);
-        Assert.False(roots["teleport"].activeSelf);
+        Assert.False(roots.ContainsKey(block.Name));
+        Assert.False(roots.ContainsKey("teleport"));
         Assert.Equal((Vector3)graph.Vertices[0].Position, roots["safe"].transform.position);
         var toBlock = roots["safe"].GetComponentInChildren<NextRoomTrigger>();
         Assert.EndsWith("(Right) -> " + block.Name, toBlock.name);
-        Assert.Equal(new[] { "hall", "side" }, block.SceneRooms.Select(m => m.name));
-        Assert.NotEmpty(block.SceneRooms.First().Doors);
-        Assert.All(roots.Values.Where(m => m.name != "MINI-MAP"), m => Assert.NotNull(m.GetComponent<RoomGridGraph>()));
+        Assert.NotNull(roots["safe"].GetComponent<RoomGridGraph>());
         Assert.Equal("safe", Assert.Single(AstarPath.active.data.graphs).name);
-        Assert.Equal(3, roots["MINI-MAP"].transform.childCount);
+        Assert.Equal(1, roots["MINI-MAP"].transform.childCount);
         Assert.NotNull(roots["safe"].GetComponentInChildren<edgeMoveController>(true));
         Assert.Empty(Errors);
     }
@@ -223,6 +227,7 @@ public class DungeonTests : TestWorld
         level.R1 = level.R2 = new[] { cfg };
         Resources.Register("Layout/LevelConfig", level);
         RoundMgr.Reset();
+        Engine.Step();   // the thread that steps the frames is the main thread (Unity's synchronization context)
         LayoutMgr.Generate(cfg);
         Engine.Run(1f);
         var saved = LayoutMgr.Graph;

@@ -451,53 +451,48 @@ public class WorldFixtureTests : TestWorld
     [Fact]
     public void ABrokenRabbitHoleSaysSorryUntilThePlayerLearnsToRepairItAndClearsTheRubbleAroundIt()
     {
-        Application.isEditor = false;   // a built game: the editor lets every hole be repaired
-        try
-        {
-            PrefsUtil.Initialize();
-            var player = ScenePlayer(new Vector3(3f, 0f, 0f));
-            var rubble = Child(new GameObject("Rock", typeof(Rigidbody2D)), "hit", typeof(BoxCollider2D));
-            rubble.layer = LayerMask.NameToLayer("Destructible");
-            rubble.transform.parent.gameObject.AddComponent<UnitController>();
-            var hole = new GameObject("RabbitHole", typeof(Rigidbody2D), typeof(SkeletonAnimation));
-            hole.SetActive(false);
-            var chart = hole.AddComponent<Fungus.Flowchart>();
-            var body = hole.AddComponent<Fungus.Rigidbody2DVariable>();
-            body.Key = "body";
-            var wait = hole.AddComponent<Fungus.Wait>();
-            wait._duration = 1f;
-            chart.AddBlock("Sorry").CommandList.Add(wait);
-            var trigger = hole.AddComponent<RabbitHoleTrigger>();
-            var baseAnim = Child(hole, "Base", typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
-            Set(trigger, "baseAnim", baseAnim);
-            Set(trigger, "repairCollider", Child(hole, "Repair", typeof(BoxCollider2D)).GetComponent<BoxCollider2D>());
-            Set(trigger, "teleportAnim", "teleport");
-            trigger.NextRoom = new ProceduralDungeon.Room(1, ScriptableObject.CreateInstance<ProceduralDungeon.RoomConfiguration>());
-            hole.SetActive(true);
-            Engine.Step(2);
-            Assert.True(rubble.transform.parent == null);
+        PrefsUtil.Initialize();
+        var player = ScenePlayer(new Vector3(3f, 0f, 0f));
+        var rubble = Child(new GameObject("Rock", typeof(Rigidbody2D)), "hit", typeof(BoxCollider2D));
+        rubble.layer = LayerMask.NameToLayer("Destructible");
+        rubble.transform.parent.gameObject.AddComponent<UnitController>();
+        var hole = new GameObject("RabbitHole", typeof(Rigidbody2D), typeof(SkeletonAnimation));
+        hole.SetActive(false);
+        var chart = hole.AddComponent<Fungus.Flowchart>();
+        var body = hole.AddComponent<Fungus.Rigidbody2DVariable>();
+        body.Key = "body";
+        var wait = hole.AddComponent<Fungus.Wait>();
+        wait._duration = 1f;
+        chart.AddBlock("Sorry").CommandList.Add(wait);
+        var trigger = hole.AddComponent<RabbitHoleTrigger>();
+        var baseAnim = Child(hole, "Base", typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
+        Set(trigger, "baseAnim", baseAnim);
+        Set(trigger, "repairCollider", Child(hole, "Repair", typeof(BoxCollider2D)).GetComponent<BoxCollider2D>());
+        Set(trigger, "teleportAnim", "teleport");
+        trigger.NextRoom = new ProceduralDungeon.Room(1, ScriptableObject.CreateInstance<ProceduralDungeon.RoomConfiguration>());
+        hole.SetActive(true);
+        Engine.Step(2);
+        Assert.True(rubble.transform.parent == null);
 
-            Assert.False(trigger.CanRepair());
-            trigger.Teleport();
-            Assert.True(chart.GetComponent<Fungus.Block>().IsExecuting());
-            Assert.Same(player.GetComponent<Rigidbody2D>(), body.Value);
-            Assert.False(player.GetComponent<Rigidbody2D>().simulated);
-            Assert.True(hole.GetComponent<Rigidbody2D>().simulated);
+        Assert.False(trigger.CanRepair());
+        trigger.Teleport();
+        Assert.True(chart.GetComponent<Fungus.Block>().IsExecuting());
+        Assert.Same(player.GetComponent<Rigidbody2D>(), body.Value);
+        Assert.False(player.GetComponent<Rigidbody2D>().simulated);
+        Assert.True(hole.GetComponent<Rigidbody2D>().simulated);
 
-            trigger.LearnRepairSkill();
-            PrefsUtil.Initialize();
-            Assert.True(PrefsUtil.CurSaveData.RabbitHoleUnlocked);
-            Assert.True(trigger.CanRepair());
-            trigger.AllowRepair(false);
-            Assert.False(hole.transform.Find("Repair").GetComponent<BoxCollider2D>().enabled);
-            trigger.Repair();
-            Assert.Equal("start", Playing(hole.GetComponent<SkeletonAnimation>()));
-            Engine.Run(1.2f);
-            Assert.Equal("loop", Playing(hole.GetComponent<SkeletonAnimation>()));
-            Assert.Equal("loop", Playing(baseAnim));
-            Assert.True(Errors.Count == 0, string.Join("\n", Errors));
-        }
-        finally { Application.isEditor = true; }
+        trigger.LearnRepairSkill();
+        PrefsUtil.Initialize();
+        Assert.True(PrefsUtil.CurSaveData.RabbitHoleUnlocked);
+        Assert.True(trigger.CanRepair());
+        trigger.AllowRepair(false);
+        Assert.False(hole.transform.Find("Repair").GetComponent<BoxCollider2D>().enabled);
+        trigger.Repair();
+        Assert.Equal("start", Playing(hole.GetComponent<SkeletonAnimation>()));
+        Engine.Run(1.2f);
+        Assert.Equal("loop", Playing(hole.GetComponent<SkeletonAnimation>()));
+        Assert.Equal("loop", Playing(baseAnim));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
     [Fact]

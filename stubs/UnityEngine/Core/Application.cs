@@ -47,12 +47,12 @@ namespace UnityEngine
         public static string companyName { get; set; } = "SCB";
         public static string productName { get; set; } = "Assembly-CSharp";
         public static string version { get; set; } = "1.0";
-        public static bool isEditor { get; set; } = true;
+        public static bool isEditor { get; set; }
         public static bool isPlaying { get { return true; } }
         public static bool isFocused { get { return true; } }
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxEditor; } }
+        public static RuntimePlatform platform { get { return isEditor ? RuntimePlatform.LinuxEditor : RuntimePlatform.LinuxPlayer; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isQuitting { get; private set; }
         public static event Action quitting;

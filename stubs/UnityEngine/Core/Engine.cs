@@ -25,6 +25,9 @@ namespace UnityEngine
         /// <summary>Called once a frame before the scripts run.</summary>
         public static event Action FrameStarted;
 
+        /// <summary>A built player runs in its own folder (beside its data folder, Application.dataPath).</summary>
+        static Engine() { System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(Application.dataPath)); }
+
         /// <summary>Runs frames of dt seconds of real time each.</summary>
         public static void Step(int frames = 1, float dt = 1f / 60f)
         {
@@ -51,15 +54,19 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             Resources.Clear();
             Time.Reset();
+            Application.isEditor = false;
             FrameStarted = null;
             FrameEnded = null;
             ResetHooks?.Invoke();
+            UnitySynchronizationContext.s_Main.Clear();
+            UnitySynchronizationContext.Install();
         }
         /// <summary>Stand-ins register here to clear their own static state on Reset.</summary>
         public static event Action ResetHooks;
 
         static void Frame(float dt)
         {
+            UnitySynchronizationContext.Install();
             Time.BeginFrame(dt);
             FrameStarted?.Invoke();
             while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
@@ -74,6 +81,7 @@ namespace UnityEngine
             ForEachBehaviour(b => Message(b, "Update"));
             ForEachBehaviour(b => RunInvokes(b));
             ForEachBehaviour(b => ResumeCoroutines(b, Coroutine.Phase.Update));
+            UnitySynchronizationContext.s_Main.Execute();
             ForEachBehaviour(b => Message(b, "LateUpdate"));
             foreach (var d in s_Delayed.Where(x => x.at <= Time.time).ToList()) { s_Delayed.Remove(d); Object.Destroy(d.obj); }
             var endOfFrame = s_EndOfFrame.ToArray();
