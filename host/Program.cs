@@ -2,7 +2,8 @@
 // from scene files, which are not part of the scripts), loads the boot scene and runs the
 // player loop. Each line on standard input is a set of Rewired actions (e.g. "UISubmit",
 // "Atk Roll") pressed for one frame, and of stick directions (Left, Right, Up, Down) held
-// for the line's half second of play.
+// for the line's half second of play (they move the player and the UI's selection). The end of
+// the input ends the run, as quitting the game does.
 using System;
 using System.IO;
 using Rewired;
@@ -26,7 +27,7 @@ public static class Program
         SceneManager.LoadScene("Boot");
         Engine.Step(60);
         string line;
-        while ((line = input.ReadLine()) != null)
+        while (!Application.isQuitting && (line = input.ReadLine()) != null)
         {
             var player = ReInput.players.GetPlayer(0);
             var buttons = line.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -36,15 +37,25 @@ public static class Program
                 if (b == "Left") x = -1f; else if (b == "Right") x = 1f; else if (b == "Up") y = 1f; else if (b == "Down") y = -1f;
                 else player.SetButton(b, true);
             }
-            player.SetAxis("Horizontal", x);
-            player.SetAxis("vertical", y);
+            Stick(player, x, y);
             Engine.Step();
             foreach (var b in buttons) player.SetButton(b, false);
             Engine.Step(FramesPerLine - 1);
-            player.SetAxis("Horizontal", 0f);
-            player.SetAxis("vertical", 0f);
+            Stick(player, 0f, 0f);
         }
-        Engine.Step(60);
+        if (!Application.isQuitting) Engine.Step(60);
+        // The end of the input ends the run as closing the game's window does.
+        Application.Quit();
+        Engine.Step();
         Debug.Log("host: stopped after " + Time.frameCount + " frames");
+    }
+
+    /// <summary>The stick drives the game's movement axes and the UI's navigation axes.</summary>
+    static void Stick(Rewired.Player player, float x, float y)
+    {
+        player.SetAxis("Horizontal", x);
+        player.SetAxis("vertical", y);
+        player.SetAxis("UIHorizontal", x);
+        player.SetAxis("UIVertical", y);
     }
 }

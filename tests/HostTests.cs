@@ -9,28 +9,42 @@ public class HostTests : TestWorld
 {
     const string ToHub = "UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\n";
 
+    /// <summary>Runs the start on the input; atEnd sees the world as the input ends, before the run quits.</summary>
+    static void Run(string input, System.Action atEnd = null)
+    {
+        System.Action onQuit = () => atEnd?.Invoke();
+        Application.quitting += onQuit;
+        try { Program.Run(new StringReader(input)); }
+        finally { Application.quitting -= onQuit; }
+    }
+
     [Fact]
     public void StartGoesFromTheTitleScreenToTheHubWhereTheNewPlayerWakesUp()
     {
-        Program.Run(new StringReader(ToHub));
+        bool awake = false;
+        Run(ToHub, () =>
+        {
+            Assert.Equal(LordeTo.Home.SceneName, SceneManager.GetActiveScene().name);
+            awake = Object.FindObjectOfType<UnitController>().GetComponent<UnitBehaviorTreeMsgCenter>().enabled;
+        });
 
-        Assert.Equal(LordeTo.Home.SceneName, SceneManager.GetActiveScene().name);
-        var player = Object.FindObjectOfType<UnitController>();
-        Assert.NotNull(player);
+        Assert.True(awake);
         Assert.Equal(LordeTo.Tutorial.Stage.Finished, PrefsUtil.CurSaveData.TutorialStage);
-        Assert.True(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
         Assert.Empty(Errors);
     }
 
     [Fact]
     public void WalkingIntoTheHubsExitStartsARunInTheFirstRoomOfAGeneratedDungeon()
     {
-        Program.Run(new StringReader(ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n"));
+        bool spawned = false;
+        Run(ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n", () =>
+        {
+            Assert.StartsWith("Chapter1 @ ", SceneManager.GetActiveScene().name);
+            spawned = InitTest.Player.activeInHierarchy;
+        });
 
-        Assert.StartsWith("Chapter1 @ ", SceneManager.GetActiveScene().name);
         Assert.Equal(new[] { "safe", "battle", "teleport" }, ProceduralDungeon.LayoutMgr.Graph.Vertices.Select(v => v.Config.name));
-        Assert.NotNull(InitTest.Player);
-        Assert.True(InitTest.Player.activeInHierarchy);
+        Assert.True(spawned);
         Assert.Equal("safe", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
         Assert.Empty(Errors);
     }
@@ -40,17 +54,20 @@ public class HostTests : TestWorld
     {
         const string ToSafeRoom = ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n";
         const string ToBattleRoom = "Right\nRight\nRight\nRight\nRight\n\n\n\n\n";
-        var dead = new System.Collections.Generic.List<UnitController>();
+        var dead = new System.Collections.Generic.List<string>();
         bool lockedWhileItLived = false;
+        LordeTo.Room room = null;
         System.Action<GameObject> onDead = go =>
         {
-            dead.Add(go.GetComponent<UnitController>());
-            lockedWhileItLived = go.GetComponentInParent<LordeTo.Room>().Doors.All(d => d.Locked);
+            dead.Add(go.name + " " + go.GetComponent<UnitController>().CurrentHP);
+            room = go.GetComponentInParent<LordeTo.Room>();
+            lockedWhileItLived = room.Doors.All(d => d.Locked);
         };
         UnitController.OnUnitDead += onDead;
+        bool unlocked = false;
         try
         {
-            Program.Run(new StringReader(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\n\n"));
+            Run(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\n\n", () => unlocked = room.Doors.Count == 2 && room.Doors.All(d => !d.Locked));
         }
         finally
         {
@@ -58,13 +75,10 @@ public class HostTests : TestWorld
         }
 
         Assert.Equal("battle", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
-        var goblin = Assert.Single(dead);
-        Assert.StartsWith("Goblin", goblin.name);
-        Assert.Equal(0, goblin.CurrentHP);
+        Assert.StartsWith("Goblin", Assert.Single(dead));
+        Assert.EndsWith(" 0", dead[0]);
         Assert.True(lockedWhileItLived);
-        var room = goblin.GetComponentInParent<LordeTo.Room>();
-        Assert.Equal(2, room.Doors.Count);
-        Assert.All(room.Doors, d => Assert.False(d.Locked));
+        Assert.True(unlocked);
         Assert.Empty(Errors);
     }
 }

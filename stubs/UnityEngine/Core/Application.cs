@@ -54,9 +54,10 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform { get { return isEditor ? RuntimePlatform.LinuxEditor : RuntimePlatform.LinuxPlayer; } }
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static bool isQuitting { get; private set; }
+        /// <summary>Set once Quit is called: the player ends at the end of the frame (see Engine), and the host stops.</summary>
+        public static bool isQuitting { get; internal set; }
         public static event Action quitting;
-        public static void Quit() { isQuitting = true; quitting?.Invoke(); }
+        public static void Quit() { if (isQuitting) return; isQuitting = true; quitting?.Invoke(); }
         public static void Quit(int exitCode) { Quit(); }
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }

@@ -55,6 +55,7 @@ namespace UnityEngine
             Resources.Clear();
             Time.Reset();
             Application.isEditor = false;
+            Application.isQuitting = s_Quit = false;
             FrameStarted = null;
             FrameEnded = null;
             ResetHooks?.Invoke();
@@ -66,6 +67,7 @@ namespace UnityEngine
 
         static void Frame(float dt)
         {
+            if (s_Quit) return;
             UnitySynchronizationContext.Install();
             Time.BeginFrame(dt);
             FrameStarted?.Invoke();
@@ -91,6 +93,18 @@ namespace UnityEngine
             ForEachBehaviour(b => ResumeCoroutines(b, Coroutine.Phase.EndOfFrame));
             FrameEnded?.Invoke();
             FlushDestroyed();
+            if (Application.isQuitting && !s_Quit) Shutdown();
+        }
+
+        static bool s_Quit;
+
+        /// <summary>The player's end, as Unity's after Application.Quit: OnApplicationQuit to every script, then every
+        /// object is destroyed (OnDisable, OnDestroy), the last created first.</summary>
+        static void Shutdown()
+        {
+            s_Quit = true;
+            ForEachBehaviour(b => Call(b, "OnApplicationQuit", null), includeDisabled: true);
+            foreach (var go in GameObject.Roots().Reverse()) DestroyNow(go);
         }
 
         static void ForEachBehaviour(Action<MonoBehaviour> action, bool includeDisabled = false)
