@@ -19,7 +19,7 @@ public static partial class Scenes
 {
     public static void Register()
     {
-        Resources.Register("Autoload/RewiredInputManager", Prefab("RewiredInputManager", typeof(Rewired.InputManager)));
+        Resources.Register("Autoload/RewiredInputManager", RewiredInputManager());
         Resources.Register("Misc/LoadingFx", LoadingFx());
         var tutorial = Prefab("Tutorials", typeof(CircleCollider2D), typeof(PlayerIntroduction));
         tutorial.GetComponent<CircleCollider2D>().isTrigger = true;

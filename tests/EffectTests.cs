@@ -121,13 +121,18 @@ public class EffectTests : TestWorld
         var duelGo = Child(player.gameObject, "Duel", typeof(CircleCollider2D));
         var effectGo = Child(player.gameObject, "DuelEffect", typeof(Animator));
         effectGo.SetActive(false);
+        // each effect's clip calls OnAnimationFinish on its last frame
+        var clip = new AnimationClip();
+        clip.AddEvent(new AnimationEvent { functionName = "OnAnimationFinish", time = AnimationClip.PlaceholderLength });
+        effectGo.GetComponent<Animator>().AddState("zoom", clip);
         var effect = effectGo.AddComponent<PlayerDuelEffect>();
         effect.CameraSize = 2f;
         effect.TimeScale = 0.25f;
         var duel = duelGo.AddComponent<PlayerDuelSystem>();
         duel.EffectObject = effectGo;
-        var ballGo = Child(player.gameObject, "BounceBall");
+        var ballGo = Child(player.gameObject, "BounceBall", typeof(Animator));
         ballGo.SetActive(false);
+        ballGo.GetComponent<Animator>().AddState("bounce", clip);
         var ball = ballGo.AddComponent<PlayerBounceBulletEffect>();
         ball.CameraSize = 2.5f;
         ball.TimeScale = 0.5f;
@@ -145,7 +150,7 @@ public class EffectTests : TestWorld
         Assert.Equal(2f, cam.orthographicSize);
 
         // the clip's last frame calls OnAnimationFinish: camera and time come back
-        effectGo.SendMessage("OnAnimationFinish");
+        Engine.Run(AnimationClip.PlaceholderLength + 0.1f);
         Assert.False(effectGo.activeSelf);
         Assert.Single(unfocus);
         Assert.Equal(3f, cam.orthographicSize);
@@ -156,7 +161,8 @@ public class EffectTests : TestWorld
         Engine.Step();
         Assert.Equal(0.5f, Time.timeScale);
         Assert.Equal(2.5f, cam.orthographicSize);
-        ballGo.SendMessage("OnAnimationFinish");
+        Engine.Run(AnimationClip.PlaceholderLength + 0.1f);
+        Assert.False(ballGo.activeSelf);
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(3f, cam.orthographicSize);
         Assert.Single(unfocus);

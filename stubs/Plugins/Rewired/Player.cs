@@ -1,7 +1,7 @@
 // Stand-in for Rewired's Player: reads the action state that the host sets (SetButton / SetAxis).
 // A press is "down" from when it is set until the end of the next frame, a release "up" likewise.
-// Action names are matched ignoring case. Map categories keep their enabled flags (the game reads
-// them back) but do not filter the state the host sets.
+// Action names are matched ignoring case. An action that the input manager binds in map categories
+// reads as not pressed while none of those categories' maps is enabled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,13 +32,14 @@ namespace Rewired
         public string name { get; }
         public ControllerHelper controllers { get; }
 
-        ActionState State(string action) { return action != null && m_Actions.TryGetValue(action, out var s) ? s : null; }
+        ActionState State(string action) { return action != null && m_Actions.TryGetValue(action, out var s) && Bound(action) ? s : null; }
+        bool Bound(string action) { return ReInput.mapping.IsBound(action, controllers.maps); }
         public bool GetButton(string actionName) { var s = State(actionName); return s != null && (s.held || s.axis > 0f); }
         public bool GetButtonDown(string actionName) { var s = State(actionName); return s != null && (s.down || s.positiveDown); }
         public bool GetButtonUp(string actionName) { var s = State(actionName); return s != null && s.up; }
         public float GetAxis(string actionName) { var s = State(actionName); return s == null ? 0f : s.held && s.axis == 0f ? 1f : s.axis; }
-        public bool GetAnyButtonDown() { return m_Actions.Values.Any(s => s.down || s.positiveDown); }
-        public bool GetAnyNegativeButtonDown() { return m_Actions.Values.Any(s => s.negativeDown); }
+        public bool GetAnyButtonDown() { return m_Actions.Any(kv => (kv.Value.down || kv.Value.positiveDown) && Bound(kv.Key)); }
+        public bool GetAnyNegativeButtonDown() { return m_Actions.Any(kv => kv.Value.negativeDown && Bound(kv.Key)); }
 
         public void AddInputEventDelegate(Action<InputActionEventData> callback, UpdateLoopType updateLoop, InputActionEventType eventType)
         {
@@ -83,7 +84,7 @@ namespace Rewired
 
         internal void DispatchEvents()
         {
-            foreach (var kv in m_Actions.ToList())
+            foreach (var kv in m_Actions.Where(kv => Bound(kv.Key)).ToList())
                 foreach (var d in m_Delegates.ToList())
                 {
                     bool fire = d.type == InputActionEventType.ButtonJustPressed ? kv.Value.down || kv.Value.positiveDown
@@ -136,6 +137,7 @@ namespace Rewired
                 public void SetMapsEnabled(bool state, int categoryId) { foreach (var m in GetAllMapsInCategory(categoryId)) m.enabled = state; }
                 public void SetMapsEnabled(bool state, string categoryName) { SetMapsEnabled(state, ReInput.mapping.CategoryId(categoryName)); }
                 public void SetAllMapsEnabled(bool state) { foreach (var m in m_Maps) m.enabled = state; }
+                internal bool IsEnabled(int categoryId) { return m_Maps.Any(m => m.categoryId == categoryId && m.enabled); }
             }
         }
     }

@@ -113,7 +113,25 @@ namespace Rewired
                 m_Categories.Add(name);
                 return m_Categories.Count - 1;
             }
-            internal void Clear() { m_Categories.RemoveRange(1, m_Categories.Count - 1); }
+            internal void Clear() { m_Categories.RemoveRange(1, m_Categories.Count - 1); m_Bindings.Clear(); }
+
+            // action -> the categories whose maps bind it (the input manager's asset); an action it doesn't name is not filtered
+            readonly Dictionary<string, List<int>> m_Bindings = new Dictionary<string, List<int>>(StringComparer.OrdinalIgnoreCase);
+
+            internal void Bind(IEnumerable<MapCategory> categories)
+            {
+                foreach (var c in categories)
+                    foreach (var a in c.actions)
+                    {
+                        if (!m_Bindings.TryGetValue(a, out var ids)) m_Bindings[a] = ids = new List<int>();
+                        ids.Add(CategoryId(c.name));
+                    }
+            }
+
+            internal bool IsBound(string action, Player.ControllerHelper.MapHelper maps)
+            {
+                return !m_Bindings.TryGetValue(action, out var ids) || ids.Any(maps.IsEnabled);
+            }
 
             // Controller layouts and their element bindings are assets of the input manager; none ship here, so maps hold no bindings.
             public InputLayout GetJoystickLayout(string name) { return new InputLayout(name); }

@@ -54,6 +54,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             Resources.Clear();
             Time.Reset();
+            Animator.Clear();
             Application.isEditor = false;
             Application.isQuitting = s_Quit = false;
             FrameStarted = null;
@@ -84,6 +85,7 @@ namespace UnityEngine
             ForEachBehaviour(b => RunInvokes(b));
             ForEachBehaviour(b => ResumeCoroutines(b, Coroutine.Phase.Update));
             UnitySynchronizationContext.s_Main.Execute();
+            Animator.UpdateAll();
             ForEachBehaviour(b => Message(b, "LateUpdate"));
             foreach (var d in s_Delayed.Where(x => x.at <= Time.time).ToList()) { s_Delayed.Remove(d); Object.Destroy(d.obj); }
             var endOfFrame = s_EndOfFrame.ToArray();

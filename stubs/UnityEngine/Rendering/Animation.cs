@@ -1,6 +1,8 @@
 // Stand-in for Unity's animation components (Animator, legacy Animation) and assets: no poses are
 // evaluated; an Animator keeps its parameters, layer weights and the state last played (entering and leaving
-// the StateMachineBehaviours put on a state), and an Animation plays its clip for a placeholder clip's length.
+// the StateMachineBehaviours put on a state), plays the clip of its state once, after Update each frame, and
+// sends the clip's events to the object's scripts at their times; an Animation plays its clip for a
+// placeholder clip's length.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +11,16 @@ namespace UnityEngine
     {
         /// <summary>Length of a placeholder clip (seconds).</summary>
         public const float PlaceholderLength = 1f;
-        AnimationClip() { }
+        internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        public AnimationClip() { }
+        public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
+    }
+
+    /// <summary>A call to a script's method at a time of a clip.</summary>
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
     }
 
     public class RuntimeAnimatorController : Object { }
@@ -67,8 +78,46 @@ namespace UnityEngine
             int hash = StringToHash(stateName);
             if (m_States.TryGetValue(layer, out var old)) foreach (var b in Behaviours(old)) b.OnStateExit(this, default, layer);
             m_States[layer] = hash;
+            if (layer == 0) { m_ClipTime = 0f; m_Clip = m_Clips.TryGetValue(hash, out var clip) ? clip : null; }
             foreach (var b in Behaviours(hash)) b.OnStateEnter(this, default, layer);
         }
+
+        // The controller asset's states with their clips (the first is the default state, entered when the Animator is
+        // enabled), and the clip of the base layer's state playing.
+        readonly Dictionary<int, AnimationClip> m_Clips = new Dictionary<int, AnimationClip>();
+        string m_DefaultState;
+        AnimationClip m_Clip;
+        float m_ClipTime;
+        static readonly List<Animator> s_Playing = new List<Animator>();
+
+        /// <summary>Gives a state its clip, as the controller asset holds it (for the host and tests).</summary>
+        public void AddState(string stateName, AnimationClip clip)
+        {
+            m_Clips[StringToHash(stateName)] = clip;
+            if (m_DefaultState == null) m_DefaultState = stateName;
+        }
+
+        internal override void OnEngineEnable()
+        {
+            s_Playing.Add(this);
+            if (m_DefaultState != null) Play(m_DefaultState);
+        }
+
+        internal override void OnEngineDisable() { s_Playing.Remove(this); }
+
+        /// <summary>Advances the playing clips and sends the events they pass (the engine calls it once a frame).</summary>
+        internal static void UpdateAll()
+        {
+            foreach (var a in s_Playing.ToArray())
+            {
+                if (a.m_Clip == null || !s_Playing.Contains(a)) continue;
+                float from = a.m_ClipTime, to = a.m_ClipTime += Time.deltaTime;
+                foreach (var e in a.m_Clip.m_Events.ToArray())
+                    if (e.time >= from && e.time < to) Engine.SendToScripts(a.gameObject, e.functionName, null);
+            }
+        }
+
+        internal static void Clear() { s_Playing.Clear(); }
         /// <summary>Puts a StateMachineBehaviour on a state, as the controller asset holds it (for the host and tests).</summary>
         public void AddStateBehaviour(string stateName, StateMachineBehaviour behaviour)
         {
