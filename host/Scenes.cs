@@ -148,6 +148,7 @@ public static partial class Scenes
         var duel = UI("Duel", go, typeof(CircleCollider2D), typeof(PlayerDuelSystem));
         duel.GetComponent<CircleCollider2D>().isTrigger = true;
         hit.GetComponent<PlayerHit>().Duel = duel.GetComponent<PlayerDuelSystem>();
+        SlowMotionEffects(go, duel.GetComponent<PlayerDuelSystem>());
         var anims = new List<UnitSpineAnimScriptObject>();
         foreach (var key in new[] { "idle", "run", "Sit", "Lookup", "Getup", "attack1" })
         {

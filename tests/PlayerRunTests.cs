@@ -41,4 +41,25 @@ public class PlayerRunTests : TestWorld
         Assert.InRange(DateTime.UtcNow - new DateTime(last, DateTimeKind.Utc), TimeSpan.Zero, TimeSpan.FromMinutes(1));
         Assert.Empty(Errors);
     }
+
+    [Fact]
+    public void ADuelSlowsTheGameUntilItsAnimationEnds()
+    {
+        float slowest = 1f;
+        Engine.FrameEnded += () =>
+        {
+            if (Time.frameCount == 60 + 14 * 30)
+            {
+                var enemy = new GameObject("Enemy").AddComponent<UnitController>();   // an enemy whose attack meets the player's
+                UnityEngine.Object.FindObjectOfType<PlayerDuelSystem>().TriggerDuel(null, enemy, null);
+            }
+            slowest = Mathf.Min(slowest, Time.timeScale);
+        };
+        bool ended = false;
+        RunHost(ToHub + new string('\n', 16), () => ended = Time.timeScale == 1f && Camera.main.orthographicSize == 3f);
+
+        Assert.True(slowest < 1f);
+        Assert.True(ended);
+        Assert.Empty(Errors);
+    }
 }

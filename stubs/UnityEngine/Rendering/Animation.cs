@@ -83,9 +83,9 @@ namespace UnityEngine
         }
 
         // The controller asset's states with their clips (the first is the default state, entered when the Animator is
-        // enabled), and the clip of the base layer's state playing.
-        readonly Dictionary<int, AnimationClip> m_Clips = new Dictionary<int, AnimationClip>();
-        string m_DefaultState;
+        // enabled; a clone shares them), and the clip of the base layer's state playing.
+        [SerializeField] Dictionary<int, AnimationClip> m_Clips = new Dictionary<int, AnimationClip>();
+        [SerializeField] string m_DefaultState;
         AnimationClip m_Clip;
         float m_ClipTime;
         static readonly List<Animator> s_Playing = new List<Animator>();
@@ -94,13 +94,13 @@ namespace UnityEngine
         public void AddState(string stateName, AnimationClip clip)
         {
             m_Clips[StringToHash(stateName)] = clip;
-            if (m_DefaultState == null) m_DefaultState = stateName;
+            if (string.IsNullOrEmpty(m_DefaultState)) m_DefaultState = stateName;
         }
 
         internal override void OnEngineEnable()
         {
             s_Playing.Add(this);
-            if (m_DefaultState != null) Play(m_DefaultState);
+            if (!string.IsNullOrEmpty(m_DefaultState)) Play(m_DefaultState);
         }
 
         internal override void OnEngineDisable() { s_Playing.Remove(this); }
