@@ -9,5 +9,11 @@ namespace NorviLor
     public enum PassiveSkillCategory
     {
         通用 = 1,
+        单手剑 = 2,
+        双手剑 = 4,
+        锤 = 8,
+        弓 = 16,
+        回力刀 = 32,
+        空手道 = 64,
     }
 }

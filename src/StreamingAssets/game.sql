@@ -62,3 +62,23 @@ insert into weapon_buff (id, cn, en) values
 insert into weapon (name, category, prefab, sale) values ('SingleSword01', 'SingleHandSword', 'Weapon/SingleSword01', 0);
 insert into weapon_grade (name, grade) values ('SingleSword01', 'BLUE');
 insert into weapon_level_damage (category, level, lower_min, lower_max, upper_min, upper_max) values ('SingleHandSword', 2, 8, 8, 12, 12);
+
+-- 遗物类别: id 按位组合, 与 PassiveSkillCategory 相同
+insert into skill_category (id, name_cn, name_en) values
+    (1, '通用', 'General'),
+    (2, '单手剑', 'Sword'),
+    (4, '双手剑', 'Greatsword'),
+    (8, '锤', 'Hammer'),
+    (16, '弓', 'Bow'),
+    (32, '回力刀', 'Boomerang'),
+    (64, '空手道', 'Karate');
+
+-- 音效: 代码播放的名称
+insert into wwise_event (name, event) values
+    ('bow_ready', 'Weapon1_Bow_Ready'),
+    ('pot_break', 'IN_crush_Pot'),
+    ('ui_menu', 'UI_Menu'),
+    ('ui_esc', 'UI_ESC'),
+    ('rabbit_repair', 'IN_Rabbithole_repair'),
+    ('ui_cursor', 'UI_GB'),
+    ('ui_ok', 'UI_QD');

@@ -45,6 +45,7 @@ namespace NorviLor
         private SkeletonAnimation ps130;
 
         private List<UnitPropBoost> boosts = new List<UnitPropBoost>();
+        private List<UnitPropBoost> speedBoosts = new List<UnitPropBoost>();
 
         protected override void OnActive(UnitController uc)
         {
@@ -152,7 +153,7 @@ namespace NorviLor
             {
                 var boost = Create(MoveSpeedValue);
                 uc.AddProperty("IncreaseMoveSpeed", boost);
-                boosts.Add(boost);
+                speedBoosts.Add(boost);
             }
         }
 
@@ -206,11 +207,11 @@ namespace NorviLor
             }
             if (MoveSpeedInc)
             {
-                foreach (var boost in boosts)
+                foreach (var boost in speedBoosts)
                 {
                     uc.RemoveProperty("IncreaseMoveSpeed", boost.Id);
                 }
-                boosts.Clear();
+                speedBoosts.Clear();
             }
         }
 

@@ -271,7 +271,7 @@ namespace SeldaVan
             Singleton<InputMgr>.shared.ClearButtonDown("Atk");
             this._uc.SetUnitProperty("PLAYER_ATTACK_INDEX", idx);
             Share<MessageCenter>.shared.SendMessage("PLAYER_ATTACK_INDEX", idx, this._uc.UnitInstanceID);
-            this._lastAttackIndex = 1;
+            this._lastAttackIndex = idx;
             this._lastDirection.x = Singleton<InputMgr>.shared.Horizontal;
             this._lastDirection.y = Singleton<InputMgr>.shared.Vertical;
             return "IncreaseAttackSpeed";

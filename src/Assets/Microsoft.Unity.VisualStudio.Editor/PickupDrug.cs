@@ -17,6 +17,7 @@ public class PickupDrug : PickUpCommonItems {
 		if(instance != null)
 		{
 			instance.UC = Mgr.UC;
+			instance.WeaponBuffs.ForEach(buf => buf.Buff.Owner = this);
 
 		}
 		return false;

@@ -177,7 +177,7 @@ namespace SCBUI
             if (index >= 0)
             {
                 var gameStats = PrefsUtil.SaveData.Records[index];
-                Switch((gameStats == null || gameStats.Empty) ? State.Empty : State.Normal);
+                Switch(state is CopySaveState ? State.CopyPaste : (gameStats == null || gameStats.Empty) ? State.Empty : State.Normal);
                 UpdateScrollArea(index);
             }
 

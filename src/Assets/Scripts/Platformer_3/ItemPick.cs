@@ -124,6 +124,9 @@ public class ItemPick : MonoBehaviour, IComparer<KeyValuePair<Collider2D, IItemP
 		availablePickups.Remove(kv.Key);
 		
 		current.TriggerUnitController = uc;
+		if (current is Gear gear) {
+			uc.Gear.Add(gear);
+		}
 		current.OnPickUp();
 		sound.Post(uc.gameObject);
 		_ease.StartEasing(0.15f, SCB.SCBEase.EaseType.linear);

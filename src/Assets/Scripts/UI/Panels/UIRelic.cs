@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
+using Mivador;
 
 public class UIRelic : MonoBehaviour, IRelicObserver {
 
@@ -23,6 +24,22 @@ public class UIRelic : MonoBehaviour, IRelicObserver {
 	void Awake() {
 		m_animator = GetComponent<Animator>();
 		triggerId = Animator.StringToHash(triggerParam);
+		Share<MessageCenter>.shared.Register(this);
+	}
+
+	void OnDestroy() {
+		Share<MessageCenter>.shared.UnRegister(this);
+	}
+
+	[OnMessage("PLAYER_PASSIVE_CHANGED")]
+	void OnPassiveChanged(object w, object l) {
+		var skills = ((SeldaVan.UnitController)w).ThePassiveSkillMgr.AllSkills();
+		var index = transform.GetSiblingIndex();
+		gameObject.SetActive(index < skills.Count);
+		if (index < skills.Count) {
+			((NorviLor.PassiveSkillBase)skills[index]).Observer = this;
+			SetIcon(skills[index].Icon);
+		}
 	}
 
 	#region IRelicObserver implementation

@@ -1,5 +1,6 @@
 using System.IO;
-using ProtoBuf;
+using System.Linq;
+using ProtoBuf.Meta;
 
 namespace Mivador
 {
@@ -8,11 +9,15 @@ namespace Mivador
     /// </summary>
     public static class ProtoHelper
     {
+        static readonly RuntimeTypeModel model = RuntimeTypeModel.Create();
+
         public static byte[] Serialize<T>(T obj)
         {
             using (var ms = new MemoryStream())
             {
-                Serializer.Serialize(ms, obj);
+                if (!model.IsDefined(typeof(T)))
+                    model.Add(typeof(T), false).Add(typeof(T).GetFields().Select(f => f.Name).ToArray());
+                model.Serialize(ms, obj);
                 return ms.ToArray();
             }
         }

@@ -92,7 +92,7 @@ public class PlayerRollController : MonoBehaviour {
   }
 
   void OnDisable() {
-    Share<MessageCenter>.shared.SendMessage("EndRoll");
+    Share<MessageCenter>.shared.SendMessage("EndRoll", _UC.UnitInstanceID);
   }
 
   void ShowFx() {
