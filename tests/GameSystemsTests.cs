@@ -243,7 +243,6 @@ public class GameSystemsTests : TestWorld
         Assert.False(BackgroundMusic.Busy);
 
         new GameObject("Db").AddComponent<DbUtil>();
-        DbUtil.active.Execute("insert into wwise_event (name, event) values ('action_kick_barrel', 'Barrel_Kick')");
         var barrel = new GameObject("Barrel");
         SoundUtil.Play("action_kick_barrel", barrel);
         SoundUtil.Stop("action_kick_barrel", barrel);

@@ -293,7 +293,7 @@ public class JoinTests : TestWorld
         var hit = Child(pot, "hit", typeof(BoxCollider2D), typeof(PotHit)).GetComponent<PotHit>();
         pot.SetActive(true);
         hit.DealDamage(5, null);
-        var names = new[] { "bow_ready", "ui_menu", "ui_esc", "rabbit_repair", "ui_cursor", "ui_ok" };
+        var names = new[] { "action_kick_barrel", "bow_ready", "ui_menu", "ui_esc", "rabbit_repair", "ui_cursor", "ui_ok" };
         foreach (var name in names) SCBUtility.SoundUtil.Play(name, pot);
         Engine.Step();
         Assert.Contains(("Play_IN_crush_Pot", hit.gameObject), AkSoundEngine.Posted);

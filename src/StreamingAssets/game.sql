@@ -75,6 +75,7 @@ insert into skill_category (id, name_cn, name_en) values
 
 -- 音效: 代码播放的名称
 insert into wwise_event (name, event) values
+    ('action_kick_barrel', 'Barrel_Kick'),
     ('bow_ready', 'Weapon1_Bow_Ready'),
     ('pot_break', 'IN_crush_Pot'),
     ('ui_menu', 'UI_Menu'),
