@@ -78,13 +78,14 @@ public static partial class Scenes
         return cfg;
     }
 
-    /// <summary>The scene the dungeon is built into: camera, dungeon manager, A*, the player's spawner and the mini-map.</summary>
+    /// <summary>The scene the dungeon is built into: camera, dungeon manager, A*, the HUD, the player's spawner and the mini-map.</summary>
     static void DungeonUI()
     {
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
         new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
         new GameObject("A*").AddComponent<AstarPath>();
         new GameObject("LightState").AddComponent<LightStateController>();
+        Hud();
         var init = new GameObject("Init");
         init.tag = "Init";
         var spawner = init.AddComponent<InitTest>();

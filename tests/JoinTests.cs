@@ -197,18 +197,8 @@ public class JoinTests : TestWorld
     {
         Resources.Register("BuffVisualEffect/AttUp", Prefab("AttUp", typeof(ParticleSystem)));
         var uc = Player();
-        var row = Child(new GameObject("HUD", typeof(RectTransform), typeof(Canvas)), "Relics", typeof(RectTransform), typeof(HorizontalLayoutGroup));
-        var slots = Enumerable.Range(0, 3).Select(i =>
-        {
-            var slot = Child(row, "Relic" + i, typeof(RectTransform), typeof(Animator));
-            slot.SetActive(false);
-            var ui = slot.AddComponent<UIRelic>();
-            foreach (var f in new[] { "relics", "background", "countdown" }) Set(ui, f, Child(slot, f, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
-            Set(ui, "percentage", Child(slot, "percentage", typeof(RectTransform), typeof(Text)).GetComponent<Text>());
-            Set(ui, "triggerParam", "trigger");
-            slot.SetActive(true);
-            return slot;
-        }).ToArray();
+        var row = Scenes.Hud().transform.Find("Relics");   // the dungeon scene's HUD
+        var slots = Enumerable.Range(0, 3).Select(i => row.GetChild(i).gameObject).ToArray();
         Image Part(string name) => slots[0].transform.Find(name).GetComponent<Image>();
 
         // a relic that boosts damage for a second when a roll ends

@@ -1,0 +1,23 @@
+// The dungeon's HUD: the row of relics the player holds, one UIRelic a slot (the oldest relic first).
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    public static GameObject Hud()
+    {
+        var hud = new GameObject("HUD", typeof(RectTransform), typeof(Canvas));
+        var row = UI("Relics", hud, typeof(HorizontalLayoutGroup));
+        for (int i = 0; i < 3; i++)
+        {
+            var slot = UI("Relic" + i, row, typeof(Animator));
+            slot.SetActive(false);
+            var relic = slot.AddComponent<UIRelic>();
+            foreach (var part in new[] { "relics", "background", "countdown" }) Set(relic, part, UI(part, slot, typeof(Image)).GetComponent<Image>());
+            Set(relic, "percentage", UI("percentage", slot, typeof(Text)).GetComponent<Text>());
+            Set(relic, "triggerParam", "trigger");
+            slot.SetActive(true);
+        }
+        return hud;
+    }
+}
