@@ -78,12 +78,15 @@ public static partial class Scenes
         return cfg;
     }
 
-    /// <summary>The scene the dungeon is built into: camera, dungeon manager, A*, the player's spawner and the mini-map.</summary>
+    /// <summary>The scene the dungeon is built into: camera, event system, dungeon manager, A* with its RVO simulator, the player's
+    /// spawner, the mini-map, the damage numbers and the pause menu.</summary>
     static void DungeonUI()
     {
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
+        new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(Rewired.Integration.UnityUI.RewiredStandaloneInputModule));
         new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
         new GameObject("A*").AddComponent<AstarPath>();
+        new GameObject("RVOSimulator").AddComponent<Pathfinding.RVO.RVOSimulator>();
         new GameObject("LightState").AddComponent<LightStateController>();
         var init = new GameObject("Init");
         init.tag = "Init";
@@ -95,15 +98,18 @@ public static partial class Scenes
         cam.SetActive(false);
         Set(cam.AddComponent<MapPalette>(), "colors", new[] { Color.gray, Color.white, Color.yellow });
         var map = cam.AddComponent<MiniMap>();
-        Set(map, "largeUI", UI("Large", canvas, typeof(RawImage)).GetComponent<RawImage>());
+        var large = UI("LargeMap", canvas);
+        Set(map, "largeUI", UI("Large", large, typeof(RawImage)).GetComponent<RawImage>());
         Set(map, "smallUI", UI("Small", canvas, typeof(RawImage)).GetComponent<RawImage>());
-        Set(map, "playerUI", UI("Player", canvas, typeof(Image)).GetComponent<Image>());
-        var arrow = UI("Arrow", canvas);
+        Set(map, "playerUI", UI("Player", large, typeof(Image)).GetComponent<Image>());
+        var arrow = UI("Arrow", large);
         UI("Text", arrow, typeof(Text));
         Set(map, "arrow", arrow.GetComponent<RectTransform>());
         Set(map, "edgeDetection", Shader.Find("Hidden/EdgeDetect"));
         Set(map, "lineMat", new Material(Shader.Find("Unlit/Color")));
         cam.SetActive(true);
+        DamageNumbers();
+        PauseMenu();
     }
 
     /// <summary>A room scene: its root holds the Room (trigger box, on a layer the A* obstacle rays pass; tile marks: a floor units walk on; spawn point) and one RoomExit a door.</summary>
@@ -128,12 +134,40 @@ public static partial class Scenes
                 exit.Direction = Door.ToVector(dir);
                 exit.transform.localPosition = Door.ToVector(dir) * 6f;
             }
+            if (name == "safe") Pickups(root);
             if (name == "battle") Goblin(root, room);
             root.SetActive(true);
         });
     }
 
-    /// <summary>The battle room's enemy, asleep until the player comes in, with its AI tree; the room's own tree unlocks the doors once it is dead.</summary>
+    /// <summary>What the first room offers beside the spawn point: a great sword and a consumable (two casts of an effect).</summary>
+    static void Pickups(GameObject root)
+    {
+        var weapon = Ground("Weapon_GreatSword", root, new Vector3(0.3f, 0.3f, 0f));
+        new GameObject("icon", typeof(SpriteRenderer)).transform.SetParent(weapon.transform, false);
+        var great = weapon.AddComponent<NorviLor.WeaponTwoHandSword>();
+        great.WeaponCategoryName = "TwoHandSword";
+        great.DamageMin = great.DamageMax = 20;
+        Set(great, "hitSounds", new[] { 1, 2, 3 }.Select(i => "Play_Weapon_Bsword_hit" + i).ToArray());
+        var item = Ground("Item_Cast", root, new Vector3(0.3f, -0.3f, 0f)).AddComponent<NorviLor.PickUpCastSkill>();
+        item.ID = "cast";
+        item.PickupCount = 2;
+        item.ItemPickUpPriority = 40;
+        item.Prefab = Prefab("Fx_Cast");
+    }
+
+    /// <summary>An object lying in a room, under a trigger box the player's pick-up trigger finds.</summary>
+    static GameObject Ground(string name, GameObject root, Vector3 at)
+    {
+        var go = new GameObject(name, typeof(BoxCollider2D));
+        go.transform.SetParent(root.transform, false);
+        go.transform.localPosition = at;
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        return go;
+    }
+
+    /// <summary>The battle room's enemy, asleep until the player comes in, with its AI tree that walks it to the player by A*;
+    /// the room's own tree unlocks the doors once it is dead.</summary>
     static void Goblin(GameObject root, Room room)
     {
         var goblin = new GameObject("Goblin", typeof(Rigidbody2D));
@@ -141,7 +175,13 @@ public static partial class Scenes
         goblin.transform.localPosition = new Vector3(2f, 0f, 0f);
         goblin.layer = LayerMask.NameToLayer("EnemyUnit");
         goblin.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        var skeleton = new GameObject("Skeleton", typeof(Spine.Unity.SkeletonAnimation));
+        skeleton.transform.SetParent(goblin.transform, false);
+        var actions = goblin.AddComponent<SeldaVan.UnitActionMgr>();
+        actions.SpineAnim = skeleton.GetComponent<Spine.Unity.SkeletonAnimation>();
+        actions.AllActionCategories.Add(new SeldaVan.UnitActionMgrItem { ActionGroupClassName = "UnitDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = { Anim("run") } });
         goblin.AddComponent<SeldaVan.UnitController>().HP = 10;
+        goblin.AddComponent<SeldaVan.AstarPathAgent>();
         var hit = new GameObject("Hit", typeof(CircleCollider2D));
         hit.layer = LayerMask.NameToLayer("EnemyUnitDefence");
         hit.GetComponent<CircleCollider2D>().isTrigger = true;
@@ -149,7 +189,11 @@ public static partial class Scenes
         hit.AddComponent<SeldaVan.UnitHit>();
         var ai = goblin.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
         ai.SetVariable("player", new BehaviorDesigner.Runtime.SharedTransform());
-        ai.GetBehaviorSource().RootTask = new SeldaVan.BDGetPlayerPosition { StoreValue = new BehaviorDesigner.Runtime.SharedTransform { Name = "player" } };
+        ai.SetVariable("target", new BehaviorDesigner.Runtime.SharedVector3());
+        var chase = new BehaviorDesigner.Runtime.Tasks.Sequence();
+        chase.AddChild(new SeldaVan.BDGetPlayerPosition { StoreValue = new BehaviorDesigner.Runtime.SharedTransform { Name = "player" }, StorePos = new BehaviorDesigner.Runtime.SharedVector3 { Name = "target" } }, 0);
+        chase.AddChild(new SeldaVan.AstarMove { TargetPosition = new BehaviorDesigner.Runtime.SharedVector3 { Name = "target" }, Speed = 1f, MaxSpeed = 1f, Duration = 0.5f, Animation = "run" }, 1);
+        ai.GetBehaviorSource().RootTask = chase;
         ai.RestartWhenComplete = true;
         var script = root.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
         var clear = new BehaviorDesigner.Runtime.Tasks.Sequence();

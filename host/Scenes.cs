@@ -2,6 +2,7 @@
 // scene and prefab files, which are engine assets and not part of the scripts.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
 using Fungus;
@@ -24,6 +25,8 @@ public static partial class Scenes
         var tutorial = Prefab("Tutorials", typeof(CircleCollider2D), typeof(PlayerIntroduction));
         tutorial.GetComponent<CircleCollider2D>().isTrigger = true;
         Resources.Register("Tutorials", tutorial);
+        Resources.Register("Dungeon/Chapter1", Chapter1());
+        UIAssets();
 
         SceneManager.Register("Boot", Boot);
         SceneManager.Register("Menu", Menu);
@@ -47,22 +50,25 @@ public static partial class Scenes
     {
         new GameObject("EventSystem", typeof(EventSystem), typeof(RewiredStandaloneInputModule));
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
-        var root = new GameObject("Menu", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+        var root = new GameObject("Menu", typeof(RectTransform), typeof(Canvas));
         root.SetActive(false);
         var menu = root.AddComponent<Menu>();
-        var options = UI("MenuOptions", root);
+        var options = UI("MenuOptions", root, typeof(CanvasGroup));
         var play = UI("PlayOptions", root);
         var lang = UI("LanguageOptions", root);
+        var settings = Settings(root);
         Button(options, "Play", menu.Play);
-        Button(options, "Settings", menu.ShowSettings);
+        Button(options, "Settings", menu.ShowSettings).AddListener(menu.PushGroup);
+        Button(options, "Continue", menu.ResumeLastGame);
         Button(options, "Language", menu.ShowLanguageOptions);
         Button(options, "Quit", menu.Quit);
-        Button(play, "Continue", menu.ResumeLastGame);
         Button(play, "Home", menu.GoHome);
         Button(lang, "中文", () => menu.SetLanguage("cn"));
         Button(lang, "English", () => menu.SetLanguage("en"));
-        var settings = UI("Settings", root);
-        settings.SetActive(false);
+        var closed = new UnityEngine.Events.UnityEvent();
+        closed.AddListener(() => options.SetActive(true));
+        closed.AddListener(menu.PopGroup);
+        Set(settings, "OnClose", closed);
         Set(menu, "healthAdvice", UI("HealthAdvice", root, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
         Set(menu, "healthGamingAdvice", new GameObject[0]);
         Set(menu, "localizedObjects", new[] { options });
@@ -76,8 +82,8 @@ public static partial class Scenes
         Set(menu, "menuOptions", options);
         Set(menu, "playOptions", play);
         Set(menu, "langOptions", lang);
-        Set(menu, "settings", settings.AddComponent<UISettings>());
-        Set(menu, "buttonGroup", root.GetComponent<CanvasGroup>());
+        Set(menu, "settings", settings);
+        Set(menu, "buttonGroup", options.GetComponent<CanvasGroup>());
         root.SetActive(true);
     }
 
@@ -110,13 +116,14 @@ public static partial class Scenes
         exit.transform.position = new Vector3(4f, 0f, 0f);
         exit.GetComponent<BoxCollider2D>().isTrigger = true;
         exit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-        exit.AddComponent<NextSceneTrigger>().NextLayout = Chapter1();
+        exit.AddComponent<NextSceneTrigger>().NextLayout = Resources.Load<ProceduralDungeon.LayoutConfig>("Dungeon/Chapter1");
         exit.SetActive(true);
     }
 
-    /// <summary>The player prefab: body, skeleton and action groups, the sword he starts with and the weapon skeleton whose
-    /// attack animations carry the offence trigger, the defence trigger, the "Action" tree that attacks on "Atk" and else
-    /// moves him while the stick is held, the camera follower.</summary>
+    /// <summary>The player prefab: body, skeleton and the action groups of the weapons offered, the sword he starts with and
+    /// the weapon skeleton whose attack animations carry the offence trigger, the defence and duel triggers, the pick-up
+    /// trigger, weapon and item switching, stamina (rolls), pushing, frame freeze, the "Action" tree (roll on "Roll", the
+    /// attack combo on "Atk", else move while the stick is held, or stand) and the camera follower.</summary>
     static GameObject Player()
     {
         var go = new GameObject("Player");
@@ -133,7 +140,8 @@ public static partial class Scenes
         uc.DefaultWeapon = Sword();
         var weapon = UI("Weapon", go, typeof(SkeletonAnimation));
         var slashes = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-        slashes.animationNames = new[] { "attack1_side", "attack1_back", "attack1_front" };
+        var attacks = new[] { "attack1", "attack2", "attack3" };
+        slashes.animationNames = attacks.SelectMany(a => new[] { a + "_side", a + "_back", a + "_front" }).ToArray();
         weapon.GetComponent<SkeletonAnimation>().skeletonDataAsset = slashes;
         actions.ListSpineAnimAssociated.Add(weapon.GetComponent<SkeletonAnimation>());
         var atk = UI("atk", weapon, typeof(BoxCollider2D), typeof(NorviLor.PlayerDamageNotify));
@@ -148,37 +156,67 @@ public static partial class Scenes
         var duel = UI("Duel", go, typeof(CircleCollider2D), typeof(PlayerDuelSystem));
         duel.GetComponent<CircleCollider2D>().isTrigger = true;
         hit.GetComponent<PlayerHit>().Duel = duel.GetComponent<PlayerDuelSystem>();
-        var anims = new List<UnitSpineAnimScriptObject>();
-        foreach (var key in new[] { "idle", "run", "Sit", "Lookup", "Getup", "attack1" })
-        {
-            var anim = ScriptableObject.CreateInstance<UnitSpineAnimScriptObject>();
-            anim.Key = key;
-            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.RIGHT, SpineAnimName = key + "_side" });
-            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = key + "_side" });
-            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.UP, SpineAnimName = key + "_back" });
-            anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.DOWN, SpineAnimName = key + "_front" });
-            anims.Add(anim);
-        }
+        var pick = UI("ItemPick", go, typeof(CircleCollider2D));
+        pick.GetComponent<CircleCollider2D>().isTrigger = true;
+        pick.GetComponent<CircleCollider2D>().radius = 0.5f;
+        Set(pick.AddComponent<ItemPick>(), "DivineLight", Prefab("DivineLight", typeof(SkeletonAnimation)));
+        go.AddComponent<WeaponSwitch>();
+        go.AddComponent<ItemSwitchAndConsume>();
+        go.AddComponent<PlayerRollController>();
+        go.AddComponent<PlayerPushController>();
+        var freeze = go.AddComponent<PlayerFrameFreeze>();
+        freeze.Sa = skeleton;
+        freeze.WeaponAnim = weapon.GetComponent<SkeletonAnimation>();
+        var anims = attacks.Concat(new[] { "idle", "run", "roll", "Sit", "Lookup", "Getup" }).Select(Anim).ToList();
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = anims });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerSwordActionGroup", WeapoonCategoryName = "SingleHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
+        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerTwoHandActionGroup", WeapoonCategoryName = "TwoHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
         go.AddComponent<UnitBehaviorTreeMsgCenter>();
         var tree = go.AddComponent<BehaviorTree>();
         tree.BehaviorName = "Action";
+        var roll = new Sequence();
+        roll.AddChild(new BDConditoinCheckInput { buttonName = "Roll", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 0);
+        roll.AddChild(new BDPlayerCanRoll(), 1);
+        roll.AddChild(new BdPlayerRollCountDecrease(), 2);
+        var noParam = new GenericVariable { value = new SharedString() };
+        roll.AddChild(new BSSendMessageToScript { MessageName = "BeginRoll", ParamW = new SharedGenericVariable { Value = noParam }, ParamL = new SharedGenericVariable { Value = noParam } }, 3);
+        roll.AddChild(new BDUpdatePlayerOrientation(), 4);
+        var rolling = new Parallel();
+        rolling.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "roll" }, 0);
+        rolling.AddChild(new BDUnitMove { Speed = 5f, Duration = 0.4f, UpdateDirectionOnStart = true }, 1);
+        roll.AddChild(rolling, 5);
         var attack = new Sequence();
-        attack.AddChild(new BDConditoinCheckInput { buttonName = "Atk", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 0);
-        attack.AddChild(new BDPlayerAttack { AnimName = "attack1" }, 1);
+        for (int i = 0; i < attacks.Length; i++)
+        {
+            attack.AddChild(new BDConditoinCheckInput { buttonName = "Atk", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN, BtnCacheDuration = i == 0 ? 0f : 1f }, 2 * i);
+            attack.AddChild(new BDPlayerAttack { AnimName = attacks[i] }, 2 * i + 1);
+        }
         var move = new Sequence();
         move.AddChild(new BDConditoinCheckAxis(), 0);
         move.AddChild(new BDUpdatePlayerOrientation(), 1);
         move.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "run", Loop = true }, 2);
         move.AddChild(new BDUnitMove { Speed = 3f, Duration = 0.1f, UpdateDirectionOnStart = true }, 3);
         var root = new Selector();
-        root.AddChild(attack, 0);
-        root.AddChild(move, 1);
+        root.AddChild(roll, 0);
+        root.AddChild(attack, 1);
+        root.AddChild(move, 2);
+        root.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true }, 3);
         tree.GetBehaviorSource().RootTask = root;
         tree.RestartWhenComplete = true;
         go.AddComponent<CameraFollower>();
         return Resources.MakeAsset(go);
+    }
+
+    /// <summary>An action's animation asset: the skeleton's animation for each way the unit faces.</summary>
+    static UnitSpineAnimScriptObject Anim(string key)
+    {
+        var anim = ScriptableObject.CreateInstance<UnitSpineAnimScriptObject>();
+        anim.Key = key;
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.RIGHT, SpineAnimName = key + "_side" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = key + "_side" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.UP, SpineAnimName = key + "_back" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.DOWN, SpineAnimName = key + "_front" });
+        return anim;
     }
 
     /// <summary>The sword the player starts with (UnitController.DefaultWeapon).</summary>
@@ -186,6 +224,7 @@ public static partial class Scenes
     {
         var go = new GameObject("Weapon_Sword");
         go.SetActive(false);
+        new GameObject("icon", typeof(SpriteRenderer)).transform.SetParent(go.transform, false);
         var sword = go.AddComponent<NorviLor.WeaponSingleHandSword>();
         sword.WeaponCategoryName = "SingleHandSword";
         sword.DamageMin = sword.DamageMax = 10;
@@ -209,11 +248,12 @@ public static partial class Scenes
         return Resources.MakeAsset(go);
     }
 
-    static void Button(GameObject group, string name, UnityEngine.Events.UnityAction onClick)
+    static Button.ButtonClickedEvent Button(GameObject group, string name, UnityEngine.Events.UnityAction onClick)
     {
         var go = UI(name, group, typeof(Button), typeof(Animator), typeof(MenuButton));
         UI("Text", go, typeof(Text)).GetComponent<Text>().text = name;
         go.GetComponent<Button>().onClick.AddListener(onClick);
+        return go.GetComponent<Button>().onClick;
     }
 
     static GameObject UI(string name, GameObject parent, params Type[] components)
@@ -227,10 +267,16 @@ public static partial class Scenes
     /// <summary>A prefab: built inactive, then taken out of the scene.</summary>
     static GameObject Prefab(string name, params Type[] components)
     {
+        return Resources.MakeAsset(Inactive(name, components));
+    }
+
+    /// <summary>A prefab being built: inactive, so that its scripts do not wake; Resources.Register or MakeAsset takes it out of the scene.</summary>
+    static GameObject Inactive(string name, params Type[] components)
+    {
         var go = new GameObject(name);
         go.SetActive(false);
         foreach (var c in components) go.AddComponent(c);
-        return Resources.MakeAsset(go);
+        return go;
     }
 
     /// <summary>A serialized field as the scene file holds it.</summary>

@@ -8,6 +8,8 @@ using Xunit;
 public class HostTests : TestWorld
 {
     const string ToHub = "UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\n";
+    const string ToSafeRoom = ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n";
+    const string ToBattleRoom = "Right\nRight\nRight\nRight\nRight\n\n\n\n\n";
 
     /// <summary>Runs the start on the input; atEnd sees the world as the input ends, before the run quits.</summary>
     static void Run(string input, System.Action atEnd = null)
@@ -17,6 +19,16 @@ public class HostTests : TestWorld
         try { Program.Run(new StringReader(input)); }
         finally { Application.quitting -= onQuit; }
     }
+
+    /// <summary>Whether the condition held at the end of any frame of the run.</summary>
+    static System.Func<bool> Seen(System.Func<bool> condition)
+    {
+        bool seen = false;
+        Engine.FrameEnded += () => seen |= condition();
+        return () => seen;
+    }
+
+    static GameObject Selected => UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
 
     [Fact]
     public void StartGoesFromTheTitleScreenToTheHubWhereTheNewPlayerWakesUp()
@@ -52,8 +64,6 @@ public class HostTests : TestWorld
     [Fact]
     public void WalkingOnIntoTheBattleRoomTheSwordKillsTheEnemyAndTheDoorsUnlock()
     {
-        const string ToSafeRoom = ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n";
-        const string ToBattleRoom = "Right\nRight\nRight\nRight\nRight\n\n\n\n\n";
         var dead = new System.Collections.Generic.List<string>();
         bool lockedWhileItLived = false;
         LordeTo.Room room = null;
@@ -79,6 +89,93 @@ public class HostTests : TestWorld
         Assert.EndsWith(" 0", dead[0]);
         Assert.True(lockedWhileItLived);
         Assert.True(unlocked);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void SettingsOpenFromTheTitleAndCancelReturnsToTheMenu()
+    {
+        var opened = Seen(() => Selected && Selected.GetComponent<SCBUI.UISettings>());
+        bool back = false;
+        Run("\nDown\nUISubmit\n\nUICancel\n\n", () => back = Selected.GetComponent<SCBUI.Menu>() && GameObject.Find("MenuOptions") && !Object.FindObjectOfType<SCBUI.UISettings>());
+
+        Assert.True(opened());
+        Assert.True(back);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void InTheFirstRoomThePlayerRollsPicksUpSwitchesAndConsumes()
+    {
+        var tired = Seen(() => InitTest.Player && InitTest.Player.GetComponent<PlayerRollController>().CurRollCount <= 1f);
+        float stamina = 0f;
+        string weapons = null, group = null, item = null;
+        Run(ToSafeRoom + "Roll\n\n\n\n\n\n\n\nInteract\n\nInteract\n\nConsume\n\nNextWeapon\n\nNextItem\n\n", () =>
+        {
+            var player = InitTest.Player.GetComponent<UnitController>();
+            stamina = player.GetComponent<PlayerRollController>().CurRollCount;
+            weapons = string.Join(" ", player.Weapons.AllWeapons().Select(w => ((Component)w).name)) + " > " + ((Component)player.Weapons.CurWeapon()).name;
+            group = player.ActionMgr.ActiveActionCategory.GetType().Name;
+            item = ((Component)player.Items.ItemList[0]).name + " x" + player.Items.ItemList[0].Count + " > " + player.Items.CurItemIndex + (GameObject.Find("Fx_Cast(Clone)") ? " cast" : "");
+        });
+
+        Assert.True(tired());
+        Assert.Equal(2f, stamina);
+        Assert.Equal("Weapon_Sword(Clone) Weapon_GreatSword > Weapon_GreatSword", weapons);
+        Assert.Equal("PlayerTwoHandActionGroup", group);
+        Assert.Equal("Item_Cast x1 > 1 cast", item);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void InTheDungeonPauseOpensAndClosesTheMenuAndTheMiniMapButtonShowsTheMap()
+    {
+        var paused = Seen(() => GameObject.Find("PauseMenu/Root") && !GameInputOn);
+        var map = Seen(() => SCBInput.InputMgr.shared.MiniMap && GameObject.Find("Large"));
+        bool resumed = false;
+        Run(ToSafeRoom + "Pause\n\n\nPause\n\n\nMiniMap\n\n", () => resumed = !GameObject.Find("PauseMenu/Root") && GameInputOn);
+
+        Assert.True(paused());
+        Assert.True(resumed);
+        Assert.True(map());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void InTheBattleRoomTheGoblinWalksToThePlayerAndTheComboShowsDamageNumbers()
+    {
+        Vector3? start = null;
+        var walked = Seen(() =>
+        {
+            var goblin = GameObject.Find("Goblin");
+            if (goblin) start = start ?? goblin.transform.position;
+            return goblin && goblin.GetComponent<UnitController>().Alive && Vector3.Distance(start.Value, goblin.transform.position) > 1f;
+        });
+        var third = Seen(() => InitTest.Player && InitTest.Player.GetComponent<UnitController>().GetUnitProperty("PLAYER_ATTACK_INDEX") == 3f);
+        string[] numbers = null;
+        Run(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\nAtk\n\nAtk\n\n\n", () => numbers = WorldSpaceCanvas.current.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).ToArray());
+
+        Assert.True(walked());
+        Assert.True(third());
+        Assert.Contains("<color=#FFFFFF>10</color>", numbers);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ContinueOnTheTitleOfASecondRunResumesTheRunInTheRoomItWasSavedIn()
+    {
+        Run(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\n\n\n\nRight\nRight\nRight\nRight\nRight\nRight\n\n\n\n\n");
+        Assert.Equal("teleport", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
+
+        // a new run of the game (TestWorld's fresh statics), on the same saves
+        Engine.Reset();
+        typeof(TestWorld).GetMethod("ResetGameStatics", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
+        var home = Seen(() => SceneManager.GetActiveScene().name == LordeTo.Home.SceneName);
+        bool resumed = false;
+        Run("\nDown\nDown\nUISubmit\n\n\n\n\n", () => resumed = ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name == "teleport" && InitTest.Player.activeInHierarchy);
+
+        Assert.True(resumed);
+        Assert.False(home());
         Assert.Empty(Errors);
     }
 }
