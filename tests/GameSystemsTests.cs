@@ -131,11 +131,11 @@ public class GameSystemsTests : TestWorld
         push.KickForce = 4f;
         var tree = player.gameObject.AddComponent<BehaviorTree>();
         // the player's action tree answers "kick" with its BDUnitPush task
-        tree.RegisterEvent("kick", () =>
-        {
-            var kick = player.gameObject.AddComponent<BehaviorTree>();
-            kick.GetBehaviorSource().RootTask = new BDUnitPush();
-        });
+        var kick = new BehaviorDesigner.Runtime.Tasks.Sequence();
+        kick.AddChild(new BehaviorDesigner.Runtime.Tasks.HasReceivedEvent { eventName = "kick" }, 0);
+        kick.AddChild(new BDUnitPush(), 1);
+        tree.GetBehaviorSource().RootTask = kick;
+        tree.RestartWhenComplete = true;
         UnitSpawn.UnitMgr.shared.AddUnitToDict(GameNetWorkMgr.shared.ClientIndex, player.gameObject);
         var enemy = Unit("Slime", "EnemyUnit", new Vector3(3f, 1f, 0f));
 

@@ -1,7 +1,7 @@
 // Stand-in for Unity's animation components (Animator, legacy Animation) and assets: no poses are
 // evaluated; an Animator keeps its parameters, layer weights and the state last played (entering and leaving
-// the StateMachineBehaviours put on a state), plays the clip of its state once, after Update each frame, and
-// sends the clip's events to the object's scripts at their times; an Animation plays its clip for a
+// the StateMachineBehaviours put on a state), enters a state by its trigger, plays the state's clip once, after
+// Update each frame, and sends the clip's events to the object's scripts at their times; an Animation plays its clip for a
 // placeholder clip's length.
 using System.Collections.Generic;
 
@@ -20,8 +20,11 @@ namespace UnityEngine
     public sealed class AnimationEvent
     {
         public string functionName { get; set; }
+        public string stringParameter { get; set; }
         public float time { get; set; }
     }
+
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
     public class RuntimeAnimatorController : Object { }
 
@@ -82,19 +85,24 @@ namespace UnityEngine
             foreach (var b in Behaviours(hash)) b.OnStateEnter(this, default, layer);
         }
 
-        // The controller asset's states with their clips (the first is the default state, entered when the Animator is
-        // enabled; a clone shares them), and the clip of the base layer's state playing.
+        // The controller asset's states with their clips, each entered by a trigger or, without one, when the Animator is
+        // enabled (a clone shares them), and the clip of the base layer's state playing.
         [SerializeField] Dictionary<int, AnimationClip> m_Clips = new Dictionary<int, AnimationClip>();
+        [SerializeField] Dictionary<int, string> m_Triggers = new Dictionary<int, string>();
         [SerializeField] string m_DefaultState;
+        [SerializeField] AnimatorUpdateMode m_UpdateMode;
         AnimationClip m_Clip;
         float m_ClipTime;
         static readonly List<Animator> s_Playing = new List<Animator>();
 
-        /// <summary>Gives a state its clip, as the controller asset holds it (for the host and tests).</summary>
-        public void AddState(string stateName, AnimationClip clip)
+        public AnimatorUpdateMode updateMode { get { return m_UpdateMode; } set { m_UpdateMode = value; } }
+
+        /// <summary>Gives a state its clip and the trigger that enters it, as the controller asset holds them (for the host and tests).</summary>
+        public void AddState(string stateName, AnimationClip clip, string trigger = null)
         {
             m_Clips[StringToHash(stateName)] = clip;
-            if (string.IsNullOrEmpty(m_DefaultState)) m_DefaultState = stateName;
+            if (trigger != null) m_Triggers[StringToHash(trigger)] = stateName;
+            else if (string.IsNullOrEmpty(m_DefaultState)) m_DefaultState = stateName;
         }
 
         internal override void OnEngineEnable()
@@ -110,10 +118,13 @@ namespace UnityEngine
         {
             foreach (var a in s_Playing.ToArray())
             {
-                if (a.m_Clip == null || !s_Playing.Contains(a)) continue;
-                float from = a.m_ClipTime, to = a.m_ClipTime += Time.deltaTime;
+                if (!s_Playing.Contains(a)) continue;
+                foreach (var t in a.m_Triggers)
+                    if (a.GetBool(t.Key)) { a.ResetTrigger(t.Key); a.Play(t.Value); }
+                if (a.m_Clip == null) continue;
+                float from = a.m_ClipTime, to = a.m_ClipTime += a.m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
                 foreach (var e in a.m_Clip.m_Events.ToArray())
-                    if (e.time >= from && e.time < to) Engine.SendToScripts(a.gameObject, e.functionName, null);
+                    if (e.time >= from && e.time < to) Engine.SendToScripts(a.gameObject, e.functionName, e.stringParameter);
             }
         }
 
