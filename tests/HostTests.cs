@@ -185,6 +185,16 @@ public class HostTests : TestWorld
     }
 
     [Fact]
+    public void QuitOnTheTitleEndsTheRun()
+    {
+        RunHost("\nDown\nDown\nDown\nDown\nUISubmit\n" + new string('\n', 20));
+
+        Assert.True(Application.isQuitting);
+        Assert.InRange(Time.frameCount, 60 + 5 * 30, 60 + 6 * 30);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void QuittingStoresTheLoggedInPlayTimeRecord()
     {
         bool loggedIn = false;

@@ -1,8 +1,6 @@
 // Stand-in for Behavior Designer's HasReceivedEvent conditional (of its task library): succeeds once its tree
 // has received the named event (Behavior.SendEvent) since the task last ran. The game's trees receive the
 // events its scripts send ("kick", "climb_wall", ...) with it.
-using BehaviorDesigner.Runtime;
-
 namespace BehaviorDesigner.Runtime.Tasks
 {
     public class HasReceivedEvent : Conditional
