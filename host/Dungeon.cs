@@ -67,7 +67,7 @@ public static partial class Scenes
         return shadows;
     }
 
-    static RoomConfiguration RoomConfig(string scene, RoomCategory category, int count, params Door.Dir[] doors)
+    public static RoomConfiguration RoomConfig(string scene, RoomCategory category, int count, params Door.Dir[] doors)
     {
         var cfg = ScriptableObject.CreateInstance<RoomConfiguration>();
         cfg.name = cfg.SceneName = scene;

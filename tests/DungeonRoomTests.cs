@@ -227,23 +227,10 @@ public class DungeonRoomTests : TestWorld
         });
     }
 
-    static RoomConfiguration RoomCfg(string scene, RoomCategory category, params Door.Dir[] doors)
-    {
-        var cfg = ScriptableObject.CreateInstance<RoomConfiguration>();
-        cfg.name = cfg.SceneName = scene;
-        cfg.Category = category;
-        cfg.Count = 1;
-        cfg.Grids = new Vector2Int(10, 8);
-        cfg.Doors = doors.Select(d => new DoorConfiguration { Dir = d, Position = Door.ToVector(d) * 6.4f, acceptableLevels = (Level)~0 }).ToArray();
-        return cfg;
-    }
-
     /// safe → cave (a block: the big hall, then the side room) → teleport, doors right/left; exits and lock doors from prefabs.
     static LayoutConfig Dungeon()
     {
         Scenes.Register();
-        Resources.Register("FireShadow/obstacleCamera", Scenes.ObstacleCamera());
-        Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
         var player = PlayerPrefab();
         UnityEngine.SceneManagement.SceneManager.Register("UI", () => UIScene(player));
         RoomScene("safe", null, Door.Dir.Right);
@@ -260,11 +247,11 @@ public class DungeonRoomTests : TestWorld
         cave.Category = RoomCategory.Battle;
         cave.Count = 0;
         cave.Grids = new Vector2Int(10, 8);
-        var hall = RoomCfg("hall", RoomCategory.Battle, Door.Dir.Left, Door.Dir.Right);
+        var hall = Scenes.RoomConfig("hall", RoomCategory.Battle, 1, Door.Dir.Left, Door.Dir.Right);
         hall.Big = true;
         hall.Doors[0].LockOnEnterance = true;
-        cave.Rooms = new[] { hall, RoomCfg("side", RoomCategory.Battle, Door.Dir.Left, Door.Dir.Right) };
-        var rooms = new[] { RoomCfg("safe", RoomCategory.Safe, Door.Dir.Right), cave, RoomCfg("teleport", RoomCategory.Teleport, Door.Dir.Left) };
+        cave.Rooms = new[] { hall, Scenes.RoomConfig("side", RoomCategory.Battle, 1, Door.Dir.Left, Door.Dir.Right) };
+        var rooms = new[] { Scenes.RoomConfig("safe", RoomCategory.Safe, 1, Door.Dir.Right), cave, Scenes.RoomConfig("teleport", RoomCategory.Teleport, 1, Door.Dir.Left) };
         cfg.RoomCount = rooms.Length;
         Set(cfg, "Configurations", rooms);
         var exit = new GameObject("Exit");

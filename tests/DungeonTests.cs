@@ -64,8 +64,6 @@ public class DungeonTests : TestWorld
     static void Dungeon()
     {
         Scenes.Register();
-        Resources.Register("FireShadow/obstacleCamera", Scenes.ObstacleCamera());
-        Resources.Register("EdgeDecorate/prefab/fillBlack", Prefab("fillBlack", typeof(SpriteRenderer)));
         new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
     }
 
