@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BehaviorDesigner.Runtime;
 using BehaviorDesigner.Runtime.Tasks;
+using BehaviorDesigner.Runtime.Tasks.Unity.SharedVariables;
 using Fungus;
 using LordeTo;
 using Rewired.Integration.UnityUI;
@@ -121,9 +122,11 @@ public static partial class Scenes
     }
 
     /// <summary>The player prefab: body, skeleton and the action groups of the weapons offered, the sword he starts with and
-    /// the weapon skeleton whose attack animations carry the offence trigger, the defence and duel triggers, the pick-up
-    /// trigger, weapon and item switching, stamina (rolls), pushing, frame freeze, the "Action" tree (roll on "Roll", kick
-    /// on the "kick" event, the attack combo on "Atk", else move while the stick is held, or stand) and the camera follower.</summary>
+    /// the weapon skeleton whose attack animations carry the offence trigger (a bounding box, armed anew at each attack, that
+    /// freezes the game on a hit), the defence and duel triggers, the pick-up trigger, weapon and item switching, stamina
+    /// (rolls), pushing, frame freeze, the wallet and abilities (relics), the "Action" tree (roll on "Roll", ending with
+    /// "EndRoll"; the hit reaction while "hit" is set; kick on the "kick" event; the attack combo on "Atk"; else move while the
+    /// stick is held, or stand, each branch interrupting those after it) and the camera follower.</summary>
     static GameObject Player()
     {
         var go = new GameObject("Player");
@@ -144,7 +147,7 @@ public static partial class Scenes
         slashes.animationNames = attacks.SelectMany(a => new[] { a + "_side", a + "_back", a + "_front" }).ToArray();
         weapon.GetComponent<SkeletonAnimation>().skeletonDataAsset = slashes;
         actions.ListSpineAnimAssociated.Add(weapon.GetComponent<SkeletonAnimation>());
-        var atk = UI("atk", weapon, typeof(BoxCollider2D), typeof(NorviLor.PlayerDamageNotify));
+        var atk = UI("atk", weapon, typeof(BoxCollider2D), typeof(BoundingBoxFollower), typeof(NorviLor.PlayerDamageNotify), typeof(PlayerFrameFreezeUtil));
         atk.layer = LayerMask.NameToLayer("PlayerUnitOffence");
         atk.GetComponent<BoxCollider2D>().isTrigger = true;
         atk.GetComponent<BoxCollider2D>().size = new Vector2(1.2f, 1.2f);
@@ -164,17 +167,27 @@ public static partial class Scenes
         go.AddComponent<WeaponSwitch>();
         go.AddComponent<ItemSwitchAndConsume>();
         go.AddComponent<PlayerRollController>();
-        go.AddComponent<PlayerPushController>();
+        go.AddComponent<PlayerPushController>().KickForce = 8f;
         var freeze = go.AddComponent<PlayerFrameFreeze>();
         freeze.Sa = skeleton;
         freeze.WeaponAnim = weapon.GetComponent<SkeletonAnimation>();
-        var anims = attacks.Concat(new[] { "idle", "run", "roll", "Sit", "Lookup", "Getup" }).Select(Anim).ToList();
+        atk.GetComponent<PlayerFrameFreezeUtil>().PFF = freeze;
+        go.AddComponent<PlayerWallet>();
+        var ability = go.AddComponent<PlayerAbility>();
+        ability.RelicSelectorPrefab = Resources.Load<UIRelicSelector>("UI/Relics3in1");
+        ability.RelicCategories = new[] { 1, 2, 4, 8, 32 };
+        ability.KarateCategories = new[] { 64 };
+        ability.BowCategories = new[] { 16 };
+        var anims = attacks.Concat(new[] { "idle", "run", "roll", "hit", "Sit", "Lookup", "Getup" }).Select(Anim).ToList();
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = anims });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerSwordActionGroup", WeapoonCategoryName = "SingleHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerTwoHandActionGroup", WeapoonCategoryName = "TwoHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
         go.AddComponent<UnitBehaviorTreeMsgCenter>();
         var tree = go.AddComponent<BehaviorTree>();
         tree.BehaviorName = "Action";
+        tree.SetVariable("hit", new SharedBool());
+        tree.SetVariable("hitindex", new SharedInt());
+        tree.SetVariable("hit_time", new SharedFloat());
         var roll = new Sequence();
         roll.AddChild(new BDConditoinCheckInput { buttonName = "Roll", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 0);
         roll.AddChild(new BDPlayerCanRoll(), 1);
@@ -186,6 +199,11 @@ public static partial class Scenes
         rolling.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "roll" }, 0);
         rolling.AddChild(new BDUnitMove { Speed = 5f, Duration = 0.4f, UpdateDirectionOnStart = true }, 1);
         roll.AddChild(rolling, 5);
+        roll.AddChild(new BSPassiveSkillEvent { MessageName = "EndRoll" }, 6);
+        var hurt = new Sequence();
+        hurt.AddChild(new CompareSharedBool { variable = new SharedBool { Name = "hit" }, compareTo = new SharedBool { Value = true } }, 0);
+        hurt.AddChild(new SetSharedBool { targetVariable = new SharedBool { Name = "hit" }, targetValue = new SharedBool() }, 1);
+        hurt.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "hit" }, 2);
         var attack = new Sequence();
         for (int i = 0; i < attacks.Length; i++)
         {
@@ -200,12 +218,15 @@ public static partial class Scenes
         var kick = new Sequence();
         kick.AddChild(new HasReceivedEvent { eventName = "kick" }, 0);
         kick.AddChild(new BDUnitPush(), 1);
+        var idle = new Sequence();
+        idle.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true }, 0);
+        idle.AddChild(new Idle(), 1);
         var root = new Selector();
-        root.AddChild(roll, 0);
-        root.AddChild(kick, 1);
-        root.AddChild(attack, 2);
-        root.AddChild(move, 3);
-        root.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true }, 4);
+        foreach (var branch in new Composite[] { roll, hurt, kick, attack, move, idle })
+        {
+            branch.AbortType = AbortType.LowerPriority;
+            root.AddChild(branch, root.Children.Count);
+        }
         tree.GetBehaviorSource().RootTask = root;
         tree.RestartWhenComplete = true;
         go.AddComponent<CameraFollower>();

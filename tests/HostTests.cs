@@ -8,18 +8,6 @@ using Xunit;
 
 public class HostTests : TestWorld
 {
-    const string ToHub = "UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\n";
-    const string ToSafeRoom = ToHub + "Right\nRight\nRight\nRight\n\n\n\n\n";
-    const string ToBattleRoom = "Right\nRight\nRight\nRight\nRight\n\n\n\n\n";
-
-    /// <summary>Whether the condition held at the end of any frame of the run.</summary>
-    static System.Func<bool> Seen(System.Func<bool> condition)
-    {
-        bool seen = false;
-        Engine.FrameEnded += () => seen |= condition();
-        return () => seen;
-    }
-
     static GameObject Selected => UnityEngine.EventSystems.EventSystem.current?.currentSelectedGameObject;
 
     [Fact]

@@ -282,7 +282,14 @@ namespace BehaviorDesigner.Runtime
         private TaskStatus TickParent(ParentTask p)
         {
             var gen = m_Generation;
-            if (p.m_RunningChild != null)
+            var abort = p.m_RunningChild != null ? LowerPriorityAbort(p) : -1;
+            if (abort >= 0)
+            {
+                Abort(p.m_RunningChild);
+                p.m_RunningChild = null;
+                p.OnConditionalAbort(abort);
+            }
+            else if (p.m_RunningChild != null)
             {
                 var s = Tick(p.m_RunningChild);
                 if (gen != m_Generation || s == TaskStatus.Running) return TaskStatus.Running;
@@ -306,6 +313,24 @@ namespace BehaviorDesigner.Runtime
             }
             var result = p.Decorate(p.m_LastChildStatus);
             return result == TaskStatus.Inactive || result == TaskStatus.Running ? TaskStatus.Success : result;
+        }
+
+        // The first earlier child of p, a composite with a lower-priority abort, one of whose leading conditionals now gives another result.
+        private int LowerPriorityAbort(ParentTask p)
+        {
+            var running = p.Children.IndexOf(p.m_RunningChild);
+            for (var i = 0; i < running; i++)
+            {
+                if (!(p.Children[i] is Composite c) || c.AbortType != AbortType.LowerPriority) continue;
+                foreach (var t in c.Children)
+                {
+                    if (!(t is Conditional) || (t.m_Status != TaskStatus.Success && t.m_Status != TaskStatus.Failure)) break;
+                    var s = t.OnUpdate();
+                    if (s != t.m_Status) return i;
+                    if (s == TaskStatus.Failure) break;
+                }
+            }
+            return -1;
         }
 
         private TaskStatus TickParallel(ParentTask p)

@@ -1,4 +1,5 @@
-// Stand-in for Behavior Designer's ParentTask, Composite and Decorator, with the Sequence, Selector, Parallel and Inverter trees are built from.
+// Stand-in for Behavior Designer's ParentTask, Composite and Decorator, with the Sequence, Selector, Parallel and Inverter trees are built from,
+// and the lower-priority conditional abort of a composite.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -21,13 +22,22 @@ namespace BehaviorDesigner.Runtime.Tasks
         public virtual void OnChildExecuted(int childIndex, TaskStatus childStatus) { }
         public virtual TaskStatus Decorate(TaskStatus status) { return status; }
         public virtual TaskStatus OverrideStatus() { return TaskStatus.Running; }
+        public virtual void OnConditionalAbort(int childIndex) { }
 
         internal Task m_RunningChild;
         internal TaskStatus m_LastChildStatus;
         internal List<Task> m_Pending;
     }
 
-    public abstract class Composite : ParentTask { }
+    /// LowerPriority: while a later sibling of this composite runs, the conditionals that begin this composite are evaluated each tick;
+    /// when one of them changes its result, the running sibling is aborted and the parent runs again from this composite.
+    public enum AbortType { None, LowerPriority }
+
+    public abstract class Composite : ParentTask
+    {
+        [SerializeField] protected AbortType abortType = AbortType.None;
+        public AbortType AbortType { get { return abortType; } set { abortType = value; } }
+    }
 
     public abstract class Decorator : ParentTask { }
 
@@ -39,6 +49,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         public override int CurrentChildIndex() { return index; }
         public override bool CanExecute() { return index < children.Count && status != TaskStatus.Failure; }
         public override void OnChildExecuted(TaskStatus childStatus) { index++; status = childStatus; }
+        public override void OnConditionalAbort(int childIndex) { index = childIndex; status = TaskStatus.Inactive; }
         public override void OnEnd() { index = 0; status = TaskStatus.Inactive; }
     }
 
@@ -50,6 +61,7 @@ namespace BehaviorDesigner.Runtime.Tasks
         public override int CurrentChildIndex() { return index; }
         public override bool CanExecute() { return index < children.Count && status != TaskStatus.Success; }
         public override void OnChildExecuted(TaskStatus childStatus) { index++; status = childStatus; }
+        public override void OnConditionalAbort(int childIndex) { index = childIndex; status = TaskStatus.Inactive; }
         public override void OnEnd() { index = 0; status = TaskStatus.Inactive; }
     }
 

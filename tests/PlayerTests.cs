@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using Mivador;
+using SeldaVan;
+using Spine.Unity;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The host's player prefab in play: the combo's hit box, the hit reaction, the roll's end, standing still.</summary>
+public class PlayerTests : TestWorld
+{
+    const int InSafeRoom = 60 + 21 * 30;
+
+    /// <summary>Places content in the room as a level designer would, once the player stands in the first room.</summary>
+    static void OnceInTheRoom(Action<UnitController> place)
+    {
+        bool placed = false;
+        Engine.FrameEnded += () =>
+        {
+            if (placed || Time.frameCount < InSafeRoom) return;
+            placed = true;
+            place(InitTest.Player.GetComponent<UnitController>());
+        };
+    }
+
+    /// <summary>An enemy standing at the place: its body and skeleton, its hurtbox and, when it deals damage, its offence trigger.</summary>
+    static UnitController Enemy(Vector3 at, int hp, int damage = 0)
+    {
+        var go = new GameObject("Enemy", typeof(Rigidbody2D));
+        go.SetActive(false);
+        go.layer = LayerMask.NameToLayer("EnemyUnit");
+        go.transform.position = at;
+        go.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        var actions = go.AddComponent<UnitActionMgr>();
+        actions.SpineAnim = Child(go, "Skeleton", typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
+        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "UnitDefaultActionGroup", WeapoonCategoryName = "Default" });
+        var uc = go.AddComponent<UnitController>();
+        uc.HP = hp;
+        uc.DefaultDamage = damage;
+        var hit = Child(go, "Hit", typeof(CircleCollider2D), typeof(UnitHit));
+        hit.layer = LayerMask.NameToLayer("EnemyUnitDefence");
+        hit.GetComponent<CircleCollider2D>().isTrigger = true;
+        if (damage > 0)
+        {
+            var atk = Child(go, "Atk", typeof(CircleCollider2D));
+            atk.layer = LayerMask.NameToLayer("EnemyUnitOffence");
+            atk.GetComponent<CircleCollider2D>().isTrigger = true;
+        }
+        go.SetActive(true);
+        return uc;
+    }
+
+    [Fact]
+    public void EachHitOfTheComboDamagesTheEnemyAndFreezesTheGameAndTheThirdShakesTheCamera()
+    {
+        UnitController dummy = null;
+        OnceInTheRoom(player => dummy = Enemy(player.transform.position + new Vector3(0.6f, 0f, 0f), 100));
+        var shakes = new List<float>();
+        Action<object, object> onShake = (w, l) => shakes.Add(dummy.CurrentHP);
+        MessageCenter.shared.Register("WM.SCREENSHAKE.START", onShake);
+        var frozen = Seen(() => Time.timeScale == 0f);
+        RunHost(ToSafeRoom + "Atk\nAtk\n\nAtk\n\n\n");
+
+        Assert.Equal(70, dummy.CurrentHP);
+        Assert.Equal(new[] { 70f }, shakes);
+        Assert.True(frozen());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AHeavyBlowFreezesTheGameBrieflyPushesThePlayerBackAndPlaysHisHitReaction()
+    {
+        Vector3 from = default;
+        OnceInTheRoom(player =>
+        {
+            from = player.transform.position;
+            Enemy(from + new Vector3(0.3f, 0f, 0f), 100, 25);
+        });
+        var frozen = Seen(() => Time.timeScale == 0f);
+        var reacted = Seen(() => InitTest.Player && InitTest.Player.GetComponent<UnitController>().ActionMgr.ActiveActionCategory.LastAction == "hit");
+        int hp = 0;
+        Vector3 to = default;
+        RunHost(ToSafeRoom + "\n\n", () =>
+        {
+            hp = InitTest.Player.GetComponent<UnitController>().CurrentHP;
+            to = InitTest.Player.transform.position;
+        });
+
+        Assert.Equal(75, hp);
+        Assert.True(frozen());
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(reacted());
+        Assert.True(to.x < from.x - 0.5f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ARollEndsWithEndRollCarryingThePlayersId()
+    {
+        var ends = new List<object>();
+        OnceInTheRoom(player => MessageCenter.shared.Register("EndRoll", (w, l) => ends.Add(w)));
+        object[] ended = null;
+        int id = -1;
+        RunHost(ToSafeRoom + "Roll\n\n", () =>
+        {
+            ended = ends.ToArray();
+            id = InitTest.Player.GetComponent<UnitController>().UnitInstanceID;
+        });
+
+        Assert.Equal(new object[] { id }, ended);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AStandingPlayerKeepsTheAnimationACutsceneGivesHim()
+    {
+        OnceInTheRoom(player =>
+        {
+            // a cutscene's player clip starts
+            var clip = ScriptableObject.CreateInstance<PlayerAsset>();
+            clip.anim = "Sit";
+            clip.loop = true;
+            var play = new PlayerBehaviour { asset = clip };
+            play.OnGraphStart(default);
+            play.OnBehaviourPlay(default, default);
+        });
+        string action = null;
+        RunHost(ToSafeRoom + "\n", () => action = InitTest.Player.GetComponent<UnitController>().ActionMgr.SpineAnim.AnimationName);
+
+        Assert.StartsWith("Sit_", action);
+        Assert.Empty(Errors);
+    }
+}
