@@ -27,6 +27,7 @@ public class JoinTests : TestWorld
         go.AddComponent<PlayerRollController>();
         Child(go, "ItemPick", typeof(CircleCollider2D), typeof(ItemPick)).GetComponent<CircleCollider2D>().isTrigger = true;
         go.SetActive(true);
+        UnitSpawn.UnitMgr.shared.AddUnitToDict(GameNetWorkMgr.shared.ClientIndex, go);   // as the dungeon's spawner registers it
         return uc;
     }
 
@@ -79,6 +80,53 @@ public class JoinTests : TestWorld
         uc.GetComponent<PlayerRollController>().enabled = false;   // the roll ends
         hammer.OnHitTarget(enemy, null);
         Assert.Equal(1, enemy.TheBuffMgr.HasBuffType(BuffMgr.BuffEnum.STUN));
+    }
+
+    // issue 24: 1
+    [Fact]
+    public void SwappingTheWeaponInHandUnderTheWeaponHudMakesTheNewOneCurrent()
+    {
+        Scenes.Register();
+        var uc = Player();
+        NorviLor.WeaponBase Weapon(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            Child(go, "icon", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = Blank();
+            var w = go.AddComponent<NorviLor.WeaponSingleHandSword>();
+            w.WeaponCategoryName = name;
+            go.SetActive(true);
+            return w;
+        }
+        uc.Weapons.AddWeapon(Weapon("Sword"));
+        uc.Weapons.AddWeapon(Weapon("Axe"));
+        // the dungeon HUD's weapon cover flow, told of the player's weapons as the room tells it
+        var flow = new GameObject("WeaponCoverFlow", typeof(RectTransform));
+        flow.SetActive(false);
+        var cover = flow.AddComponent<UIPanelWeaponIconCoverFlow>();
+        foreach (var f in new[] { "WeaponImage1", "WeaponImage2", "WeaponImage1_2", "WeaponImage2_2", "BK1", "BK2", "BD1", "BD2" })
+            Set(cover, f, Child(flow, f, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
+        foreach (var bd in new[] { cover.BD1, cover.BD2 })
+        {
+            bd.gameObject.AddComponent<Canvas>();
+            Child(bd.gameObject, "Ammo", typeof(RectTransform), typeof(Text));
+        }
+        flow.SetActive(true);
+        MessageCenter.shared.SendMessage("SYSTEM_PLAYER_INIT_WEAPON", uc.Weapons);
+
+        var spear = Weapon("Spear");
+        spear.TriggerUnitController = uc;
+        spear.Pickup(0);   // the weapon tooltip's Confirm: the new one replaces the sword in hand
+        Assert.Same(spear, uc.Weapons.CurWeapon());
+        Assert.Same(spear.Icon, cover.WeaponImage1.sprite);
+
+        var altar = new GameObject("SwapWeapon").AddComponent<LordeTo.SwapWeapon>();
+        Set(altar, "anchor", altar.gameObject.AddComponent<Animation>());
+        Set(Set(altar, "fx", Prefab("Fx")), "holylight", Prefab("HolyLight"));
+        altar.SetWeapon(Weapon("Hammer"));
+        altar.ChangePlayerWeapon();
+        Assert.Equal("Hammer(Clone)", ((Component)uc.Weapons.CurWeapon()).name);
+        Assert.Same(uc.Weapons.CurWeapon().Icon, cover.WeaponImage1.sprite);
     }
 
     // 3
@@ -163,7 +211,6 @@ public class JoinTests : TestWorld
     {
         new GameObject("DbUtil").AddComponent<DbUtil>();
         var uc = Player();
-        UnitSpawn.UnitMgr.shared.AddUnitToDict(GameNetWorkMgr.shared.ClientIndex, uc.gameObject);
         foreach (PassiveSkillCategory category in System.Enum.GetValues(typeof(PassiveSkillCategory)))
             for (int i = 1; i <= 3; i++)
             {
@@ -224,6 +271,28 @@ public class JoinTests : TestWorld
         Assert.Equal(0f, Part("countdown").fillAmount);
     }
 
+    // issue 24: 2
+    [Fact]
+    public void AnEnemyLearningARelicLeavesThePlayersRelicRowAlone()
+    {
+        var uc = Player();
+        var row = Scenes.Hud().transform.Find("Relics");   // the dungeon scene's HUD
+        NorviLor.PassiveSkillBase Relic(string id)
+        {
+            var skill = new GameObject("Passive_" + id).AddComponent<NorviLor.PassiveSkillBase>();
+            skill.IDPassive = id;
+            return skill;
+        }
+        uc.ThePassiveSkillMgr.Add(Relic("1"));
+        uc.ThePassiveSkillMgr.Add(Relic("2"));
+
+        var enemy = new GameObject("Goblin").AddComponent<UnitController>();
+        var relic = Relic("3");
+        enemy.ThePassiveSkillMgr.Add(relic);
+        Assert.Equal(new[] { true, true, false }, Enumerable.Range(0, 3).Select(i => row.GetChild(i).gameObject.activeSelf));
+        Assert.Null(relic.Observer);
+    }
+
     // 8
     [Fact]
     public void CopyingASaveSlotIntoAnotherKeepsTheCurrentOne()
@@ -261,6 +330,27 @@ public class JoinTests : TestWorld
         PrefsUtil.Initialize();
         Assert.Equal(0, PrefsUtil.SaveData.Index);
         Assert.Equal("Chapter 2", PrefsUtil.SaveData.Records[1].Chapter);
+    }
+
+    // issue 24: 3
+    [Fact]
+    public void ContinueRestoresThePlayersHealthAsTheLastRoomWasEntered()
+    {
+        var hurt = false;
+        Engine.FrameEnded += () =>
+        {
+            if (hurt || !InitTest.Player || ProceduralDungeon.LayoutMgr.ActiveRoom?.Config.name != "safe") return;
+            hurt = true;
+            InitTest.Player.GetComponent<UnitController>().CurrentHP = 40;   // a blow taken in the first room
+        };
+        RunHost("UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\nRight\nRight\nRight\nRight\n\n\n\n\nRight\nRight\nRight\nRight\nRight\n\n\n\n\n");
+
+        // a new run of the game on the same saves, continued in the battle room
+        Engine.Reset();
+        ResetGameStatics();
+        int hp = 0;
+        RunHost("\nDown\nDown\nUISubmit\n\n\n\n\n", () => hp = InitTest.Player.GetComponent<UnitController>().CurrentHP);
+        Assert.Equal(40, hp);
     }
 
     // 9

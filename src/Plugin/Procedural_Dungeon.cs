@@ -932,7 +932,7 @@ namespace ProceduralDungeon
         public static void VisitActiveRoom() 
         { 
             if(activeRoom != null) activeRoom.Visited = true;
-            if(activeRoom != null && !activeRoom.DontSaveOnEntrance) { PrefsUtil.CurSaveData.SaveGame(); PrefsUtil.Save(); }
+            if(activeRoom != null && !activeRoom.DontSaveOnEntrance) { PrefsUtil.CurSaveData.PlayerData = SCBUtility.PlayerStats.Save(InitTest.Player); PrefsUtil.CurSaveData.SaveGame(); PrefsUtil.Save(); }
         }
     }
 }

@@ -11,6 +11,12 @@ namespace SCBUtility {
 		[ProtoMember(2)]
 		public int HP; // 当前生命
 
+		// 记录玩家单位当前的属性
+		public static PlayerStats Save( UnityEngine.GameObject player ) {
+			var uc = player ? player.GetComponent<UnitController>() : null;
+			return uc ? new PlayerStats { HPMax = uc.HPMAX, HP = uc.CurrentHP } : null;
+		}
+
 		// 把存档的属性还原到玩家单位上
 		public void Load( UnitController uc ) {
 			if ( ! uc ) return;

@@ -155,8 +155,8 @@ namespace SeldaVan
 
             var old = Replace(index, weapon);
             Drop(old);
-            SendLocalMessage("SYSTEM_PLAYER_INSERT_WEAPON", weapon, index);
             SetCurrent(index, true);
+            SendLocalMessage("SYSTEM_PLAYER_INSERT_WEAPON", weapon, index);
         }
 
         /// <summary>
@@ -186,8 +186,8 @@ namespace SeldaVan
                 go.transform.SetParent(UC.transform);
             }
 
-            SendLocalMessage("SYSTEM_PLAYER_INSERT_WEAPON", weapon, index);
             SetCurrent(index, true);
+            SendLocalMessage("SYSTEM_PLAYER_INSERT_WEAPON", weapon, index);
             return old;
         }
 

@@ -33,6 +33,7 @@ public class UIRelic : MonoBehaviour, IRelicObserver {
 
 	[OnMessage("PLAYER_PASSIVE_CHANGED")]
 	void OnPassiveChanged(object w, object l) {
+		if (((SeldaVan.UnitController)w).UnitInstanceID != GameNetWorkMgr.shared.ClientIndex) return;
 		var skills = ((SeldaVan.UnitController)w).ThePassiveSkillMgr.AllSkills();
 		var index = transform.GetSiblingIndex();
 		gameObject.SetActive(index < skills.Count);
