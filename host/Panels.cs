@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     /// <summary>The settings page (inactive): its rows in a toggle group (music and sound with their sliders, resolution,
-    /// full screen, language, save, cancel), the value labels, and the dialog that asks before changes are discarded.</summary>
+    /// full screen, language, save, cancel), the value labels, and the dialog that asks before changes are discarded, with its message's key.</summary>
     static UISettings Settings(GameObject parent)
     {
         var go = UI("Settings", parent);
@@ -25,6 +25,7 @@ public static partial class Scenes
         for (int i = 0; i < labels.Length; i++) Set(settings, labels[i], UI("Value", rows[i].gameObject, typeof(Text)).GetComponent<Text>());
         Set(settings, "saveAnimator", rows[5].gameObject.AddComponent<Animator>());
         Set(settings, "dialog", Dialog(go));
+        Set(settings, "msgDiscardChanges", "放弃修改？");
         return settings;
     }
 

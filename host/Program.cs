@@ -1,9 +1,10 @@
 // The start: plays Unity's part. It registers what the game's scenes hold (Unity loads them
 // from scene files, which are not part of the scripts), loads the boot scene and runs the
 // player loop. Each line on standard input is a set of Rewired actions (e.g. "UISubmit",
-// "Atk Roll") pressed for one frame, and of stick directions (Left, Right, Up, Down) held
-// for the line's half second of play (they move the player and the UI's selection). The end of
-// the input ends the run, as quitting the game does.
+// "Atk Roll") and keyboard keys (KeyCode names: "C", "Delete") pressed for one frame, of
+// buttons held for the line's half second when written with a "+" ("+MiniMap"), and of stick
+// directions (Left, Right, Up, Down) held for the line's half second of play (they move the
+// player and the UI's selection). The end of the input ends the run, as quitting the game does.
 using System;
 using System.IO;
 using Rewired;
@@ -35,12 +36,13 @@ public static class Program
             foreach (var b in buttons)
             {
                 if (b == "Left") x = -1f; else if (b == "Right") x = 1f; else if (b == "Up") y = 1f; else if (b == "Down") y = -1f;
-                else player.SetButton(b, true);
+                else Press(player, b.TrimStart('+'), true);
             }
             Stick(player, x, y);
             Engine.Step();
-            foreach (var b in buttons) player.SetButton(b, false);
+            foreach (var b in buttons) if (b[0] != '+') Press(player, b, false);
             Engine.Step(FramesPerLine - 1);
+            foreach (var b in buttons) if (b[0] == '+') Press(player, b.TrimStart('+'), false);
             Stick(player, 0f, 0f);
         }
         if (!Application.isQuitting) Engine.Step(60);
@@ -48,6 +50,13 @@ public static class Program
         Application.Quit();
         Engine.Step();
         Debug.Log("host: stopped after " + Time.frameCount + " frames");
+    }
+
+    /// <summary>A keyboard key by its KeyCode name, else a Rewired action.</summary>
+    static void Press(Rewired.Player player, string button, bool pressed)
+    {
+        if (Enum.IsDefined(typeof(KeyCode), button)) Input.SetKey(Enum.Parse<KeyCode>(button), pressed);
+        else player.SetButton(button, pressed);
     }
 
     /// <summary>The stick drives the game's movement axes and the UI's navigation axes.</summary>

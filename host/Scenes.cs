@@ -62,6 +62,8 @@ public static partial class Scenes
         Button(options, "Continue", menu.ResumeLastGame);
         Button(options, "Language", menu.ShowLanguageOptions);
         Button(options, "Quit", menu.Quit);
+        var saves = SaveSlots(root, menu);
+        Button(options, "Save", () => saves.SetActive(true)).AddListener(menu.PushGroup);
         Button(play, "Home", menu.GoHome);
         Button(lang, "中文", () => menu.SetLanguage("cn"));
         Button(lang, "English", () => menu.SetLanguage("en"));
@@ -77,7 +79,7 @@ public static partial class Scenes
         Set(menu, "TutorialScene", "home2");
         Set(menu, "version", UI("Version", root, typeof(Text)).GetComponent<Text>());
         Set(menu, "playButton", UI("PlayText", root, typeof(Text)).GetComponent<Text>());
-        Set(menu, "saveButton", UI("SaveText", root, typeof(Text)).GetComponent<Text>());
+        Set(menu, "saveButton", options.transform.Find("Save/Text").GetComponent<Text>());
         Set(menu, "steamButton", UI("Steam", root));
         Set(menu, "menuOptions", options);
         Set(menu, "playOptions", play);
@@ -85,6 +87,34 @@ public static partial class Scenes
         Set(menu, "settings", settings);
         Set(menu, "buttonGroup", options.GetComponent<CanvasGroup>());
         root.SetActive(true);
+    }
+
+    /// <summary>The save-slot panel (inactive), opened by the title's Save button: the scroll view of the records (a row's template:
+    /// number, chapter, time, border), the tips of its states (empty, normal, delete with its question, copy); closing it gives the menu back.</summary>
+    static GameObject SaveSlots(GameObject parent, Menu menu)
+    {
+        var go = UI("SaveData", parent, typeof(ScrollRect));
+        go.SetActive(false);
+        var view = go.GetComponent<ScrollRect>();
+        view.verticalScrollbar = UI("Scrollbar", go, typeof(Scrollbar)).GetComponent<Scrollbar>();
+        view.content = UI("Content", go, typeof(ToggleGroup), typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+        var row = UI("Record", view.content.gameObject, typeof(Toggle), typeof(SaveRecord));
+        row.GetComponent<Toggle>().group = view.content.GetComponent<ToggleGroup>();
+        var record = row.GetComponent<SaveRecord>();
+        foreach (var f in new[] { "id", "chapter", "lastTime" }) Set(record, f, UI(f, row, typeof(Text)).GetComponent<Text>());
+        Set(record, "toggle", row.GetComponent<Toggle>());
+        Set(record, "border", UI("Border", row, typeof(Image)).GetComponent<Image>());
+        var ui = go.AddComponent<SaveDataUI>();
+        Set(ui, "prefab", record);
+        foreach (var tip in new[] { "emptyTip", "normalTip", "deleteTip", "duplicateTip" }) Set(ui, tip, UI(tip, go));
+        UI("Text", go.transform.Find("deleteTip").gameObject, typeof(Text));
+        var play = new UnityEngine.Events.UnityEvent();
+        play.AddListener(menu.Play);
+        Set(ui, "onPlay", play);
+        var cancel = new UnityEngine.Events.UnityEvent();
+        cancel.AddListener(menu.PopGroup);
+        Set(ui, "onCancel", cancel);
+        return go;
     }
 
     /// <summary>The hub: Home spawns the player prefab; a new save first plays the tutorial plot, whose end wakes the player.</summary>

@@ -46,7 +46,8 @@ insert into localization (cn, en) values
     ('秒', 's'),
     ('攻击力', 'Attack'),
     ('等级', 'Level'),
-    ('取消', 'Cancel');
+    ('取消', 'Cancel'),
+    ('放弃修改？', 'Discard changes?');
 
 insert into loading_tip (id, condition, text_cn, text_en) values
     (1, 0, '翻滚可以躲避攻击。', 'Roll to dodge attacks.'),
