@@ -7,9 +7,6 @@ using Xunit;
 /// <summary>The title's save slots and settings dialog, and a held button, played from the host's standard input.</summary>
 public class TitleTests : TestWorld
 {
-    const string ToHub = "UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\n";
-    const string ToBattleRoom = ToHub + "Right\nRight\nRight\nRight\n\n\n\n\nRight\nRight\nRight\nRight\nRight\n\n\n\n\n";
-
     [Fact]
     public void TheTitlesSaveOpensTheSlotsWhereCCopiesTheSavedGameToAnotherSlot()
     {
@@ -59,7 +56,7 @@ public class TitleTests : TestWorld
             first = first ?? arrow.transform.localPosition;
             browsed |= arrow.transform.localPosition != first.Value;
         };
-        RunHost(ToBattleRoom + "+MiniMap\n+MiniMap TeleportR\n");
+        RunHost(ToSafeRoom + ToBattleRoom + "+MiniMap\n+MiniMap TeleportR\n");
 
         Assert.True(browsed);
         Assert.Empty(Errors);
