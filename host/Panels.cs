@@ -126,16 +126,7 @@ public static partial class Scenes
         foreach (var f in new[] { "icon", "max" }) Set(book, f, UI(f, pages[1], typeof(Image)).GetComponent<Image>());
         foreach (var f in new[] { "relicName", "relicDesc" }) Set(book, f, UI(f, pages[1], typeof(Text)).GetComponent<Text>());
         Set(book, "cursor", UI("Cursor", pages[1]).transform);
-        var system = pages[2].AddComponent<UISystem>();
-        var rows = Toggles(pages[2], "Settings", "Home", "Exit");
-        Set(system, "group", rows[0].group);
-        Set(system, "settings", Settings(pages[2]));
-        Set(system, "dialog", Dialog(pages[2]));
-        var buttons = rows.Select(r => r.gameObject.AddComponent<Button>()).ToArray();
-        buttons[0].onClick.AddListener(system.ShowSettings);
-        buttons[1].onClick.AddListener(system.GoHome);
-        buttons[2].onClick.AddListener(system.ExitGame);
-        Set(system, "buttons", buttons);
+        var system = SystemPage(pages[2]);
         var menu = go.AddComponent<FightUI_PauseMenu>();
         Set(menu, "bgmUtil", go.GetComponent<BgmUtil>());
         Set(menu, "root", root);
@@ -151,6 +142,22 @@ public static partial class Scenes
             pages[i].SetActive(false);
         }
         go.SetActive(true);
+    }
+
+    /// <summary>A pause menu's system page: its rows (settings, home, exit), each a button, the settings page and the yes/no dialog.</summary>
+    static UISystem SystemPage(GameObject page)
+    {
+        var system = page.AddComponent<UISystem>();
+        var rows = Toggles(page, "Settings", "Home", "Exit");
+        Set(system, "group", rows[0].group);
+        Set(system, "settings", Settings(page));
+        Set(system, "dialog", Dialog(page));
+        var buttons = rows.Select(r => r.gameObject.AddComponent<Button>()).ToArray();
+        buttons[0].onClick.AddListener(system.ShowSettings);
+        buttons[1].onClick.AddListener(system.GoHome);
+        buttons[2].onClick.AddListener(system.ExitGame);
+        Set(system, "buttons", buttons);
+        return system;
     }
 
     /// <summary>A backpack slot (the row's template): its frame and, last, its icon.</summary>

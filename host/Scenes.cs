@@ -139,7 +139,7 @@ public static partial class Scenes
         Set(home, "SpawnPosition", new GameObject("SpawnPosition").transform);
         Set(home, "tutorialPlot", plot);
         Set(home, "mainCamera", camera);
-        Set(home, "pauseUI", new GameObject("PauseUI", typeof(Animator)).GetComponent<Animator>());
+        Set(home, "pauseUI", HomePauseMenu());
         Set(home, "itemPivot", new GameObject("ItemPivot").transform);
         root.SetActive(true);
         var exit = new GameObject("ToChapter1", typeof(BoxCollider2D), typeof(Rigidbody2D));
@@ -149,6 +149,28 @@ public static partial class Scenes
         exit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         exit.AddComponent<NextSceneTrigger>().NextLayout = Resources.Load<ProceduralDungeon.LayoutConfig>("Dungeon/Chapter1");
         exit.SetActive(true);
+    }
+
+    /// <summary>The hub's pause menu, Home's pauseUI ("Pause" opens it, "UICancel" closes it): its fade clips fade its canvas group
+    /// in or out and end on OnStage, which shows or hides its system page (settings, home, exit).</summary>
+    static Animator HomePauseMenu()
+    {
+        var go = new GameObject("PauseUI", typeof(RectTransform), typeof(Animator), typeof(SCBUtility.BgmUtil), typeof(CanvasGroup));
+        go.SetActive(false);
+        go.GetComponent<CanvasGroup>().alpha = 0f;
+        foreach (var (state, alpha) in new[] { ("FadeIn", 1f), ("FadeOut", 0f) })
+        {
+            var clip = Clip("OnStage");
+            clip.SetCurve("", typeof(CanvasGroup), "m_Alpha", new AnimationCurve(new Keyframe(0f, 1f - alpha), new Keyframe(AnimationClip.PlaceholderLength, alpha)));
+            go.GetComponent<Animator>().AddState(state, clip, state);
+        }
+        var page = UI("SystemPage", go);
+        page.SetActive(false);
+        var menu = go.AddComponent<Home_PauseMenu>();
+        Set(menu, "systemUI", SystemPage(page));
+        Set(menu, "bgmUtil", go.GetComponent<SCBUtility.BgmUtil>());
+        go.SetActive(true);
+        return go.GetComponent<Animator>();
     }
 
     /// <summary>The player prefab: body, skeleton and the action groups of the weapons offered, the sword he starts with and

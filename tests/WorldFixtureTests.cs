@@ -127,7 +127,7 @@ public class WorldFixtureTests : TestWorld
         pad.SetButton("Pause", true);
         Engine.Step();
         pad.SetButton("Pause", false);
-        Assert.True(GameObject.Find("PauseUI").GetComponent<Animator>().GetBool("FadeIn"));
+        Assert.True(GameObject.Find("PauseUI").GetComponent<Animator>().IsPlayingState("FadeIn"));
         Assert.False(GameplayInput());
         Assert.False(player.GetComponent<UnitBehaviorTreeMsgCenter>().enabled);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));

@@ -1,8 +1,8 @@
 // Stand-in for Unity's animation components (Animator, legacy Animation) and assets: no poses are
 // evaluated; an Animator keeps its parameters, layer weights and the state last played (entering and leaving
 // the StateMachineBehaviours put on a state), enters a state by its trigger, plays the state's clip once, after
-// Update each frame, and sends the clip's events to the object's scripts at their times; an Animation plays its clip for a
-// placeholder clip's length.
+// Update each frame, sets the float fields its curves animate and sends the clip's events to the object's scripts at their
+// times; an Animation plays its clip for a placeholder clip's length.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,8 +12,11 @@ namespace UnityEngine
         /// <summary>Length of a placeholder clip (seconds).</summary>
         public const float PlaceholderLength = 1f;
         internal readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        internal readonly List<(string path, System.Type type, string property, AnimationCurve curve)> m_Curves = new List<(string, System.Type, string, AnimationCurve)>();
         public AnimationClip() { }
         public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
+        /// <summary>Animates a float of the type's component on the object at relativePath: its serialized field, by Unity's property name ("m_Alpha").</summary>
+        public void SetCurve(string relativePath, System.Type type, string propertyName, AnimationCurve curve) { m_Curves.Add((relativePath, type, propertyName, curve)); }
     }
 
     /// <summary>A call to a script's method at a time of a clip.</summary>
@@ -123,6 +126,12 @@ namespace UnityEngine
                     if (a.GetBool(t.Key)) { a.ResetTrigger(t.Key); a.Play(t.Value); }
                 if (a.m_Clip == null) continue;
                 float from = a.m_ClipTime, to = a.m_ClipTime += a.m_UpdateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
+                foreach (var c in a.m_Clip.m_Curves)
+                {
+                    var target = string.IsNullOrEmpty(c.path) ? a.transform : a.transform.Find(c.path);
+                    var component = target != null ? target.GetComponent(c.type) : null;
+                    if (component != null) component.GetType().GetField(c.property, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.SetValue(component, c.curve.Evaluate(to));
+                }
                 foreach (var e in a.m_Clip.m_Events.ToArray())
                     if (e.time >= from && e.time < to) Engine.SendToScripts(a.gameObject, e.functionName, e.stringParameter);
             }
