@@ -28,6 +28,7 @@ public static partial class Scenes
         Resources.Register("Tutorials", tutorial);
         Resources.Register("Dungeon/Chapter1", Chapter1());
         UIAssets();
+        Resources.Register("UI/ItemIconCoverFlow", ItemIconCoverFlow());
 
         SceneManager.Register("Boot", Boot);
         SceneManager.Register("Menu", Menu);
@@ -178,7 +179,8 @@ public static partial class Scenes
     /// freezes the game on a hit), the defence and duel triggers, the pick-up trigger, weapon and item switching, stamina
     /// (rolls), pushing, frame freeze, the wallet and abilities (relics), the "Action" tree (roll on "Roll", ending with
     /// "EndRoll"; the hit reaction while "hit" is set; kick on the "kick" event; the attack combo on "Atk"; else move while the
-    /// stick is held, or stand, each branch interrupting those after it) and the camera follower.</summary>
+    /// stick is held, or stand, each branch interrupting those after it), the camera follower and the network sync that
+    /// announces him (and hands the HUD his weapons and items).</summary>
     static GameObject Player()
     {
         var go = new GameObject("Player");
@@ -282,6 +284,7 @@ public static partial class Scenes
         tree.GetBehaviorSource().RootTask = root;
         tree.RestartWhenComplete = true;
         go.AddComponent<CameraFollower>();
+        go.AddComponent<GameNetWorkPlayerSyncServer>();
         return Resources.MakeAsset(go);
     }
 

@@ -101,17 +101,7 @@ public class JoinTests : TestWorld
         uc.Weapons.AddWeapon(Weapon("Sword"));
         uc.Weapons.AddWeapon(Weapon("Axe"));
         // the dungeon HUD's weapon cover flow, told of the player's weapons as the room tells it
-        var flow = new GameObject("WeaponCoverFlow", typeof(RectTransform));
-        flow.SetActive(false);
-        var cover = flow.AddComponent<UIPanelWeaponIconCoverFlow>();
-        foreach (var f in new[] { "WeaponImage1", "WeaponImage2", "WeaponImage1_2", "WeaponImage2_2", "BK1", "BK2", "BD1", "BD2" })
-            Set(cover, f, Child(flow, f, typeof(RectTransform), typeof(Image)).GetComponent<Image>());
-        foreach (var bd in new[] { cover.BD1, cover.BD2 })
-        {
-            bd.gameObject.AddComponent<Canvas>();
-            Child(bd.gameObject, "Ammo", typeof(RectTransform), typeof(Text));
-        }
-        flow.SetActive(true);
+        var cover = Scenes.Hud().GetComponentInChildren<UIPanelWeaponIconCoverFlow>();
         MessageCenter.shared.SendMessage("SYSTEM_PLAYER_INIT_WEAPON", uc.Weapons);
 
         var spear = Weapon("Spear");

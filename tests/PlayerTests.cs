@@ -2,54 +2,12 @@ using System;
 using System.Collections.Generic;
 using Mivador;
 using SeldaVan;
-using Spine.Unity;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The host's player prefab in play: the combo's hit box, the hit reaction, the roll's end, standing still.</summary>
 public class PlayerTests : TestWorld
 {
-    const int InSafeRoom = 60 + 21 * 30;
-
-    /// <summary>Places content in the room as a level designer would, once the player stands in the first room.</summary>
-    static void OnceInTheRoom(Action<UnitController> place)
-    {
-        bool placed = false;
-        Engine.FrameEnded += () =>
-        {
-            if (placed || Time.frameCount < InSafeRoom) return;
-            placed = true;
-            place(InitTest.Player.GetComponent<UnitController>());
-        };
-    }
-
-    /// <summary>An enemy standing at the place: its body and skeleton, its hurtbox and, when it deals damage, its offence trigger.</summary>
-    static UnitController Enemy(Vector3 at, int hp, int damage = 0)
-    {
-        var go = new GameObject("Enemy", typeof(Rigidbody2D));
-        go.SetActive(false);
-        go.layer = LayerMask.NameToLayer("EnemyUnit");
-        go.transform.position = at;
-        go.GetComponent<Rigidbody2D>().gravityScale = 0f;
-        var actions = go.AddComponent<UnitActionMgr>();
-        actions.SpineAnim = Child(go, "Skeleton", typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
-        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "UnitDefaultActionGroup", WeapoonCategoryName = "Default" });
-        var uc = go.AddComponent<UnitController>();
-        uc.HP = hp;
-        uc.DefaultDamage = damage;
-        var hit = Child(go, "Hit", typeof(CircleCollider2D), typeof(UnitHit));
-        hit.layer = LayerMask.NameToLayer("EnemyUnitDefence");
-        hit.GetComponent<CircleCollider2D>().isTrigger = true;
-        if (damage > 0)
-        {
-            var atk = Child(go, "Atk", typeof(CircleCollider2D));
-            atk.layer = LayerMask.NameToLayer("EnemyUnitOffence");
-            atk.GetComponent<CircleCollider2D>().isTrigger = true;
-        }
-        go.SetActive(true);
-        return uc;
-    }
-
     [Fact]
     public void EachHitOfTheComboDamagesTheEnemyAndFreezesTheGameAndTheThirdShakesTheCamera()
     {
