@@ -34,6 +34,9 @@ public static partial class Scenes
         cfg.RoomCount = 3;
         var exit = Prefab("Exit", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(NextRoomTrigger));
         exit.GetComponent<BoxCollider2D>().isTrigger = true;
+        // RoomExit.CreateNextTrigger puts the exit half a tile above the door's line: its box reaches down across the door's gap in the wall
+        exit.GetComponent<BoxCollider2D>().offset = new Vector2(0f, -0.64f);
+        exit.GetComponent<BoxCollider2D>().size = new Vector2(1f, 1.28f);
         exit.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
         cfg.Exit = cfg.ExitUp = cfg.ExitDown = cfg.ExitLeft = exit.GetComponent<NextRoomTrigger>();
         cfg.DoorH = cfg.DoorV = LockDoor();
@@ -113,7 +116,8 @@ public static partial class Scenes
         PauseMenu();
     }
 
-    /// <summary>A room scene: its root holds the Room (trigger box, on a layer the A* obstacle rays pass; tile marks: a floor units walk on; spawn point) and one RoomExit a door.</summary>
+    /// <summary>A room scene: its root holds the Room (trigger box, on a layer the A* obstacle rays pass; tile marks: a floor units walk on; spawn point),
+    /// the walls on its edges and one RoomExit a door.</summary>
     static void RoomScene(string name, params Door.Dir[] exits)
     {
         SceneManager.Register(name, () =>
@@ -124,6 +128,7 @@ public static partial class Scenes
             var box = root.AddComponent<BoxCollider2D>();
             box.isTrigger = true;
             box.size = new Vector2(12.8f, 10.24f);
+            Walls(root, box.size, exits);
             var room = root.AddComponent<Room>();
             Set(room, "UnitMarks", new RoomMark { Width = 80, Height = 64, Marks = Enumerable.Repeat(Tile.Unit | Tile.TransparentFX, 80 * 64).ToArray() });
             room.PlayerSpawnPivot = new GameObject("Spawn").transform;
@@ -139,6 +144,26 @@ public static partial class Scenes
             if (name == "battle") Goblin(root, room);
             root.SetActive(true);
         });
+    }
+
+    /// <summary>The walls just outside the room's box, on the Obstacle layer (units' moves and the A* grid stop at it): two on each edge,
+    /// leaving between them a gap as wide as the door (the lock door's height) where the room has an exit.</summary>
+    static void Walls(GameObject root, Vector2 size, Door.Dir[] exits)
+    {
+        const float thickness = 0.64f;
+        foreach (Door.Dir dir in System.Enum.GetValues(typeof(Door.Dir)))
+        {
+            Vector2 normal = Door.ToVector(dir), along = new Vector2(Mathf.Abs(normal.y), Mathf.Abs(normal.x));
+            float length = Vector2.Dot(size, along), gap = exits.Contains(dir) ? 1.28f : 0f;
+            foreach (var side in new[] { -1f, 1f })
+            {
+                var wall = new GameObject("Wall" + dir, typeof(BoxCollider2D));
+                wall.layer = LayerMask.NameToLayer("Obstacle");
+                wall.transform.SetParent(root.transform, false);
+                wall.transform.localPosition = normal * (Mathf.Abs(Vector2.Dot(size, normal)) + thickness) / 2f + along * side * (length + gap) / 4f;
+                wall.GetComponent<BoxCollider2D>().size = along * (length - gap) / 2f + new Vector2(Mathf.Abs(normal.x), Mathf.Abs(normal.y)) * thickness;
+            }
+        }
     }
 
     /// <summary>What the first room offers beside the spawn point: a great sword and a consumable (two casts of an effect).</summary>
@@ -167,20 +192,33 @@ public static partial class Scenes
         return go;
     }
 
-    /// <summary>The battle room's enemy, asleep until the player comes in, with its AI tree that walks it to the player by A*;
-    /// the room's own tree unlocks the doors once it is dead.</summary>
+    /// <summary>The battle room's enemy, asleep until the player comes in: its body, its skeleton and the attack skeleton whose animation
+    /// carries its offence trigger (armed anew at each attack), its hurtbox, and its AI tree: once a blow (UnitHit sets "hit") leaves it
+    /// at HP 0 it plays its death and lies still; once the player is beaten down it stands; within reach of the player it winds up and
+    /// strikes; else it walks to him by A*. The room's own tree unlocks the doors once it is dead.</summary>
     static void Goblin(GameObject root, Room room)
     {
-        var goblin = new GameObject("Goblin", typeof(Rigidbody2D));
+        var goblin = new GameObject("Goblin", typeof(Rigidbody2D), typeof(CircleCollider2D));
         goblin.transform.SetParent(root.transform, false);
         goblin.transform.localPosition = new Vector3(2f, 0f, 0f);
         goblin.layer = LayerMask.NameToLayer("EnemyUnit");
         goblin.GetComponent<Rigidbody2D>().gravityScale = 0f;
+        goblin.GetComponent<CircleCollider2D>().radius = 0.2f;   // its body: the player can't walk through it
         var skeleton = new GameObject("Skeleton", typeof(Spine.Unity.SkeletonAnimation));
         skeleton.transform.SetParent(goblin.transform, false);
         var actions = goblin.AddComponent<SeldaVan.UnitActionMgr>();
         actions.SpineAnim = skeleton.GetComponent<Spine.Unity.SkeletonAnimation>();
-        actions.AllActionCategories.Add(new SeldaVan.UnitActionMgrItem { ActionGroupClassName = "UnitDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = { Anim("run") } });
+        actions.AllActionCategories.Add(new SeldaVan.UnitActionMgrItem { ActionGroupClassName = "UnitDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = { Anim("run"), Anim("attackpre"), Anim("attack"), Anim("die") } });
+        var swing = new GameObject("Attack");
+        swing.transform.SetParent(goblin.transform, false);
+        var swings = ScriptableObject.CreateInstance<Spine.Unity.SkeletonDataAsset>();
+        swings.animationNames = new[] { "attack_side", "attack_back", "attack_front" };
+        swing.AddComponent<Spine.Unity.SkeletonAnimation>().skeletonDataAsset = swings;   // added in the asleep scene: it wakes with its data
+        actions.ListSpineAnimAssociated.Add(swing.GetComponent<Spine.Unity.SkeletonAnimation>());
+        var atk = new GameObject("atk", typeof(CircleCollider2D), typeof(Spine.Unity.BoundingBoxFollower));
+        atk.layer = LayerMask.NameToLayer("EnemyUnitOffence");
+        atk.GetComponent<CircleCollider2D>().isTrigger = true;
+        atk.transform.SetParent(swing.transform, false);
         goblin.AddComponent<SeldaVan.UnitController>().HP = 10;
         goblin.AddComponent<SeldaVan.AstarPathAgent>();
         var hit = new GameObject("Hit", typeof(CircleCollider2D));
@@ -190,11 +228,33 @@ public static partial class Scenes
         hit.AddComponent<SeldaVan.UnitHit>();
         var ai = goblin.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
         ai.SetVariable("player", new BehaviorDesigner.Runtime.SharedTransform());
+        ai.SetVariable("playerObject", new BehaviorDesigner.Runtime.SharedGameObject());
         ai.SetVariable("target", new BehaviorDesigner.Runtime.SharedVector3());
+        ai.SetVariable("hit", new BehaviorDesigner.Runtime.SharedBool());
+        ai.SetVariable("hp", new BehaviorDesigner.Runtime.SharedInt());
+        var dead = new BehaviorDesigner.Runtime.Tasks.Sequence { AbortType = BehaviorDesigner.Runtime.Tasks.AbortType.LowerPriority };
+        dead.AddChild(new BehaviorDesigner.Runtime.Tasks.Unity.SharedVariables.CompareSharedBool { variable = new BehaviorDesigner.Runtime.SharedBool { Name = "hit" }, compareTo = new BehaviorDesigner.Runtime.SharedBool { Value = true } }, 0);
+        dead.AddChild(new BehaviorDesigner.Runtime.Tasks.Unity.SharedVariables.SetSharedBool { targetVariable = new BehaviorDesigner.Runtime.SharedBool { Name = "hit" }, targetValue = new BehaviorDesigner.Runtime.SharedBool() }, 1);
+        dead.AddChild(new SeldaVan.BDGetHp { HP = new BehaviorDesigner.Runtime.SharedInt { Name = "hp" } }, 2);
+        dead.AddChild(new BehaviorDesigner.Runtime.Tasks.Unity.SharedVariables.CompareSharedInt { variable = new BehaviorDesigner.Runtime.SharedInt { Name = "hp" }, compareTo = new BehaviorDesigner.Runtime.SharedInt() }, 3);
+        dead.AddChild(new SeldaVan.BDPlaySpineAnimationOrientation { AnimName = "die" }, 4);
+        dead.AddChild(new BehaviorDesigner.Runtime.Tasks.Idle(), 5);
+        var downed = new BehaviorDesigner.Runtime.Tasks.Sequence { AbortType = BehaviorDesigner.Runtime.Tasks.AbortType.LowerPriority };
+        downed.AddChild(new SeldaVan.IsPlayerBeatenDown { Player = new BehaviorDesigner.Runtime.SharedGameObject { Name = "playerObject" } }, 0);
+        downed.AddChild(new BehaviorDesigner.Runtime.Tasks.Idle(), 1);
+        var attack = new BehaviorDesigner.Runtime.Tasks.Sequence { AbortType = BehaviorDesigner.Runtime.Tasks.AbortType.LowerPriority };
+        attack.AddChild(new SeldaVan.BDWithinRange { Target = new BehaviorDesigner.Runtime.SharedTransform { Name = "player" }, Distance = 1f }, 0);
+        attack.AddChild(new SeldaVan.BDPlaySpineAnimationOrientation { AnimName = "attackpre" }, 1);
+        attack.AddChild(new SeldaVan.BDPlaySpineAnimationOrientation { AnimName = "attack" }, 2);
         var chase = new BehaviorDesigner.Runtime.Tasks.Sequence();
-        chase.AddChild(new SeldaVan.BDGetPlayerPosition { StoreValue = new BehaviorDesigner.Runtime.SharedTransform { Name = "player" }, StorePos = new BehaviorDesigner.Runtime.SharedVector3 { Name = "target" } }, 0);
+        chase.AddChild(new SeldaVan.BDGetPlayerPosition { StoreValue = new BehaviorDesigner.Runtime.SharedTransform { Name = "player" }, StoreGameObject = new BehaviorDesigner.Runtime.SharedGameObject { Name = "playerObject" }, StorePos = new BehaviorDesigner.Runtime.SharedVector3 { Name = "target" } }, 0);
         chase.AddChild(new SeldaVan.AstarMove { TargetPosition = new BehaviorDesigner.Runtime.SharedVector3 { Name = "target" }, Speed = 1f, MaxSpeed = 1f, Duration = 0.5f, Animation = "run" }, 1);
-        ai.GetBehaviorSource().RootTask = chase;
+        var brain = new BehaviorDesigner.Runtime.Tasks.Selector();
+        brain.AddChild(dead, 0);
+        brain.AddChild(downed, 1);
+        brain.AddChild(attack, 2);
+        brain.AddChild(chase, 3);
+        ai.GetBehaviorSource().RootTask = brain;
         ai.RestartWhenComplete = true;
         var script = root.AddComponent<BehaviorDesigner.Runtime.BehaviorTree>();
         var clear = new BehaviorDesigner.Runtime.Tasks.Sequence();

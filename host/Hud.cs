@@ -1,4 +1,5 @@
-// The dungeon's HUD: the row of relics the player holds, one UIRelic a slot (the oldest relic first).
+// The dungeon's HUD: the row of relics the player holds, one UIRelic a slot (the oldest relic first), and PlayerHPTest, which
+// once the player is dead fades its foreground to black and ends the run.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,7 +7,10 @@ public static partial class Scenes
 {
     public static GameObject Hud()
     {
-        var hud = new GameObject("HUD", typeof(RectTransform), typeof(Canvas));
+        var hud = new GameObject("HUD", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+        var foreground = UI("Foreground", hud, typeof(Image)).GetComponent<Image>();
+        foreground.color = Color.clear;
+        Set(hud.AddComponent<PlayerHPTest>(), "Foreground", foreground);
         var row = UI("Relics", hud, typeof(HorizontalLayoutGroup));
         for (int i = 0; i < 3; i++)
         {

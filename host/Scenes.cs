@@ -208,7 +208,7 @@ public static partial class Scenes
         ability.RelicCategories = new[] { 1, 2, 4, 8, 32 };
         ability.KarateCategories = new[] { 64 };
         ability.BowCategories = new[] { 16 };
-        var anims = attacks.Concat(new[] { "idle", "run", "roll", "hit", "Sit", "Lookup", "Getup" }).Select(Anim).ToList();
+        var anims = attacks.Concat(new[] { "idle", "run", "roll", "hit", "faildown", "Die", "Sit", "Lookup", "Getup" }).Select(Anim).ToList();
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = anims });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerSwordActionGroup", WeapoonCategoryName = "SingleHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerTwoHandActionGroup", WeapoonCategoryName = "TwoHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });

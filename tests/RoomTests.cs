@@ -1,0 +1,75 @@
+using System.Linq;
+using SeldaVan;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The dungeon's rooms in play, from the host's input: their walls, and the battle room's goblin.</summary>
+public class RoomTests : TestWorld
+{
+    static UnitController Hero => InitTest.Player ? InitTest.Player.GetComponent<UnitController>() : null;
+
+    [Fact]
+    public void ThePlayerCannotWalkOutOfARoomButByItsDoors()
+    {
+        var escaped = Seen(() => Hero && LordeTo.Area.Current && !LordeTo.Area.Current.GetComponent<Collider2D>().OverlapPoint(Hero.transform.position));
+        string room = null;
+        RunHost(ToSafeRoom + string.Concat(Enumerable.Repeat("Left\n", 9).Concat(Enumerable.Repeat("Up\n", 6)).Concat(Enumerable.Repeat("Down\n", 10))),
+            () => room = ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
+
+        Assert.Equal("safe", room);
+        Assert.False(escaped());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void InTheBattleRoomTheGoblinReachesThePlayerAndHitsHim()
+    {
+        var reacted = Seen(() => Hero && Hero.ActionMgr.ActiveActionCategory.LastAction == "hit");
+        int hp = 0;
+        RunHost(ToSafeRoom + ToBattleRoom + new string('\n', 20), () => hp = Hero.CurrentHP);
+
+        Assert.InRange(hp, 1, 99);
+        Assert.True(reacted());
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void StandingStillTheGoblinKillsThePlayerWhoFallsAndTheRunEndsInTheHub()
+    {
+        var fell = Seen(() => Hero && !Hero.Alive && Hero.ActionMgr.ActiveActionCategory.CurAction == "faildown");
+        bool home = false;
+        RunHost(ToSafeRoom + ToBattleRoom + new string('\n', 80), () => home = SceneManager.GetActiveScene().name == LordeTo.Home.SceneName && UnityEngine.Object.FindObjectOfType<UnitController>().Alive);
+
+        Assert.True(fell());
+        Assert.True(home);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ADeadGoblinNeitherFollowsNorHitsThePlayer()
+    {
+        const int killed = 60 + 37 * 30;   // the line after the blow and a second more
+        Vector3 lay = default, at = default;
+        int hp = 0, hpAtEnd = 0;
+        Engine.FrameEnded += () =>
+        {
+            if (Time.frameCount != killed) return;
+            lay = GameObject.Find("Goblin").transform.position;
+            hp = Hero.CurrentHP;
+        };
+        bool alive = true;
+        RunHost(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\n\n\nUp\nUp\n\n\n\n\n", () =>
+        {
+            var goblin = GameObject.Find("Goblin");
+            alive = goblin.GetComponent<UnitController>().Alive;
+            at = goblin.transform.position;
+            hpAtEnd = Hero.CurrentHP;
+        });
+
+        Assert.False(alive);
+        Assert.Equal(lay, at);
+        Assert.Equal(hp, hpAtEnd);
+        Assert.Empty(Errors);
+    }
+}
