@@ -1,6 +1,7 @@
-// The dungeon's HUD: the player's hearts (UIPlayerHP), the weapon and item cover-flows, the boss bar and the row of relics
-// the player holds, one UIRelic a slot (the oldest relic first), each slot hidden until a relic is learnt. And the item
-// cover-flow's slot prefab, which it loads from Resources.
+// The dungeon's HUD: PlayerHPTest, which once the player is dead fades its foreground to black and ends the run, the player's
+// hearts (UIPlayerHP), the weapon and item cover-flows, the boss bar and the row of relics the player holds, one UIRelic a
+// slot (the oldest relic first), each slot hidden until a relic is learnt. And the item cover-flow's slot prefab, which it
+// loads from Resources.
 using SCBUI;
 using Spine.Unity;
 using UnityEngine;
@@ -10,7 +11,10 @@ public static partial class Scenes
 {
     public static GameObject Hud()
     {
-        var hud = new GameObject("HUD", typeof(RectTransform), typeof(Canvas));
+        var hud = new GameObject("HUD", typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
+        var foreground = UI("Foreground", hud, typeof(Image)).GetComponent<Image>();
+        foreground.color = Color.clear;
+        Set(hud.AddComponent<PlayerHPTest>(), "Foreground", foreground);
         var row = UI("Relics", hud, typeof(HorizontalLayoutGroup));
         for (int i = 0; i < 3; i++)
         {
