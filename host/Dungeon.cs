@@ -28,6 +28,9 @@ public static partial class Scenes
         cfg.SEED = 42;
         cfg.LinearGraph = true;
         cfg.ChapterTitle = "chapter1";
+        // the weapons found in the chapter: blue, level 2 (the shipped weapon table's grade and damage)
+        cfg.WeaponGradeConfigs = new[] { new SeldaVan.WeaponGradeProbability { Grade = NorviLor.WeaponGradeEnum.BLUE, Probability = 1f } };
+        cfg.MinWeaponLevel = cfg.MaxWeaponLevel = 2;
         var battle = RoomConfig("battle", RoomCategory.Battle, 0, Door.Dir.Left, Door.Dir.Right);
         battle.Big = true;
         Set(cfg, "Configurations", new[] { RoomConfig("safe", RoomCategory.Safe, 1, Door.Dir.Right), battle, RoomConfig("teleport", RoomCategory.Teleport, 1, Door.Dir.Left) });
@@ -78,13 +81,14 @@ public static partial class Scenes
         return cfg;
     }
 
-    /// <summary>The scene the dungeon is built into: camera, event system, dungeon manager, A* with its RVO simulator, the HUD, the player's
+    /// <summary>The scene the dungeon is built into: camera, event system, dungeon manager, the weapons' enchant settings, A* with its RVO simulator, the HUD, the player's
     /// spawner, the mini-map, the damage numbers and the pause menu.</summary>
     static void DungeonUI()
     {
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
         new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(Rewired.Integration.UnityUI.RewiredStandaloneInputModule));
         new GameObject("DungeonMgr").AddComponent<DungeonMgr>();
+        new GameObject("BuffDbConfig").AddComponent<SeldaVan.BuffDbConfig>();
         new GameObject("A*").AddComponent<AstarPath>();
         new GameObject("RVOSimulator").AddComponent<Pathfinding.RVO.RVOSimulator>();
         new GameObject("LightState").AddComponent<LightStateController>();

@@ -63,11 +63,183 @@ public static partial class Scenes
         weapon.WeaponDamage = UI("Damage", weapon.gameObject, typeof(Text)).GetComponent<Text>();
         weapon.WeaponDescription = UI("Description", weapon.gameObject, typeof(Text)).GetComponent<Text>();
         Resources.Register("UI/WeaponPanel/WeaponPanel", weapon.gameObject);
-        var item = Inactive("CommonItemDescription", typeof(RectTransform)).AddComponent<UIPanelItemTooltips>();
-        item.Icon = UI("Icon", item.gameObject, typeof(Image)).GetComponent<Image>();
-        item.Title = UI("Title", item.gameObject, typeof(Text)).GetComponent<Text>();
-        item.Description = UI("Description", item.gameObject, typeof(Text)).GetComponent<Text>();
-        Resources.Register("UI/CommonItemDescription", item.gameObject);
+        // the tooltips: an item's, a relic's (lying or in the HUD), a skill's; the selectors' options (toggles), priced in the shops
+        foreach (var name in new[] { "CommonItemDescription", "PassiveSkillPanel", "CommonItemDescNoTip" })
+            Resources.Register("UI/" + name, Tooltip(name).gameObject);
+        foreach (var name in new[] { "PassiveSkillTogglePanel", "CommonItemDescToggle" })
+            Resources.Register("UI/" + name, Tooltip(name, typeof(Image), typeof(Toggle)).gameObject);
+        var priced = Tooltip("PassiveSkillPriceToggle", typeof(Image), typeof(Toggle));
+        priced.PricePanel = UI("PricePanel", priced.gameObject);
+        priced.Price = UI("Price", priced.PricePanel, typeof(Text)).GetComponent<Text>();
+        priced.DiscountPanel = UI("DiscountPanel", priced.gameObject);
+        priced.DiscountPanel.SetActive(false);
+        priced.originPrice = UI("OriginPrice", priced.DiscountPanel, typeof(Text));
+        priced.discountPrice = UI("DiscountPrice", priced.DiscountPanel, typeof(Text)).GetComponent<Text>();
+        priced.discount = UI("Discount", priced.DiscountPanel, typeof(Text)).GetComponent<Text>();
+        Resources.Register("UI/PassiveSkillPriceToggle", priced.gameObject);
+        var gear = Inactive("CommonGearDescription", typeof(RectTransform)).AddComponent<UIPanelGearTooltips>();
+        gear.Icon = UI("Icon", gear.gameObject, typeof(Image)).GetComponent<Image>();
+        gear.Title = UI("Title", gear.gameObject, typeof(Text)).GetComponent<Text>();
+        gear.Description = UI("Description", gear.gameObject, typeof(Text)).GetComponent<Text>();
+        Resources.Register("UI/CommonGearDescription", gear.gameObject);
+        // an item's slot in the HUD's cover flow, an item's icon in the unlock panel, the count over a lying item,
+        // the launcher's reload ring (a circle's two images), the level's name as a run starts
+        var slot = Inactive("ItemIconCoverFlow", typeof(RectTransform), typeof(Toggle)).AddComponent<SCBUI.ItemCoverFlow>();
+        foreach (var f in new[] { "icon", "largeIcon", "mask", "background_image" }) Set(slot, f, UI(f, slot.gameObject, typeof(Image)).GetComponent<Image>());
+        foreach (var f in new[] { "count", "key" }) Set(slot, f, UI(f, slot.gameObject, typeof(Text)).GetComponent<Text>());
+        Set(slot, "background", slot.transform.Find("background_image"));
+        Set(slot, "tooltip", UI("tooltip", slot.gameObject));
+        Set(slot, "decoration", UI("decoration", slot.gameObject));
+        Set(slot, "toggle", slot.GetComponent<Toggle>());
+        Resources.Register("UI/ItemIconCoverFlow", slot.gameObject);
+        var icon = Inactive("ItemIconPanel", typeof(RectTransform), typeof(Image)).AddComponent<UIItemIconPanelToolTip>();
+        icon.itemIcon = UI("Icon", icon.gameObject, typeof(Image)).GetComponent<Image>();
+        var amount = UI("Amount", icon.gameObject);
+        icon.MaxCount = UI("Max", amount, typeof(Text)).GetComponent<Text>();
+        icon.CurrentCount = UI("Current", amount, typeof(Text)).GetComponent<Text>();
+        Set(icon, "amount", amount);
+        Resources.Register("UI/ItemIconPanel", icon.gameObject);
+        var count = Inactive("PickupItemCountSimple");
+        UI("Count", count, typeof(MeshRenderer), typeof(TextMesh));
+        Resources.Register("UI/PickupItemCountSimple", count);
+        var reload = Inactive("ReloadUI", typeof(RectTransform), typeof(CanvasGroup)).AddComponent<LauncherReloadUI>();
+        var circle = UI("Circle", reload.gameObject, typeof(Image));
+        UI("Fill", circle, typeof(Image));
+        Set(reload, "circle", circle.GetComponent<Image>());
+        Resources.Register("UI/ReloadUI", reload.gameObject);
+        var level = Inactive("NameOfLevel", typeof(RectTransform), typeof(Canvas));
+        UI("Name", level, typeof(Text));
+        Resources.Register("MISC/NameOfLevel", level);
+    }
+
+    /// <summary>A tooltip (inactive until its content is set): icon, title, description, category.</summary>
+    static UIPanelItemTooltips Tooltip(string name, params System.Type[] components)
+    {
+        var tip = Inactive(name, components.Prepend(typeof(RectTransform)).ToArray()).AddComponent<UIPanelItemTooltips>();
+        tip.Icon = UI("Icon", tip.gameObject, typeof(Image)).GetComponent<Image>();
+        tip.Title = UI("Title", tip.gameObject, typeof(Text)).GetComponent<Text>();
+        tip.Description = UI("Description", tip.gameObject, typeof(Text)).GetComponent<Text>();
+        tip.Category = UI("Category", tip.gameObject, typeof(Text)).GetComponent<Text>();
+        return tip;
+    }
+
+    /// <summary>The UI prefabs of the camp's shops (Route) and of the relic choices: the option picker, the drug dealer, the food,
+    /// weapon and item shops, the weapon enhancer, the relic 3-in-1 with its white flash, the camp's path selector.</summary>
+    static void Shops()
+    {
+        var picker = Inactive("ItemSelector", typeof(RectTransform), typeof(Canvas)).AddComponent<UIPanelItemSelector>();
+        Set(picker, "rupeeLabel", UI("Rupee", picker.gameObject, typeof(Text)).GetComponent<Text>());
+        Set(picker, "cancelTip", UI("CancelTip", picker.gameObject));
+        picker.transform.Find("CancelTip").gameObject.SetActive(false);
+        UI("Options", picker.gameObject, typeof(ToggleGroup));
+        Resources.Register("UI/ItemSelector", picker.gameObject);
+
+        var dealer = Inactive("DrugDealerCanvas", typeof(RectTransform), typeof(Canvas)).AddComponent<UIDrugDealerPanel>();
+        foreach (var f in new[] { "rupee", "labelName", "labelLevel", "descArea", "storyArea" }) Set(dealer, f, UI(f, dealer.gameObject, typeof(Text)).GetComponent<Text>());
+        Set(dealer, "labelParam", UI("labelParam", UI("ParamRow", dealer.gameObject), typeof(Text)).GetComponent<Text>());
+        Set(dealer, "icon", UI("Icon", dealer.gameObject, typeof(Image)).GetComponent<Image>());
+        var pots = Toggles(dealer.gameObject, "Pot0", "Pot1", "Pot2");
+        foreach (var pot in pots) pot.transform.Find("Text").name = "Price";
+        Set(dealer, "pots", pots.ToList());
+        Resources.Register("UI/DrugDealerCanvas", dealer.gameObject);
+
+        var food = Inactive("FoodShopCanvas", typeof(RectTransform), typeof(Canvas)).AddComponent<UIFoodShopSelector>();
+        food.ItemTitle = UI("Title", food.gameObject, typeof(Text)).GetComponent<Text>();
+        food.Description = UI("Description", food.gameObject, typeof(Text)).GetComponent<Text>();
+        var list = UI("List", food.gameObject, typeof(ToggleGroup));
+        for (int i = 0; i < 3; i++) ShopRow<MiniShopItem>(list, "Row" + i);
+        Resources.Register("UI/FoodShopCanvas", food.gameObject);
+
+        var weapons = ShopCanvas("WeaponShopCanvas", out var content).AddComponent<UIWeaponShopSelector>();
+        weapons.ItemIconPrefab = ShopRow<DorlavanL.MiniShopWeapon>(content.gameObject, "MiniShopWeapon");
+        weapons.ItemIconPrefab.SetActive(false);
+        weapons.itemListRect = content;
+        Resources.Register("UI/WeaponShopCanvas", weapons.gameObject);
+
+        var items = ShopCanvas("ItemShopCanvas", out content).AddComponent<UIItemShopSelector>();
+        items.ItemIconPrefab = ShopRow<MiniShopItem>(content.gameObject, "MiniShopItem");
+        items.ItemIconPrefab.SetActive(false);
+        items.itemListRect = content;
+        Resources.Register("UI/ItemShopCanvas", items.gameObject);
+
+        var enhance = Inactive("WeaponEnhanceCanvas", typeof(RectTransform), typeof(Canvas)).AddComponent<UIWeaponEnhance>();
+        Set(enhance, "weapons", Toggles(enhance.gameObject, "Weapon0", "Weapon1").Select(EnhanceToggle).ToList());
+        Set(enhance, "infoPanels", new[] { "Now", "Next" }.Select(n => WeaponInfo(UI(n, enhance.gameObject))).ToList());
+        Set(enhance, "arrow", UI("Arrow", enhance.gameObject));
+        Set(enhance, "coins", UI("Coins", enhance.gameObject, typeof(Text)).GetComponent<Text>());
+        Resources.Register("UI/WeaponEnhanceCanvas", enhance.gameObject);
+
+        // the 3-in-1: its effects first, the fading canvas groups (the second holds the sliding panel), the list of relics
+        var relics = Inactive("Relics3in1", typeof(RectTransform));
+        UI("Sfx", relics).SetActive(false);
+        UI("Desc", relics, typeof(CanvasGroup));
+        var frame = UI("Frame", UI("Panel", relics, typeof(CanvasGroup)), typeof(Image));
+        var selector = relics.AddComponent<SCBUI.UIRelicSelector>();
+        Set(selector, "prefab", Resources.MakeAsset(Tooltip("RelicTooltip", typeof(Image), typeof(Toggle)).gameObject).GetComponent<UIPanelItemTooltips>());
+        Set(selector, "toggleGroup", UI("List", frame, typeof(ToggleGroup)).GetComponent<ToggleGroup>());
+        Set(selector, "backgroundImage", frame.GetComponent<Image>());
+        Set(selector, "flashWhitePrefab", FlashWhite("FlashWhite"));
+        Resources.Register("UI/Relics3in1", relics);
+        Resources.Register("PathBonus/relic_3in1_01_whiteLight/mask_whiteLight", FlashWhite("mask_whiteLight"));
+
+        var path = Inactive("Panel-PathSelector", typeof(RectTransform), typeof(CanvasGroup));
+        var routes = Toggles(UI("Page", path), "Weapon", "Resource", "Ability");
+        foreach (var t in routes) t.graphic = UI("Check", t.gameObject, typeof(Image)).GetComponent<Image>();
+        Set(path.AddComponent<ProceduralDungeon.UIPanelPathSelector>(), "selections", new[] { routes[0].group });
+        Resources.Register("UI/Panel-PathSelector", path);
+    }
+
+    /// <summary>A shop canvas: a scroll view whose content is the toggle group of the rows.</summary>
+    static GameObject ShopCanvas(string name, out RectTransform content)
+    {
+        var canvas = Inactive(name, typeof(RectTransform), typeof(Canvas));
+        var view = UI("Scroll", canvas, typeof(ScrollRect)).GetComponent<ScrollRect>();
+        view.viewport = UI("Viewport", view.gameObject).GetComponent<RectTransform>();
+        view.content = content = UI("Content", view.viewport.gameObject, typeof(ToggleGroup), typeof(VerticalLayoutGroup)).GetComponent<RectTransform>();
+        view.vertical = true;
+        view.verticalScrollbar = UI("Scrollbar", view.gameObject, typeof(Scrollbar)).GetComponent<Scrollbar>();
+        return canvas;
+    }
+
+    /// <summary>A shop's row in its list's toggle group: icon, price, stock, sold-out mark.</summary>
+    static GameObject ShopRow<T>(GameObject list, string name) where T : Component
+    {
+        var row = UI(name, list, typeof(Toggle));
+        row.GetComponent<Toggle>().group = list.GetComponent<ToggleGroup>();
+        var mini = row.AddComponent<T>();
+        Set(mini, "icon", UI("Icon", row, typeof(Image)).GetComponent<Image>());
+        Set(mini, "priceLabel", UI("Price", row, typeof(Text)).GetComponent<Text>());
+        if (mini is MiniShopItem) Set(mini, "countLabel", UI("Count", row, typeof(Text)).GetComponent<Text>());
+        Set(mini, "soldout", UI("Soldout", row));
+        return row;
+    }
+
+    /// <summary>The enhancer's weapon slot: icon, price, its level marks.</summary>
+    static UIWeaponEnhanceToggle EnhanceToggle(Toggle toggle)
+    {
+        var slot = toggle.gameObject.AddComponent<UIWeaponEnhanceToggle>();
+        Set(slot, "icon", UI("Icon", toggle.gameObject, typeof(Image)).GetComponent<Image>());
+        toggle.transform.Find("Text").name = "Price";
+        Set(slot, "price", toggle.GetComponentInChildren<Text>());
+        Set(slot, "levelMark", UI("Mark", UI("Levels", toggle.gameObject), typeof(Toggle)).GetComponent<Toggle>());
+        return slot;
+    }
+
+    /// <summary>A weapon's details in the enhancer: icon, title, category, attack, story.</summary>
+    static UIWeaponEnhanceInfoPanel WeaponInfo(GameObject go)
+    {
+        var info = go.AddComponent<UIWeaponEnhanceInfoPanel>();
+        Set(info, "icon", UI("Icon", go, typeof(Image)).GetComponent<Image>());
+        foreach (var f in new[] { "title", "category", "attack", "story" }) Set(info, f, UI(f, go, typeof(Text)).GetComponent<Text>());
+        return info;
+    }
+
+    /// <summary>A white flash whose animation's last frame notifies its listeners (FlashWhiteEvent).</summary>
+    static GameObject FlashWhite(string name)
+    {
+        var go = Inactive(name, typeof(Animator), typeof(SCBUtility.FlashWhiteEvent));
+        go.GetComponent<Animator>().AddState("flash", Clip("Notify"));
+        return Resources.MakeAsset(go);
     }
 
     /// <summary>The floating numbers the world-space canvas caches: damage, heavy damage, HP recovered, coins.</summary>

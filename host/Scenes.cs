@@ -27,6 +27,7 @@ public static partial class Scenes
         Resources.Register("Tutorials", tutorial);
         Resources.Register("Dungeon/Chapter1", Chapter1());
         UIAssets();
+        Assets();
 
         SceneManager.Register("Boot", Boot);
         SceneManager.Register("Menu", Menu);

@@ -73,6 +73,12 @@ insert into skill_category (id, name_cn, name_en) values
     (32, '回力刀', 'Boomerang'),
     (64, '空手道', 'Karate');
 
+-- 遗物 (Resources PassiveSkill/Passive_pickup_0001..0003)
+insert into passive_skill (id, category, name_cn, name_en, desc_cn, desc_en) values
+    (1, 1, '震波', 'Shockwave', '剑的第一击同时震伤身边所有的敌人', 'A sword''s opening blow strikes every enemy within reach'),
+    (2, 1, '疾足', 'Swift Feet', '离开战斗片刻后移动加快', 'Faster a while after each fight'),
+    (3, 1, '怒火', 'Fury', '翻滚后短时间内伤害提高', 'More damage for a while after each roll');
+
 -- 音效: 代码播放的名称
 insert into wwise_event (name, event) values
     ('action_kick_barrel', 'Barrel_Kick'),

@@ -1,0 +1,114 @@
+// The assets the game's code loads from Resources by name, as code: Unity would find these prefabs and
+// assets in the project's Resources folders. Each holds the components and fields that its loader and the
+// scripts using it read; the art is blank. The UI prefabs among them are in Panels.cs.
+using System.IO;
+using NorviLor;
+using SeldaVan;
+using Spine.Unity;
+using UnityEngine;
+
+public static partial class Scenes
+{
+    static void Assets()
+    {
+        // effects that only show: hits (a hit without an effect of its own, on a frozen unit), a kill's blood, bullets,
+        // stones, the cleave, the roast, the frozen unit's fragments, the sprint's line, the stone bomber's blast
+        foreach (var path in new[] { "effect_critical_att", "VisualEffect/att_byice", "VisualEffect/DeadBlood", "VisualEffect/BulletBounceEffect",
+            "VisualEffect/BulletHitEffect", "VisualEffect/CleaveDamageSfx", "VisualEffect/SprintLine", "VisualEffect/barbecue_big",
+            "VisualEffect/stone_sui_qi_02", "VisualEffect/stone_weapon_collision_particle", "Environment/Utility/Stone_Fragment1_FrozenUnit",
+            "Environment/Utility/ice_sui", "Misc/BarrelExplode" })
+            Resources.Register(path, Prefab(Path.GetFileName(path)));
+        // particle effects: smoke, burning grass, the fire and poison on a unit, the buffs' effects (stopped as they end)
+        foreach (var path in new[] { "VisualEffect/cici", "VisualEffect/grass_fire", "VisualEffect/grass_fire_grade1", "VisualEffect/grass_fire_grade2",
+            "VisualEffect/Buff/Fire", "VisualEffect/Buff/Poison", "BuffVisualEffect/AttUp", "BuffVisualEffect/FastWalking", "BuffVisualEffect/Shield",
+            "BuffVisualEffect/StaminaIncreaseEffect", "BuffVisualEffect/HpIncreaseEffect" })
+            Resources.Register(path, Prefab(Path.GetFileName(path), typeof(ParticleSystem)));
+        // Spine effects, each playing the animation its user names; the bleed's icon
+        foreach (var path in new[] { "VisualEffect/Baseball", "VisualEffect/RecoverHp", "VisualEffect/RecoverStr",
+            "VisualEffect/Stingy", "VisualEffect/Teleport", "VisualEffect/Buff/Bleed" })
+            Resources.Register(path, Prefab(Path.GetFileName(path), typeof(SkeletonAnimation)));
+        // the ice and stun icons: the player struggles out of them by mashing buttons (PlayerQTE)
+        foreach (var status in new[] { "Ice", "Stun" })
+            Resources.Register("VisualEffect/Buff/" + status, Prefab(status, typeof(SkeletonAnimation), typeof(PlayerQTE)));
+        Resources.Register("VisualEffect/Sink", Prefab("Sink", typeof(SpriteRenderer)));
+        Resources.Register("FakeShadow/Mask", Prefab("Mask", typeof(SpriteRenderer)));
+        Resources.Register("FakeShadow/Mask2", Prefab("Mask2", typeof(MeshFilter), typeof(MeshRenderer)));
+        Resources.Register("Environment/Platform-Cube", Prefab("Platform-Cube", typeof(BoxCollider)));
+        var morph = Inactive("GoldChestMorph", typeof(SkeletonAnimation));
+        var data = morph.GetComponent<SkeletonAnimation>().skeletonDataAsset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
+        data.GetSkeletonData(true).FindAnimation("change").Events.Add(new Spine.Event(0.5f, new Spine.EventData("replace")));
+        Resources.Register("Misc/GoldChestMorph", morph);
+        var level = ScriptableObject.CreateInstance<ProceduralDungeon.LayoutConfig>();
+        level.name = "RoomTest";
+        level.DoorH = level.DoorV = LockDoor();
+        Resources.Register("Dungeon/RoomTest", level);
+        Resources.Register("UI/FontSettings", ScriptableObject.CreateInstance<SCBUI.FontSettings>());
+        Shops();
+        Drops();
+        Relics();
+        // the shipped weapon table's sword (table weapon: blue, level 2): its name, category, grade and icon
+        var sword = Inactive("SingleSword01");
+        UI("icon", sword, typeof(SpriteRenderer));
+        var single = sword.AddComponent<WeaponSingleHandSword>();
+        single.WeaponDisplayNameID = sword.name;
+        single.WeaponCategoryName = "SingleHandSword";
+        single.WeaponGrade = WeaponGradeEnum.BLUE;
+        single.WeaponLevel = 2;
+        single.DamageMin = 8;
+        single.DamageMax = 12;
+        Resources.Register("Weapon/SingleSword01", sword);
+    }
+
+    /// <summary>What a killed enemy drops (UnitController.DropCoins): coins by the amount, relic coins, hourglasses; each
+    /// flies into the wallet as the player walks up to it. And the blueprint an item drop turns into while its dealer is locked.</summary>
+    static void Drops()
+    {
+        foreach (var name in new[] { "GoldCoin_Wallet", "GoldCoin_Bag", "GoldCoin_Plenty", "Relics_Wallet", "Hourglass_Wallet" })
+            Resources.Register("Supply/Pickup_Supply_" + name, Prefab("Pickup_Supply_" + name, typeof(SkeletonAnimation), typeof(SupplyPickUp), typeof(CoinPickupAnimator)));
+        var blueprint = Inactive("Pickup_Blueprint", typeof(BoxCollider2D), typeof(BlueprintPickup));
+        blueprint.GetComponent<BoxCollider2D>().isTrigger = true;
+        UI("icon", blueprint, typeof(SpriteRenderer));
+        Resources.Register("Item/Pickup_Blueprint", blueprint);
+    }
+
+    /// <summary>The relics (PassiveSkill/Passive_pickup_(id)): a pick-up under a trigger box with its icon, holding the skill it
+    /// teaches. Shockwave: a sword's opening blow strikes every enemy within reach as well; swift feet: faster a while after
+    /// each fight; fury: more damage for a while after each roll. Their names are in passive_skill.</summary>
+    static void Relics()
+    {
+        var shockwave = Skill(1, typeof(PassiveSkillPlayerDamageOtherMonitor));
+        shockwave.GetComponent<PassiveSkillPlayerDamageOtherMonitor>().AttackIndex = 1;
+        var blast = shockwave.AddComponent<PassiveSkillAction_ExtraDamageByDodge>();
+        Set(blast, "damage", 5);
+        Set(blast, "mask", (LayerMask)LayerMask.GetMask("EnemyUnitDefence"));
+        Relic(shockwave);
+        Relic(Skill(2, typeof(MonitorAlways), typeof(PassiveSkillAction_IncreaseSpeedDelay)));
+        var fury = Skill(3, typeof(PassiveSkillMsgMonitorBase));
+        fury.GetComponent<PassiveSkillMsgMonitorBase>().Msg = "EndRoll";
+        var boost = fury.AddComponent<PassiveSkillAction_UnitPropertyDuration>();
+        boost.BuffID = "Fury";
+        boost.BuffDuration = 3f;
+        boost.DamageInc = true;
+        boost.DamageIncValue = 0.2f;
+        Relic(fury);
+    }
+
+    static GameObject Skill(int id, params System.Type[] parts)
+    {
+        var skill = Inactive("Passive_" + id, typeof(PassiveSkillBase));
+        skill.GetComponent<PassiveSkillBase>().IDPassive = id.ToString();
+        Set(skill.GetComponent<PassiveSkillBase>(), "m_category", (int)PassiveSkillCategory.通用);
+        foreach (var p in parts) skill.AddComponent(p);
+        return skill;
+    }
+
+    static void Relic(GameObject skill)
+    {
+        var name = string.Format("Passive_pickup_{0:D4}", int.Parse(skill.GetComponent<PassiveSkillBase>().ID));
+        var pickup = Inactive(name, typeof(BoxCollider2D));
+        pickup.GetComponent<BoxCollider2D>().isTrigger = true;
+        UI("icon", pickup, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        pickup.AddComponent<PassiveSkill_ItemPickUp>().PassiveSkillPrefab = Resources.MakeAsset(skill);
+        Resources.Register("PassiveSkill/" + name, pickup);
+    }
+}
