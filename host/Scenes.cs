@@ -29,6 +29,7 @@ public static partial class Scenes
         Resources.Register("Dungeon/Chapter1", Chapter1());
         UIAssets();
         Resources.Register("UI/ItemIconCoverFlow", ItemIconCoverFlow());
+        Assets();
 
         SceneManager.Register("Boot", Boot);
         SceneManager.Register("Menu", Menu);
