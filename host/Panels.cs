@@ -29,12 +29,12 @@ public static partial class Scenes
         return settings;
     }
 
-    /// <summary>The yes/no dialog (inactive): its two options, the spine that reacts to them, the message.</summary>
+    /// <summary>The yes/no dialog (inactive): its two options (yes first; the last is chosen when it opens), the spine that reacts to them, the message.</summary>
     static UIDialog Dialog(GameObject parent)
     {
         var go = UI("Dialog", parent);
         go.SetActive(false);
-        var options = Toggles(go, "No", "Yes");
+        var options = Toggles(go, "Yes", "No");
         foreach (var o in options) o.gameObject.AddComponent<Animator>();
         var dialog = go.AddComponent<UIDialog>();
         Set(dialog, "group", options[0].group);
@@ -308,7 +308,8 @@ public static partial class Scenes
         go.SetActive(true);
     }
 
-    /// <summary>A pause menu's system page: its rows (settings, home, exit), each a button, the settings page and the yes/no dialog.</summary>
+    /// <summary>A pause menu's system page: its rows (settings, home, exit), each a button, the settings page and the yes/no dialog
+    /// with the keys of its questions.</summary>
     static UISystem SystemPage(GameObject page)
     {
         var system = page.AddComponent<UISystem>();
@@ -316,6 +317,8 @@ public static partial class Scenes
         Set(system, "group", rows[0].group);
         Set(system, "settings", Settings(page));
         Set(system, "dialog", Dialog(page));
+        Set(system, "msgGoHome", "返回家园？");
+        Set(system, "msgExitGame", "退出游戏？");
         var buttons = rows.Select(r => r.gameObject.AddComponent<Button>()).ToArray();
         buttons[0].onClick.AddListener(system.ShowSettings);
         buttons[1].onClick.AddListener(system.GoHome);

@@ -173,6 +173,19 @@ public class HostTests : TestWorld
     }
 
     [Fact]
+    public void HomeInTheHubsPauseMenuAsksItsQuestionAndYesGoesHomeAnew()
+    {
+        var asked = Seen(() => GameObject.Find("PauseUI/SystemPage/Dialog/Message") is GameObject m && m.GetComponent<UnityEngine.UI.Text>().text == "Go back home?");
+        var homes = new System.Collections.Generic.HashSet<LordeTo.Home>();
+        Engine.FrameEnded += () => { var home = Object.FindObjectOfType<LordeTo.Home>(); if (home) homes.Add(home); };
+        RunHost(ToHub + "Pause\n\n\nDown\nUISubmit\n\nLeft\nUISubmit\n\n\n\n");
+
+        Assert.True(asked());
+        Assert.Equal(2, homes.Count);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void QuitOnTheTitleEndsTheRun()
     {
         RunHost("\nDown\nDown\nDown\nDown\nUISubmit\n" + new string('\n', 20));

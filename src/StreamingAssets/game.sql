@@ -47,7 +47,9 @@ insert into localization (cn, en) values
     ('攻击力', 'Attack'),
     ('等级', 'Level'),
     ('取消', 'Cancel'),
-    ('放弃修改？', 'Discard changes?');
+    ('放弃修改？', 'Discard changes?'),
+    ('返回家园？', 'Go back home?'),
+    ('退出游戏？', 'Quit the game?');
 
 insert into loading_tip (id, condition, text_cn, text_en) values
     (1, 0, '翻滚可以躲避攻击。', 'Roll to dodge attacks.'),
