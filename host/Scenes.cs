@@ -30,6 +30,7 @@ public static partial class Scenes
         UIAssets();
         Resources.Register("UI/ItemIconCoverFlow", ItemIconCoverFlow());
         Assets();
+        HubAssets();
 
         SceneManager.Register("Boot", Boot);
         SceneManager.Register("Menu", Menu);
@@ -144,6 +145,7 @@ public static partial class Scenes
         Set(home, "pauseUI", HomePauseMenu());
         Set(home, "itemPivot", new GameObject("ItemPivot").transform);
         root.SetActive(true);
+        HubNpcs(home);
         var exit = new GameObject("ToChapter1", typeof(BoxCollider2D), typeof(Rigidbody2D));
         exit.SetActive(false);
         exit.transform.position = new Vector3(4f, 0f, 0f);
@@ -230,6 +232,8 @@ public static partial class Scenes
         go.AddComponent<PlayerWallet>();
         var ability = go.AddComponent<PlayerAbility>();
         ability.RelicSelectorPrefab = Resources.Load<UIRelicSelector>("UI/Relics3in1");
+        ability.RelicShopPrefab = RelicShop();
+        ability.ItemShopPrefab = ItemShop();
         ability.RelicCategories = new[] { 1, 2, 4, 8, 32 };
         ability.KarateCategories = new[] { 64 };
         ability.BowCategories = new[] { 16 };

@@ -282,6 +282,7 @@ public class UiMoreTests : TestWorld
         Engine.Step();
         var wallet = uc.GetComponent<PlayerWallet>();
         wallet.Relics = 5;
+        DbUtil.active.Execute("delete from item");       // the shop holds these items only
         ShopItem(301, "Bomb", ("damage", 1, 10, 2), ("damage", 2, 15, 2), ("damage", 3, 20, 8));
         ShopItem(302, "Potion", ("count", 1, 1, 3), ("count", 2, 2, 5));
         ShopItem(303, "Shield");

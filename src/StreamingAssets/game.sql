@@ -74,11 +74,20 @@ insert into skill_category (id, name_cn, name_en) values
     (32, '回力刀', 'Boomerang'),
     (64, '空手道', 'Karate');
 
--- 遗物 (Resources PassiveSkill/Passive_pickup_0001..0003)
+-- 遗物 (Resources PassiveSkill/Passive_pickup_0001..0003) 与庇护所的空手道, 弓技能
 insert into passive_skill (id, category, name_cn, name_en, desc_cn, desc_en) values
     (1, 1, '震波', 'Shockwave', '剑的第一击同时震伤身边所有的敌人', 'A sword''s opening blow strikes every enemy within reach'),
     (2, 1, '疾足', 'Swift Feet', '离开战斗片刻后移动加快', 'Faster a while after each fight'),
-    (3, 1, '怒火', 'Fury', '翻滚后短时间内伤害提高', 'More damage for a while after each roll');
+    (3, 1, '怒火', 'Fury', '翻滚后短时间内伤害提高', 'More damage for a while after each roll'),
+    (4, 64, '铁掌', 'Iron Palm', '空手时伤害提高', 'More damage barehanded'),
+    (5, 16, '穿云箭', 'Piercing Arrow', '箭穿透敌人', 'Arrows pass through enemies');
+
+-- 在庇护所用遗物货币学习技能: 每级的价格
+insert into skill_level_cost (id, level, cost) values (1, 1, 2), (2, 1, 3), (3, 1, 4), (4, 1, 3), (5, 1, 3);
+
+-- 在庇护所用遗物解锁的物品
+insert into item (id, name_cn, name_en, desc_cn, desc_en, prefab) values
+    (1, '炸弹', 'Bomb', '扔出后爆炸', 'Thrown, it explodes', 'Item_Bomb');
 
 -- 音效: 代码播放的名称
 insert into wwise_event (name, event) values

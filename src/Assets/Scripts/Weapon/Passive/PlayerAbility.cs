@@ -387,6 +387,11 @@ namespace SeldaVan
             var panel = Instantiate(RelicShopPrefab);
             panel.AquiredSkills = options.Where(m => AquiredSkills.ContainsKey(m.Id)).ToDictionary(m => m.Id);
             panel.OnLearn += Learn;
+            panel.OnCancel += () =>
+            {
+                SCBUtility.UnitUtility.EnableInput(true, "Dialog");
+                SCBUtility.UnitUtility.EnablePlayer(true);
+            };
             panel.Setup(GetComponent<PlayerWallet>(), PlayerWallet.Currency.Relic, options.GroupBy(m => m.Category));
             return panel;
         }
