@@ -10,7 +10,7 @@ using Room = LordeTo.Room;
 
 public static partial class Scenes
 {
-    /// <summary>The hub's exit leads here: safe room → battle room → teleport.</summary>
+    /// <summary>The hub's exit leads here: safe room → battle room → relic room → teleport.</summary>
     static LayoutConfig Chapter1()
     {
         Resources.Register("FireShadow/obstacleCamera", ObstacleCamera());
@@ -21,6 +21,7 @@ public static partial class Scenes
         SceneManager.Register("UI", DungeonUI);
         RoomScene("safe", Door.Dir.Right);
         RoomScene("battle", Door.Dir.Left, Door.Dir.Right);
+        RoomScene("relic", Door.Dir.Left, Door.Dir.Right);
         RoomScene("teleport", Door.Dir.Left);
 
         var cfg = ScriptableObject.CreateInstance<LayoutConfig>();
@@ -33,8 +34,8 @@ public static partial class Scenes
         cfg.MinWeaponLevel = cfg.MaxWeaponLevel = 2;
         var battle = RoomConfig("battle", RoomCategory.Battle, 0, Door.Dir.Left, Door.Dir.Right);
         battle.Big = true;
-        Set(cfg, "Configurations", new[] { RoomConfig("safe", RoomCategory.Safe, 1, Door.Dir.Right), battle, RoomConfig("teleport", RoomCategory.Teleport, 1, Door.Dir.Left) });
-        cfg.RoomCount = 3;
+        Set(cfg, "Configurations", new[] { RoomConfig("safe", RoomCategory.Safe, 1, Door.Dir.Right), battle, RoomConfig("relic", RoomCategory.Relics, 0, Door.Dir.Left, Door.Dir.Right), RoomConfig("teleport", RoomCategory.Teleport, 1, Door.Dir.Left) });
+        cfg.RoomCount = 4;
         var exit = Prefab("Exit", typeof(BoxCollider2D), typeof(Rigidbody2D), typeof(NextRoomTrigger));
         exit.GetComponent<BoxCollider2D>().isTrigger = true;
         // RoomExit.CreateNextTrigger puts the exit half a tile above the door's line: its box reaches down across the door's gap in the wall
@@ -146,6 +147,7 @@ public static partial class Scenes
             }
             if (name == "safe") Pickups(root);
             if (name == "battle") Goblin(root, room);
+            if (name == "relic") Relics(root, room);
             root.SetActive(true);
         });
     }
@@ -184,6 +186,37 @@ public static partial class Scenes
         item.PickupCount = 2;
         item.ItemPickUpPriority = 40;
         item.Prefab = Prefab("Fx_Cast");
+    }
+
+    /// <summary>The relic room: the relic shop, which the room wakes as the player first comes in (one of its objects only active
+    /// once it is the current room) and whose clip then sends it Spawn: its relics lie in a row, one to take; and the relic pillar
+    /// (PathBonus, its relic ball first), where Interact runs the pillar's flowchart block: it sends the pillar FlashWhite, whose
+    /// white light ends in the relic 3-in-1, and gives back the player's body that the talk stopped.</summary>
+    static void Relics(GameObject root, Room room)
+    {
+        var shop = new GameObject("RelicShop", typeof(Animator));
+        shop.SetActive(false);
+        shop.transform.SetParent(root.transform, false);
+        shop.transform.localPosition = new Vector3(0f, -1.5f, 0f);
+        shop.GetComponent<Animator>().AddState("appear", Clip("Spawn"));
+        shop.AddComponent<NorviLor.PassiveSkillShop>();
+        room.ObjectsOnlyActiveForCurrent = new[] { shop };
+        var pillar = new GameObject("pillar", typeof(Fungus.Flowchart));
+        pillar.transform.SetParent(root.transform, false);
+        pillar.transform.localPosition = new Vector3(0f, 2f, 0f);
+        var bonus = Ground("PathBonus", pillar, Vector3.zero);
+        new GameObject("Ball", typeof(ParticleSystem)).transform.SetParent(bonus.transform, false);
+        bonus.AddComponent<Interaction>();
+        Set(bonus.AddComponent<PathBonus>(), "predefinedRoute", CampRoute.Ability);
+        bonus.AddComponent<DialogTrigger>().Name = "Relics3in1";
+        var flash = pillar.AddComponent<Fungus.SendMessage>();
+        Set(flash, "Target", new Fungus.GameObjectData { gameObjectVal = bonus });
+        Set(flash, "Message", new Fungus.StringData { stringVal = "FlashWhite" });
+        var free = pillar.AddComponent<Fungus.SetRigidbody2DSimulated>();
+        free.body = pillar.AddComponent<Fungus.Rigidbody2DVariable>();
+        free.body.Key = "body";
+        free.simulated.Value = true;
+        pillar.GetComponent<Fungus.Flowchart>().AddBlock("Relics3in1").CommandList.AddRange(new Fungus.Command[] { flash, free });
     }
 
     /// <summary>An object lying in a room, under a trigger box the player's pick-up trigger finds.</summary>

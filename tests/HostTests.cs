@@ -35,7 +35,7 @@ public class HostTests : TestWorld
             spawned = InitTest.Player.activeInHierarchy;
         });
 
-        Assert.Equal(new[] { "safe", "battle", "teleport" }, ProceduralDungeon.LayoutMgr.Graph.Vertices.Select(v => v.Config.name));
+        Assert.Equal(new[] { "safe", "battle", "relic", "teleport" }, ProceduralDungeon.LayoutMgr.Graph.Vertices.Select(v => v.Config.name));
         Assert.True(spawned);
         Assert.Equal("safe", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
         Assert.Empty(Errors);
@@ -145,14 +145,14 @@ public class HostTests : TestWorld
     public void ContinueOnTheTitleOfASecondRunResumesTheRunInTheRoomItWasSavedIn()
     {
         RunHost(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\n\n\n\nRight\nRight\nRight\nRight\nRight\nRight\n\n\n\n\n");
-        Assert.Equal("teleport", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
+        Assert.Equal("relic", ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name);
 
         // a new run of the game (TestWorld's fresh statics), on the same saves
         Engine.Reset();
         ResetGameStatics();
         var home = Seen(() => SceneManager.GetActiveScene().name == LordeTo.Home.SceneName);
         bool resumed = false;
-        RunHost("\nDown\nDown\nUISubmit\n\n\n\n\n", () => resumed = ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name == "teleport" && InitTest.Player.activeInHierarchy);
+        RunHost("\nDown\nDown\nUISubmit\n\n\n\n\n", () => resumed = ProceduralDungeon.LayoutMgr.ActiveRoom.Config.name == "relic" && InitTest.Player.activeInHierarchy);
 
         Assert.True(resumed);
         Assert.False(home());

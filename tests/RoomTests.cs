@@ -4,10 +4,13 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The dungeon's rooms in play, from the host's input: their walls, and the battle room's goblin.</summary>
+/// <summary>The dungeon's rooms in play, from the host's input: their walls, the battle room's goblin and the relic room.</summary>
 public class RoomTests : TestWorld
 {
     static UnitController Hero => InitTest.Player ? InitTest.Player.GetComponent<UnitController>() : null;
+
+    /// <summary>From the battle room's door: the goblin killed, on through the right door into the relic room, between its relics and its pillar.</summary>
+    const string ToRelicRoom = "Right\nRight\nRight\nRight\nAtk\n\n\n\nRight\nRight\nRight\nRight\nRight\nRight\nRight\nRight\nRight\nRight\n";
 
     [Fact]
     public void ThePlayerCannotWalkOutOfARoomButByItsDoors()
@@ -70,6 +73,42 @@ public class RoomTests : TestWorld
         Assert.False(alive);
         Assert.Equal(lay, at);
         Assert.Equal(hp, hpAtEnd);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void TheRelicRoomsShopLaysOutItsRelicsAsThePlayerComesInAndHeTakesOne()
+    {
+        var offered = Seen(() => GameObject.Find("RelicShop") is GameObject shop && shop.GetComponentsInChildren<PassiveSkill_ItemPickUp>().Length == 3);
+        string[] skills = null;
+        int left = -1;
+        RunHost(ToSafeRoom + ToBattleRoom + ToRelicRoom + "Down\nInteract\n\n", () =>
+        {
+            skills = Hero.ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray();
+            left = GameObject.Find("RelicShop").GetComponentsInChildren<PassiveSkill_ItemPickUp>().Length;
+        });
+
+        Assert.True(offered());
+        Assert.Single(skills);
+        Assert.Equal(0, left);   // the others go with the one taken
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void AtTheRelicPillarInteractOpensTheThreeInOneWhoseRelicThePlayerLearnsAndWalksOn()
+    {
+        var offered = Seen(() => Object.FindObjectOfType<SCBUI.UIRelicSelector>() is SCBUI.UIRelicSelector w && w.GetComponentsInChildren<UIPanelItemTooltips>().Length == 3);
+        string[] skills = null;
+        float below = 0f;
+        RunHost(ToSafeRoom + ToBattleRoom + ToRelicRoom + "Up\nInteract\n\n\n\n\n\nUISubmit\n\n\n\n\n\n\n\nDown\n", () =>
+        {
+            skills = Hero.ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray();
+            below = GameObject.Find("pillar").transform.position.y - Hero.transform.position.y;
+        });
+
+        Assert.True(offered());
+        Assert.Single(skills);
+        Assert.True(below > 1f, "he walks away from the pillar: " + below);
         Assert.Empty(Errors);
     }
 }
