@@ -17,31 +17,44 @@ public static partial class Scenes
     static void HubNpcs(Home home)
     {
         var chat = new GameObject("HubDialog").AddComponent<Flowchart>();
-        chat.gameObject.AddComponent<Rigidbody2DVariable>().Key = "body";
-        Npc(chat, "RelicShop", new Vector2(0f, 1.5f), Send(chat, home, "ShowRelicsPanel"));
-        Npc(chat, "KarateMaster", new Vector2(-1.5f, 0f), Send(chat, home, "ShowKaratePanel"));
-        Npc(chat, "Archer", new Vector2(-1.5f, 1.5f), Send(chat, home, "ShowBowPanel"));
-        Npc(chat, "ItemsUnlock", new Vector2(0f, -1.5f), Send(chat, home, "ShowItemsUnlockPanel"));
+        Npc(chat, "RelicShop", new Vector2(0f, 1.5f), Send(chat, home.gameObject, "ShowRelicsPanel"));
+        Npc(chat, "KarateMaster", new Vector2(-1.5f, 0f), Send(chat, home.gameObject, "ShowKaratePanel"));
+        Npc(chat, "Archer", new Vector2(-1.5f, 1.5f), Send(chat, home.gameObject, "ShowBowPanel"));
+        Npc(chat, "ItemsUnlock", new Vector2(0f, -1.5f), Send(chat, home.gameObject, "ShowItemsUnlockPanel"));
         Npc(chat, "BossMode", new Vector2(-1.5f, -1.5f), Call(chat, () => home.ToggleBossMode(!AppConfig.IsBoss)));
     }
 
-    /// <summary>An NPC: a trigger box that the player's pick-up trigger finds, whose DialogTrigger runs the block of its name:
-    /// the NPC's command, then the player's body (the flowchart's "body", held still by the DialogTrigger) moves again.</summary>
+    /// <summary>An NPC: a trigger box that the player's pick-up trigger finds, whose talk runs the NPC's command.</summary>
     static void Npc(Flowchart chat, string name, Vector2 at, Command command)
     {
         var npc = new GameObject(name, typeof(BoxCollider2D));
         npc.transform.SetParent(chat.transform, false);
         npc.transform.localPosition = at;
         npc.GetComponent<BoxCollider2D>().isTrigger = true;
-        npc.AddComponent<DialogTrigger>().Name = name;
-        var body = chat.GetVariable<Rigidbody2DVariable>("body");
-        chat.AddBlock(name).CommandList.AddRange(new[] { command, Call(chat, () => body.Value.simulated = true) });
+        Talk(chat, npc, command);
     }
 
-    static Command Send(Flowchart chat, Home home, string message)
+    /// <summary>What Interact on the object runs: its DialogTrigger starts the flowchart's block of the object's name, the command,
+    /// then the player's body (the flowchart's "body", held still by the DialogTrigger) moves again.</summary>
+    static void Talk(Flowchart chat, GameObject npc, Command command)
+    {
+        npc.AddComponent<DialogTrigger>().Name = npc.name;
+        var free = chat.gameObject.AddComponent<SetRigidbody2DSimulated>();
+        free.body = chat.GetVariable<Rigidbody2DVariable>("body");
+        if (free.body == null)
+        {
+            free.body = chat.gameObject.AddComponent<Rigidbody2DVariable>();
+            free.body.Key = "body";
+        }
+        free.simulated.Value = true;
+        chat.AddBlock(npc.name).CommandList.AddRange(new[] { command, free });
+    }
+
+    /// <summary>A command that sends the message to the target's scripts.</summary>
+    static Command Send(Flowchart chat, GameObject target, string message)
     {
         var send = chat.gameObject.AddComponent<Fungus.SendMessage>();
-        Set(send, "Target", new GameObjectData { gameObjectVal = home.gameObject });
+        Set(send, "Target", new GameObjectData { gameObjectVal = target });
         Set(send, "Message", new StringData { stringVal = message });
         return send;
     }
