@@ -25,7 +25,7 @@ public static partial class Scenes
             Resources.Register(path, Prefab(Path.GetFileName(path), typeof(ParticleSystem)));
         // Spine effects, each playing the animation its user names; the bleed's icon
         foreach (var path in new[] { "VisualEffect/Baseball", "VisualEffect/RecoverHp", "VisualEffect/RecoverStr",
-            "VisualEffect/Stingy", "VisualEffect/Teleport", "VisualEffect/Buff/Bleed" })
+            "VisualEffect/Stingy", "VisualEffect/Teleport", "VisualEffect/Buff/Bleed", "VisualEffect/PlayerSpawnSfx" })
             Resources.Register(path, Prefab(Path.GetFileName(path), typeof(SkeletonAnimation)));
         // the ice and stun icons: the player struggles out of them by mashing buttons (PlayerQTE)
         foreach (var status in new[] { "Ice", "Stun" })
@@ -57,6 +57,82 @@ public static partial class Scenes
         single.DamageMin = 8;
         single.DamageMax = 12;
         Resources.Register("Weapon/SingleSword01", sword);
+        Resources.Register("Weapon/Range_Arrow", Arrow());
+        Boomerangs();
+        Resources.Register("Environment/RabbitHole", RabbitHole("RabbitHole"));
+        Resources.Register("Environment/RabbitBack", RabbitHole("RabbitBack"));
+    }
+
+    /// <summary>A rabbit hole (LayoutMgr digs one at a block's exit and links it to an isolated room, and lays the way back at that
+    /// room's spawn point): walking up to it and "Interact" runs its flowchart's "Enter" block, which sends it "Teleport" (until the
+    /// player can repair holes, it runs "Sorry" instead); its effect carries him off. Its trigger is closed while the room's doors are locked.</summary>
+    static GameObject RabbitHole(string name)
+    {
+        var go = Inactive(name, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(SkeletonAnimation), typeof(Fungus.Flowchart), typeof(Fungus.Rigidbody2DVariable));
+        go.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        go.GetComponent<CircleCollider2D>().isTrigger = true;
+        go.GetComponent<Fungus.Rigidbody2DVariable>().Key = "body";
+        var teleport = go.AddComponent<Fungus.SendMessage>();
+        Set(teleport, "Target", new Fungus.GameObjectData { gameObjectVal = go });
+        Set(teleport, "Message", new Fungus.StringData { stringVal = "Teleport" });
+        go.GetComponent<Fungus.Flowchart>().AddBlock("Enter").CommandList.Add(teleport);
+        go.GetComponent<Fungus.Flowchart>().AddBlock("Sorry");
+        go.AddComponent<LordeTo.DialogTrigger>().Name = "Enter";
+        var hole = go.AddComponent<RabbitHoleTrigger>();
+        Set(hole, "repairCollider", go.GetComponent<CircleCollider2D>());
+        Set(hole, "teleportAnim", "teleport");
+        Set(hole, "baseAnim", UI("Base", go, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>());
+        var leave = UI("Sfx", go, typeof(SkeletonAnimation), typeof(RabbitHoleEffect)).GetComponent<RabbitHoleEffect>();
+        Set(leave, "animLeave", "leave");
+        Set(hole, "sfx", leave);
+        return go;
+    }
+
+    /// <summary>The bow's arrow (PlayerBowActionGroup): a unit standing for its archer, whose trigger on his offence layer enters the
+    /// enemies' hurtboxes as it flies to the end of his aim; its bow deals the damage, and it breaks. Its skeleton plays the shot.</summary>
+    static GameObject Arrow()
+    {
+        var go = Inactive("Range_Arrow", typeof(BoxCollider2D), typeof(UnitController), typeof(RangeWeaponArrow), typeof(PlayerDamageNotify));
+        go.layer = LayerMask.NameToLayer("PlayerUnitOffence");
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        go.GetComponent<BoxCollider2D>().size = new Vector2(0.4f, 0.1f);
+        var arrow = go.GetComponent<RangeWeaponArrow>();
+        arrow.Speed = 10f;
+        arrow.ArrowSpineAnim = UI("Skeleton", go, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>();
+        arrow.ArrowBody = UI("Body", go, typeof(SpriteRenderer));
+        return go;
+    }
+
+    /// <summary>The boomerang (PlayerBoomerangActionGroup's throw, PickupBoomerang's): its flight slows, turns and comes back, the boomerang
+    /// following it; its blade, a unit on the player's offence layer, strikes the enemies' hurtboxes; after half a second its catcher
+    /// takes it back as the thrower touches it (a thrown weapon's comes back as a boomerang to pick up). And that pick-up (Weapon/Pickup_Boomerang,
+    /// laid down by the relic that unlocks the boomerang): an item that throws the boomerang.</summary>
+    static void Boomerangs()
+    {
+        var go = Inactive("Boomerang", typeof(AkGameObj), typeof(Boomerang));
+        var flight = UI("Flight", go, typeof(Rigidbody2D), typeof(BoomerangMovement));
+        flight.GetComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+        var movement = flight.GetComponent<BoomerangMovement>();
+        movement.TheParent = go.transform;
+        movement.Speed = 8f;
+        movement.Acceleration = -8f;
+        var blade = UI("Blade", go, typeof(CircleCollider2D), typeof(UnitController), typeof(BoomerangDamage));
+        blade.layer = LayerMask.NameToLayer("PlayerUnitOffence");
+        blade.GetComponent<CircleCollider2D>().isTrigger = true;
+        blade.GetComponent<CircleCollider2D>().radius = 0.3f;
+        blade.GetComponent<UnitController>().DefaultDamage = 10;
+        movement.BackwardDetection = UI("Catch", go, typeof(CircleCollider2D), typeof(BoomerangBackward));
+        movement.BackwardDetection.GetComponent<CircleCollider2D>().isTrigger = true;
+        movement.BackwardDetection.SetActive(false);
+        var pickup = Inactive("Pickup_Boomerang", typeof(BoxCollider2D));
+        pickup.GetComponent<BoxCollider2D>().isTrigger = true;
+        UI("icon", pickup, typeof(SpriteRenderer));
+        var item = pickup.AddComponent<PickupBoomerang>();
+        item.ID = "boomerang";
+        item.PrefabGameObject = go;
+        Set(movement.BackwardDetection.GetComponent<BoomerangBackward>(), "prefab", item);
+        Resources.Register("Weapon/Boomerang", go);
+        Resources.Register("Weapon/Pickup_Boomerang", pickup);
     }
 
     /// <summary>What a killed enemy drops (UnitController.DropCoins): coins by the amount, relic coins, hourglasses; each

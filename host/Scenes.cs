@@ -175,13 +175,14 @@ public static partial class Scenes
         return go.GetComponent<Animator>();
     }
 
-    /// <summary>The player prefab: body, skeleton and the action groups of the weapons offered, the sword he starts with and
+    /// <summary>The player prefab: body, skeleton and the action groups of the weapons offered (swords, bow, boomerang), the sword he starts with and
     /// the weapon skeleton whose attack animations carry the offence trigger (a bounding box, armed anew at each attack, that
-    /// freezes the game on a hit), the defence and duel triggers, the pick-up trigger, weapon and item switching, stamina
+    /// freezes the game on a hit), the defence trigger (under the skeleton, which a stunned player's struggle shakes) and the duel
+    /// trigger, the aim line of the ranged weapons, the pick-up trigger, weapon and item switching, stamina
     /// (rolls), pushing, frame freeze, the wallet and abilities (relics), the "Action" tree (roll on "Roll", ending with
-    /// "EndRoll"; the hit reaction while "hit" is set; kick on the "kick" event; the attack combo on "Atk"; else move while the
-    /// stick is held, or stand, each branch interrupting those after it), the camera follower and the network sync that
-    /// announces him (and hands the HUD his weapons and items).</summary>
+    /// "EndRoll"; the hit reaction while "hit" is set; kick on the "kick" event; a shot of the bow or a throw of the boomerang, or else
+    /// the attack combo, on "Atk"; else move while the stick is held, or stand, each branch interrupting those after it), the camera
+    /// follower and the network sync that announces him (and hands the HUD his weapons and items).</summary>
     static GameObject Player()
     {
         var go = new GameObject("Player");
@@ -207,7 +208,7 @@ public static partial class Scenes
         atk.GetComponent<BoxCollider2D>().isTrigger = true;
         atk.GetComponent<BoxCollider2D>().size = new Vector2(1.2f, 1.2f);
         atk.transform.localPosition = new Vector3(0.6f, 0f, 0f);
-        var hit = UI("Hit", go, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(PlayerHit));
+        var hit = UI("Hit", skeleton.gameObject, typeof(Rigidbody2D), typeof(CircleCollider2D), typeof(PlayerHit));
         hit.layer = LayerMask.NameToLayer("PlayerUnitDefence");
         hit.GetComponent<Rigidbody2D>().gravityScale = 0f;
         hit.GetComponent<CircleCollider2D>().isTrigger = true;
@@ -233,10 +234,14 @@ public static partial class Scenes
         ability.RelicCategories = new[] { 1, 2, 4, 8, 32 };
         ability.KarateCategories = new[] { 64 };
         ability.BowCategories = new[] { 16 };
-        var anims = attacks.Concat(new[] { "idle", "run", "roll", "hit", "faildown", "Die", "Sit", "Lookup", "Getup" }).Select(Anim).ToList();
+        var anims = attacks.Concat(new[] { "idle", "run", "roll", "hit", "faildown", "Die", "Sit", "Lookup", "Getup" }).Select(a => Anim(a)).ToList();
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerDefaultActionGroup", WeapoonCategoryName = "Default", ListAnims = anims });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerSwordActionGroup", WeapoonCategoryName = "SingleHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
         actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerTwoHandActionGroup", WeapoonCategoryName = "TwoHandSword", ListAnims = new List<UnitSpineAnimScriptObject>(anims) });
+        // the bow shoots and the boomerang is thrown with animations of their own (the sword's slashes stay hidden)
+        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerBowActionGroup", WeapoonCategoryName = "Bow", ListAnims = anims.Skip(1).Prepend(Anim("attack1", "shoot")).ToList() });
+        actions.AllActionCategories.Add(new UnitActionMgrItem { ActionGroupClassName = "PlayerBoomerangActionGroup", WeapoonCategoryName = "Boomerang", ListAnims = anims.Append(Anim("attack0", "throw")).ToList() });
+        AimLine(go);
         go.AddComponent<UnitBehaviorTreeMsgCenter>();
         var tree = go.AddComponent<BehaviorTree>();
         tree.BehaviorName = "Action";
@@ -259,6 +264,8 @@ public static partial class Scenes
         hurt.AddChild(new CompareSharedBool { variable = new SharedBool { Name = "hit" }, compareTo = new SharedBool { Value = true } }, 0);
         hurt.AddChild(new SetSharedBool { targetVariable = new SharedBool { Name = "hit" }, targetValue = new SharedBool() }, 1);
         hurt.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "hit" }, 2);
+        var shoot = Ranged("Bow", new BDPlayerAttack { AnimName = "attack1" });
+        var toss = Ranged("Boomerang", new BDBoomerangAttack { AnimName = "attack0" });
         var attack = new Sequence();
         for (int i = 0; i < attacks.Length; i++)
         {
@@ -277,7 +284,7 @@ public static partial class Scenes
         idle.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true }, 0);
         idle.AddChild(new Idle(), 1);
         var root = new Selector();
-        foreach (var branch in new Composite[] { roll, hurt, kick, attack, move, idle })
+        foreach (var branch in new Composite[] { roll, hurt, kick, shoot, toss, attack, move, idle })
         {
             branch.AbortType = AbortType.LowerPriority;
             root.AddChild(branch, root.Children.Count);
@@ -289,16 +296,43 @@ public static partial class Scenes
         return Resources.MakeAsset(go);
     }
 
-    /// <summary>An action's animation asset: the skeleton's animation for each way the unit faces.</summary>
-    static UnitSpineAnimScriptObject Anim(string key)
+    /// <summary>An action's animation asset: the skeleton's animation (named after the action, or as given) for each way the unit faces.</summary>
+    static UnitSpineAnimScriptObject Anim(string key, string spine = null)
     {
         var anim = ScriptableObject.CreateInstance<UnitSpineAnimScriptObject>();
         anim.Key = key;
-        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.RIGHT, SpineAnimName = key + "_side" });
-        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = key + "_side" });
-        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.UP, SpineAnimName = key + "_back" });
-        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.DOWN, SpineAnimName = key + "_front" });
+        spine = spine ?? key;
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.RIGHT, SpineAnimName = spine + "_side" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = spine + "_side" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.UP, SpineAnimName = spine + "_back" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.DOWN, SpineAnimName = spine + "_front" });
         return anim;
+    }
+
+    /// <summary>A ranged weapon's branch of the "Action" tree: with a weapon of the category in hand, "Atk" shoots (the action group emits the projectile).</summary>
+    static Sequence Ranged(string category, Task shot)
+    {
+        var branch = new Sequence();
+        branch.AddChild(new BDPlayerWeaponCategory { WeaponName = category }, 0);
+        branch.AddChild(new BDConditoinCheckInput { buttonName = "Atk", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 1);
+        branch.AddChild(shot, 2);
+        return branch;
+    }
+
+    /// <summary>The player's aim line (inactive until a ranged weapon aims): its line, the charge gauge, the bow's aim and charge animations,
+    /// the launcher's sight, dotted line, arc and blast circle.</summary>
+    static void AimLine(GameObject player)
+    {
+        var aim = UI("AimLine", player, typeof(LineRenderer), typeof(PlayerAccumulator), typeof(PlayerAimGuideLine));
+        aim.GetComponent<LineRenderer>().positionCount = 2;
+        var guide = aim.GetComponent<PlayerAimGuideLine>();
+        Set(guide, "_bow_aiming_anim", UI("BowAim", aim, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>());
+        Set(guide, "_bow_accumulate_anim", UI("BowAccumulate", aim, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>());
+        guide.BowAccumulateTransform = aim.transform.Find("BowAccumulate");
+        Set(guide, "launcherAim", UI("LauncherAim", aim, typeof(SkeletonAnimation)).GetComponent<SkeletonAnimation>());
+        Set(guide, "launcherDotLine", UI("DotLine", aim));
+        Set(guide, "spline", UI("Arc", aim, typeof(Dreamteck.Splines.SplineComputer)).GetComponent<Dreamteck.Splines.SplineComputer>());
+        Set(guide, "damageCircle", UI("DamageCircle", aim));
     }
 
     /// <summary>The sword the player starts with (UnitController.DefaultWeapon).</summary>

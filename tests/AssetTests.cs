@@ -33,11 +33,40 @@ public class AssetTests : TestWorld
         });
     }
 
+    /// A weapon lying in the first room in the great sword's place, as a designer would put it there (with its enchantments).
+    static void Lay<T>(Transform room, string category, int damage, params Type[] enchantments) where T : WeaponBase
+    {
+        UnityEngine.Object.Destroy(room.Find("Weapon_GreatSword").gameObject);
+        var go = new GameObject("Weapon_" + category, typeof(BoxCollider2D));
+        go.SetActive(false);
+        go.transform.SetParent(room, false);
+        go.transform.localPosition = new Vector3(0.3f, 0.3f, 0f);
+        go.GetComponent<BoxCollider2D>().isTrigger = true;
+        new GameObject("icon", typeof(SpriteRenderer)).transform.SetParent(go.transform, false);
+        var weapon = go.AddComponent<T>();
+        weapon.WeaponCategoryName = category;
+        weapon.DamageMin = weapon.DamageMax = damage;
+        foreach (var enchantment in enchantments) go.AddComponent(enchantment);
+        go.SetActive(true);
+    }
+
     static GameObject Put(GameObject prefab, Transform room, Vector3 at)
     {
         var go = UnityEngine.Object.Instantiate(prefab, room);
         go.transform.localPosition = at;
         return go;
+    }
+
+    [Fact]
+    public void ThePlayerAppearsInTheFirstRoomAsItsSpawnEffectEnds()
+    {
+        var effect = Seen(() => GameObject.Find("PlayerSpawnSfx(Clone)") && !InitTest.Player.activeSelf);
+        bool appeared = false;
+        RunHost(ToSafeRoom, () => appeared = InitTest.Player.activeSelf && !GameObject.Find("PlayerSpawnSfx(Clone)"));
+
+        Assert.True(effect());
+        Assert.True(appeared);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
     [Fact]
@@ -57,22 +86,7 @@ public class AssetTests : TestWorld
     [Fact]
     public void AnEnchantedSwordsHitBurnsAndStunsTheGoblinUnderItsStatusIcons()
     {
-        PlaceIn("safe", room =>
-        {
-            UnityEngine.Object.Destroy(room.Find("Weapon_GreatSword").gameObject);   // an enchanted sword lies there instead
-            var sword = new GameObject("Weapon_FireSword", typeof(BoxCollider2D));
-            sword.SetActive(false);
-            sword.transform.SetParent(room, false);
-            sword.transform.localPosition = new Vector3(0.3f, 0.3f, 0f);
-            sword.GetComponent<BoxCollider2D>().isTrigger = true;
-            new GameObject("icon", typeof(SpriteRenderer)).transform.SetParent(sword.transform, false);
-            var w = sword.AddComponent<WeaponSingleHandSword>();
-            w.WeaponCategoryName = "SingleHandSword";
-            w.DamageMin = w.DamageMax = 2;
-            sword.AddComponent<BuffPeriodicDamageFire>();
-            sword.AddComponent<BuffHammerBreaker>();
-            sword.SetActive(true);
-        });
+        PlaceIn("safe", room => Lay<WeaponSingleHandSword>(room, "SingleHandSword", 2, typeof(BuffPeriodicDamageFire), typeof(BuffHammerBreaker)));
         Func<string, Func<bool>> shown = icon => Seen(() => GameObject.Find("Goblin") is GameObject g && g.transform.Find(icon + "(Clone)"));
         var fire = shown("Fire");
         var stun = shown("Stun");
@@ -82,6 +96,73 @@ public class AssetTests : TestWorld
         Assert.True(fire());
         Assert.True(stun());
         Assert.Equal(10 - 2 - 4, hp);   // the blow, then a second of fire
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void ABowPickedUpShootsAnArrowAtTheEnemyThePlayerPointsTheMouseAt()
+    {
+        PlaceIn("safe", room => Lay<WeaponBow>(room, "Bow", 20));
+        UnitController enemy = null;
+        OnceInTheRoom(player => enemy = Enemy(player.transform.position + new Vector3(2f, 0f, 0f), 40));
+        Engine.FrameEnded += () => { if (enemy) Input.mousePosition = Camera.main.WorldToScreenPoint(enemy.transform.position); };
+        var shot = Seen(() => GameObject.Find("Range_Arrow(Clone)"));
+        try { RunHost(ToSafeRoom + "Interact\n\nNextWeapon\n\nAtk\n\n\n"); }
+        finally { Input.mousePosition = Vector3.zero; }
+
+        Assert.True(shot());
+        Assert.Equal(40 - 5, enemy.CurrentHP);   // a tap: the least drawn shot, a quarter of the bow's damage
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void ABoomerangPickedUpIsThrownHitsTheEnemyAndComesBackToThePlayer()
+    {
+        PlaceIn("safe", room => Lay<WeaponBase>(room, "Boomerang", 10));
+        UnitController enemy = null;
+        OnceInTheRoom(player => enemy = Enemy(player.transform.position + (Vector3)SCBUtility.UnitUtility.Oritation2Direction(player.Orientation) * 0.8f, 40));
+        var thrown = Seen(() => GameObject.Find("Boomerang(Clone)"));
+        bool back = false;
+        RunHost(ToSafeRoom + "Interact\n\nNextWeapon\n\nAtk\n\n\n\n", () => back = !GameObject.Find("Boomerang(Clone)") && GameObject.Find("Pickup_Boomerang(Clone)"));
+
+        Assert.True(thrown());
+        Assert.Equal(40 - 10, enemy.CurrentHP);
+        Assert.True(back);
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void ARabbitHoleLeadsToTheIsolatedRoomWhoseHoleLeadsBack()
+    {
+        PlaceIn("ToChapter1", exit =>
+        {
+            // the designer's chapter: the first one, with a hideout that no door reaches
+            var chapter = UnityEngine.Object.Instantiate(exit.GetComponent<NextSceneTrigger>().NextLayout);
+            UnityEngine.SceneManagement.SceneManager.Register("hideout", () =>
+            {
+                var root = new GameObject("hideout", typeof(BoxCollider2D));   // its floor, its spawn point
+                root.SetActive(false);
+                root.GetComponent<BoxCollider2D>().isTrigger = true;
+                root.GetComponent<BoxCollider2D>().size = new Vector2(12.8f, 10.24f);
+                var room = root.AddComponent<LordeTo.Room>();
+                Set(room, "UnitMarks", new LordeTo.RoomMark { Width = 80, Height = 64, Marks = Enumerable.Repeat(LordeTo.Tile.Unit, 80 * 64).ToArray() });
+                room.PlayerSpawnPivot = Child(root, "Spawn").transform;
+                root.SetActive(true);
+            });
+            Set(chapter, "IsolatedConfigs", new[] { Scenes.RoomConfig("hideout", ProceduralDungeon.RoomCategory.Safe, 0) });
+            exit.GetComponent<NextSceneTrigger>().NextLayout = chapter;
+        });
+        PlaceIn("safe", room =>
+        {
+            var hole = Put(Resources.Load<GameObject>("Environment/RabbitHole"), room, new Vector3(-1.5f, 0f, 0f));   // a hole to the hideout
+            Set(hole.GetComponent<RabbitHoleTrigger>(), "specialRoomName", "hideout");
+        });
+        var hidden = Seen(() => LordeTo.Area.Current && LordeTo.Area.Current.name == "hideout" && InitTest.Player.activeSelf && GameObject.Find("RabbitBack(Clone)"));
+        string back = null;
+        RunHost(ToSafeRoom + "Left\nInteract\n" + new string('\n', 12) + "Interact\n" + new string('\n', 12), () => back = LordeTo.Area.Current.name);
+
+        Assert.True(hidden());
+        Assert.Equal("safe", back);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
@@ -130,7 +211,7 @@ public class AssetTests : TestWorld
         });
         var offered = Seen(() => UnityEngine.Object.FindObjectOfType<SCBUI.UIRelicSelector>() is SCBUI.UIRelicSelector w && w.GetComponentsInChildren<UIPanelItemTooltips>().Length == 3);
         string[] skills = null;
-        Engine.FrameEnded += () => { if (Time.frameCount == 60 + 22 * 30) bonus.FlashWhite(); };
+        Engine.FrameEnded += () => { if (Time.frameCount == InSafeRoom + 30) bonus.FlashWhite(); };
         RunHost(ToSafeRoom + "\n\n\n\n\nUISubmit\n\n\n\n\n\n\n\n", () => skills = InitTest.Player.GetComponent<UnitController>().ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray());
 
         Assert.True(offered());
@@ -185,7 +266,7 @@ public class AssetTests : TestWorld
         };
         var opened = new System.Collections.Generic.List<string>();
         var closed = new System.Collections.Generic.List<string>();
-        const int arrived = 60 + 21 * 30;   // each shop: opened, seen a line later, cancelled on the third line, gone by the fifth
+        const int arrived = InSafeRoom;   // each shop: opened, seen a line later, cancelled on the third line, gone by the fifth
         Engine.FrameEnded += () =>
         {
             int k = (Time.frameCount - arrived) / 120, at = (Time.frameCount - arrived) % 120;

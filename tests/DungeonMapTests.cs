@@ -172,7 +172,7 @@ public class DungeonMapTests : TestWorld
         CameraFollower.active.EnableCameraFollower();
         var safe = LayoutMgr.Graph.Vertices[0].SceneRooms.First();
         safe.EnterFromDoor(null);
-        Engine.Run(1.5f);
+        Engine.Run(3f);   // the player appears once the loading screen has faded and the spawn effect has played; the room scans its grid a second later
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         return safe;
     }

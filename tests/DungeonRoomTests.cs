@@ -295,7 +295,7 @@ public class DungeonRoomTests : TestWorld
         var player = InitTest.Player;
         CameraFollower.active.EnableCameraFollower();
         safe.EnterFromDoor(null);
-        Engine.Run(0.5f);
+        Engine.Run(2f);   // the player appears once the loading screen has faded and the spawn effect has played
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         Assert.True(player.activeSelf);
         Assert.Equal(safe.PlayerSpawnPivot.position, player.transform.position);

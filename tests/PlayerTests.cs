@@ -53,6 +53,26 @@ public class PlayerTests : TestWorld
     }
 
     [Fact]
+    public void AStunningBlowStunsThePlayerWhoseSkeletonShakesAsHeStruggles()
+    {
+        OnceInTheRoom(player =>
+        {
+            // an enemy whose club breaks bones: its blows stun
+            var foe = Enemy(player.transform.position + new Vector3(0.3f, 0f, 0f), 100, 10);
+            var club = new GameObject("Club", typeof(BuffHammerBreaker)).AddComponent<NorviLor.WeaponClub>();
+            foe.Weapons.AddWeapon(club);
+            foe.transform.Find("Atk").gameObject.AddComponent<NorviLor.EnemyDamageNotify>().Weapon = club;
+        });
+        var stunned = Seen(() => InitTest.Player && InitTest.Player.GetComponent<UnitController>().TheBuffMgr.HasBuffType(BuffMgr.BuffEnum.STUN) > 0);
+        var shaken = Seen(() => InitTest.Player && InitTest.Player.transform.Find("Skeleton").localPosition.x != 0f);
+        RunHost(ToSafeRoom + "\nAtk\nRoll\nAtk\n\n");
+
+        Assert.True(stunned());
+        Assert.True(shaken());
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
     public void ARollEndsWithEndRollCarryingThePlayersId()
     {
         var ends = new List<object>();

@@ -13,9 +13,9 @@ namespace Fungus
         Action m_OnComplete;
 
         /// Host: the block's name, as set in the flowchart asset.
-        public string BlockName { get; set; } = "New Block";
+        [field: SerializeField] public string BlockName { get; set; } = "New Block";
         /// Host: the commands, in order, as set in the flowchart asset.
-        public List<Command> CommandList { get; } = new List<Command>();
+        [field: SerializeField] public List<Command> CommandList { get; private set; } = new List<Command>();
 
         public bool IsExecuting() { return m_Index >= 0; }
 

@@ -1,5 +1,5 @@
 // Stand-in for Fungus's Flowchart: blocks and variables are components on its object (made in code by a
-// host or test, as Unity loads them from the asset); ExecuteBlock runs a block's commands in order.
+// host or test, as Unity loads them from the asset; a prefab's are cloned with it); ExecuteBlock runs a block's commands in order.
 using System;
 using System.Linq;
 using UnityEngine;

@@ -8,7 +8,7 @@ namespace Fungus
     public abstract class Variable : MonoBehaviour
     {
         /// Host: the variable's key, as set in the flowchart asset.
-        public string Key { get; set; } = "";
+        [field: SerializeField] public string Key { get; set; } = "";
     }
 
     public abstract class VariableBase<T> : Variable
