@@ -20,9 +20,15 @@ public static partial class Scenes
             Resources.Register(path, Prefab(Path.GetFileName(path)));
         // particle effects: smoke, burning grass, the fire and poison on a unit, the buffs' effects (stopped as they end)
         foreach (var path in new[] { "VisualEffect/cici", "VisualEffect/grass_fire", "VisualEffect/grass_fire_grade1", "VisualEffect/grass_fire_grade2",
-            "VisualEffect/Buff/Fire", "VisualEffect/Buff/Poison", "BuffVisualEffect/AttUp", "BuffVisualEffect/FastWalking", "BuffVisualEffect/Shield",
+            "VisualEffect/Buff/Fire", "VisualEffect/Buff/Poison", "BuffVisualEffect/AttUp", "BuffVisualEffect/FastWalking",
             "BuffVisualEffect/StaminaIncreaseEffect", "BuffVisualEffect/HpIncreaseEffect" })
             Resources.Register(path, Prefab(Path.GetFileName(path), typeof(ParticleSystem)));
+        // the shield's bubble: it comes up, loops, and bursts when the shield breaks (or fades)
+        var shield = Inactive("Shield", typeof(ParticleSystem)).AddComponent<ShieldVisualEffect>();
+        shield.StartFx = Prefab("ShieldStart", typeof(ParticleSystem));
+        shield.LoopFx = Prefab("ShieldLoop", typeof(Animator));
+        shield.EndFx = Prefab("ShieldEnd", typeof(ParticleSystem));
+        Resources.Register("BuffVisualEffect/Shield", shield.gameObject);
         // Spine effects, each playing the animation its user names; the bleed's icon
         foreach (var path in new[] { "VisualEffect/Baseball", "VisualEffect/RecoverHp", "VisualEffect/RecoverStr",
             "VisualEffect/Stingy", "VisualEffect/Teleport", "VisualEffect/Buff/Bleed", "VisualEffect/PlayerSpawnSfx" })

@@ -282,4 +282,52 @@ public class AssetTests : TestWorld
         Assert.Equal(shops.Select(s => s.panel.Name), closed);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
+
+    [Fact]
+    public void TheCampsDrugDealerOffersThePotionsAndSellsOneForItsPrice()
+    {
+        ProceduralDungeon.Route route = null;
+        Fungus.Flowchart flow = null;
+        PlaceIn("safe", room =>
+        {
+            var camp = new GameObject("Camp");
+            camp.transform.SetParent(room, false);
+            flow = camp.AddComponent<Fungus.Flowchart>();
+            flow.AddBlock("End");
+            route = camp.AddComponent<ProceduralDungeon.Route>();
+        });
+        OnceInTheRoom(player =>
+        {
+            player.GetComponent<PlayerWallet>().Deluxe = 10;
+            route.ShowRelicsOptions(flow, "End");
+        });
+        var offered = Seen(() => UnityEngine.Object.FindObjectOfType<UIDrugDealerPanel>() is UIDrugDealerPanel dealer
+            && dealer.transform.Find("labelName").GetComponent<UnityEngine.UI.Text>().text == "Vitality Potion"
+            && dealer.transform.Find("Group/Pot2/Price").GetComponent<UnityEngine.UI.Text>().text == "<color=white>8</color>");
+        int deluxe = 0;
+        RunHost(ToSafeRoom + "\nUISubmit\n\n", () => deluxe = InitTest.Player.GetComponent<PlayerWallet>().Deluxe);
+
+        Assert.True(offered());
+        Assert.Equal(5, deluxe);
+        Assert.True(SeldaVan.PlayerAbility.AquiredSkills.ContainsKey(6));
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void AShieldBrokenByABlowTellsTheRelicsThatActOnIt()
+    {
+        var broken = new System.Collections.Generic.List<object>();
+        OnceInTheRoom(player =>
+        {
+            Mivador.MessageCenter.shared.Register("SHIELD_BREAK", (w, l) => broken.Add(w));   // as OnShieldBroken listens
+            PassiveSkill.AddShield.Create(player, "relic", 5);   // a shield relic's shield
+            Enemy(player.transform.position + new Vector3(0.3f, 0f, 0f), 100, 10);
+        });
+        var burst = Seen(() => GameObject.Find("ShieldEnd(Clone)"));
+        RunHost(ToSafeRoom + "\n\n");
+
+        Assert.Single(broken);
+        Assert.True(burst());
+        Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+    }
 }

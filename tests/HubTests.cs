@@ -78,6 +78,21 @@ public class HubTests : TestWorld
     }
 
     [Fact]
+    public void UISubmitOnTheBombUnlocksItAndThePanelShowsItsUpgrades()
+    {
+        bool unlocked = false, upgrades = false;
+        RunHost(ToHub + "Down\n\nInteract\n\nUISubmit\n\n", () =>
+        {
+            unlocked = PlayerAbility.AquiredItemList.Exists(m => m.Id == 1);
+            upgrades = Object.FindObjectOfType<UIItemShop>().GetComponentInChildren<UIItemUpgradeContainer>();
+        });
+
+        Assert.True(unlocked);
+        Assert.True(upgrades);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void TheBossModeNpcTurnsBossModeOnAndOffAndARunInBossModeStarts()
     {
         var modes = new List<bool> { false };

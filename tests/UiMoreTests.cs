@@ -213,6 +213,7 @@ public class UiMoreTests : TestWorld
         Assert.Equal("Enhanced", Mark.Ran.Last());
 
         // the drug dealer: skills of category 5 with their level costs, paid in deluxe coins
+        DbUtil.active.Execute("delete from passive_skill where category = 5");
         DbUtil.active.Execute("insert into passive_skill (id, category, name_en, desc_en) values (51, 5, 'Tonic', 'heal {0}'), (52, 5, 'Elixir', 'more')");
         DbUtil.active.Execute("insert into skill_level_cost (id, level, cost) values (51, 1, 3), (51, 2, 5), (52, 1, 9)");
         wallet.Deluxe = 4;

@@ -84,8 +84,14 @@ insert into passive_skill (id, category, name_cn, name_en, desc_cn, desc_en) val
     (4, 64, '铁掌', 'Iron Palm', '空手时伤害提高', 'More damage barehanded'),
     (5, 16, '穿云箭', 'Piercing Arrow', '箭穿透敌人', 'Arrows pass through enemies');
 
--- 在庇护所用遗物货币学习技能: 每级的价格
-insert into skill_level_cost (id, level, cost) values (1, 1, 2), (2, 1, 3), (3, 1, 4), (4, 1, 3), (5, 1, 3);
+-- 营地药贩卖的药剂 (类别 5, 用华币购买)
+insert into passive_skill (id, category, name_cn, name_en, desc_cn, desc_en) values
+    (6, 5, '生命药剂', 'Vitality Potion', '生命上限提高', 'Raises maximum HP'),
+    (7, 5, '体力药剂', 'Stamina Potion', '体力恢复加快', 'Stamina comes back faster'),
+    (8, 5, '力量药剂', 'Strength Potion', '攻击力提高', 'Raises attack');
+
+-- 技能与药剂: 每级的价格
+insert into skill_level_cost (id, level, cost) values (1, 1, 2), (2, 1, 3), (3, 1, 4), (4, 1, 3), (5, 1, 3), (6, 1, 5), (7, 1, 5), (8, 1, 8);
 
 -- 在庇护所用遗物解锁的物品
 insert into item (id, name_cn, name_en, desc_cn, desc_en, prefab) values
