@@ -89,7 +89,7 @@ public static partial class Scenes
     }
 
     /// <summary>The scene the dungeon is built into: camera, event system, dungeon manager, the weapons' enchant settings, A* with its RVO simulator, the HUD, the player's
-    /// spawner, the mini-map, the damage numbers and the pause menu.</summary>
+    /// spawner, the mini-map, the damage numbers, the pause menu and the weapon choice.</summary>
     static void DungeonUI()
     {
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
@@ -122,6 +122,7 @@ public static partial class Scenes
         cam.SetActive(true);
         DamageNumbers();
         PauseMenu();
+        WeaponChoice();
     }
 
     /// <summary>A room scene: its root holds the Room (trigger box, on a layer the A* obstacle rays pass; tile marks: a floor units walk on; spawn point),

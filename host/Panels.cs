@@ -1,5 +1,5 @@
 // The UI panels the game's scenes and prefabs hold, as code: the settings page, the yes/no dialog,
-// the world-space canvas with its cached prefabs, the pickup tooltips and the dungeon's pause menu.
+// the world-space canvas with its cached prefabs, the pickup tooltips, the dungeon's pause menu and its weapon choice.
 using System.Linq;
 using SCBUI;
 using SCBUtility;
@@ -58,12 +58,7 @@ public static partial class Scenes
         hp.AddComponent<UIUnitHP>().Percent = UI("Percent", hp, typeof(Image)).GetComponent<Image>();
         Resources.Register("UI/UnitHP", hp);
         Resources.Register("UI/Panel-ItemIconCoverFlow", Prefab("Panel-ItemIconCoverFlow", typeof(RectTransform), typeof(CanvasGroup)));
-        var weapon = Inactive("WeaponPanel", typeof(RectTransform)).AddComponent<UIPanelPropertiesToolTips>();
-        weapon.WeaponIcon = UI("Icon", weapon.gameObject, typeof(Image)).GetComponent<Image>();
-        weapon.WeaponTitle = UI("Title", weapon.gameObject, typeof(Text)).GetComponent<Text>();
-        weapon.WeaponDamage = UI("Damage", weapon.gameObject, typeof(Text)).GetComponent<Text>();
-        weapon.WeaponDescription = UI("Description", weapon.gameObject, typeof(Text)).GetComponent<Text>();
-        Resources.Register("UI/WeaponPanel/WeaponPanel", weapon.gameObject);
+        Resources.Register("UI/WeaponPanel/WeaponPanel", WeaponTooltip(Inactive("WeaponPanel", typeof(RectTransform))).gameObject);
         // the tooltips: an item's, a relic's (lying or in the HUD), a skill's; the selectors' options (toggles), priced in the shops
         foreach (var name in new[] { "CommonItemDescription", "PassiveSkillPanel", "CommonItemDescNoTip" })
             Resources.Register("UI/" + name, Tooltip(name).gameObject);
@@ -103,6 +98,28 @@ public static partial class Scenes
         var level = Inactive("NameOfLevel", typeof(RectTransform), typeof(Canvas));
         UI("Name", level, typeof(Text));
         Resources.Register("MISC/NameOfLevel", level);
+    }
+
+    /// <summary>A weapon's tooltip: icon, title, damage, description.</summary>
+    static UIPanelPropertiesToolTips WeaponTooltip(GameObject go)
+    {
+        var weapon = go.AddComponent<UIPanelPropertiesToolTips>();
+        weapon.WeaponIcon = UI("Icon", go, typeof(Image)).GetComponent<Image>();
+        weapon.WeaponTitle = UI("Title", go, typeof(Text)).GetComponent<Text>();
+        weapon.WeaponDamage = UI("Damage", go, typeof(Text)).GetComponent<Text>();
+        weapon.WeaponDescription = UI("Description", go, typeof(Text)).GetComponent<Text>();
+        return weapon;
+    }
+
+    /// <summary>The dungeon's weapon choice, which a third weapon picked up calls: the two weapons held, each on its canvas (the one
+    /// chosen in front; NextWeapon chooses the other), and the new one's details; Confirm swaps the chosen one for it, Cancel leaves it.</summary>
+    static void WeaponChoice()
+    {
+        var go = new GameObject("WeaponDetailToolTip", typeof(RectTransform), typeof(Animator));
+        var choice = go.AddComponent<UIWeaponDetailToolTip>();
+        choice.CurWeaponPanel_1 = WeaponTooltip(UI("Weapon1", go, typeof(Canvas)));
+        choice.CurWeaponPanel_2 = WeaponTooltip(UI("Weapon2", go, typeof(Canvas)));
+        choice.NewWeaponPanel = WeaponTooltip(UI("NewWeapon", go));
     }
 
     /// <summary>A tooltip (inactive until its content is set): icon, title, description, category.</summary>
@@ -168,8 +185,13 @@ public static partial class Scenes
         UI("Desc", relics, typeof(CanvasGroup));
         var frame = UI("Frame", UI("Panel", relics, typeof(CanvasGroup)), typeof(Image));
         var selector = relics.AddComponent<SCBUI.UIRelicSelector>();
-        Set(selector, "prefab", Resources.MakeAsset(Tooltip("RelicTooltip", typeof(Image), typeof(Toggle)).gameObject).GetComponent<UIPanelItemTooltips>());
-        Set(selector, "toggleGroup", UI("List", frame, typeof(ToggleGroup)).GetComponent<ToggleGroup>());
+        var group = UI("List", frame, typeof(ToggleGroup)).GetComponent<ToggleGroup>();
+        Set(selector, "toggleGroup", group);
+        // the relics' template, held by the 3-in-1 (last, inactive): its toggle is in the list's group, and so are its clones
+        var option = Tooltip("RelicTooltip", typeof(Image), typeof(Toggle));
+        option.transform.SetParent(relics.transform, false);
+        option.GetComponent<Toggle>().group = group;
+        Set(selector, "prefab", option);
         Set(selector, "backgroundImage", frame.GetComponent<Image>());
         Set(selector, "flashWhitePrefab", FlashWhite("FlashWhite"));
         Resources.Register("UI/Relics3in1", relics);

@@ -47,6 +47,39 @@ public class HudTests : TestWorld
     }
 
     [Fact]
+    public void AThirdWeaponTakesTheSlotChosenTheOldOneIsDroppedAndTheWeaponRowShowsIt()
+    {
+        var icon = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        bool placed = false;
+        Engine.FrameEnded += () =>
+        {
+            if (placed || !InitTest.Player || InitTest.Player.GetComponent<UnitController>().Weapons.CurrentWeaponCount() < 2) return;
+            placed = true;   // a third weapon lies by him once he holds two
+            var weapon = new GameObject("Weapon_Rapier", typeof(BoxCollider2D));
+            weapon.SetActive(false);
+            weapon.transform.position = InitTest.Player.transform.position;
+            weapon.GetComponent<BoxCollider2D>().isTrigger = true;
+            Child(weapon, "icon", typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = icon;
+            weapon.AddComponent<NorviLor.WeaponSingleHandSword>().WeaponCategoryName = "SingleHandSword";
+            weapon.SetActive(true);
+        };
+        string weapons = null;
+        bool dropped = false, shown = false;
+        RunHost(ToSafeRoom + "Interact\n\nInteract\n\nNextWeapon\n\nConfirm\n\n", () =>
+        {
+            var player = InitTest.Player.GetComponent<UnitController>();
+            weapons = string.Join(" ", player.Weapons.AllWeapons().Select(w => ((Component)w).name)) + " > " + ((Component)player.Weapons.CurWeapon()).name;
+            dropped = GameObject.Find("Weapon_GreatSword") is GameObject great && !great.transform.IsChildOf(player.transform);
+            shown = Hud<UIPanelWeaponIconCoverFlow>().WeaponImage2.sprite == icon;
+        });
+
+        Assert.Equal("Weapon_Sword(Clone) Weapon_Rapier > Weapon_Rapier", weapons);
+        Assert.True(dropped);
+        Assert.True(shown);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void TheItemRowShowsTheItemPickedUp()
     {
         string[] slots = null;

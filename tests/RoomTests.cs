@@ -111,4 +111,21 @@ public class RoomTests : TestWorld
         Assert.True(below > 1f, "he walks away from the pillar: " + below);
         Assert.Empty(Errors);
     }
+
+    [Fact]
+    public void AtTheRelicPillarDownChoosesTheSecondRelicWhichThePlayerLearns()
+    {
+        string[] titles = null;
+        Engine.FrameEnded += () =>
+        {
+            if (titles == null && Object.FindObjectOfType<SCBUI.UIRelicSelector>() is SCBUI.UIRelicSelector w && w.GetComponentsInChildren<UIPanelItemTooltips>().Length == 3)
+                titles = w.GetComponentsInChildren<UIPanelItemTooltips>().Select(t => t.Title.text).ToArray();
+        };
+        string[] learnt = null;
+        RunHost(ToSafeRoom + ToBattleRoom + ToRelicRoom + "Up\nInteract\n\n\n\n\n\nDown\nUISubmit\n\n\n\n\n\n\n\n", () =>
+            learnt = Hero.ThePassiveSkillMgr.AllSkills().Select(s => LocalizeUtil.GetLocalized("passive_skill", "name_" + LocalizeUtil.Suffix, "id", s.ID)).ToArray());
+
+        Assert.Equal(new[] { titles[1] }, learnt);
+        Assert.Empty(Errors);
+    }
 }
