@@ -181,10 +181,11 @@ public static partial class Scenes
     /// the weapon skeleton whose attack animations carry the offence trigger (a bounding box, armed anew at each attack, that
     /// freezes the game on a hit), the defence trigger (under the skeleton, which a stunned player's struggle shakes) and the duel
     /// trigger, the aim line of the ranged weapons, the pick-up trigger, weapon and item switching, stamina
-    /// (rolls), pushing, frame freeze, the wallet and abilities (relics), the "Action" tree (roll on "Roll", ending with
-    /// "EndRoll"; the hit reaction while "hit" is set; kick on the "kick" event; a shot of the bow or a throw of the boomerang, or else
-    /// the attack combo, on "Atk"; else move while the stick is held, or stand, each branch interrupting those after it), the camera
-    /// follower and the network sync that announces him (and hands the HUD his weapons and items).</summary>
+    /// (rolls), pushing, frame freeze, the wallet and abilities (relics), the "Action" tree (down for good once beaten down; roll on
+    /// "Roll", ending with "EndRoll"; the hit reaction while "hit" is set; kick on the "kick" event; the bow drawn or the boomerang
+    /// wound up while "Atk" is held, shot or thrown as it is released, or else the attack combo, on "Atk"; else move while the stick
+    /// is held, or stand, each branch interrupting those after it), the camera follower and the network sync that announces him
+    /// (and hands the HUD his weapons and items).</summary>
     static GameObject Player()
     {
         var go = new GameObject("Player");
@@ -252,6 +253,10 @@ public static partial class Scenes
         tree.SetVariable("hit", new SharedBool());
         tree.SetVariable("hitindex", new SharedInt());
         tree.SetVariable("hit_time", new SharedFloat());
+        tree.SetVariable("playerObject", new SharedGameObject { Value = go });
+        var down = new Sequence();
+        down.AddChild(new IsPlayerBeatenDown { Player = new SharedGameObject { Name = "playerObject" } }, 0);
+        down.AddChild(new Idle(), 1);
         var roll = new Sequence();
         roll.AddChild(new BDConditoinCheckInput { buttonName = "Roll", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 0);
         roll.AddChild(new BDPlayerCanRoll(), 1);
@@ -268,8 +273,10 @@ public static partial class Scenes
         hurt.AddChild(new CompareSharedBool { variable = new SharedBool { Name = "hit" }, compareTo = new SharedBool { Value = true } }, 0);
         hurt.AddChild(new SetSharedBool { targetVariable = new SharedBool { Name = "hit" }, targetValue = new SharedBool() }, 1);
         hurt.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "hit" }, 2);
-        var shoot = Ranged("Bow", new BDPlayerAttack { AnimName = "attack1" });
-        var toss = Ranged("Boomerang", new BDBoomerangAttack { AnimName = "attack0" });
+        var aim = Ranged("Bow", BDConditoinCheckInput.BtnStatusEnum.HOLD, new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true });
+        var shoot = Ranged("Bow", BDConditoinCheckInput.BtnStatusEnum.UP, new BDPlayerAttack { AnimName = "attack1" });
+        var windUp = Ranged("Boomerang", BDConditoinCheckInput.BtnStatusEnum.HOLD, new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true });
+        var toss = Ranged("Boomerang", BDConditoinCheckInput.BtnStatusEnum.UP, new BDBoomerangAttack { AnimName = "attack0" });
         var attack = new Sequence();
         for (int i = 0; i < attacks.Length; i++)
         {
@@ -288,7 +295,7 @@ public static partial class Scenes
         idle.AddChild(new BDPlaySpineAnimationOrientation { AnimName = "idle", Loop = true }, 0);
         idle.AddChild(new Idle(), 1);
         var root = new Selector();
-        foreach (var branch in new Composite[] { roll, hurt, kick, shoot, toss, attack, move, idle })
+        foreach (var branch in new Composite[] { down, roll, hurt, kick, aim, shoot, windUp, toss, attack, move, idle })
         {
             branch.AbortType = AbortType.LowerPriority;
             root.AddChild(branch, root.Children.Count);
@@ -300,26 +307,28 @@ public static partial class Scenes
         return Resources.MakeAsset(go);
     }
 
-    /// <summary>An action's animation asset: the skeleton's animation (named after the action, or as given) for each way the unit faces.</summary>
+    /// <summary>An action's animation asset: the skeleton's animation (named after the action, or as given) for each way the unit faces
+    /// (facing left, the side animation mirrored).</summary>
     static UnitSpineAnimScriptObject Anim(string key, string spine = null)
     {
         var anim = ScriptableObject.CreateInstance<UnitSpineAnimScriptObject>();
         anim.Key = key;
         spine = spine ?? key;
         anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.RIGHT, SpineAnimName = spine + "_side" });
-        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = spine + "_side" });
+        anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.LEFT, SpineAnimName = spine + "_side", Scale = new Vector3(-1f, 1f, 1f) });
         anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.UP, SpineAnimName = spine + "_back" });
         anim.Values.Add(new UnitSpineAnimScriptObjectItem { Orientation = UnitOrientation.DOWN, SpineAnimName = spine + "_front" });
         return anim;
     }
 
-    /// <summary>A ranged weapon's branch of the "Action" tree: with a weapon of the category in hand, "Atk" shoots (the action group emits the projectile).</summary>
-    static Sequence Ranged(string category, Task shot)
+    /// <summary>A ranged weapon's branch of the "Action" tree: with a weapon of the category in hand, the action on "Atk" held (he stands,
+    /// each frame, while the action group draws and charges) or released (the action group emits the projectile, as charged).</summary>
+    static Sequence Ranged(string category, BDConditoinCheckInput.BtnStatusEnum atk, Task action)
     {
         var branch = new Sequence();
         branch.AddChild(new BDPlayerWeaponCategory { WeaponName = category }, 0);
-        branch.AddChild(new BDConditoinCheckInput { buttonName = "Atk", BtnStatus = BDConditoinCheckInput.BtnStatusEnum.DOWN }, 1);
-        branch.AddChild(shot, 2);
+        branch.AddChild(new BDConditoinCheckInput { buttonName = "Atk", BtnStatus = atk }, 1);
+        branch.AddChild(action, 2);
         return branch;
     }
 

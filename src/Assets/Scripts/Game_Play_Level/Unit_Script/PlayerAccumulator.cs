@@ -22,20 +22,13 @@ namespace SeldaVan
 
         public float ShowTimeMax { get; set; } = 1f;
 
-        private bool _showing;
-
         private void Update()
         {
-            if (!_showing)
-            {
-                return;
-            }
             ShowTimeElapsed = Mathf.Min(ShowTimeElapsed + Time.deltaTime * Speed, ShowTimeMax);
         }
 
         public void ShowAccum(bool showAccum, float showTimeMax = 1f)
         {
-            _showing = showAccum;
             if (showAccum)
             {
                 ShowTimeMax = Mathf.Max(showTimeMax * aimModifier, Mathf.Epsilon);
