@@ -99,19 +99,21 @@ public class AssetTests : TestWorld
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
-    [Fact]
-    public void ABowPickedUpShootsAnArrowAtTheEnemyThePlayerPointsTheMouseAt()
+    [Theory]
+    [InlineData("Atk\n\n\n", 5)]                        // a tap: the least drawn shot, a quarter of the bow's damage
+    [InlineData("+Atk\n+Atk\n+Atk\n\n\n", 20)]         // Atk held a second and a half, then let go: the fully drawn shot
+    public void ABowPickedUpShootsAnArrowAtTheEnemyThePlayerPointsTheMouseAt(string shoot, int damage)
     {
         PlaceIn("safe", room => Lay<WeaponBow>(room, "Bow", 20));
         UnitController enemy = null;
         OnceInTheRoom(player => enemy = Enemy(player.transform.position + new Vector3(2f, 0f, 0f), 40));
         Engine.FrameEnded += () => { if (enemy) Input.mousePosition = Camera.main.WorldToScreenPoint(enemy.transform.position); };
         var shot = Seen(() => GameObject.Find("Range_Arrow(Clone)"));
-        try { RunHost(ToSafeRoom + "Interact\n\nNextWeapon\n\nAtk\n\n\n"); }
+        try { RunHost(ToSafeRoom + "Interact\n\nNextWeapon\n\n" + shoot); }
         finally { Input.mousePosition = Vector3.zero; }
 
         Assert.True(shot());
-        Assert.Equal(40 - 5, enemy.CurrentHP);   // a tap: the least drawn shot, a quarter of the bow's damage
+        Assert.Equal(40 - damage, enemy.CurrentHP);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 

@@ -53,7 +53,7 @@ public class HudTests : TestWorld
         bool placed = false;
         Engine.FrameEnded += () =>
         {
-            if (placed || !InitTest.Player || InitTest.Player.GetComponent<UnitController>().Weapons.CurrentWeaponCount() < 2) return;
+            if (placed || !Hero || Hero.Weapons.CurrentWeaponCount() < 2) return;
             placed = true;   // a third weapon lies by him once he holds two
             var weapon = new GameObject("Weapon_Rapier", typeof(BoxCollider2D));
             weapon.SetActive(false);

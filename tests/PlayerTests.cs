@@ -5,8 +5,8 @@ using SeldaVan;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The host's player prefab in play: the combo's hit box (facing either way), the hit reaction, a beaten-down player, the bow's
-/// charge, the roll's end, standing still.</summary>
+/// <summary>The host's player prefab in play: the combo's hit box (facing either way), the hit reaction, a beaten-down player,
+/// the roll's end, standing still.</summary>
 public class PlayerTests : TestWorld
 {
     [Fact]
@@ -67,41 +67,12 @@ public class PlayerTests : TestWorld
     [Fact]
     public void APlayerTheGoblinBeatsDownStaysDown()
     {
-        UnitController Hero() => InitTest.Player ? InitTest.Player.GetComponent<UnitController>() : null;
-        var fell = Seen(() => Hero() && Hero().ActionMgr.ActiveActionCategory.CurAction == "faildown");
-        var rose = Seen(() => fell() && Hero() && !Hero().Alive && Hero().ActionMgr.ActiveActionCategory.LastAction is "idle" or "attack1");
+        var fell = Seen(() => Hero && Hero.ActionMgr.ActiveActionCategory.CurAction == "faildown");
+        var rose = Seen(() => fell() && Hero && !Hero.Alive && Hero.ActionMgr.ActiveActionCategory.LastAction is "idle" or "attack1");
         RunHost(ToSafeRoom + ToBattleRoom + new string('\n', 54) + "Roll\nAtk\n\n");
 
         Assert.True(fell());
         Assert.False(rose());
-        Assert.Empty(Errors);
-    }
-
-    [Fact]
-    public void HoldingAtkDrawsTheBowAndLettingGoShootsTheFullyDrawnArrow()
-    {
-        UnitController enemy = null;
-        OnceInTheRoom(player =>
-        {
-            // a bow lying in the great sword's place, as a designer would lay it
-            var sword = GameObject.Find("Weapon_GreatSword");
-            UnityEngine.Object.Destroy(sword);
-            var bow = new GameObject("Weapon_Bow", typeof(BoxCollider2D));
-            bow.SetActive(false);
-            bow.transform.position = sword.transform.position;
-            bow.GetComponent<BoxCollider2D>().isTrigger = true;
-            new GameObject("icon", typeof(SpriteRenderer)).transform.SetParent(bow.transform, false);
-            var weapon = bow.AddComponent<NorviLor.WeaponBow>();
-            weapon.WeaponCategoryName = "Bow";
-            weapon.DamageMin = weapon.DamageMax = 20;
-            bow.SetActive(true);
-            enemy = Enemy(player.transform.position + new Vector3(2f, 0f, 0f), 40);
-        });
-        Engine.FrameEnded += () => { if (enemy) Input.mousePosition = Camera.main.WorldToScreenPoint(enemy.transform.position); };
-        try { RunHost(ToSafeRoom + "Interact\n\nNextWeapon\n\n+Atk\n+Atk\n+Atk\n\n\n"); }
-        finally { Input.mousePosition = Vector3.zero; }
-
-        Assert.Equal(40 - 20, enemy.CurrentHP);
         Assert.Empty(Errors);
     }
 

@@ -7,8 +7,6 @@ using Xunit;
 /// <summary>The dungeon's rooms in play, from the host's input: their walls, the battle room's goblin and the relic room.</summary>
 public class RoomTests : TestWorld
 {
-    static UnitController Hero => InitTest.Player ? InitTest.Player.GetComponent<UnitController>() : null;
-
     /// <summary>From the battle room's door: the goblin killed, on through the right door into the relic room, between its relics and its pillar.</summary>
     const string ToRelicRoom = "Right\nRight\nRight\nRight\nAtk\n\n\n\nRight\nRight\nRight\nRight\nRight\nRight\nRight\nRight\nRight\nRight\n";
 
