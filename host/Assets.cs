@@ -158,7 +158,7 @@ public static partial class Scenes
 
     /// <summary>The relics (PassiveSkill/Passive_pickup_(id)): a pick-up under a trigger box with its icon, holding the skill it
     /// teaches. Shockwave: a sword's opening blow strikes every enemy within reach as well; swift feet: faster a while after
-    /// each fight; fury: more damage for a while after each roll. Their names are in passive_skill.</summary>
+    /// each fight; fury: more damage for a while after each roll. Their names are in passive_skill, as are the skills bought.</summary>
     static void Relics()
     {
         var shockwave = Skill(1, typeof(PassiveSkillPlayerDamageOtherMonitor));
@@ -176,6 +176,28 @@ public static partial class Scenes
         boost.DamageInc = true;
         boost.DamageIncValue = 0.2f;
         Relic(fury);
+        // bought, not found (AquirableOption.Apply gives the pick-up to the buyer), each in its passive_skill category: the hub's Iron
+        // Palm (karate's charged blow harder) and Piercing Arrow, and the camp dealer's potions (5): vitality, stamina, strength
+        Set(Bought<PassiveSkillAction_KarateProperty>(4, PassiveSkillCategory.空手道), "chargeDamage", 5);
+        Bought<PassiveSkillAction_Pierece>(5, PassiveSkillCategory.弓);
+        var vitality = Bought<PassiveSkillAction_PermanentProperty>(6, (PassiveSkillCategory)5);
+        vitality.HpMaxInc = true;
+        vitality.HpMaxIncValue = 20;
+        var stamina = Bought<PassiveSkillAction_UnitProperty>(7, (PassiveSkillCategory)5);
+        stamina.RollCountIncSpeed = true;
+        stamina.RollCountIncSpeedValue = 0.2f;
+        var strength = Bought<PassiveSkillAction_UnitProperty>(8, (PassiveSkillCategory)5);
+        strength.DamageInc = true;
+        strength.DamageIncValue = 0.2f;
+    }
+
+    /// <summary>A skill that acts as soon as it is had, in its category, with its pick-up as a relic's.</summary>
+    static T Bought<T>(int id, PassiveSkillCategory category) where T : PassiveSkillActionBase
+    {
+        var skill = Skill(id, typeof(MonitorAlways), typeof(T));
+        Set(skill.GetComponent<PassiveSkillBase>(), "m_category", (int)category);
+        Relic(skill);
+        return skill.GetComponent<T>();
     }
 
     static GameObject Skill(int id, params System.Type[] parts)

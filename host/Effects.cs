@@ -1,6 +1,6 @@
 // The player prefab's slow-motion effects: the duel's zoom and the bounced bullet's ball. Each slows the game
 // and zooms in while its animation plays; the clip's last frame calls OnAnimationFinish. And the animation
-// clips of the game's animators, with their events.
+// clips of the game's animators, with their events, and the fades of its panels.
 using SeldaVan;
 using UnityEngine;
 
@@ -29,5 +29,19 @@ public static partial class Scenes
         if (atStart != null) clip.AddEvent(new AnimationEvent { functionName = function, stringParameter = atStart });
         clip.AddEvent(new AnimationEvent { functionName = function, stringParameter = atEnd, time = AnimationClip.PlaceholderLength });
         return clip;
+    }
+
+    /// <summary>The object's FadeIn and FadeOut, each entered by its trigger, whose clips fade its canvas group (clear until then) in
+    /// or out and, at their end, send the function, if any, to its scripts.</summary>
+    static Animator Fades(GameObject go, string function = null)
+    {
+        go.GetComponent<CanvasGroup>().alpha = 0f;
+        foreach (var (state, alpha) in new[] { ("FadeIn", 1f), ("FadeOut", 0f) })
+        {
+            var clip = function == null ? new AnimationClip() : Clip(function);
+            clip.SetCurve("", typeof(CanvasGroup), "m_Alpha", new AnimationCurve(new Keyframe(0f, 1f - alpha), new Keyframe(AnimationClip.PlaceholderLength, alpha)));
+            go.GetComponent<Animator>().AddState(state, clip, state);
+        }
+        return go.GetComponent<Animator>();
     }
 }

@@ -147,18 +147,19 @@ public static partial class Scenes
     }
 
     /// <summary>What the hub's shops load by name: each skill's pick-up at its top level (PassiveSkill/Passive_pickup_(id)_(level),
-    /// whose icon the skill shop shows; only an icon, so no relic room offers it) for the skills of passive_skill, and the item
-    /// that the items-unlock panel offers (Item/(prefab) of the item table).</summary>
+    /// whose icon the skill shops and the camp's dealer show; only an icon, so no relic room offers it) for the skills of passive_skill,
+    /// and the item that the items-unlock panel offers (Item/(prefab) of the item table), which the player picks up from the chest.</summary>
     static void HubAssets()
     {
-        for (int id = 1; id <= 5; id++)
+        for (int id = 1; id <= 8; id++)
         {
             var pickup = Inactive(string.Format("Passive_pickup_{0:D4}_1", id));
             UI("icon", pickup, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>().sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
             pickup.AddComponent<PassiveSkill_ItemPickUp>();
             Resources.Register("PassiveSkill/" + pickup.name, pickup);
         }
-        var bomb = Inactive("Item_Bomb");
+        var bomb = Inactive("Item_Bomb", typeof(BoxCollider2D));
+        bomb.GetComponent<BoxCollider2D>().isTrigger = true;
         UI("icon", bomb, typeof(SpriteRenderer));
         var cast = bomb.AddComponent<NorviLor.PickUpCastSkill>();
         cast.ID = "bomb";

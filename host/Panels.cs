@@ -112,10 +112,12 @@ public static partial class Scenes
     }
 
     /// <summary>The dungeon's weapon choice, which a third weapon picked up calls: the two weapons held, each on its canvas (the one
-    /// chosen in front; NextWeapon chooses the other), and the new one's details; Confirm swaps the chosen one for it, Cancel leaves it.</summary>
+    /// chosen in front; NextWeapon chooses the other), and the new one's details; Confirm swaps the chosen one for it, Cancel leaves it.
+    /// It fades in as it is called and out as it closes, while the game is paused.</summary>
     static void WeaponChoice()
     {
-        var go = new GameObject("WeaponDetailToolTip", typeof(RectTransform), typeof(Animator));
+        var go = new GameObject("WeaponDetailToolTip", typeof(RectTransform), typeof(Animator), typeof(CanvasGroup));
+        Fades(go).updateMode = AnimatorUpdateMode.UnscaledTime;
         var choice = go.AddComponent<UIWeaponDetailToolTip>();
         choice.CurWeaponPanel_1 = WeaponTooltip(UI("Weapon1", go, typeof(Canvas)));
         choice.CurWeaponPanel_2 = WeaponTooltip(UI("Weapon2", go, typeof(Canvas)));

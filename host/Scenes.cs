@@ -143,7 +143,11 @@ public static partial class Scenes
         Set(home, "tutorialPlot", plot);
         Set(home, "mainCamera", camera);
         Set(home, "pauseUI", HomePauseMenu());
-        Set(home, "itemPivot", new GameObject("ItemPivot").transform);
+        var chest = new GameObject("Chest", typeof(SkeletonAnimation));   // the items unlocked appear in it, beside the items-unlock NPC
+        chest.transform.position = new Vector3(0.5f, -1.5f, 0f);
+        var pivot = new GameObject("ItemPivot").transform;
+        pivot.SetParent(chest.transform, false);
+        Set(home, "itemPivot", pivot);
         root.SetActive(true);
         HubNpcs(home);
         var exit = new GameObject("ToChapter1", typeof(BoxCollider2D), typeof(Rigidbody2D));
@@ -161,13 +165,7 @@ public static partial class Scenes
     {
         var go = new GameObject("PauseUI", typeof(RectTransform), typeof(Animator), typeof(SCBUtility.BgmUtil), typeof(CanvasGroup));
         go.SetActive(false);
-        go.GetComponent<CanvasGroup>().alpha = 0f;
-        foreach (var (state, alpha) in new[] { ("FadeIn", 1f), ("FadeOut", 0f) })
-        {
-            var clip = Clip("OnStage");
-            clip.SetCurve("", typeof(CanvasGroup), "m_Alpha", new AnimationCurve(new Keyframe(0f, 1f - alpha), new Keyframe(AnimationClip.PlaceholderLength, alpha)));
-            go.GetComponent<Animator>().AddState(state, clip, state);
-        }
+        Fades(go, "OnStage");
         var page = UI("SystemPage", go);
         page.SetActive(false);
         var menu = go.AddComponent<Home_PauseMenu>();

@@ -298,20 +298,31 @@ public class AssetTests : TestWorld
             flow.AddBlock("End");
             route = camp.AddComponent<ProceduralDungeon.Route>();
         });
+        int hpMax = 0;
         OnceInTheRoom(player =>
         {
             player.GetComponent<PlayerWallet>().Deluxe = 10;
+            hpMax = player.HPMAX;
             route.ShowRelicsOptions(flow, "End");
         });
         var offered = Seen(() => UnityEngine.Object.FindObjectOfType<UIDrugDealerPanel>() is UIDrugDealerPanel dealer
             && dealer.transform.Find("labelName").GetComponent<UnityEngine.UI.Text>().text == "Vitality Potion"
-            && dealer.transform.Find("Group/Pot2/Price").GetComponent<UnityEngine.UI.Text>().text == "<color=white>8</color>");
-        int deluxe = 0;
-        RunHost(ToSafeRoom + "\nUISubmit\n\n", () => deluxe = InitTest.Player.GetComponent<PlayerWallet>().Deluxe);
+            && dealer.transform.Find("Group/Pot2/Price").GetComponent<UnityEngine.UI.Text>().text == "<color=white>8</color>"
+            && dealer.transform.Find("Icon").gameObject.activeSelf);   // the potion's icon
+        int deluxe = 0, hpMaxAfter = 0;
+        string[] skills = null;
+        RunHost(ToSafeRoom + "\nUISubmit\n\n", () =>
+        {
+            deluxe = InitTest.Player.GetComponent<PlayerWallet>().Deluxe;
+            hpMaxAfter = Hero.HPMAX;
+            skills = Hero.ThePassiveSkillMgr.AllSkills().Select(m => m.ID).ToArray();
+        });
 
         Assert.True(offered());
         Assert.Equal(5, deluxe);
         Assert.True(SeldaVan.PlayerAbility.AquiredSkills.ContainsKey(6));
+        Assert.Equal(hpMax + 20, hpMaxAfter);   // the vitality potion acts on him at once
+        Assert.Contains("6", skills);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Object = UnityEngine.Object;
 using SeldaVan;
 using UnityEngine;
@@ -80,14 +81,21 @@ public class HubTests : TestWorld
     [Fact]
     public void UISubmitOnTheBombUnlocksItAndThePanelShowsItsUpgrades()
     {
-        bool unlocked = false, upgrades = false;
-        RunHost(ToHub + "Down\n\nInteract\n\nUISubmit\n\n", () =>
+        bool unlocked = false, upgrades = false, taken = false;
+        var shown = Seen(() => Object.FindObjectOfType<UIItemShop>() && Object.FindObjectOfType<UIItemShop>().GetComponentInChildren<UIItemUpgradeContainer>());
+        var inChest = Seen(() => GameObject.Find("Chest/ItemPivot/Item_Bomb(Clone)"));
+        // the panel closed, the bomb lies in the chest beside the NPC: Interact takes it, and Interact again opens the panel again
+        RunHost(ToHub + "Down\n\nInteract\n\nUISubmit\n\nUICancel\n\n\nInteract\n\n\nInteract\n\n", () =>
         {
             unlocked = PlayerAbility.AquiredItemList.Exists(m => m.Id == 1);
-            upgrades = Object.FindObjectOfType<UIItemShop>().GetComponentInChildren<UIItemUpgradeContainer>();
+            upgrades = Object.FindObjectOfType<UIItemShop>() is UIItemShop shop && shop.GetComponentInChildren<UIItemUpgradeContainer>();   // opened again
+            taken = Object.FindObjectOfType<PlayerAbility>().GetComponent<UnitController>().Items.AllItems.Any(m => m is NorviLor.PickUpCastSkill);
         });
 
         Assert.True(unlocked);
+        Assert.True(shown());
+        Assert.True(inChest());
+        Assert.True(taken);
         Assert.True(upgrades);
         Assert.Empty(Errors);
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using SeldaVan;
 using UnityEngine;
@@ -63,9 +64,14 @@ public class HudTests : TestWorld
             weapon.AddComponent<NorviLor.WeaponSingleHandSword>().WeaponCategoryName = "SingleHandSword";
             weapon.SetActive(true);
         };
+        var fades = new List<float>();   // the choice's alpha each time it is clear or whole: clear, then shown as it is called, clear again after Confirm
+        Engine.FrameEnded += () =>
+        {
+            if (GameObject.Find("WeaponDetailToolTip") is GameObject choice && choice.GetComponent<CanvasGroup>().alpha is var a and (0f or 1f) && (fades.Count == 0 || fades[^1] != a)) fades.Add(a);
+        };
         string weapons = null;
         bool dropped = false, shown = false;
-        RunHost(ToSafeRoom + "Interact\n\nInteract\n\nNextWeapon\n\nConfirm\n\n", () =>
+        RunHost(ToSafeRoom + "Interact\n\nInteract\n\nNextWeapon\n\nConfirm\n\n\n", () =>
         {
             var player = InitTest.Player.GetComponent<UnitController>();
             weapons = string.Join(" ", player.Weapons.AllWeapons().Select(w => ((Component)w).name)) + " > " + ((Component)player.Weapons.CurWeapon()).name;
@@ -76,6 +82,7 @@ public class HudTests : TestWorld
         Assert.Equal("Weapon_Sword(Clone) Weapon_Rapier > Weapon_Rapier", weapons);
         Assert.True(dropped);
         Assert.True(shown);
+        Assert.Equal(new[] { 0f, 1f, 0f }, fades);
         Assert.Empty(Errors);
     }
 
