@@ -82,13 +82,14 @@ public class HubTests : TestWorld
     public void UISubmitOnTheBombUnlocksItAndThePanelShowsItsUpgrades()
     {
         bool unlocked = false, upgrades = false, taken = false;
-        var shown = Seen(() => Object.FindObjectOfType<UIItemShop>() && Object.FindObjectOfType<UIItemShop>().GetComponentInChildren<UIItemUpgradeContainer>());
+        System.Func<bool> showsUpgrades = () => Object.FindObjectOfType<UIItemShop>() is UIItemShop shop && shop.GetComponentInChildren<UIItemUpgradeContainer>();
+        var shown = Seen(showsUpgrades);
         var inChest = Seen(() => GameObject.Find("Chest/ItemPivot/Item_Bomb(Clone)"));
         // the panel closed, the bomb lies in the chest beside the NPC: Interact takes it, and Interact again opens the panel again
         RunHost(ToHub + "Down\n\nInteract\n\nUISubmit\n\nUICancel\n\n\nInteract\n\n\nInteract\n\n", () =>
         {
             unlocked = PlayerAbility.AquiredItemList.Exists(m => m.Id == 1);
-            upgrades = Object.FindObjectOfType<UIItemShop>() is UIItemShop shop && shop.GetComponentInChildren<UIItemUpgradeContainer>();   // opened again
+            upgrades = showsUpgrades();   // opened again
             taken = Object.FindObjectOfType<PlayerAbility>().GetComponent<UnitController>().Items.AllItems.Any(m => m is NorviLor.PickUpCastSkill);
         });
 
