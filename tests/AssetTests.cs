@@ -76,7 +76,7 @@ public class AssetTests : TestWorld
         string[] skills = null;
         bool tooltip = false;
         Engine.FrameEnded += () => tooltip |= GameObject.Find("PassiveSkillPanel(Clone)");
-        RunHost(ToSafeRoom + "Interact\n\n", () => skills = InitTest.Player.GetComponent<UnitController>().ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray());
+        RunHost(ToSafeRoom + "Interact\n\n", () => skills = Hero.ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray());
 
         Assert.Equal(new[] { "3" }, skills);
         Assert.True(tooltip);
@@ -214,7 +214,7 @@ public class AssetTests : TestWorld
         var offered = Seen(() => UnityEngine.Object.FindObjectOfType<SCBUI.UIRelicSelector>() is SCBUI.UIRelicSelector w && w.GetComponentsInChildren<UIPanelItemTooltips>().Length == 3);
         string[] skills = null;
         Engine.FrameEnded += () => { if (Time.frameCount == InSafeRoom + 30) bonus.FlashWhite(); };
-        RunHost(ToSafeRoom + "\n\n\n\n\nUISubmit\n\n\n\n\n\n\n\n", () => skills = InitTest.Player.GetComponent<UnitController>().ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray());
+        RunHost(ToSafeRoom + "\n\n\n\n\nUISubmit\n\n\n\n\n\n\n\n", () => skills = Hero.ThePassiveSkillMgr.AllSkills().Select(s => s.ID).ToArray());
 
         Assert.True(offered());
         Assert.Single(skills);

@@ -92,7 +92,7 @@ public class HostTests : TestWorld
         string weapons = null, group = null, item = null;
         RunHost(ToSafeRoom + "Roll\n\n\n\n\n\n\n\nInteract\n\nInteract\n\nConsume\n\nNextWeapon\n\nNextItem\n\n", () =>
         {
-            var player = InitTest.Player.GetComponent<UnitController>();
+            var player = Hero;
             stamina = player.GetComponent<PlayerRollController>().CurRollCount;
             weapons = string.Join(" ", player.Weapons.AllWeapons().Select(w => ((Component)w).name)) + " > " + ((Component)player.Weapons.CurWeapon()).name;
             group = player.ActionMgr.ActiveActionCategory.GetType().Name;
@@ -131,7 +131,7 @@ public class HostTests : TestWorld
             if (goblin) start = start ?? goblin.transform.position;
             return goblin && goblin.GetComponent<UnitController>().Alive && Vector3.Distance(start.Value, goblin.transform.position) > 1f;
         });
-        var third = Seen(() => InitTest.Player && InitTest.Player.GetComponent<UnitController>().GetUnitProperty("PLAYER_ATTACK_INDEX") == 3f);
+        var third = Seen(() => Hero && Hero.GetUnitProperty("PLAYER_ATTACK_INDEX") == 3f);
         string[] numbers = null;
         RunHost(ToSafeRoom + ToBattleRoom + "Right\nRight\nRight\nRight\nAtk\nAtk\n\nAtk\n\n\n", () => numbers = WorldSpaceCanvas.current.GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text).ToArray());
 

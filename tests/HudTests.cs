@@ -73,7 +73,7 @@ public class HudTests : TestWorld
         bool dropped = false, shown = false;
         RunHost(ToSafeRoom + "Interact\n\nInteract\n\nNextWeapon\n\nConfirm\n\n\n", () =>
         {
-            var player = InitTest.Player.GetComponent<UnitController>();
+            var player = Hero;
             weapons = string.Join(" ", player.Weapons.AllWeapons().Select(w => ((Component)w).name)) + " > " + ((Component)player.Weapons.CurWeapon()).name;
             dropped = GameObject.Find("Weapon_GreatSword") is GameObject great && !great.transform.IsChildOf(player.transform);
             shown = Hud<UIPanelWeaponIconCoverFlow>().WeaponImage2.sprite == icon;

@@ -331,7 +331,7 @@ public class JoinTests : TestWorld
         {
             if (hurt || !InitTest.Player || ProceduralDungeon.LayoutMgr.ActiveRoom?.Config.name != "safe") return;
             hurt = true;
-            InitTest.Player.GetComponent<UnitController>().CurrentHP = 40;   // a blow taken in the first room
+            Hero.CurrentHP = 40;   // a blow taken in the first room
         };
         RunHost("UISubmit\n\n\n\n\n\n\n\n\n\n\n\n\nRight\nRight\nRight\nRight\n\n\n\n\nRight\nRight\nRight\nRight\nRight\n\n\n\n\n");
 
@@ -339,7 +339,7 @@ public class JoinTests : TestWorld
         Engine.Reset();
         ResetGameStatics();
         int hp = 0;
-        RunHost("\nDown\nDown\nUISubmit\n\n\n\n\n", () => hp = InitTest.Player.GetComponent<UnitController>().CurrentHP);
+        RunHost("\nDown\nDown\nUISubmit\n\n\n\n\n", () => hp = Hero.CurrentHP);
         Assert.Equal(40, hp);
     }
 

@@ -47,12 +47,12 @@ public class PlayerTests : TestWorld
             Enemy(from + new Vector3(0.3f, 0f, 0f), 100, 25);
         });
         var frozen = Seen(() => Time.timeScale == 0f);
-        var reacted = Seen(() => InitTest.Player && InitTest.Player.GetComponent<UnitController>().ActionMgr.ActiveActionCategory.LastAction == "hit");
+        var reacted = Seen(() => Hero && Hero.ActionMgr.ActiveActionCategory.LastAction == "hit");
         int hp = 0;
         Vector3 to = default;
         RunHost(ToSafeRoom + "\n\n", () =>
         {
-            hp = InitTest.Player.GetComponent<UnitController>().CurrentHP;
+            hp = Hero.CurrentHP;
             to = InitTest.Player.transform.position;
         });
 
@@ -87,7 +87,7 @@ public class PlayerTests : TestWorld
             foe.Weapons.AddWeapon(club);
             foe.transform.Find("Atk").gameObject.AddComponent<NorviLor.EnemyDamageNotify>().Weapon = club;
         });
-        var stunned = Seen(() => InitTest.Player && InitTest.Player.GetComponent<UnitController>().TheBuffMgr.HasBuffType(BuffMgr.BuffEnum.STUN) > 0);
+        var stunned = Seen(() => Hero && Hero.TheBuffMgr.HasBuffType(BuffMgr.BuffEnum.STUN) > 0);
         var shaken = Seen(() => InitTest.Player && InitTest.Player.transform.Find("Skeleton").localPosition.x != 0f);
         RunHost(ToSafeRoom + "\nAtk\nRoll\nAtk\n\n");
 
@@ -106,7 +106,7 @@ public class PlayerTests : TestWorld
         RunHost(ToSafeRoom + "Roll\n\n", () =>
         {
             ended = ends.ToArray();
-            id = InitTest.Player.GetComponent<UnitController>().UnitInstanceID;
+            id = Hero.UnitInstanceID;
         });
 
         Assert.Equal(new object[] { id }, ended);
@@ -127,7 +127,7 @@ public class PlayerTests : TestWorld
             play.OnBehaviourPlay(default, default);
         });
         string action = null;
-        RunHost(ToSafeRoom + "\n", () => action = InitTest.Player.GetComponent<UnitController>().ActionMgr.SpineAnim.AnimationName);
+        RunHost(ToSafeRoom + "\n", () => action = Hero.ActionMgr.SpineAnim.AnimationName);
 
         Assert.StartsWith("Sit_", action);
         Assert.Empty(Errors);
