@@ -6,6 +6,7 @@ namespace NorviLor
     {
         public string Msg;
         public string MsgStop;
+        private bool stopPending;
 
         protected override void OnActive(SeldaVan.UnitController uc)
         {
@@ -24,6 +25,11 @@ namespace NorviLor
             if (!string.IsNullOrEmpty(MsgStop))
             {
                 Share<MessageCenter>.shared.UnRegister(MsgStop, OnMsgStop);
+                if (stopPending)
+                {
+                    stopPending = false;
+                    StopActions();
+                }
             }
 
         }
@@ -36,6 +42,7 @@ namespace NorviLor
             {
                 Share<MessageCenter>.shared.UnRegister(MsgStop, OnMsgStop);
                 Share<MessageCenter>.shared.Register(MsgStop, OnMsgStop);
+                stopPending = true;
             }
         }
 
@@ -51,6 +58,7 @@ namespace NorviLor
             {
             }
 
+            stopPending = false;
             StopActions();
         }
     }
