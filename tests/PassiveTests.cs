@@ -41,7 +41,7 @@ public class PassiveTests : TestWorld
         var uc = Player();
         var changed = Listen("PLAYER_PASSIVE_CHANGED");
         var mgr = uc.ThePassiveSkillMgr;
-        mgr.MaxPassiveSkillCount = 1;
+        mgr.MaxPassiveSkillCount = 2;
         int hpMax = uc.HPMAX;
         var skills = new List<GameObject>();
         for (int i = 1; i <= 3; i++)
@@ -246,6 +246,7 @@ public class PassiveTests : TestWorld
         var sword = new GameObject("Sword").AddComponent<WeaponSingleHandSword>();
         sword.DamageMin = sword.DamageMax = 10;
         uc.Weapons.AddWeapon(sword);
+        uc.ThePassiveSkillMgr.MaxPassiveSkillCount = 3;
         var enemy = Enemy(hp: 1000);
         enemy.gameObject.AddComponent<CircleCollider2D>().radius = 0.5f;
         enemy.transform.position = new Vector3(2, 0, 0);
@@ -376,7 +377,7 @@ public class PassiveTests : TestWorld
     {
         PlayerDuelSystem.FightbackEnabled = false;
         var uc = Player();
-        uc.ThePassiveSkillMgr.MaxPassiveSkillCount = 1;
+        uc.ThePassiveSkillMgr.MaxPassiveSkillCount = 2;
         var arrows = Skill("81", typeof(MonitorAlways), typeof(PassiveSkill_MultiArrow));
         arrows.GetComponent<PassiveSkill_MultiArrow>().arrowCount = 5;
         Give<PassiveSkillBase>(uc, arrows);

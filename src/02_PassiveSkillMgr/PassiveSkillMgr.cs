@@ -65,7 +65,7 @@ namespace NorviLor
             }
 
             int removeCount = 0;
-            while (_hash.Count > 0 && _hash.Count > MaxPassiveSkillCount)
+            while (_hash.Count > 0 && _hash.Count >= MaxPassiveSkillCount)
             {
                 Remove(0);
                 if (removeCount++ > 100)
