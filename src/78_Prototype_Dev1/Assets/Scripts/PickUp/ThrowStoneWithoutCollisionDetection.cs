@@ -26,6 +26,7 @@ public class ThrowStoneWithoutCollisionDetection : MonoBehaviour
         if (Mathf.Approximately(mag, 0) || (Speed <= 0f))
         {
             CreatePickUpGameObject();
+            this.enabled = false;
             Destroy(this.gameObject);
             return;
         }
