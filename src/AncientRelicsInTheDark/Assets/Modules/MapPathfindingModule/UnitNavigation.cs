@@ -82,17 +82,20 @@ public static class UnitNavigation
                 //在开表中？
                 if (openHashSet.Contains(itemKey))
                 {
-                    if (newG + item.H < item.F)
+                    UnitNavigationNode open = openList.Find(n => n.Cell == item.Cell);
+                    if (open != null && newG + open.H < open.F)
                     {
-                        item.G = newG;
-                        item.F = item.G + item.H;
-                        item.Parent = node;
+                        open.G = newG;
+                        open.F = open.G + open.H;
+                        open.Parent = node;
+                        openList.Remove(open);
+                        AddToList(open, openList, openHashSet, data);
                     }
                 }
                 else
                 {
                     //加入到开表
-                    item.G = node.G;
+                    item.G = newG;
                     item.H = ComputeHScore(item.Cell.x, item.Cell.y, toNode.Cell.x, toNode.Cell.y);
                     item.F = item.G + item.H; // Compute the f value
                     item.Parent = node;
