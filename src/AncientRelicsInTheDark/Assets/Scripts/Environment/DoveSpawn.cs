@@ -48,8 +48,11 @@ public class DoveSpawn : MonoBehaviour
             doveInChest.RandomTorque = RandomTorque;
             if (AutoDestroyAfterSeconds > 0.01f)
             {
+                var wasActive = go.activeSelf;
+                go.SetActive(false);
                 var ad = go.AddComponent<GameObjectAutoDestroy>();
                 ad.Sceonds = AutoDestroyAfterSeconds + UnityEngine.Random.Range(0f, Mathf.Abs(ExtraRandomDestroySeconds));
+                go.SetActive(wasActive);
             }
         }
 
