@@ -64,6 +64,7 @@ namespace ProceduralDungeon
 
             // work with vertices
             vertices[index] = s;
+            edges.Remove(dst);
             vertices.AddRange(other.vertices.Skip(1));
 
             foreach (var edge in other.edges)
