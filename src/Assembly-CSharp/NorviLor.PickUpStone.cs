@@ -139,7 +139,10 @@ public class PickUpStone : ItemBase, IAimConfig, IKickable
 		{
 			target = gameObject.transform.position;
 			triggerUnitController.UnitMovementDirection = (gameObject.transform.position - triggerUnitController.transform.position).normalized;
-			triggerUnitController.Orientation = SCBUtility.UnitUtility.Direction2UnitOrientation(triggerUnitController.UnitMovementDirection, triggerUnitController.ActionMgr.ActiveActionCategory.D2O);
+			if ((bool)triggerUnitController.ActionMgr && triggerUnitController.ActionMgr.ActiveActionCategory != null)
+			{
+				triggerUnitController.Orientation = SCBUtility.UnitUtility.Direction2UnitOrientation(triggerUnitController.UnitMovementDirection, triggerUnitController.ActionMgr.ActiveActionCategory.D2O);
+			}
 		}
 		else
 		{
