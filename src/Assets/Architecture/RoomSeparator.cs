@@ -73,8 +73,8 @@ namespace ProceduralDungeon {
                     if (bounds.Intersects(target)) {
                         var dir = room.Position - list[i].Position;
                         var min = Vector2.zero;
-                        min.x = Mathf.Min(bounds.min.x, target.min.x);
-                        min.y = Mathf.Min(bounds.min.y, target.min.y);
+                        min.x = Mathf.Max(bounds.min.x, target.min.x);
+                        min.y = Mathf.Max(bounds.min.y, target.min.y);
                         
                         var max = Vector2.zero;
                         max.x = Mathf.Min(bounds.max.x, target.max.x);
