@@ -120,7 +120,7 @@ namespace NorviLor
                 descId = null;
             }
 
-            descId = LeanTween.value(0, 1, effectDuration).setOnComplete(ResetHoldTimeScale).id;
+            descId = LeanTween.value(0, 1, effectDuration).setOnComplete(() => { descId = null; ResetHoldTimeScale(); }).id;
 
             if (sfxStart)
             {
