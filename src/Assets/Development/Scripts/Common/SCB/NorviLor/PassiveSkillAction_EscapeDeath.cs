@@ -63,6 +63,10 @@ namespace NorviLor
 
         private void BeginDebuff()
         {
+            if (beginDebuff)
+            {
+                rollCtrl.RollRecoveryTime -= timeChangeValue;
+            }
             beginDebuff = true;
             debuffElapsedTime = 0;
             timeChangeValue = rollCtrl.OriginRecoveryTime * RollRecoveryModifier;
