@@ -273,6 +273,7 @@ namespace SeldaVan
                         {
                             SpineAnim.loop = loop;
                             _lastAnimationName = targetItem.SpineAnimName;
+                            this.curPausedAction = null;
                             BeforeSpineAnim(actionName, this._lastAnimationName, orientation);
                             if (SpineAnim.state == null || current == null)
                             {
