@@ -92,7 +92,14 @@ namespace GameEvents {
             var dialog = MenuDialog.GetMenuDialog();
             var button = dialog.CachedButtons[dialog.LastSelected];
             var text = button.GetComponentInChildren<UnityEngine.UI.Text>(true);
-            Sacrifice(text.text);
+            var option = text.text;
+            foreach (Option opt in Enum.GetValues(typeof(Option))) {
+                if (Localization.GetLocalizedString(string.Format("Pray.{0}", opt)) == text.text) {
+                    option = opt.ToString();
+                    break;
+                }
+            }
+            Sacrifice(option);
         }
     }
 }
