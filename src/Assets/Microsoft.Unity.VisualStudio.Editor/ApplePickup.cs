@@ -52,7 +52,7 @@ namespace NorviLor {
     }
 
     void FixedUpdate() {
-        if (droppedOnPlayer)
+        if (droppedOnPlayer || !apple3d.gameObject.activeInHierarchy)
             return;
 
         if (Physics2D.OverlapCircleNonAlloc(apple3d.position, sphere.radius, collider2Ds, playerHitLayerMask) > 0) {
