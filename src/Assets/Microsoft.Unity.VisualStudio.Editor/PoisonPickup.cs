@@ -46,8 +46,12 @@ namespace NorviLor
             if (go)
             {
                 TranslatePlayer transP = go.GetComponentInChildren<TranslatePlayer>();
-                if (transP)
-                    transP.GetComponent<SkeletonAnimation>().skeletonDataAsset = spine;
+                SkeletonAnimation sa = transP ? transP.GetComponent<SkeletonAnimation>() : null;
+                if (sa)
+                {
+                    sa.skeletonDataAsset = spine;
+                    sa.Initialize(true);
+                }
             }
         }
         #endregion
