@@ -923,6 +923,7 @@ public class MiniMap : MonoBehaviour, ProceduralDungeon.IVisitor<ProceduralDunge
 	{
 		var room = ProceduralDungeon.LayoutMgr.ActiveRoom;
 		int idx = SelectArrowIndex(0);
+		if (idx < 0) return;
 		var selectedRoom = roomMap.Keys.ElementAt(idx);
 		if (navigation == null || !navigation.TryGetValue(selectedRoom, out var nav))
 			return;
