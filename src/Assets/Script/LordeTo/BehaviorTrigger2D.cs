@@ -40,6 +40,7 @@ namespace LordeTo
         }
         private void OnTriggerExit2D(Collider2D collision)
         {
+            if ((checkPlayerTag && !collision.tag.Equals("Player")) || (1 << collision.gameObject.layer & layer) == 0) return;
             if (Tree)
             {
                 Tree.SendEvent("TriggerExit2D");
