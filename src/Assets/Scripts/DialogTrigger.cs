@@ -39,7 +39,7 @@ namespace LordeTo
         {
             get
             {
-                return pendingChats ?? (pendingChats = PrefsUtil.CurSaveData.PendingNpcDialogs ?? new List<string>());
+                return pendingChats = PrefsUtil.CurSaveData.PendingNpcDialogs ?? new List<string>();
             }
         }
 
@@ -110,9 +110,12 @@ namespace LordeTo
                 if (trigger)
                 {
                     var tree = GetComponents<BehaviorDesigner.Runtime.BehaviorTree>()
-                        .Where(m => m.GetVariable(BehaviorVar) != null).First();
-                    trigger.Tree = tree;
-                    trigger.ConditionVar = BehaviorVar;
+                        .Where(m => m.GetVariable(BehaviorVar) != null).FirstOrDefault();
+                    if (tree)
+                    {
+                        trigger.Tree = tree;
+                        trigger.ConditionVar = BehaviorVar;
+                    }
                 }
             }
 
