@@ -63,7 +63,7 @@ public class UIWeaponShopSelector : MonoBehaviour, IMoveHandler, ISubmitHandler,
         do
         {
             player = Mivador.Singleton<UnitMgr>.shared.GetUnit (Mivador.Singleton<GameNetWorkMgr>.shared.ClientIndex);
-            playerUC = player.GetComponent<UnitController> ();
+            playerUC = player ? player.GetComponent<UnitController> () : null;
             yield return null;
         } while (!playerUC);
 
