@@ -21,7 +21,7 @@ namespace ProceduralDungeon {
                 if(RoomPositionMap.ContainsKey(d1.Room) && !RoomPositionMap.ContainsKey(d0.Room)) {
                     AddRoomPosition(d0, d1);
                 }
-            } else {
+            } else if(!RoomPositionMap.ContainsKey((d0 ?? d1).Room)) {
                 RoomPositionMap.Add((d0 ?? d1).Room, Vector2.zero);
             }
         }
