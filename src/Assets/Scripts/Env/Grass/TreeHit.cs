@@ -317,7 +317,7 @@ public class TreeHit : MonoBehaviour, Ignitable
     {
         if (_LastFireCoroutine != null)
         {
-            StopCoroutine(_LastFireCoroutine);
+            CoroutineUtil.shared.StopCoroutine(_LastFireCoroutine);
             _LastFireCoroutine = null;
         }
 
