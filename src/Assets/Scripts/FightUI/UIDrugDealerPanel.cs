@@ -153,7 +153,7 @@ public class UIDrugDealerPanel : MonoBehaviour, ISubmitHandler, ICancelHandler, 
 
         SelectOption(opIndex);
 
-        for (int i=0; i<options.Count; ++i) {
+        for (int i=0; i<Mathf.Min(options.Count, pots.Count); ++i) {
             if (i == opIndex) continue;
             if (wallet) {
                 var price = options[i].Cost;
@@ -167,7 +167,7 @@ public class UIDrugDealerPanel : MonoBehaviour, ISubmitHandler, ICancelHandler, 
     }
 
     void ToggleNext(int delta) {
-        int n = Mathf.Clamp(opIndex + delta, 0, options.Count - 1);
+        int n = Mathf.Clamp(opIndex + delta, 0, Mathf.Min(options.Count, pots.Count) - 1);
         if (n == opIndex) return;
         if (n < 0) return;
         pots[n].isOn = true;
