@@ -29,6 +29,7 @@ namespace SeldaVan
         private const int MaxAttack = 3;
         private SharedBool atk3Only;
         private Status status = Status.Normal;
+        private Coroutine flashCoroutine;
         protected virtual bool LoopAttack { get { return false; } }
 
         public static List<string> AccumulateCategories { get; set; } = new List<string>();
@@ -50,7 +51,9 @@ namespace SeldaVan
             InputMgr.shared.ClearButtonHold("Atk");
             InputMgr.shared.ClearButtonDown("Atk");
             Stop();
-            _uc.StopCoroutine(CoFlashWhite());
+            if (flashCoroutine != null)
+                _uc.StopCoroutine(flashCoroutine);
+            flashCoroutine = null;
             base.ResetAccumulation();
         }
 
@@ -171,7 +174,7 @@ namespace SeldaVan
         {
             if (status == Status.Normal)
             {
-                _uc.StartCoroutine(CoFlashWhite());
+                flashCoroutine = _uc.StartCoroutine(CoFlashWhite());
                 MessageCenter.shared.SendMessage("PLAYER_ACCUMLATE_ATTACK_START", null);
             }
 
