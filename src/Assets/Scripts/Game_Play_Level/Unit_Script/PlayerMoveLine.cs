@@ -216,13 +216,15 @@ namespace SeldaVan
 
         public void ShowAnim(bool show, bool isCritical = false)
         {
+            bool wasActive = this.gameObject.activeSelf;
             this.Activate(show);
             if (show)
             {
                 var current = this.curSpineAnim.AnimationState.GetCurrent(0);
                 if (null != current && current.Animation.Name.Equals(this.animName))
                 {
-                    return;
+                    if (wasActive)
+                        return;
                 }
                 else
                 {
@@ -282,6 +284,7 @@ namespace SeldaVan
             else
             {
                 Vector3 mousePosition = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+                mousePosition.z = ownerPos.z;
                 ownerPos = ((Vector2)(mousePosition - ownerPos)).magnitude < launcherHeight ? mousePosition : ownerPos + this.AimDirection * launcherHeight;
             }
             this.MuzzlePosition = ownerPos;
