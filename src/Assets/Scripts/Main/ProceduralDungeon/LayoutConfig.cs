@@ -202,7 +202,10 @@ namespace ProceduralDungeon
             var map = CustomLayout.Rooms.Distinct().ToDictionary(m => m, m => new List<RoomConfiguration>());
             foreach (var item in Configurations)
             {
-                map[item.Category].Add(item);
+                if (map.TryGetValue(item.Category, out var categoryList))
+                {
+                    categoryList.Add(item);
+                }
             }
 
             if (map.ContainsKey(RoomCategory.Battle))
