@@ -28,7 +28,6 @@ namespace Mivador {
 
 					text2 = text2.Replace("\\n", "\n");
 					text = text + "\n" + text2;
-					num++;
 				}
 				else
 				{
