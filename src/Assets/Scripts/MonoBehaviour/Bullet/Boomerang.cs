@@ -33,6 +33,8 @@ public class Boomerang : MonoBehaviour, IThrowItem {
     
     public static float ExtraDamagePercent { get; set; }
 
+    private bool m_bonusApplied;
+
     IEnumerator Start()
     {
         if (startSound.IsValid())
@@ -59,6 +61,7 @@ public class Boomerang : MonoBehaviour, IThrowItem {
         yield return new WaitForEndOfFrame();
         if (ExtraDamagePercent > 0) {
             Thrower.AddUnitProperty("IncreaseBaseDamage", ExtraDamagePercent);
+            m_bonusApplied = true;
         }
         yield return new WaitForSeconds(1.5f);
         if (m_sound.IsValid())
@@ -68,7 +71,7 @@ public class Boomerang : MonoBehaviour, IThrowItem {
     }
 
     void OnDestroy() {
-        if (ExtraDamagePercent > 0) {
+        if (m_bonusApplied && ExtraDamagePercent > 0) {
             Thrower.AddUnitProperty("IncreaseBaseDamage", -ExtraDamagePercent);
         }
         m_sound.Stop(gameObject, 0, AkCurveInterpolation.AkCurveInterpolation_Linear);
