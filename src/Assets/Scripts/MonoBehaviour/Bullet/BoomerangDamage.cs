@@ -46,7 +46,7 @@ public class BoomerangDamage : MonoBehaviour {
 	            Freezer.FreezeUnit(hit.UnitCtrl);
 	        }
 	        unitCounter++;
-	        if (ExtraDamageThreshold > 0 && unitCounter >= ExtraDamageThreshold) {
+	        if (hit && ExtraDamageThreshold > 0 && unitCounter >= ExtraDamageThreshold) {
 	            hit.DealDamage(uc.DefaultDamage/2, uc, null, true);
 	        }
         }
