@@ -64,7 +64,7 @@ public class ItemSwitchAndConsume : MonoBehaviour {
 		else if (_uc.ActionMgr.ActiveActionCategory.Accumulation > 0f) {
 			_uc.Items.ConsumeBtnCancel();
 		}
-		else if (action.Equals("hit")) {
+		else if (action == "hit") {
 			_uc.Items.ConsumeBtnCancel();
 		}
 		else {
