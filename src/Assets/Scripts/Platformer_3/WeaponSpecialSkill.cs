@@ -23,8 +23,12 @@ public class WeaponSpecialSkill : MonoBehaviour {
 			return;
 		}
 		if (_ready && InputMgr.shared.GetButtonDown("WeaponSkill", 0.5f)) {
+			var weapon = _uc.Weapons.CurWeapon();
+			if (weapon == null) {
+				return;
+			}
 			_ready = false;
-			_uc.Weapons.CurWeapon().CastSpecialSkill(_uc);
+			weapon.CastSpecialSkill(_uc);
 			StartCoroutine(Counter());
 		}
 	}
