@@ -164,7 +164,7 @@ namespace SeldaVan {
                             continue;
                         }
 
-                        if (random <= totalPriority + e.priority) {
+                        if (random < totalPriority + e.priority) {
                             item = e;
                             indexRandom = Random.Range(0, filteredPrefabs.Count);
                             
