@@ -79,7 +79,7 @@ namespace ProceduralDungeon
             {
                 sb.Append(i == 1 ? "where" : "and");
                 sb.Append($" (room{i} IS NULL OR room{i} NOT IN (");
-                foreach (var choice in preChoices.Union(totalChoices))
+                foreach (var choice in totalChoices)
                 {
                     sb.Append("'" + (choice ?? string.Empty).Replace("'", "''") + "', ");
                 }
