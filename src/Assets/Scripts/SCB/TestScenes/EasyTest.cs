@@ -150,6 +150,7 @@ public class EasyTest : MonoBehaviour
 
             nextSceneTrigger = null;
         }
+        GUI.enabled = true;
     }
 
     private void ShowAllItems()
