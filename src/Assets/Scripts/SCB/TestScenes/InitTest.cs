@@ -97,6 +97,7 @@ public class InitTest : MonoBehaviour
         Destroy(Player);
         Player = Instantiate(prefab);
         Player.transform.position = POS;
+        DontDestroyOnLoad(Player);
         var ctrl = Player.GetComponent<SeldaVan.UnitController>();
         if (ctrl)
         {
