@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 
-public class Tester : MonoBehaviour
+public class Multiplay : MonoBehaviour
 {
     #region 常量和属性
 
