@@ -55,7 +55,10 @@ namespace SeldaVan
 
         void OnPursueFinished()
         {
-            timer = 0f;
+            if (timer > 0f)
+            {
+                timer = Mathf.Epsilon;
+            }
         }
 
         public override void OnReset()
