@@ -23,6 +23,7 @@ namespace SeldaVan
             PlayerFootActionGroup actionGroup = null;
             if(!(player.ActionMgr.ActiveActionCategory is PlayerFootActionGroup))
             {
+                finished = true;
                 yield break;
             }
             else
