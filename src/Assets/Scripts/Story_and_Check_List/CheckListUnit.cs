@@ -89,7 +89,7 @@ public class CheckListUnit : MonoBehaviour
 			return string.Empty;
 		}
 		current_index = Mathf.Clamp(current_index, 0, org_text.Length - 1);
-		return ColorTag(EndTextColorCode) + org_text.Substring(0, current_index + 1) + "</color>" + ColorTag(StartTextColorCode) + org_text.Substring(current_index) + "</color>";
+		return ColorTag(EndTextColorCode) + org_text.Substring(0, current_index + 1) + "</color>" + ColorTag(StartTextColorCode) + org_text.Substring(current_index + 1) + "</color>";
 	}
 
 	protected string StaticText(string org_text, bool isShow)
