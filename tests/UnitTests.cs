@@ -308,6 +308,7 @@ public class UnitTests : TestWorld
         boss.UnderAttack(30);
         Assert.Equal(0, boss.CurrentHP);
         Assert.False(boss.Alive);
+        Assert.Equal(0f, boss.CurrentHpRatio);   // past the last phase the bar reads his HP
         Assert.Equal(1, phaseEvents);
         boss.CurrentHP = 20;
         Assert.Equal(0, boss.CurrentHP);

@@ -17,7 +17,7 @@ namespace UnityEngine
     public struct ContactFilter2D
     {
         public bool useTriggers;
-        internal bool useLayerMask;
+        public bool useLayerMask;
         public LayerMask layerMask;
 
         public void SetLayerMask(LayerMask layerMask) { this.layerMask = layerMask; useLayerMask = true; }

@@ -223,7 +223,7 @@ namespace SeldaVan
                     return;
                 }
                 int diff = oldHp - currentHp;
-                if(hpList != null)
+                if(hpList != null && hpIndex < hpList.Count)
                 {
                     if(hpList[hpIndex] - diff <= 0)
                     {
@@ -272,7 +272,7 @@ namespace SeldaVan
 
         public float CurrentHpRatio
         {
-            get => hpList != null ? (float)hpList[hpIndex] / MultiHp[hpIndex] : (float)HP / HPMAX;
+            get => hpList != null && hpIndex < hpList.Count ? (float)hpList[hpIndex] / MultiHp[hpIndex] : (float)HP / HPMAX;
         }
 
         //!!!弱化的HP
@@ -693,6 +693,7 @@ namespace SeldaVan
             ContactFilter2D contactFilter = new ContactFilter2D()
             {
                 useTriggers = false,
+                useLayerMask = true,
                 layerMask = _moveMask
             };
             bool canCharge = GetUnitProperty("BDPlayerCanCharge_PlayerCharging", 0) > 0.1f;
