@@ -329,7 +329,7 @@ namespace SeldaVan
                 return;
             }
 
-            var wasActive = IsDualWieldingActive;
+            var wasActive = _dualWielding != null && _curWeaponIndex == _dualWieldingSources.Length;
             if (_dualWielding != null)
             {
                 if (wasActive)
