@@ -295,7 +295,8 @@ public class CorridorGUI
             Height = height,
             Corridor = this
         };
-        return job.Schedule();
+        job.Execute();
+        return default(JobHandle);
     }
 
     private struct PathJob : IJob
