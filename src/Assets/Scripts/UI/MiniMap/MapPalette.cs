@@ -19,7 +19,7 @@ public class MapPalette : MonoBehaviour
         
         if (colors.Length > 0)
         {
-            color = this.colors[index];
+            color = this.colors[index % this.colors.Length];
             index = (index + 1) % this.colors.Length;
         }
 
