@@ -114,6 +114,8 @@ namespace SCBUI {
           GameObject.Destroy(group.gameObject);
         }
       }
+      relicGroups = null;
+      groupIndex = 0;
     }
 
     private void Awake() {
