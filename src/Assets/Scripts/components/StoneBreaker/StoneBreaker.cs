@@ -17,6 +17,9 @@ public class StoneBreaker : MonoBehaviour, IStoneBreaker
     }
 
     static void Explode(Vector3 position, int layer) {
+        if (!explosion) {
+            explosion = Resources.Load<GameObject>("Misc/BarrelExplode");
+        }
         var obj = Object.Instantiate(explosion, position, Quaternion.identity);
         if (obj) {
             var cols = obj.GetComponentsInChildren<Collider2D>(true);
