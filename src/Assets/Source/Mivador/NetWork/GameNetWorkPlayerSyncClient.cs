@@ -34,8 +34,8 @@ public class GameNetWorkPlayerSyncClient : MonoBehaviour
         var next = _cache.Peek();
         while ((next.Time < now) &&(_cache.Count > 0))
         {
-            _last = next;
-            next = _cache.Dequeue();
+            _last = _cache.Dequeue();
+            if (_cache.Count > 0) next = _cache.Peek();
         }
         if ((next.Time >= now) && (next.Time > _last.Time))
         {
