@@ -24,9 +24,13 @@ public class puddleCircle : MonoBehaviour
 
     private void OnTriggerExit2D(Collider2D collision)
     {
-        if (collision.gameObject.CompareTag("Player"))
+        if (collision.gameObject.CompareTag("Player") || collision.gameObject.CompareTag("Piggy"))
         {
-            collision.gameObject.GetComponent<PlayerGroundState>().groundState = PlayerGroundState.GroundState.Ground;
+            PlayerGroundState tmpState = collision.gameObject.GetComponent<PlayerGroundState>();
+            if (tmpState != null)
+            {
+                tmpState.groundState = PlayerGroundState.GroundState.Ground;
+            }
         }
     }
 }
