@@ -46,7 +46,7 @@ namespace PassiveSkill
             }
             else if(uc && uc.ActionMgr.ActiveActionCategory.Accumulation > 0.1f) // 已经发动重击
             {
-                Percent = uc.ActionMgr.ActiveActionCategory.Accumulation;
+                Percent.Value = uc.ActionMgr.ActiveActionCategory.Accumulation;
             }
             else // 发动了普通攻击
             {
