@@ -39,7 +39,7 @@ namespace SeldaVan
 		public override void OnStart()
 		{
 			Vector2 value = TargetPosition.Value;
-			if ((bool)AstarPath.active)
+			if ((bool)AstarPath.active && !Local.Value)
 			{
 				value = AstarPath.active.GetNearest(TargetPosition.Value).position;
 			}
