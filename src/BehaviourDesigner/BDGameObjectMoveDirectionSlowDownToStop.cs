@@ -34,7 +34,7 @@ namespace SeldaVan
 		public override void OnStart()
 		{
 			_target = GetDefaultGameObject(TriggeringGameObject.Value) ?? gameObject;
-			_uc = GetComponent<UnitController>();
+			_uc = _target.GetComponent<UnitController>();
 			_timer = 0f;
 			_speed = Speed.Value;
 			Vector3 vector = (TargetGameObject.Value ? TargetGameObject.Value.transform.position : TargetPosition.Value) - _target.transform.position;
