@@ -41,7 +41,7 @@ namespace SeldaVan
 			_timer = 0f;
 			maxVelocity = maxSpeed.Value;
 			targetPos = (TargetGameObject.Value ? TargetGameObject.Value.transform.position : TargetPosition.Value);
-			targetPos.z = transform.position.z;
+			targetPos.z = _self.transform.position.z;
 			hitCollider = false;
 		}
 
@@ -51,9 +51,9 @@ namespace SeldaVan
 			{
 				return TaskStatus.Success;
 			}
-			transform.position = Vector3.SmoothDamp(transform.position, targetPos, ref velocity, Duration.Value, maxVelocity);
+			_self.transform.position = Vector3.SmoothDamp(_self.transform.position, targetPos, ref velocity, Duration.Value, maxVelocity);
 			_timer += Time.deltaTime;
-			if (transform.position == targetPos || hitCollider)
+			if (_self.transform.position == targetPos || hitCollider)
 			{
 				return TaskStatus.Success;
 			}
