@@ -19,12 +19,18 @@ namespace NorviLor
 			owner = uc;
 			owner.TheBuffMgr.OnBuffAdded += Check;
 			owner.TheBuffMgr.OnBuffRemoved += Check;
+			Check(buff);
 		}
 
 		protected override void OnDeactive(UnitController uc)
 		{
 			owner.TheBuffMgr.OnBuffAdded -= Check;
 			owner.TheBuffMgr.OnBuffRemoved -= Check;
+			if (boost != null)
+			{
+				owner.RemoveProperty("IncreaseMoveSpeed", boost.Id);
+				boost = null;
+			}
 		}
 
 		private void Check(BuffMgr.BuffEnum buf)
