@@ -30,7 +30,7 @@ namespace SeldaVan
     protected override void OnInitGrade(NorviLor.WeaponGradeEnum grade)
     {
       NorviLor.IWeapon component = ((Component) this._data).GetComponent<NorviLor.IWeapon>();
-      if (component == null || !component.CategoryName.Equals("TwoHandSword"))
+      if (component == null || !component.CategoryName.Equals("SingleHandSword"))
         return;
       int num = Mathf.Clamp((int) component.Grade, 1, 10);
       string key = string.Format("select ratio from third_attack_ratio where grade = '{0}'", (object) (NorviLor.WeaponGradeEnum) num);
