@@ -28,7 +28,7 @@ public class TranslateZ : MonoBehaviour
             item.sortingOrder = 0;
             if (!item.GetComponentInParent<Spine.Unity.SkeletonRenderer>())
             {
-                for (int i = 0; i < item.transform.childCount; i++)
+                for (int i = item.transform.childCount - 1; i >= 0; i--)
                 {//环境资源需要把子节点挂载到根节点才对，故不对骨骼节点特效修改
                     item.transform.GetChild(i).SetParent(env);
                 }
