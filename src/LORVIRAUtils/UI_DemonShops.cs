@@ -340,7 +340,7 @@ public class UIRelicShop : MonoBehaviour, ISubmitHandler, ICancelHandler, IMoveH
 		if (next != curCategory)
 		{
 			curCategory = next;
-			categoryMap.ElementAt (next).Value.isOn = true;
+			categoryMap.Values.Where (m => m.gameObject.activeSelf).ElementAt (next).isOn = true;
 			AkSoundEngine.PostEvent ("Play_UI_Menu_Switch", gameObject);
 		}
 	}
@@ -373,7 +373,7 @@ public class UIRelicShop : MonoBehaviour, ISubmitHandler, ICancelHandler, IMoveH
 	void ScrollSkillToView (int max)
 	{
 		LeanTween.cancel (scrollTweenId);
-		float target = 1f * (max - curSkill) / max;
+		float target = max > 0 ? 1f * (max - curSkill) / max : 1f;
 		var tween = LeanTween.value (optionArea.verticalScrollbar.value, target, 0.3f);
 		tween.setOnUpdate (value => {
 			optionArea.verticalScrollbar.value = value;
