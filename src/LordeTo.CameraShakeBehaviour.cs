@@ -48,6 +48,14 @@ namespace LordeTo
 			timeElapsed += info.deltaTime;
 		}
 
+		public override void OnBehaviourPause(Playable playable, FrameData info)
+		{
+			if (camera)
+			{
+				camera.position = position;
+			}
+		}
+
 		private void AddTrauma(float amount)
 		{
 			trauma = Mathf.Min(trauma + amount, 1f);
