@@ -150,7 +150,7 @@ public class Room : Area
             var lights = FindObjectsOfType<Light>();
             directionalLights = from m in lights where m.type == LightType.Directional select m;
 
-            var pointLights = from m in lights where m.type != LightType.Spot && m.gameObject.layer == 0 select m;
+            var pointLights = from m in lights where m.type == LightType.Point && m.gameObject.layer == 0 select m;
             if(pointLights != null) foreach(var light in pointLights)
                 {
                     LightInfo lightInfo = new LightInfo();
