@@ -103,6 +103,7 @@ namespace SeldaVan
 
 				node0.Target = node1.Target;
 				UnitMove(dir);
+				s -= dis;
 				nodes.RemoveAt(0);
 			}
 			if (nodes.Count <= 1)
