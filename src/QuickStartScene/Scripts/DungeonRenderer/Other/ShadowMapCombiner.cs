@@ -176,9 +176,13 @@ namespace ProceduralDungeon
             enumerator.MoveNext();
             Transform controllerTransform = enumerator.Current.Value.gameObject.transform;
             CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room1);
-            enumerator.MoveNext();
-            CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room2);
-            result = CombineTwoRoom(room1, room2);
+            if (enumerator.MoveNext())
+            {
+                CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room2);
+                result = CombineTwoRoom(room1, room2);
+            }
+            else
+                result = room1;
             while (enumerator.MoveNext())
             {
                 CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room1);
@@ -203,9 +207,13 @@ namespace ProceduralDungeon
             enumerator.MoveNext();
             Transform controllerTransform = enumerator.Current.Value.gameObject.transform;
             CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room1);
-            enumerator.MoveNext();
-            CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room2);
-            GetCombineBoundaryData(room1, room2, ref result);
+            if (enumerator.MoveNext())
+            {
+                CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room2);
+                GetCombineBoundaryData(room1, room2, ref result);
+            }
+            else
+                result = room1;
             while (enumerator.MoveNext())
             {
                 CreateWorldSizeBoundaryData(enumerator.Current.Value, ref room1);
@@ -217,7 +225,8 @@ namespace ProceduralDungeon
             obstacleCam.GetComponent<Camera>().orthographicSize = Mathf.Max(result.width, result.height) / 2f;
             obstacleCam.GetComponent<Camera>().enabled = false;
 
-            obstacleCam.gameObject.transform.position = result.center;
+            obstacleCam.gameObject.transform.position =
+                new Vector3(result.center.x, result.center.y, -15f);
             obstacleCam.GetComponent<ShadowLightEffect>().SetupLightSprite();
             obstacleCam.transform.SetParent(controllerTransform, true);
         }
@@ -479,7 +488,7 @@ namespace ProceduralDungeon
                     }
                     else if ((r1Tile & LordeTo.Tile.Exit) > 0 || (r2Tile & LordeTo.Tile.Exit) > 0)
                     {
-                        res &= LordeTo.Tile.Exit;
+                        res |= LordeTo.Tile.Exit;
                     }
                 }
                 else if (r1InRange && !r2InRange)
