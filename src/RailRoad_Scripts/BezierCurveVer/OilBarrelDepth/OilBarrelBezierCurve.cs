@@ -54,6 +54,7 @@ public class OilBarrelBezierCurve : LORVIRABezierCurve
         CRadius = CRadiusStart;
         RandomFactor = RandomFactorStart;
         _v1 = GenerateRandomVertices();
+        _v.Clear();
         _v.AddRange(_v1);
         _ease.StartEasing(Duration, SCBEase.EaseType.linear, null);
     }
