@@ -155,6 +155,10 @@ public class LoadingImageEffect : MonoBehaviour
 
             foreach (var graphic in images)
             {
+                if (!graphic)
+                {
+                    continue;
+                }
                 color = graphic.color;
                 color.a = time > duration * 0.8f ? 0 : alpha;
                 graphic.color = color;
