@@ -142,10 +142,17 @@ namespace SCBUI
 
             var save = PrefsUtil.SaveData;
             var records = new SaveRecord[8];
+            foreach (var old in scrollView.content.GetComponentsInChildren<SaveRecord>(true))
+            {
+                if (old == prefab) { continue; }
+                old.transform.SetParent(null, false);
+                Destroy(old.gameObject);
+            }
             for (int i = 0; i < 8; i++)
             {
                 // Instantiate
                 var clone = Instantiate<SaveRecord>(prefab, scrollView.content);
+                clone.gameObject.SetActive(true);
                 records[i] = clone;
                 clone.Setup(i + 1, (i < save.Records.Count) ? save.Records[i] : null);
                 clone.SetActive(i + 1, i == save.Index);
