@@ -101,7 +101,7 @@ public class DrawEdgeDecoration
 
                     Vector2 newDir = calcDir(i - 1 >= 0 ? edgePos[i - 1] : edgePos[edgePos.Count - 1],
                         i + 1 >= edgePos.Count ? edgePos[0] : edgePos[i + 1]);
-                    float angle = Mathf.Acos(Vector3.Dot(new Vector3(newDir.x, newDir.y, 0), new Vector3(0, 1, 0))) *
+                    float angle = Mathf.Atan2(-newDir.x, newDir.y) *
                                   Mathf.Rad2Deg;
                     prePosition = edgePos[i];
                     prefabIndex = prefabIndex % prefabs.Count;
