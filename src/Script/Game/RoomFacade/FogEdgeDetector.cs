@@ -26,10 +26,13 @@ public class FogEdgeDetector : MonoBehaviour
         directions[1] = new Vector2(0, -1);
         directions[2] = new Vector2(-1, 0);
         directions[3] = new Vector2(1, 0);
-        directions[4] = new Vector2(-mainCam.aspect, 1);
-        directions[5] = new Vector2(-mainCam.aspect, -1);
-        directions[6] = new Vector2(mainCam.aspect, 1);
-        directions[7] = new Vector2(mainCam.aspect, -1);
+        if (mainCam != null)
+        {
+            directions[4] = new Vector2(-mainCam.aspect, 1);
+            directions[5] = new Vector2(-mainCam.aspect, -1);
+            directions[6] = new Vector2(mainCam.aspect, 1);
+            directions[7] = new Vector2(mainCam.aspect, -1);
+        }
     }
 
     void LateUpdate()
@@ -43,6 +46,10 @@ public class FogEdgeDetector : MonoBehaviour
                 float screenHeight = 2.0f * mainCam.orthographicSize * 0.5f;
                 float screenWidth = screenHeight * mainCam.aspect;
                 camSize = new Vector2(screenWidth, screenHeight);
+                directions[4] = new Vector2(-mainCam.aspect, 1);
+                directions[5] = new Vector2(-mainCam.aspect, -1);
+                directions[6] = new Vector2(mainCam.aspect, 1);
+                directions[7] = new Vector2(mainCam.aspect, -1);
             }
             else
             {
@@ -65,6 +72,7 @@ public class FogEdgeDetector : MonoBehaviour
                 {
                     Debug.Log("dir: " + i + " has edge, edge distance is: " + distance);
                     isMake = true;
+                    break;
                 }
                 else
                 {
