@@ -87,6 +87,7 @@ namespace SeldaVan
             this._shakeDuration -= Time.deltaTime;
             if (_shakeDuration <= 0)
             {
+                _shakeCamera.transform.localPosition = originalPos;
                 return TaskStatus.Success;
             }
             return TaskStatus.Running;
