@@ -19,13 +19,13 @@ public class BackgroundMusic : MonoBehaviour {
 
     public void Push() {
         if( bgm) {
-            stack.Push( Tuple.Create( bgm.clip, bgm.volume ) );
+            stack.Push( Tuple.Create( bgm.clip, bgm.volume / DefaultVolume ) );
             lock( bgm) {
                 if( switchRoutine != null) {
-                    StopCoroutine( switchRoutine );
+                    Singleton<CoroutineUtil>.shared.StopCoroutine( switchRoutine );
                 }
                 var id = string.Format("push-{0}", stack.Count);
-                switchRoutine = StartCoroutine( CoSwitch(clip, volume, id) );
+                switchRoutine = Singleton<CoroutineUtil>.shared.StartCoroutine( CoSwitch(clip, volume, id) );
             }
         } else {
             StartCoroutine( CoPlay(clip, volume) );
@@ -38,7 +38,7 @@ public class BackgroundMusic : MonoBehaviour {
             var old = stack.Pop();
             lock( bgm) {
                 if( switchRoutine != null) {
-                    StopCoroutine( switchRoutine );
+                    Singleton<CoroutineUtil>.shared.StopCoroutine( switchRoutine );
                 }
                 var _switch = CoSwitch(old.Item1, old.Item2, id);
                 switchRoutine = Singleton<CoroutineUtil>.shared.StartCoroutine( _switch );
