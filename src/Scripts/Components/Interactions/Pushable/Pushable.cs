@@ -37,6 +37,8 @@ namespace LordeTo
         private bool isUnit;
 
         private WoodBarrelHit wbh;
+        private float? baseKickDuration;
+        private int? baseKickDamage;
         private ParticleSystem kfx;
         private ParticleSystem pfx;
         private Rigidbody2D body;
@@ -288,11 +290,15 @@ namespace LordeTo
                 // something to do with the wood barrel
                 if (wbh != null)
                 {
-                    wbh.m_duration *= ctrl.abilityModifier;
+                    if (!baseKickDuration.HasValue)
+                        baseKickDuration = wbh.m_duration;
+                    wbh.m_duration = baseKickDuration.Value * ctrl.abilityModifier;
                     
                     var unitCtrl = wbh.damageObj.GetComponent<UnitController>();
 
-                    unitCtrl.DefaultDamage = Mathf.RoundToInt(unitCtrl.DefaultDamage * ctrl.abilityModifier);
+                    if (!baseKickDamage.HasValue)
+                        baseKickDamage = unitCtrl.DefaultDamage;
+                    unitCtrl.DefaultDamage = Mathf.RoundToInt(baseKickDamage.Value * ctrl.abilityModifier);
                     
                     // trigger event
                     OnKicked?.Invoke();
