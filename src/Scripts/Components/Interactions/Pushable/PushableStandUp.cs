@@ -40,7 +40,7 @@ namespace LordeTo
                         if(s.AnimationState!=null)
                             StartCoroutine(routine);
                         else
-                            pendingRoutine = routine;
+                            pendingRoutine = pendingRoutine == null ? routine : CoRunBoth(pendingRoutine, routine);
                         s.loop = false;
                     }
                 }
@@ -57,6 +57,12 @@ namespace LordeTo
                 Destroy(unitHit);
         }
         
+        private IEnumerator CoRunBoth(IEnumerator first, IEnumerator second)
+        {
+            StartCoroutine(first);
+            yield return StartCoroutine(second);
+        }
+
         IEnumerator CoPlayDeadAnim(SkeletonAnimation s, string anim)
         {
             while (s.AnimationState == null)
