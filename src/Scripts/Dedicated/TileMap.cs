@@ -133,7 +133,7 @@ public class TileMapRoomData
     {
         foreach (int key in anotherData.walkable)
         {
-            walkable.Add(key);
+            MarkWalkable((key >> 16) + anotherData._min.x, (key & 0xFFFF) + anotherData._min.y, true);
         }
     }
 
@@ -141,7 +141,7 @@ public class TileMapRoomData
     {
         foreach (int key in anotherData.walkable)
         {
-            walkable.Remove(key);
+            MarkWalkable((key >> 16) + anotherData._min.x, (key & 0xFFFF) + anotherData._min.y, false);
         }
     }
 
