@@ -52,8 +52,8 @@ namespace SeldaVan
                 startPos = gunObj.transform.position;
             }
             
-            var distance = Vector3.Distance(startPos, Target.Value.transform.position);
-            if (Physics2D.Raycast(startPos,Target.Value.transform.position-startPos,  filter, results, distance) != 0)
+            var distance = Vector3.Distance(startPos, gameObject.transform.position);
+            if (Physics2D.Raycast(startPos,gameObject.transform.position-startPos,  filter, results, distance) != 0)
             {
                 return TaskStatus.Failure;
             }
