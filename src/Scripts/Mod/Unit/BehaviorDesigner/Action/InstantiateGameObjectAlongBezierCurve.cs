@@ -37,6 +37,7 @@ namespace SeldaVan
         public override void OnStart()
         {
             valid = false;
+            _ret = TaskStatus.Running;
             try
             {
                 var forwardDir = (EndPoint.Value - StartPoint.Value).normalized * Mathf.Sign(ControlPoint.Value.x);
