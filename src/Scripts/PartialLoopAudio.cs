@@ -9,6 +9,7 @@ public class PartialLoopAudio : MonoBehaviour
     [SerializeField] float loopTime;
 
     AudioSource source;
+    Coroutine playRoutine;
 
     public float LoopTime
     {
@@ -33,7 +34,7 @@ public class PartialLoopAudio : MonoBehaviour
     public void Play(AudioClip clip = null)
     {
         StopAllCoroutines();
-        StartCoroutine(CoPlay(clip));
+        playRoutine = StartCoroutine(CoPlay(clip));
     }
 
     IEnumerator CoPlay(AudioClip clip)
@@ -64,7 +65,8 @@ public class PartialLoopAudio : MonoBehaviour
         yield return new WaitWhile(() => source.isPlaying );
         while(true)
         {
-            source.PlayScheduled(loopTime);
+            source.Play();
+            source.time = loopTime;
             yield return new WaitWhile(() => source.isPlaying);
         }
     }
@@ -76,7 +78,10 @@ public class PartialLoopAudio : MonoBehaviour
             yield break;
         }
 
-        StopCoroutine("CoPlay");
+        if ( playRoutine != null ){
+            StopCoroutine(playRoutine);
+            playRoutine = null;
+        }
         while ( source.volume > 0 ){
             source.volume -= Time.deltaTime * 0.3f;
             yield return new WaitForEndOfFrame();

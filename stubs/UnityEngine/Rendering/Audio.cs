@@ -30,6 +30,7 @@ namespace UnityEngine
 
         // Seconds into the clip; a non-looping source stops at the clip's end.
         float Elapsed { get { return (m_Paused ? m_PausedAt : Time.unscaledTime) - m_StartedAt; } }
+        public float time { get { return m_Playing ? Elapsed : 0f; } set { m_StartedAt = (m_Paused ? m_PausedAt : Time.unscaledTime) - value; } }
         public bool isPlaying
         {
             get
