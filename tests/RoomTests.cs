@@ -40,7 +40,8 @@ public class RoomTests : TestWorld
     {
         var fell = Seen(() => Hero && !Hero.Alive && Hero.ActionMgr.ActiveActionCategory.CurAction == "faildown");
         bool home = false;
-        RunHost(ToSafeRoom + ToBattleRoom + new string('\n', 80), () => home = SceneManager.GetActiveScene().name == LordeTo.Home.SceneName && UnityEngine.Object.FindObjectOfType<UnitController>().Alive);
+        // on the way, the 7 key: the hack mode's game-over key, which ends no run of a player out of that mode
+        RunHost(ToSafeRoom + "Alpha7\n" + ToBattleRoom + new string('\n', 80), () => home = SceneManager.GetActiveScene().name == LordeTo.Home.SceneName && UnityEngine.Object.FindObjectOfType<UnitController>().Alive);
 
         Assert.True(fell());
         Assert.True(home);

@@ -136,7 +136,7 @@ public class PlayerHPTest : MonoBehaviour
 
         _canvasGroup.alpha = hideUI ? 0 : Mathf.Clamp01(MiniMap.active ? 1 - MiniMap.active.Alpha : 1);
 
-        if (Input.GetKeyDown(KeyCode.Alpha7))
+        if (IsHackEnabled && _uc != null && Input.GetKeyDown(KeyCode.Alpha7))
         {
             StartCoroutine(CoGameOver(true));
         }
