@@ -27,6 +27,19 @@ namespace NorviLor
 		protected override void OnDeactive(UnitController uc)
 		{
 			Share<MessageCenter>.shared.UnRegister("SYSTEM_PLAYER_SET_WEAPON_INDEX", OnChangeWeapon);
+			RemoveBoost(uc, ref speedBoost, "IncreaseMoveSpeed");
+			RemoveBoost(uc, ref stoneBoost, "StoneBreaker");
+			RemoveBoost(uc, ref chargeBoost, "PlayerCharge");
+			RemoveBoost(uc, ref chargeDamageBoost, "PlayerChargeDamageSpecial");
+		}
+
+		void RemoveBoost(UnitController uc, ref UnitPropBoost boost, string prop)
+		{
+			if (boost != null)
+			{
+				uc.RemoveProperty(prop, boost.Id);
+				boost = null;
+			}
 		}
 
 		void UpdateProperty(ref UnitPropBoost boost, string prop, float value)
