@@ -106,6 +106,11 @@ namespace NorviLor
 				PlayerDuelSystem.DuelEnabled &= ~PlayerDuelSystem.DuelType.Weapon;
 			}
 
+			if (ChargeDuel)
+			{
+				PlayerDuelSystem.ChargeDuelEnabled = false;
+			}
+
 			if (FightBackExtraDamage)
 			{
 				PlayerDuelSystem.FightbackMinDamage = 0;
