@@ -26,6 +26,13 @@ namespace NorviLor
 		protected override void OnDeactive(UnitController uc)
 		{
 			Share<MessageCenter>.shared.UnRegister("SYSTEM_PLAYER_SET_WEAPON_INDEX", OnWeaponChanged);
+			if (hasPower)
+			{
+				hasPower = false;
+				BarrelHit.StunFx = null;
+				ownerPpc.KickForce /= powerModifier;
+				ownerPpc.abilityModifier = 1;
+			}
 		}
 
 		private void OnWeaponChanged(object w=null, object l=null)
