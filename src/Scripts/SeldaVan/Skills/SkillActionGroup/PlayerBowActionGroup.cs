@@ -143,7 +143,7 @@ namespace SeldaVan
 			bool button = InputMgr.shared.GetButton("Atk");
 			if (button)
 			{
-				if (weapon_aiming_bow == null || criticalTiming_aiming_bow == null)
+				if (weapon_aiming_bow == null || criticalTiming_aiming_bow == null || weapon_aiming_bow != GetUnitController().Weapons.CurWeapon() as WeaponBase)
 				{
 					weapon_aiming_bow = GetUnitController().Weapons.CurWeapon() as WeaponBase;
 					criticalTiming_aiming_bow = weapon_aiming_bow.GetComponent<BuffAccumulateCriticalTiming>();
