@@ -316,7 +316,7 @@ public class UIItemUnlockSelector : MonoBehaviour, IMoveHandler, ISubmitHandler,
     {
         var item = UnlockOptions.ElementAt(selUnlockIndex);
         var playerWallet = playerUC.gameObject.GetComponent<PlayerWallet>();
-        if (!playerWallet.Afford((int)item.Cost, PlayerWallet.Currency.Relic))
+        if (item.Unlocked || !playerWallet.Afford((int)item.Cost, PlayerWallet.Currency.Relic))
         {
             return;
         }
@@ -418,7 +418,7 @@ public class UIItemUnlockSelector : MonoBehaviour, IMoveHandler, ISubmitHandler,
     {
         var item = UpgradeOptions.ElementAt(selUpgradeIndex);
         var playerWallet = playerUC.gameObject.GetComponent<PlayerWallet>();
-        if (!playerWallet.Afford((int)item.Cost, PlayerWallet.Currency.Relic))
+        if (item.Max || !playerWallet.Afford((int)item.Cost, PlayerWallet.Currency.Relic))
         {
             return;
         }
