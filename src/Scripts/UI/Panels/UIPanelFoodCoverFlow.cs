@@ -96,8 +96,13 @@ public class UIPanelFoodCoverFlow : UIPanelImageCoverFlow
             var tr = TheGrid.transform.GetChild(i);
             if (tr.name.Equals(id))
             {
-                var item = items.ElementAt(i);
-                items.Remove(item.Key);
+                var key = items.Keys.FirstOrDefault(k =>
+                    (k is BlueprintPickup bp && Equals(bp.CoverFlowName, id)) ||
+                    (k is TakeAwayPickup tp && Equals(tp.CoverFlowName, id)));
+                if (!ReferenceEquals(key, null))
+                {
+                    items.Remove(key);
+                }
                 Object.Destroy(tr.gameObject);
                 break;
             }
