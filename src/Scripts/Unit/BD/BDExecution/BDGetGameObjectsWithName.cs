@@ -18,6 +18,7 @@ namespace SeldaVan
                 return;
             var trans = GameObject.FindObjectsOfType<Transform>().Where(m => m.name.ToLower().Contains(Name.Value.ToLower()));
             var gos = trans.Select(m => m.gameObject);
+            Objects.Value.Clear();
             Objects.Value.AddRange(gos);
             Count.Value = Objects.Value.Count;
         }
