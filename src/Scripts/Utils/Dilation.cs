@@ -45,8 +45,8 @@ public class Dilation<T>
 
     void Process(int w, int h, T[] kernel, int wk, int hk)
     {
-        float shiftW = w - wk * 0.5f;
-        float shiftH = h - hk * 0.5f;
+        int shiftW = w - wk / 2;
+        int shiftH = h - hk / 2;
         for (int kh = 0; kh < hk; kh++)
         {
             for (int kw = 0; kw < wk; kw++)
