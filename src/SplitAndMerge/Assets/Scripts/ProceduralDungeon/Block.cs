@@ -47,7 +47,11 @@ namespace ProceduralDungeon {
             builder.LayoutRooms(plans);
             var candidates = builder.Layouts.Where(CheckPlan);
             if (candidates.Any()) {
-                SetGraph(candidates.TakeRandom(random, 1).First());
+                var chosen = candidates.TakeRandom(random, 1).First();
+                var collector = new BlockDoorCollector();
+                chosen.Traverse(collector, false, true, null);
+                DynamicCategories = collector.PrimaryDoors.Select(m => m.RoomCategory).Where(m => m != RoomCategory.None).ToArray();
+                SetGraph(chosen);
             }
         }
 
