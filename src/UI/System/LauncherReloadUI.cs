@@ -36,7 +36,7 @@ namespace SCBUI
         void UpdateMagazine(int count) {
             for(int i=0;i<count || i<magazine.Count;++i) {
                 if(i >= magazine.Count) {
-                    var images = Instantiate(circle, transform).GetComponentsInChildren<Image>();
+                    var images = Instantiate(circle, transform).GetComponentsInChildren<Image>(true);
                     magazine.Add(Tuple.Create(images[0], images[1]));
                 }
                 magazine[i].Item1.gameObject.SetActive(i<count);
