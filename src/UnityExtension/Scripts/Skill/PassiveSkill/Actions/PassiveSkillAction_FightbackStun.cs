@@ -7,6 +7,9 @@ namespace NorviLor {
 
         private UnitController owner;
         private bool isDoingDamage;
+        private bool hasBaseDuration;
+        private float baseDurationMin;
+        private float baseDurationMax;
 
         protected override void OnActive(UnitController uc) {
             owner = uc;
@@ -28,8 +31,13 @@ namespace NorviLor {
                     Debug.LogError("failed to get buff on gameObject", base.gameObject);
                     return;
                 }
-                buff.DurationMin = param.IsBoss ? buff.DurationMin*0.5f : buff.DurationMin;
-                buff.DurationMax = param.IsBoss ? buff.DurationMax * 0.5f : buff.DurationMax;
+                if (!hasBaseDuration) {
+                    baseDurationMin = buff.DurationMin;
+                    baseDurationMax = buff.DurationMax;
+                    hasBaseDuration = true;
+                }
+                buff.DurationMin = param.IsBoss ? baseDurationMin*0.5f : baseDurationMin;
+                buff.DurationMax = param.IsBoss ? baseDurationMax * 0.5f : baseDurationMax;
                 param.Target.TheBuffMgr.AddBuff(buff.Buff);
             }
         }
