@@ -8,6 +8,7 @@ namespace NorviLor {
         private int hpMaxEnh;
         private PlayerRollController rollCtrl;
         private UnitPropBoost boost;
+        private int rollMaxAdded;
         private const float hpMaxPercent = 0.5f;
 
         protected override void OnActive(UnitController uc) {
@@ -40,6 +41,7 @@ namespace NorviLor {
             rollCtrl = uc.GetComponent<PlayerRollController>();
             if (rollCtrl) {
                 rollCtrl.RollMax += value;
+                rollMaxAdded = value;
             }
             boost = Create(value);
             uc.AddProperty("IncreaseRollMax", boost);
@@ -49,7 +51,7 @@ namespace NorviLor {
             uc.HPMAXOrg += hpMaxOrg;
             uc.HpMaxEnhanced += hpMaxEnh;
             if (rollCtrl) {
-                rollCtrl.RollMax -= (hpMaxOrg + hpMaxEnh) / 20;
+                rollCtrl.RollMax -= rollMaxAdded;
             }
             uc.RemoveProperty("IncreaseRollMax", boost.Id);
         }
