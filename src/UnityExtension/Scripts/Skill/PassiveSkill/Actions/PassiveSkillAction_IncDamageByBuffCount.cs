@@ -41,11 +41,11 @@ namespace NorviLor {
                     }
 
                     if (count_first_stack) {
-                        result += Mathf.Min(Mathf.Max(stack_count, 0), MaxStackMultiply) * damageMultiplyPerStack;
-                        stack_multiply += Mathf.Min(Mathf.Max(stack_count, 0), MaxStackMultiply);
+                        result += Mathf.Min(Mathf.Max(stack_count, 0), MaxStackMultiply - stack_multiply) * damageMultiplyPerStack;
+                        stack_multiply += Mathf.Min(Mathf.Max(stack_count, 0), MaxStackMultiply - stack_multiply);
                     } else {
-                        result += Mathf.Min(Mathf.Max(stack_count - 1, 0), MaxStackMultiply) * damageMultiplyPerStack;
-                        stack_multiply += Mathf.Min(Mathf.Max(stack_count - 1, 0), MaxStackMultiply);
+                        result += Mathf.Min(Mathf.Max(stack_count - 1, 0), MaxStackMultiply - stack_multiply) * damageMultiplyPerStack;
+                        stack_multiply += Mathf.Min(Mathf.Max(stack_count - 1, 0), MaxStackMultiply - stack_multiply);
                     }
                 }
             }
