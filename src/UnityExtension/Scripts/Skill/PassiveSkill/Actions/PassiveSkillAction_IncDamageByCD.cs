@@ -20,6 +20,7 @@ namespace NorviLor {
         protected override void OnDeactive(UnitController uc) {
             Share<MessageCenter>.shared.UnRegister("ITEM_COOL_DOWN_START", increaseDamage);
             Share<MessageCenter>.shared.UnRegister("ITEM_COOL_DOWN_FINISH", decreaseDamage);
+            while (owner != null && boost != null && owner.HasBoostProperty("IncreaseBaseDamage", boost)) decreaseDamage(null, null);
         }
 
         private void increaseDamage(object w, object l) {
