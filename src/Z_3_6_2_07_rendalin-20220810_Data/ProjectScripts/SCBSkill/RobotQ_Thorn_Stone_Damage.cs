@@ -42,8 +42,9 @@ public class RobotQ_Thorn_Stone_Damage : MonoBehaviour
             time += Time.deltaTime;
             yield return null;
         } while (time < duration);
-        GetComponentInParent<RobotQ_Thorn_Stone>().OnMsg2(null, null);
         anim.timeScale = 1f;
+        if (this != null)
+            GetComponentInParent<RobotQ_Thorn_Stone>().OnMsg2(null, null);
     }
 
     [OnMessage("RobotQ.Jump.Start")]
