@@ -67,7 +67,7 @@ public class SpineAnimationClone : MonoBehaviour
             {
                 if (i < srcMats.Count)
                 {
-                    if (mats[i] == null)
+                    if (mats[i] == null || System.Array.IndexOf(mats, mats[i], 0, i) >= 0)
                     {
                         mats[i] = new Material(srcMats[i]);
                     }
