@@ -20,6 +20,11 @@ namespace SCBUI
 
         private void OnEnable()
         {
+            if (!Menu.Version.StartsWith(this.prefix, StringComparison.InvariantCultureIgnoreCase))
+            {
+                return;
+            }
+
             foreach (var item in this.toBeDisabled)
             {
                 if (item)
