@@ -110,7 +110,7 @@ public class CameraFollower : MonoBehaviour
 				return Restrictions[Restrictions.Count-1];
 			} else {
 				try{
-					RemoveRestriction(Restrictions[Restrictions.Count-1]);
+					RemoveRestriction(Restrictions.Count-1);
 				} catch{
 					RemoveRestriction(Restrictions.Count-1);
 				}
