@@ -65,6 +65,7 @@ public class CameraPathRestriction : MonoBehaviour
 
 	private void OnDisable()
 	{
+		target = null;
 		if (follower)
 			follower.enabled = true;
 		if (disableScreenBlend && blend)
