@@ -32,6 +32,7 @@ namespace SeldaVan
                     transform.position - m.transform.position)
                 select m).ToList();                      //dst
 
+            found = false;
             if (players.Any())
             {
                 found = true;
