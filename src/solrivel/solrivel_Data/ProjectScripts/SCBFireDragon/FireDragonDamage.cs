@@ -63,7 +63,7 @@ public class FireDragonDamage : MonoBehaviour
     private void Update()
     {
         const float bias = 15;
-        if (Mathf.Repeat(transform.eulerAngles.z - _angle, 180) > bias)
+        if (Mathf.Abs(Mathf.DeltaAngle(_angle, transform.eulerAngles.z)) > bias)
         {
             _angle = transform.eulerAngles.z;
             _ease.StartEasing(1, SCBEase.EaseType.linear);
