@@ -74,7 +74,7 @@ public class UIPanelImageCoverFlow : MonoBehaviour
                     Outline outline = img.GetComponent<Outline>();
                     if (!outline)
                     {
-                        return;
+                        continue;
                     }
                     int val = Mathf.Abs(index - this._lastIndex);
                     Color effect = outline.effectColor;
