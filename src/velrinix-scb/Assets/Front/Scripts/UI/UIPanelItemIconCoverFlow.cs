@@ -242,7 +242,7 @@ public class UIPanelItemIconCoverFlow : UIPanelImageCoverFlow
             {
                 while (grid.transform.childCount != 0)
                 {
-                    UnityEngine.Object.Destroy(grid.transform.GetChild(0).gameObject);
+                    UnityEngine.Object.DestroyImmediate(grid.transform.GetChild(0).gameObject);
                 }
                 this.initialized = false;
             }
