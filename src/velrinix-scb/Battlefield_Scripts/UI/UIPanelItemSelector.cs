@@ -203,6 +203,7 @@ public class UIPanelItemSelector : MonoBehaviour, IMoveHandler, IEventSystemHand
         }
         this.RefreshRupee();
         global::SCBUtility.UnitUtility.EnableInput(true, "Dialog");
+        global::SCBUtility.UnitUtility.EnablePlayer(true);
         UnityEngine.Object.Destroy(base.gameObject);
     }
 
