@@ -68,6 +68,8 @@ public class UIPanelItemTooltips : ToggleTooltip
             this.Description.text = realDescription;
             if(this.CoolDown)
                 this.CoolDown.text = splitStr[1];
+            if(this.CDPanel != null)
+                this.CDPanel.SetActive(true);
         }
         else
         {
