@@ -141,14 +141,14 @@ namespace SCBUI
             }
 
             var save = PrefsUtil.SaveData;
-            var records = new SaveRecord[8];
+            var records = new SaveRecord[SaveData.RecordCount];
             foreach (var old in scrollView.content.GetComponentsInChildren<SaveRecord>(true))
             {
                 if (old == prefab) { continue; }
                 old.transform.SetParent(null, false);
                 Destroy(old.gameObject);
             }
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < SaveData.RecordCount; i++)
             {
                 // Instantiate
                 var clone = Instantiate<SaveRecord>(prefab, scrollView.content);
@@ -165,7 +165,7 @@ namespace SCBUI
                 clone.OnSelected += UpdateTips;
             }
 
-            var height = (layoutGroup.spacing + 180f) * 8;
+            var height = (layoutGroup.spacing + 180f) * SaveData.RecordCount;
             var size = scrollView.content.sizeDelta;
             size.y = height;
             scrollView.content.sizeDelta = size;
