@@ -5,7 +5,7 @@ using SeldaVan;
 using UnityEngine;
 using Xunit;
 
-/// Issue 22: the assets the game loads by name are the host's; each job runs on them through the start.
+/// The assets the game loads by name are the host's; each job runs on them through the start.
 public class AssetTests : TestWorld
 {
     const string ToGoblin = ToBattleRoom + "Right\nRight\nRight\nRight\n";

@@ -186,7 +186,7 @@ public class DungeonMapTests : TestWorld
         Engine.Step();
     }
 
-    // ---- issue 10, job 6: mini-map ----
+    // ---- mini-map ----
 
     [Fact]
     public void TheMiniMapShowsRoomsCorridorsAndMarksAndTeleportsToThePickedRoom()
@@ -237,7 +237,7 @@ public class DungeonMapTests : TestWorld
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 
-    // ---- issue 10, job 7: per-room A* grid ----
+    // ---- per-room A* grid ----
 
     [Fact]
     public void TheRoomGridTakesItsWalkableFloorFromTheRoomMarksAndRescansWhenIssued()
@@ -267,7 +267,7 @@ public class DungeonMapTests : TestWorld
         Assert.Empty(Errors);
     }
 
-    // ---- issue 10, job 8: fog-of-war edges ----
+    // ---- fog-of-war edges ----
 
     [Fact]
     public void TheRoomsEdgeFogIsDecoratedFilledAndDriftsAgainstTheCamera()

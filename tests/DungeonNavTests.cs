@@ -35,7 +35,7 @@ public class DungeonNavTests : TestWorld
                 yield return new Vector2Int(x, y);
     }
 
-    // ---- issue 10, job 9: tilemap walkability and grid navigation ----
+    // ---- tilemap walkability and grid navigation ----
 
     [Fact]
     public void AUnitNavigatesAroundAClosedGateAndWalksStraightOnceItOpens()
@@ -124,7 +124,7 @@ public class DungeonNavTests : TestWorld
         return pickup.GetComponent<PassiveSkill_ItemPickUp>();
     }
 
-    // ---- issue 10, job 11: camp and NPC shops via Fungus ----
+    // ---- camp and NPC shops via Fungus ----
 
     [Fact]
     public void TheCombatSkillNpcOffersRelicsAtTheCampAndTeachesThePickedOne()
@@ -244,7 +244,7 @@ public class DungeonNavTests : TestWorld
         Assert.Empty(Errors);
     }
 
-    // ---- issue 10, job 10: corridors and room debug ----
+    // ---- corridors and room debug ----
 
     static PDRoom PlanRoom(int id, Vector2 at, DoorConfiguration door)
     {

@@ -90,7 +90,7 @@ public class DungeonRoomTests : TestWorld
         cam.transform.position = new Vector3(0, 0, -5);
     }
 
-    // ---- issue 10, job 3: room runtime ----
+    // ---- room runtime ----
 
     [Fact]
     public void EnteringABattleRoomLocksItWakesEnemiesAndRestrictsTheCameraUntilCleared()
@@ -270,7 +270,7 @@ public class DungeonRoomTests : TestWorld
         return cfg;
     }
 
-    // ---- issue 10, job 4: room transitions ----
+    // ---- room transitions ----
 
     [Fact]
     public void WalkingThroughAnExitRunsThePlayerIntoTheLinkedRoomAndSavesTheRun()

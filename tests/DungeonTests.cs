@@ -153,7 +153,7 @@ public class DungeonTests : TestWorld
         return cfg;
     }
 
-    // ---- issue 10, job 1: layout generation ----
+    // ---- layout generation ----
 
     [Fact]
     public void GenerateBuildsALinearRoomGraphFromTheLayoutConfig()
@@ -180,7 +180,7 @@ public class DungeonTests : TestWorld
         Assert.Empty(Errors);
     }
 
-    // ---- issue 10, job 2: room instantiation and wiring ----
+    // ---- room instantiation and wiring ----
 
     [Fact]
     public void GeneratedRoomsAreLoadedPlacedAndWiredInANewScene()
@@ -212,7 +212,7 @@ public class DungeonTests : TestWorld
         Assert.Empty(Errors);
     }
 
-    // ---- issue 10, job 5: layout save and restore ----
+    // ---- layout save and restore ----
 
     [Fact]
     public void SavingTheRunKeepsTheLayoutAndContinuingRebuildsIt()

@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// Issue 19: parts not joined and slips on the jobs' paths, each through the game's own path.
+/// Parts not joined and slips on the jobs' paths, each through the game's own path.
 public class JoinTests : TestWorld
 {
     /// The player as its prefab holds it: a Spine body under the default action group, a roll controller, an item-pick trigger.
@@ -82,7 +82,6 @@ public class JoinTests : TestWorld
         Assert.Equal(1, enemy.TheBuffMgr.HasBuffType(BuffMgr.BuffEnum.STUN));
     }
 
-    // issue 24: 1
     [Fact]
     public void SwappingTheWeaponInHandUnderTheWeaponHudMakesTheNewOneCurrent()
     {
@@ -261,7 +260,6 @@ public class JoinTests : TestWorld
         Assert.Equal(0f, Part("countdown").fillAmount);
     }
 
-    // issue 24: 2
     [Fact]
     public void AnEnemyLearningARelicLeavesThePlayersRelicRowAlone()
     {
@@ -322,7 +320,6 @@ public class JoinTests : TestWorld
         Assert.Equal("Chapter 2", PrefsUtil.SaveData.Records[1].Chapter);
     }
 
-    // issue 24: 3
     [Fact]
     public void ContinueRestoresThePlayersHealthAsTheLastRoomWasEntered()
     {

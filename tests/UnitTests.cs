@@ -54,9 +54,6 @@ public class UnitTests : TestWorld
         new GameObject("Main Camera", typeof(Camera)).tag = "MainCamera";
     }
 
-
-    // ---- issue 5 ----
-
     [Fact]
     public void PlayerMovesAndTurnsWithInputAndPlaysTheGroupsAnimation()
     {
@@ -277,8 +274,6 @@ public class UnitTests : TestWorld
         Assert.Equal(player.transform.position, fx.transform.position);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
-
-    // ---- issue 6 ----
 
     [Fact]
     public void MultiPhaseHpBarsTellTheTreeAndMovementStopsAtWalls()
