@@ -161,15 +161,15 @@ public class SpineRotateAnimation : MonoBehaviour
     var direction = CameraFollower.active.transform.position - this.transform.position;
     float cos = Vector2.Dot(direction.normalized, startDirection);
     float rad = Mathf.Acos(cos);
-    float angleRad = 57.29578f * rad;
+    float angleDeg = Mathf.Rad2Deg * rad;
 
     float det = (this.startDirection.x * direction.y) - (this.startDirection.y * direction.x);
-    float angle = angleRad;
+    float angle = angleDeg;
     if (follower)
     {
       if (det > 0)
       {
-        angle = 360 - angleRad;
+        angle = 360 - angleDeg;
       }
 
       var q = Quaternion.AngleAxis(angle, Vector3.back);
@@ -177,7 +177,7 @@ public class SpineRotateAnimation : MonoBehaviour
     }
     var scaleX = Mathf.Sign(Vector2.Dot(direction, normalDir));
     this.transform.localScale = new Vector3(scaleX, 1, 1);
-    return angleRad;
+    return angleDeg;
   }
 
   int GetShootInterval(float aimAngle)

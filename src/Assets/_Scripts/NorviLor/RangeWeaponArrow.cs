@@ -202,7 +202,7 @@ namespace NorviLor
                 Vector3 vec = direction.normalized;
 
                 float rad = Mathf.Atan2(vec.y, vec.x);
-                float degree = rad * 57.29578f;
+                float degree = rad * Mathf.Rad2Deg;
 
                 go.transform.eulerAngles = new Vector3(0, 0, degree);
 

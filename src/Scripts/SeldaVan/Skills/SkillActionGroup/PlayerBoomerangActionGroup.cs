@@ -176,7 +176,7 @@ namespace SeldaVan
 			}
 			Vector3 normalized = vector.normalized;
 			gameObject.transform.position = _guideLine.gameObject.transform.position + vector * 0.2f;
-			float num = Mathf.Atan2(normalized.y, normalized.x) * 57.29578f;
+			float num = Mathf.Atan2(normalized.y, normalized.x) * Mathf.Rad2Deg;
 			gameObject.transform.eulerAngles = new Vector3(0f, 0f, num);
 		}
 		private void UpdateSpeed(string actionName)

@@ -41,7 +41,7 @@ namespace SeldaVan
 		}
 		public int NoneLinearDamageCal(int org_damage, float strength)
 		{
-			float num = Mathf.Sin(Mathf.Lerp(0f, 90f, strength) * ((float)Math.PI / 180f));
+			float num = Mathf.Sin(Mathf.Lerp(0f, 90f, strength) * Mathf.Deg2Rad);
 			return Mathf.RoundToInt((float)org_damage * (0.12f + 0.88f * num));
 		}
 		public void AddArrow(UnitController arrow_unitcontroller, RangeWeaponArrow range_weapon_arrow)
@@ -214,7 +214,7 @@ namespace SeldaVan
 				component.ReferenceUnitController = GetUnitController();
 				Vector3 normalized = direction.normalized;
 				gameObject.transform.position = _guideLine.gameObject.transform.position + _guideLine.PlayerAimingOffset;
-				float num = Mathf.Atan2(normalized.y, normalized.x) * 57.29578f;
+				float num = Mathf.Atan2(normalized.y, normalized.x) * Mathf.Rad2Deg;
 				gameObject.transform.eulerAngles = new Vector3(0f, 0f, num);
 				WeaponBase weaponBase = GetUnitController().Weapons.CurWeapon() as WeaponBase;
 				float b = Mathf.Max(0.1f, _lastAccu);
