@@ -28,10 +28,10 @@ public class PickupHeavyItems : ItemBase
 
 	public override bool OnConsumeBtnDown()
 	{
-		Vector3 vector = SCBUtility.UnitUtility.Oritation2Direction(base.UC.Orientation);
-		Vector3 vector2 = base.UC.transform.position + vector * distance;
+		Vector3 direction = SCBUtility.UnitUtility.Oritation2Direction(base.UC.Orientation);
+		Vector3 spawnPos = base.UC.transform.position + direction * distance;
 		Transform parent = (LordeTo.Area.Current ? LordeTo.Area.Current.transform : null);
-		Mivador.Singleton<Mivador.CoroutineUtil>.shared.StartCoroutine(CoCreateAll(vector2, parent));
+		Mivador.Singleton<Mivador.CoroutineUtil>.shared.StartCoroutine(CoCreateAll(spawnPos, parent));
 		return true;
 	}
 
@@ -46,13 +46,13 @@ public class PickupHeavyItems : ItemBase
 
 	private System.Collections.IEnumerator CoCreateItem(Vector3 pos, Transform parent)
 	{
-		Vector3 vector = (Vector3)UnityEngine.Random.insideUnitCircle * offset + pos;
-		Vector3 position = vector;
-		int num = SpaceArrangementUtil.Position2SortingOrder(position);
-		float y = vector.y;
-		vector.y += 3f;
+		Vector3 startPos = (Vector3)UnityEngine.Random.insideUnitCircle * offset + pos;
+		Vector3 position = startPos;
+		int sortingOrder = SpaceArrangementUtil.Position2SortingOrder(position);
+		float y = startPos.y;
+		startPos.y += 3f;
 		GameObject gameObject = UnityEngine.Object.Instantiate(prefab, parent);
-		gameObject.transform.position = vector;
+		gameObject.transform.position = startPos;
 		Rigidbody2D bodyItem = gameObject.GetComponentInChildren<Rigidbody2D>();
 		if ((bool)bodyItem)
 		{
@@ -68,7 +68,7 @@ public class PickupHeavyItems : ItemBase
 		Renderer[] componentsInChildren = gameObject.GetComponentsInChildren<Renderer>();
 		foreach (Renderer renderer in componentsInChildren)
 		{
-			renderer.sortingOrder = num;
+			renderer.sortingOrder = sortingOrder;
 			if (renderer.name.Equals("shadow", StringComparison.InvariantCultureIgnoreCase))
 			{
 				shadow = renderer.transform;

@@ -10,19 +10,19 @@ namespace SeldaVan
     {
         public override bool DoAction(string actionName, UnitOrientation orientation, bool loop, Spine.AnimationState.TrackEntryEventDelegate ev = null)
         {
-            bool flag = base.DoAction(actionName, orientation, loop, ev);
+            bool result = base.DoAction(actionName, orientation, loop, ev);
             if (actionName.Equals("attack"))
             {
-                Vector2 vector = this._uc.transform.position;
+                Vector2 selfPos = this._uc.transform.position;
                 if (this.attackIndex == 1)
                 {
-                    Vector2 vector4;
-                    if (!this.FindTarget(orientation, out vector4))
+                    Vector2 targetPos;
+                    if (!this.FindTarget(orientation, out targetPos))
                     {
-                        Vector2 vector3 = SCBUtility.UnitUtility.Oritation2Direction(this._uc.Orientation);
-                        vector4 = vector + vector3 * this.AttackRadius;
+                        Vector2 facing = SCBUtility.UnitUtility.Oritation2Direction(this._uc.Orientation);
+                        targetPos = selfPos + facing * this.AttackRadius;
                     }
-                    this._uc.StartCoroutine(this.CoMoveTo(vector4, true));
+                    this._uc.StartCoroutine(this.CoMoveTo(targetPos, true));
                     AkSoundEngine.PostEvent("Play_Character_Gloves_adsorb", base.Owner);
                 }
                 else
@@ -36,7 +36,7 @@ namespace SeldaVan
                     }
                 }
             }
-            return flag;
+            return result;
         }
 
         private IEnumerator CoMove(Vector2 direction)
@@ -55,24 +55,24 @@ namespace SeldaVan
 
         protected override Vector2 GetAttackOffset(UnitOrientation orientation)
         {
-            Vector2 vector = Vector2.one;
+            Vector2 offset = Vector2.one;
             if ((orientation & UnitOrientation.UP) != UnitOrientation.NONE)
             {
-                vector = new Vector2(0f, -3f);
+                offset = new Vector2(0f, -3f);
             }
             else if ((orientation & UnitOrientation.DOWN) != UnitOrientation.NONE)
             {
-                vector = new Vector2(0f, 1.1f);
+                offset = new Vector2(0f, 1.1f);
             }
             else if ((orientation & UnitOrientation.LEFT) != UnitOrientation.NONE)
             {
-                vector = new Vector2(2.4f, -0.5f);
+                offset = new Vector2(2.4f, -0.5f);
             }
             else if ((orientation & UnitOrientation.RIGHT) != UnitOrientation.NONE)
             {
-                vector = new Vector2(-2.4f, -0.5f);
+                offset = new Vector2(-2.4f, -0.5f);
             }
-            return (vector * 0.3f);
+            return (offset * 0.3f);
         }
 
         public override bool CancelAction()

@@ -65,21 +65,21 @@ namespace SeldaVan
         {
             if (ev.Data.Name.Equals("att_move"))
             {
-                Vector3 vector;
+                Vector3 moveDir;
                 float distance = 0.6f;
                 float horizontal = Singleton<InputMgr>.shared.Horizontal;
                 float vertical = Singleton<InputMgr>.shared.Vertical;
-                vector = new Vector3(horizontal, vertical);
-                if (vector == Vector3.zero)
+                moveDir = new Vector3(horizontal, vertical);
+                if (moveDir == Vector3.zero)
                 {
-                    vector = SCBUtility.UnitUtility.Oritation2Direction(this._uc.Orientation);
+                    moveDir = SCBUtility.UnitUtility.Oritation2Direction(this._uc.Orientation);
                     distance = 0.2f;
                 }
                 else
                 {
-                    vector = Vector3.Normalize(vector);
+                    moveDir = Vector3.Normalize(moveDir);
                 }
-                this.MoveOnAttack(vector, distance, 0.1f);
+                this.MoveOnAttack(moveDir, distance, 0.1f);
             }
         }
 
@@ -88,31 +88,31 @@ namespace SeldaVan
             float accel = (-distance * 2f) / Mathf.Pow(duration, 2f);
             float v0 = -accel * duration;
             LeanTween.value(0f, duration, duration).setOnUpdate(delegate (float t) {
-                float num = v0 + (accel * t);
-                this._uc.RigidBodyMove((Vector3) ((num * Time.deltaTime) * dir), true);
+                float speed = v0 + (accel * t);
+                this._uc.RigidBodyMove((Vector3) ((speed * Time.deltaTime) * dir), true);
             });
         }
 
         protected override Vector2 GetAttackOffset(UnitOrientation orientation)
         {
-            Vector2 vector = Vector2.one;
+            Vector2 offset = Vector2.one;
             if ((orientation & UnitOrientation.UP) != UnitOrientation.NONE)
             {
-                vector = new Vector2(0f, -2.3f);
+                offset = new Vector2(0f, -2.3f);
             }
             else if ((orientation & UnitOrientation.DOWN) != UnitOrientation.NONE)
             {
-                vector = new Vector2(0f, 1f);
+                offset = new Vector2(0f, 1f);
             }
             else if ((orientation & UnitOrientation.LEFT) != UnitOrientation.NONE)
             {
-                vector = new Vector2(1.8f, -0.8f);
+                offset = new Vector2(1.8f, -0.8f);
             }
             else if ((orientation & UnitOrientation.RIGHT) != UnitOrientation.NONE)
             {
-                vector = new Vector2(-1.8f, -0.8f);
+                offset = new Vector2(-1.8f, -0.8f);
             }
-            return (vector * 0.3f);
+            return (offset * 0.3f);
         }
 
         protected override float CalcAnimSpeed(UnitController uc, string actionName, string speedKeyword)

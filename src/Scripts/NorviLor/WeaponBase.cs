@@ -722,10 +722,10 @@ namespace NorviLor {
         {
             StringBuilder builder = new StringBuilder();
             builder.AppendFormat("buff count = {0}\n", this.WeaponBuffs.Count);
-            int num = 0;
+            int index = 0;
             foreach (var b in this.WeaponBuffs)
             {
-                builder.AppendFormat("{0}/{1}: {2}-{3}\n", ++num, this.WeaponBuffs.Count, b.Name, b.Grade);
+                builder.AppendFormat("{0}/{1}: {2}-{3}\n", ++index, this.WeaponBuffs.Count, b.Name, b.Grade);
             }
             return string.Format("{0}-{1}: ({2}~{3})\n{4}", new object[] { this.WeaponTitle, this.Grade, this.DamageMin + this.extraDamage, this.DamageMax + this.extraDamage, builder.ToString() });
         }
@@ -996,11 +996,11 @@ namespace NorviLor {
             
             float node2 = 1f + multiplier;
             int additionalDamage = 0;
-            int num = Mathf.RoundToInt((float)node1 * node2);
+            int scaledDamage = Mathf.RoundToInt((float)node1 * node2);
             var passiveSkillOtherAdditionalDamage = Mgr.UC.ThePassiveSkillMgr.ExtraDamages.Where(m=> m.Stage == ExtraDamageStage.Normal);
             foreach (var iid in passiveSkillOtherAdditionalDamage)
             {
-                var added = iid.GetExtraDamage(targetUC, num);
+                var added = iid.GetExtraDamage(targetUC, scaledDamage);
                 if (!Mathf.Approximately(added, 0))
                 {
                     additionalDamage += added;
@@ -1010,7 +1010,7 @@ namespace NorviLor {
             var remainedPassiveSkills = Mgr.UC.ThePassiveSkillMgr.ExtraDamages.Except(passiveSkillOtherAdditionalDamage); 
             foreach (IExtraDamage iid in remainedPassiveSkills)
             {
-                var added = iid.GetExtraDamage(targetUC, num + additionalDamage);
+                var added = iid.GetExtraDamage(targetUC, scaledDamage + additionalDamage);
                 if (!Mathf.Approximately(added, 0))
                 {
                     additionalDamage += added;
@@ -1043,18 +1043,18 @@ namespace NorviLor {
 
             float finalDamage = additionalDamage + rest;
             float added2= 1f + targetUC.GetUnitProperty("IncreaseAllInjure", 0f);
-            float num3 = ((float)node1 * node2 + finalDamage) * added2;
-            float num4 = this._lastDamageRemainder;
-            num3 += num4;
-            this._lastDamageRemainder = num3 - (int)num3;
-            int num5 = (int)Mathf.Max(num3, 0);
+            float exactDamage = ((float)node1 * node2 + finalDamage) * added2;
+            float lastRemainder = this._lastDamageRemainder;
+            exactDamage += lastRemainder;
+            this._lastDamageRemainder = exactDamage - (int)exactDamage;
+            int dealtDamage = (int)Mathf.Max(exactDamage, 0);
             if (GameNetWorkMgr.shared.IsMaster)
             {
                 Share<MessageCenter>.shared.SendMessage("WEAPON_CAL_DAMAGE_END", ownerUC.UnitInstanceID, targetUC);
             }
             heavy = enableCritical || finalDamage > 0f;
             Buff = BuffMgr.BuffEnum.OTHER;
-            return num5;
+            return dealtDamage;
         }
 
         public virtual void OnHitTarget(UnitController targetUC, GameObject source)

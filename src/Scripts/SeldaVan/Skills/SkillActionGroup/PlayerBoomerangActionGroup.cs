@@ -120,8 +120,8 @@ namespace SeldaVan
 			{
 				if (Input.GetMouseButton(0))
 				{
-					Vector3 vector2 = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-					orientation = UnitUtility.Direction2UnitOrientation((Vector2)(vector2 - Owner.transform.position), GetUnitController().ActionMgr.ActiveActionCategory.D2O);
+					Vector3 mouseWorldPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+					orientation = UnitUtility.Direction2UnitOrientation((Vector2)(mouseWorldPos - Owner.transform.position), GetUnitController().ActionMgr.ActiveActionCategory.D2O);
 					component.Orientation = orientation;
 				}
 				else
@@ -161,27 +161,27 @@ namespace SeldaVan
 				component2.Damage = component.DefaultDamage;
 				component2.FullStrength = Mathf.Approximately(strength, 1f);
 			}
-			Vector3 vector = UnitUtility.Oritation2Direction(unit.Orientation);
+			Vector3 direction = UnitUtility.Oritation2Direction(unit.Orientation);
 			Boomerang component3 = gameObject.GetComponent<Boomerang>();
 			if ((bool)component3)
 			{
 				component3.Thrower = unit;
 				component3.Strength = strength;
-				component3.ThrowItemDirection = vector;
+				component3.ThrowItemDirection = direction;
 			}
 			BoomerangDamage componentInChildren = gameObject.GetComponentInChildren<BoomerangDamage>();
 			if ((bool)componentInChildren)
 			{
 				componentInChildren.Freezer = Owner.GetComponentInChildren<PlayerFrameFreeze>();
 			}
-			Vector3 normalized = vector.normalized;
-			gameObject.transform.position = _guideLine.gameObject.transform.position + vector * 0.2f;
-			float num = Mathf.Atan2(normalized.y, normalized.x) * Mathf.Rad2Deg;
-			gameObject.transform.eulerAngles = new Vector3(0f, 0f, num);
+			Vector3 normalized = direction.normalized;
+			gameObject.transform.position = _guideLine.gameObject.transform.position + direction * 0.2f;
+			float angle = Mathf.Atan2(normalized.y, normalized.x) * Mathf.Rad2Deg;
+			gameObject.transform.eulerAngles = new Vector3(0f, 0f, angle);
 		}
 		private void UpdateSpeed(string actionName)
 		{
-			float num = 1f;
+			float speedFactor = 1f;
 			string unitPropName = "";
 			switch (actionName)
 			{
@@ -197,12 +197,12 @@ namespace SeldaVan
 			}
 			if (GetUnitController() != null)
 			{
-				num = 1f + GetUnitController().GetUnitProperty(unitPropName, 0f);
+				speedFactor = 1f + GetUnitController().GetUnitProperty(unitPropName, 0f);
 			}
-			TimeScale = num;
+			TimeScale = speedFactor;
 			if (SpineAnim != null)
 			{
-				SpineAnim.timeScale = num;
+				SpineAnim.timeScale = speedFactor;
 			}
 		}
 		private void UpdateAccumulation(bool disableAccu)
@@ -227,7 +227,7 @@ namespace SeldaVan
 		}
 		private void EnableAccumulation()
 		{
-			float num = Mathf.Clamp(_atkBtnPressedTImeElapsed, 0f, 3f);
+			float accum = Mathf.Clamp(_atkBtnPressedTImeElapsed, 0f, 3f);
 			if (_fixedDir)
 			{
 				if (!_accumulator.gameObject.activeSelf)
@@ -237,17 +237,17 @@ namespace SeldaVan
 					_accumulator.transform.localPosition = new Vector2(0f, 0.2f);
 				}
 				_accumulator.ShowAccum(showAccum: true);
-				_accumulator.UpdateAccum(num);
-				num = _accumulator.ShowTimeElapsed / _accumulator.ShowTimeMax;
+				_accumulator.UpdateAccum(accum);
+				accum = _accumulator.ShowTimeElapsed / _accumulator.ShowTimeMax;
 			}
 			else
 			{
 				_guideLine.Show(show: true, 0f, 0.2f, 20f);
 				_guideLine.ShowAccum(showAccum: true);
-				_guideLine.UpdateAccum(num);
-				num = _guideLine.ShowTimeElapsed / _guideLine.ShowTimeMax;
+				_guideLine.UpdateAccum(accum);
+				accum = _guideLine.ShowTimeElapsed / _guideLine.ShowTimeMax;
 			}
-			_lastAccu = Mathf.Clamp01(num);
+			_lastAccu = Mathf.Clamp01(accum);
 		}
 		private void DisableAccumulation()
 		{

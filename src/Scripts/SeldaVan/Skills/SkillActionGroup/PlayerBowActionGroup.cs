@@ -41,8 +41,8 @@ namespace SeldaVan
 		}
 		public int NoneLinearDamageCal(int org_damage, float strength)
 		{
-			float num = Mathf.Sin(Mathf.Lerp(0f, 90f, strength) * Mathf.Deg2Rad);
-			return Mathf.RoundToInt((float)org_damage * (0.12f + 0.88f * num));
+			float factor = Mathf.Sin(Mathf.Lerp(0f, 90f, strength) * Mathf.Deg2Rad);
+			return Mathf.RoundToInt((float)org_damage * (0.12f + 0.88f * factor));
 		}
 		public void AddArrow(UnitController arrow_unitcontroller, RangeWeaponArrow range_weapon_arrow)
 		{
@@ -102,16 +102,16 @@ namespace SeldaVan
 			{
 				return BowAimingStage.None;
 			}
-			float num = _guideLine.ShowTimeElapsed / _guideLine.ShowTimeMax;
-			if (num < criticalTiming_aiming_bow.MinElapsePercent)
+			float progress = _guideLine.ShowTimeElapsed / _guideLine.ShowTimeMax;
+			if (progress < criticalTiming_aiming_bow.MinElapsePercent)
 			{
 				return BowAimingStage.Accumulating;
 			}
-			if (num <= criticalTiming_aiming_bow.MaxElapsePercent)
+			if (progress <= criticalTiming_aiming_bow.MaxElapsePercent)
 			{
 				return BowAimingStage.Critical;
 			}
-			if (num > criticalTiming_aiming_bow.MaxElapsePercent)
+			if (progress > criticalTiming_aiming_bow.MaxElapsePercent)
 			{
 				return BowAimingStage.AfterCritical;
 			}
@@ -214,16 +214,16 @@ namespace SeldaVan
 				component.ReferenceUnitController = GetUnitController();
 				Vector3 normalized = direction.normalized;
 				gameObject.transform.position = _guideLine.gameObject.transform.position + _guideLine.PlayerAimingOffset;
-				float num = Mathf.Atan2(normalized.y, normalized.x) * Mathf.Rad2Deg;
-				gameObject.transform.eulerAngles = new Vector3(0f, 0f, num);
+				float angle = Mathf.Atan2(normalized.y, normalized.x) * Mathf.Rad2Deg;
+				gameObject.transform.eulerAngles = new Vector3(0f, 0f, angle);
 				WeaponBase weaponBase = GetUnitController().Weapons.CurWeapon() as WeaponBase;
 				float b = Mathf.Max(0.1f, _lastAccu);
 				int baseDamage = UnityEngine.Random.Range(weaponBase.DamageMin, weaponBase.DamageMax + 1);
-				int num2 = ((CustomDamageFunc != null) ? CustomDamageFunc(baseDamage, b) : NoneLinearDamageCal(baseDamage, b));
+				int damage = ((CustomDamageFunc != null) ? CustomDamageFunc(baseDamage, b) : NoneLinearDamageCal(baseDamage, b));
 				PlayerDamageNotify component2 = gameObject.GetComponent<PlayerDamageNotify>();
 				if ((bool)component2)
 				{
-					component2.Damage = num2;
+					component2.Damage = damage;
 					component2.UC = component.ReferenceUnitController;
 					component2.FullStrength = Mathf.Approximately(_lastAccu, 1f);
 				}
@@ -231,13 +231,13 @@ namespace SeldaVan
 				if (component3 != null)
 				{
 					_atkBtnPressedTimeElapsed = _guideLine.ShowTimeElapsed;
-					float num3 = GetUnitController().GetUnitProperty("IncreaseAttackSpeed", 0f) + 1f;
+					float attackSpeed = GetUnitController().GetUnitProperty("IncreaseAttackSpeed", 0f) + 1f;
 					component3.OwnerUC = GetUnitController();
 					component3.Launcher = weaponBase;
-					component3.Damage = num2;
+					component3.Damage = damage;
 					component3.ChargePercent = _lastAccu;
 					component3.PiercePercent = PierceDamagePercent;
-					component3.Speed *= Mathf.Clamp(_lastAccu, 0.7f, 1f) * num3;
+					component3.Speed *= Mathf.Clamp(_lastAccu, 0.7f, 1f) * attackSpeed;
 					component3.TargetPos = _guideLine.TargetPos;
 				}
 				RangeWeaponArrow component4 = gameObject.GetComponent<RangeWeaponArrow>();
@@ -285,22 +285,22 @@ namespace SeldaVan
 		protected override void Fire(Vector3 direction, UnitOrientation orientation)
 		{
 			MessageCenter.shared.SendMessage("PLAYER_ACCUMULATE_RESET", null, null);
-			int num = (Mathf.Approximately(_lastAccu, 1f) ? ArrowCount : 1);
-			bool flag = false;
-			for (int i = 0; i < num; i++)
+			int count = (Mathf.Approximately(_lastAccu, 1f) ? ArrowCount : 1);
+			bool fired = false;
+			for (int i = 0; i < count; i++)
 			{
-				int num2 = ((i % 2 == 0) ? 1 : (-1));
-				int num3 = ((i % 2 == 0) ? (i - 1) : i);
+				int side = ((i % 2 == 0) ? 1 : (-1));
+				int step = ((i % 2 == 0) ? (i - 1) : i);
 				if (i == 0)
 				{
-					num3 = 0;
+					step = 0;
 				}
-				if ((bool)EmitProjectile(Quaternion.AngleAxis(0f + (float)num3 * ArrowOffset * (float)num2, new Vector3(0f, 0f, 1f)) * direction, orientation))
+				if ((bool)EmitProjectile(Quaternion.AngleAxis(0f + (float)step * ArrowOffset * (float)side, new Vector3(0f, 0f, 1f)) * direction, orientation))
 				{
-					flag = true;
+					fired = true;
 				}
 			}
-			if (flag)
+			if (fired)
 			{
 				_lastAccu = 0f;
 				_guideLine.ResetAccum();
