@@ -161,10 +161,10 @@ namespace SeldaVan
 
         private void HitByFire(GameObject other, UnitController ouc, GameObject newItem)
         {
-            bool flag2 = ouc && ouc.SpecialProperties.Contains("Ignite");
-            bool flag3 = other.GetComponentInParent<IFireRaiser>() != null;
+            bool isIgniter = ouc && ouc.SpecialProperties.Contains("Ignite");
+            bool isFireRaiser = other.GetComponentInParent<IFireRaiser>() != null;
 
-            if (flag2 || flag3)
+            if (isIgniter || isFireRaiser)
             {
                 cooked = true;
                 UpgradeItem = newItem;

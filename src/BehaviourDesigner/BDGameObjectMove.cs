@@ -44,24 +44,24 @@ namespace SeldaVan
 				value = AstarPath.active.GetNearest(TargetPosition.Value).position;
 			}
 			_target = GetDefaultGameObject(TargetGameObject.Value);
-			Vector2 vector = (Local.Value ? _target.transform.localPosition : _target.transform.position);
-			Vector2 normalized = (value - vector).normalized;
-			float num = Vector3.Distance(vector, value);
-			num = Mathf.Max(0.1f * num, num - OffsetDistance.Value);
+			Vector2 startPos = (Local.Value ? _target.transform.localPosition : _target.transform.position);
+			Vector2 normalized = (value - startPos).normalized;
+			float distance = Vector3.Distance(startPos, value);
+			distance = Mathf.Max(0.1f * distance, distance - OffsetDistance.Value);
 			UnitController component = base.GetComponent<UnitController>();
 			if (component != null)
 			{
 				component.UnitMovementDirection = normalized;
 			}
-			num = MovementUtility.GetTargetDistance(Mask, _target.transform.position, normalized, num, MovementOffset.Value);
+			distance = MovementUtility.GetTargetDistance(Mask, _target.transform.position, normalized, distance, MovementOffset.Value);
 			_timer = 0f;
 			_duration = 0f;
 			if (Speed.Value > 0f)
 			{
-				_duration = num / Speed.Value;
+				_duration = distance / Speed.Value;
 			}
-			_CurrentPos = vector;
-			_TargetPos = vector + normalized * num;
+			_CurrentPos = startPos;
+			_TargetPos = startPos + normalized * distance;
 		}
 
 		public override TaskStatus OnUpdate()

@@ -28,15 +28,15 @@ namespace SeldaVan
 			GameObject defaultGameObject = GetDefaultGameObject(TriggeringGameObject.Value);
 			_triggeringUnit = defaultGameObject;
 			Vector3 from = defaultGameObject.transform.position;
-			Vector3 vector = (TargetPosition.Value - from).normalized;
-			vector.z = 0f;
-			_dir = vector;
-			float num = Speed.Value * Duration.Value;
-			num = MovementUtility.GetTargetDistance(LayerMask.GetMask("Default", "Obstacle", "ProgrammableObstacle", "Destructible"), defaultGameObject.transform.position, vector, num, 0.3f);
+			Vector3 direction = (TargetPosition.Value - from).normalized;
+			direction.z = 0f;
+			_dir = direction;
+			float distance = Speed.Value * Duration.Value;
+			distance = MovementUtility.GetTargetDistance(LayerMask.GetMask("Default", "Obstacle", "ProgrammableObstacle", "Destructible"), defaultGameObject.transform.position, direction, distance, 0.3f);
 			_duration = -1f;
-			if (num > 0f)
+			if (distance > 0f)
 			{
-				_duration = num / Speed.Value;
+				_duration = distance / Speed.Value;
 			}
 		}
 

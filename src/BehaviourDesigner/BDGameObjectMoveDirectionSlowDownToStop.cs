@@ -37,12 +37,12 @@ namespace SeldaVan
 			_uc = _target.GetComponent<UnitController>();
 			_timer = 0f;
 			_speed = Speed.Value;
-			Vector3 vector = (TargetGameObject.Value ? TargetGameObject.Value.transform.position : TargetPosition.Value) - _target.transform.position;
-			float magnitude = vector.magnitude;
-			float num = 0.5f * _speed * Duration.Value;
-			if (num > magnitude && magnitude > 0f)
+			Vector3 toTarget = (TargetGameObject.Value ? TargetGameObject.Value.transform.position : TargetPosition.Value) - _target.transform.position;
+			float magnitude = toTarget.magnitude;
+			float brakeDistance = 0.5f * _speed * Duration.Value;
+			if (brakeDistance > magnitude && magnitude > 0f)
 			{
-				_speed *= magnitude / num * 0.3f;
+				_speed *= magnitude / brakeDistance * 0.3f;
 			}
 		}
 
@@ -57,9 +57,9 @@ namespace SeldaVan
 				return TaskStatus.Success;
 			}
 			_timer += Time.deltaTime;
-			float num = Mathf.Lerp(_speed, 0f, Mathf.Min(_timer, Duration.Value) / Duration.Value) * Time.deltaTime;
-			num = MovementUtility.GetTargetDistance(Mask, _target.transform.position, _uc.UnitMovementDirection, num, 0f);
-			_target.transform.position += _uc.UnitMovementDirection * num;
+			float step = Mathf.Lerp(_speed, 0f, Mathf.Min(_timer, Duration.Value) / Duration.Value) * Time.deltaTime;
+			step = MovementUtility.GetTargetDistance(Mask, _target.transform.position, _uc.UnitMovementDirection, step, 0f);
+			_target.transform.position += _uc.UnitMovementDirection * step;
 			return TaskStatus.Running;
 		}
 

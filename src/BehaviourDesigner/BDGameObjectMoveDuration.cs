@@ -36,38 +36,38 @@ namespace SeldaVan
 			{
 				_target = gameObject;
 			}
-			Vector3 vector = TargetPosition.Value - _target.transform.position;
-			float num = vector.magnitude;
+			Vector3 toTarget = TargetPosition.Value - _target.transform.position;
+			float distance = toTarget.magnitude;
 			if (Local.Value)
 			{
-				vector = TargetPosition.Value - _target.transform.localPosition;
-				num = vector.magnitude;
+				toTarget = TargetPosition.Value - _target.transform.localPosition;
+				distance = toTarget.magnitude;
 			}
 			_duration = Duration.Value;
 			_timer = 0f;
 			float movementOffset = 1.5f;
 			if (Local.Value)
 			{
-				vector = TargetPosition.Value - _target.transform.localPosition;
-				Vector2 normalized = ((Vector2)vector).normalized;
-				if (num - DistanceOffset.Value > 0f)
+				toTarget = TargetPosition.Value - _target.transform.localPosition;
+				Vector2 normalized = ((Vector2)toTarget).normalized;
+				if (distance - DistanceOffset.Value > 0f)
 				{
-					num -= DistanceOffset.Value;
+					distance -= DistanceOffset.Value;
 				}
-				num = MovementUtility.GetTargetDistance(MovementUtility.Mask, _target.transform.position, normalized, num, movementOffset);
-				_TargetPos = _target.transform.localPosition + (Vector3)normalized * num;
+				distance = MovementUtility.GetTargetDistance(MovementUtility.Mask, _target.transform.position, normalized, distance, movementOffset);
+				_TargetPos = _target.transform.localPosition + (Vector3)normalized * distance;
 				_CurrentPos = _target.transform.localPosition;
 			}
 			else
 			{
-				vector = TargetPosition.Value - _target.transform.position;
-				Vector2 normalized2 = vector.normalized;
-				if (num - DistanceOffset.Value > 0f)
+				toTarget = TargetPosition.Value - _target.transform.position;
+				Vector2 normalized2 = toTarget.normalized;
+				if (distance - DistanceOffset.Value > 0f)
 				{
-					num -= DistanceOffset.Value;
+					distance -= DistanceOffset.Value;
 				}
-				num = MovementUtility.GetTargetDistance(MovementUtility.Mask, _target.transform.position, normalized2, num, movementOffset);
-				_TargetPos = _target.transform.position + (Vector3)normalized2 * num;
+				distance = MovementUtility.GetTargetDistance(MovementUtility.Mask, _target.transform.position, normalized2, distance, movementOffset);
+				_TargetPos = _target.transform.position + (Vector3)normalized2 * distance;
 				_CurrentPos = _target.transform.position;
 			}
 		}

@@ -560,7 +560,7 @@ namespace SeldaVan
             // MagicInt是用int型的bit位表示BuffEnum组合， 如第0位置1， 代表
             // BuffManager列表中已有了的 BLEED Buff
             int MagicInt = 0;
-            int num = 0;
+            int rowBuffCount = 0;
             foreach (var item in _ListBuff)
             {
                 var buffIndex = (1 << (int)item.Buff.BuffType);
@@ -587,14 +587,14 @@ namespace SeldaVan
                     case BuffEnum.POISON:
                         break;
                     default:
-                        num++;
+                        rowBuffCount++;
                         break;
                 }
 
             }
 
             float interval = 0.15f;
-            int count = num;
+            int count = rowBuffCount;
             Vector3 pos = Vector3.zero;
             if(count % 2 == 0)
             {

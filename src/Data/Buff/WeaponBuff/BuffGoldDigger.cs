@@ -16,24 +16,24 @@ namespace SeldaVan
     {
       base.Awake();
       this.configs = new List<BuffGoldDigger.Config>(this.configuration.Length);
-      float num = 0.0f;
+      float cumulative = 0.0f;
       foreach (BuffGoldDigger.Config configuration in this.configuration)
       {
         this.configs.Add(new BuffGoldDigger.Config()
         {
           Coin = configuration.Coin,
-          Probablity = num + configuration.Probablity
+          Probablity = cumulative + configuration.Probablity
         });
-        num += configuration.Probablity;
+        cumulative += configuration.Probablity;
       }
     }
 
     private int GetCoinCount()
     {
-      float num = UnityEngine.Random.value;
+      float roll = UnityEngine.Random.value;
       foreach (BuffGoldDigger.Config config in this.configs)
       {
-        if ((double) num <= (double) config.Probablity)
+        if ((double) roll <= (double) config.Probablity)
           return config.Coin;
       }
       return 0;

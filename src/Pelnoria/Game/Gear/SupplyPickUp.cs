@@ -456,9 +456,9 @@ namespace NorviLor
 
             LeanTween.value(0.0f, 1.0f, Duration).setOnComplete(() =>
             {
-                var num = TriggerUnitController.TheBuffMgr.Immune.LastIndexOf(buff);
-                if (num >= 0)
-                    TriggerUnitController.TheBuffMgr.Immune.RemoveAt(num);
+                var index = TriggerUnitController.TheBuffMgr.Immune.LastIndexOf(buff);
+                if (index >= 0)
+                    TriggerUnitController.TheBuffMgr.Immune.RemoveAt(index);
             });
             showCD = true;
         }

@@ -55,10 +55,10 @@ namespace SeldaVan
 
     protected override float OnCalDamage(UnitController owner, UnitController target, float orgDamage)
     {
-      float num = 0.0f;
+      float damage = 0.0f;
       if (target.TheBuffMgr.BuffCount() > 0)
-        num = target.CurrentHP;
-      return num;
+        damage = target.CurrentHP;
+      return damage;
     }
   }
 }

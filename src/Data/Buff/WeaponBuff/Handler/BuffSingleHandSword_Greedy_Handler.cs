@@ -63,9 +63,9 @@ namespace SeldaVan
         this._inernalHP += (float) this.Parent.UC.HPMAX * this._hprecovery;
         if ((double) this._inernalHP < 1.0)
           return;
-        int num = (int) this._inernalHP;
-        this.Parent.UC.CurrentHP += num;
-        this._inernalHP -= (float) num;
+        int heal = (int) this._inernalHP;
+        this.Parent.UC.CurrentHP += heal;
+        this._inernalHP -= (float) heal;
       }
       catch
       {

@@ -32,8 +32,8 @@ namespace SeldaVan
       NorviLor.IWeapon component = ((Component) this._data).GetComponent<NorviLor.IWeapon>();
       if (component == null || !component.CategoryName.Equals("SingleHandSword"))
         return;
-      int num = Mathf.Clamp((int) component.Grade, 1, 10);
-      string key = string.Format("select ratio from third_attack_ratio where grade = '{0}'", (object) (NorviLor.WeaponGradeEnum) num);
+      int clampedGrade = Mathf.Clamp((int) component.Grade, 1, 10);
+      string key = string.Format("select ratio from third_attack_ratio where grade = '{0}'", (object) (NorviLor.WeaponGradeEnum) clampedGrade);
       if (DbUtil.active == null)
         return;
       DbUtil.active.Read(key, (Action<System.Data.Common.DbDataReader>) (reader =>
@@ -76,13 +76,13 @@ namespace SeldaVan
 
     protected override float OnCalDamage(UnitController owner, UnitController target, float orgDamage)
     {
-      float num = 0.0f;
+      float bonus = 0.0f;
       if (this.Critical)
       {
-        num = Mathf.Max(0.0f, this._data.TimesOfDamage - 1f);
+        bonus = Mathf.Max(0.0f, this._data.TimesOfDamage - 1f);
         owner.SetUnitProperty("CriticalAttack", Time.frameCount);
       }
-      return num;
+      return bonus;
     }
 
     protected override void OnBuffStart()
