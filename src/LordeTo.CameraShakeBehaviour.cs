@@ -63,12 +63,12 @@ namespace LordeTo
 
 		private void Shake()
 		{
-			float num = Mathf.Pow(trauma, 2f);
+			float intensity = Mathf.Pow(trauma, 2f);
 			y = (y + Asset.Step) % (float)Asset.NoiseMap.height;
 			Color pixelBilinear = Asset.NoiseMap.GetPixelBilinear(x, y / (float)Asset.NoiseMap.height);
-			float num2 = num * Mathf.Lerp(-1f, 1f, pixelBilinear.grayscale);
-			Vector3 vector = Vector2.one * num2;
-			camera.position = position + vector;
+			float strength = intensity * Mathf.Lerp(-1f, 1f, pixelBilinear.grayscale);
+			Vector3 offset = Vector2.one * strength;
+			camera.position = position + offset;
 		}
 	}
 }

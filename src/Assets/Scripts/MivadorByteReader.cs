@@ -14,20 +14,20 @@ namespace Mivador {
 		{
 			mTemp.Clear();
 			string text = "";
-			bool flag = false;
-			int num = 0;
+			bool insideQuotes = false;
+			int fieldStart = 0;
 			while (this.canRead)
 			{
-				if (flag)
+				if (insideQuotes)
 				{
-					string text2 = base.ReadLine(false);
-					if (text2 == null)
+					string nextLine = base.ReadLine(false);
+					if (nextLine == null)
 					{
 						return null;
 					}
 
-					text2 = text2.Replace("\\n", "\n");
-					text = text + "\n" + text2;
+					nextLine = nextLine.Replace("\\n", "\n");
+					text = text + "\n" + nextLine;
 				}
 				else
 				{
@@ -38,30 +38,30 @@ namespace Mivador {
 					}
 
 					text = text.Replace("\\n", "\n");
-					num = 0;
+					fieldStart = 0;
 				}
-				for (int i = num; i < text.Length; i++)
+				for (int i = fieldStart; i < text.Length; i++)
 				{
 					char c = text[i];
 					if (c != ',')
 					{
 						if (c == '"')
 						{
-							if (flag)
+							if (insideQuotes)
 							{
 								if (i + 1 >= text.Length)
 								{
-									mTemp.Add(text.Substring(num, i - num).Replace("\"\"", "\""));
+									mTemp.Add(text.Substring(fieldStart, i - fieldStart).Replace("\"\"", "\""));
 									return mTemp;
 								}
 								if (text[i + 1] != '"')
 								{
-									mTemp.Add(text.Substring(num, i - num).Replace("\"\"", "\""));
-									flag = false;
+									mTemp.Add(text.Substring(fieldStart, i - fieldStart).Replace("\"\"", "\""));
+									insideQuotes = false;
 									if (text[i + 1] == ',')
 									{
 										i++;
-										num = i + 1;
+										fieldStart = i + 1;
 									}
 								}
 								else
@@ -71,25 +71,25 @@ namespace Mivador {
 							}
 							else
 							{
-								num = i + 1;
-								flag = true;
+								fieldStart = i + 1;
+								insideQuotes = true;
 							}
 						}
 					}
-					else if (!flag)
+					else if (!insideQuotes)
 					{
-						if (i == num)
+						if (i == fieldStart)
 						{
 							mTemp.Add(null);
 						}
 						else
 						{
-							mTemp.Add(text.Substring(num, i - num));
+							mTemp.Add(text.Substring(fieldStart, i - fieldStart));
 						}
-						num = i + 1;
+						fieldStart = i + 1;
 					}
 				}
-				if (num >= text.Length)
+				if (fieldStart >= text.Length)
 				{
 					if (text[text.Length - 1] == ',')
 					{
@@ -97,11 +97,11 @@ namespace Mivador {
 					}
 					return mTemp;
 				}
-				if (flag)
+				if (insideQuotes)
 				{
 					continue;
 				}
-				mTemp.Add(text.Substring(num, text.Length - num));
+				mTemp.Add(text.Substring(fieldStart, text.Length - fieldStart));
 				return mTemp;
 			}
 			return null;

@@ -24,17 +24,17 @@ public class PigBombDetection : MonoBehaviour
 
             if (controller != null && controller.Alive)
             {
-                bool flag = false;
+                bool ignored = false;
                 foreach (var ii in ListIgnore)
                 {
                     if (controller.SpecialProperties.Contains(ii))
                     {
-                        flag = true;
+                        ignored = true;
                         break;
                     }
                 }
 
-                if (!flag)
+                if (!ignored)
                 {
                     var g = Instantiate(Prefab);
                     g.transform.position = SpineGameObject.transform.position;

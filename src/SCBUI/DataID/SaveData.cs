@@ -80,11 +80,11 @@ namespace SCBUI
             var text = deleteTip.GetComponentInChildren<Text>();
             if (text)
             {
-                var num = GetCurrentIndex();
+                var index = GetCurrentIndex();
                 var suffix = LocalizeUtil.Suffix;
                 var delete = LocalizeUtil.GetLocalized("localization", suffix, "en", "Delete");
                 var file = LocalizeUtil.GetLocalized("localization", suffix, "en", "File");
-                text.text = $"{delete}: {file} {num + 1} ?";
+                text.text = $"{delete}: {file} {index + 1} ?";
             }
         }
 

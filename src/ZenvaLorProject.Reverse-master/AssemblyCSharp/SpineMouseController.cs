@@ -59,27 +59,27 @@ public class SpineMouseController : MonoBehaviour
         if ((!enableHorizontal || horizontal != null) && (!enableVertical || vertical != null))
         {
             Vector2 current = focusPosition;
-            Vector2 vector = idle.localPosition;
-            Vector2 vector2 = Input.mousePosition;
-            if (mousePosition != vector2)
+            Vector2 lookPos = idle.localPosition;
+            Vector2 cursor = Input.mousePosition;
+            if (mousePosition != cursor)
             {
-                mousePosition = vector2;
+                mousePosition = cursor;
                 if (idleTweenId.HasValue)
                 {
                     LeanTween.cancel(idleTweenId.Value);
                     idleTweenId = null;
                 }
-                vector = vector2;
-                idle.localPosition = vector;
+                lookPos = cursor;
+                idle.localPosition = lookPos;
                 nextIdleTime = Time.time + 3f;
             }
             if (enableHorizontal)
             {
-                current.x = MoveX(vector.x);
+                current.x = MoveX(lookPos.x);
             }
             if (enableVertical)
             {
-                current.y = MoveY(vector.y);
+                current.y = MoveY(lookPos.y);
             }
             if (nextIdleTime < Time.time && !idleTweenId.HasValue)
             {
@@ -91,37 +91,37 @@ public class SpineMouseController : MonoBehaviour
     private float MoveX(float x)
     {
         x = Mathf.Clamp(x, 0f, Screen.width);
-        float num = Mathf.Lerp(0f, 1f, x / (float)Screen.width);
-        float num2 = (horizontal.TrackTime - horizontal.AnimationStart) / horizontal.Animation.Duration;
-        num2 = Mathf.Lerp(num2, num, Time.deltaTime);
-        horizontal.TrackTime = Mathf.Lerp(horizontal.AnimationStart, horizontal.AnimationEnd, num2);
-        return num2;
+        float target = Mathf.Lerp(0f, 1f, x / (float)Screen.width);
+        float progress = (horizontal.TrackTime - horizontal.AnimationStart) / horizontal.Animation.Duration;
+        progress = Mathf.Lerp(progress, target, Time.deltaTime);
+        horizontal.TrackTime = Mathf.Lerp(horizontal.AnimationStart, horizontal.AnimationEnd, progress);
+        return progress;
     }
 
     private float MoveY(float y)
     {
         y = Mathf.Clamp(y, 0f, Screen.height);
-        float num = Mathf.Lerp(1f, 0f, y / (float)Screen.height);
-        float num2 = (vertical.TrackTime - vertical.AnimationStart) / vertical.Animation.Duration;
-        num2 = Mathf.Lerp(num2, num, Time.deltaTime);
-        vertical.TrackTime = Mathf.Lerp(vertical.AnimationStart, vertical.AnimationEnd, num2);
-        return num2;
+        float target = Mathf.Lerp(1f, 0f, y / (float)Screen.height);
+        float progress = (vertical.TrackTime - vertical.AnimationStart) / vertical.Animation.Duration;
+        progress = Mathf.Lerp(progress, target, Time.deltaTime);
+        vertical.TrackTime = Mathf.Lerp(vertical.AnimationStart, vertical.AnimationEnd, progress);
+        return progress;
     }
 
     private float IdleTween()
     {
-        float num = Random.Range(1.5f, 3.5f);
+        float duration = Random.Range(1.5f, 3.5f);
         Vector2 insideUnitCircle = Random.insideUnitCircle;
         insideUnitCircle.x = Mathf.Clamp01(insideUnitCircle.x);
         insideUnitCircle.y = Mathf.Clamp01(insideUnitCircle.y);
         insideUnitCircle = Camera.main.ViewportToScreenPoint(insideUnitCircle);
-        LTDescr lTDescr = LeanTween.moveLocal(idle.gameObject, insideUnitCircle, num);
+        LTDescr lTDescr = LeanTween.moveLocal(idle.gameObject, insideUnitCircle, duration);
         lTDescr.setOnComplete(delegate
         {
             idleTweenId = null;
         });
         lTDescr.setEaseInOutSine();
         idleTweenId = lTDescr.id;
-        return num;
+        return duration;
     }
 }

@@ -345,7 +345,7 @@ namespace ProceduralDungeon
             {
                 var c = pickList[i];
                 int b = 0;
-                bool flag = false;
+                bool created = false;
                 do
                 {
                     RoomCategory? cate = c.ChooseRoomCategory(catergories, random);
@@ -356,7 +356,7 @@ namespace ProceduralDungeon
                     var r = CreateRoom(++id, c, category: cate);
                     if (r != null)
                     {
-                        flag = true;
+                        created = true;
                         if (cate != null)
                         {
                             catergories.Remove(cate.Value);
@@ -369,7 +369,7 @@ namespace ProceduralDungeon
                     }
                     rs.Add(r);
                 }
-                while (flag == false);
+                while (created == false);
             }
 
             if (ReservedDoorDirection != null)

@@ -33,30 +33,30 @@ public class StoneBreaker : MonoBehaviour, IStoneBreaker
     }
 
     static void DropCoins(Vector3 position) {
-        var num = Random.Range(5, 21);
-        UnitController.DropCoins(PlayerWallet.Currency.Coin, num, position);
+        var amount = Random.Range(5, 21);
+        UnitController.DropCoins(PlayerWallet.Currency.Coin, amount, position);
     }
 
     public static bool CanBreak(Component self, GameObject other, out UnitController uc) {
-        bool flag = false;
+        bool canBreak = false;
         if (other.gameObject.GetComponentInParent<IStoneBreaker>() != null) {
-            flag = true;
+            canBreak = true;
         }
         uc = other.GetComponentInParent<UnitController>();
         if (uc != null && uc.ReferenceUnitController != null) {
             uc = uc.ReferenceUnitController;
         }
-        if (!flag && uc) {
+        if (!canBreak && uc) {
             // 有破石属性加成
             if (uc.GetUnitProperty("StoneBreaker", 0) > 0) {
-                flag = true;
+                canBreak = true;
                 MessageCenter.shared.SendMessage("StoneBreaker", null, null);
             }
             else {
                 // 武器破石属性
                 var weapon = uc.Weapons.CurWeapon();
                 if (weapon != null && weapon.WeaponGameObject) {
-                    flag = weapon.WeaponGameObject.GetComponent<IStoneBreaker>() != null;
+                    canBreak = weapon.WeaponGameObject.GetComponent<IStoneBreaker>() != null;
                 }
             }
         }
@@ -65,16 +65,16 @@ public class StoneBreaker : MonoBehaviour, IStoneBreaker
         if (uc && uc.gameObject.layer == LayerMask.NameToLayer("PlayerUnitOffence")) {
             uc_i = CameraFollower.active.GetComponent<UnitController>();
         }
-        if (flag && uc_i && uc_i.GetUnitProperty("StoneBomber", 0) > 0) {
+        if (canBreak && uc_i && uc_i.GetUnitProperty("StoneBomber", 0) > 0) {
             // 爆炸成绩
             Explode(self.transform.position, other.layer);
             MessageCenter.shared.SendMessage("StoneBomber", null, null);
         }
-        if (flag && uc_i && uc_i.GetUnitProperty("StoneMiner", 0) > 0) {
+        if (canBreak && uc_i && uc_i.GetUnitProperty("StoneMiner", 0) > 0) {
             // 有金币
             DropCoins(self.transform.position);
             MessageCenter.shared.SendMessage("StoneMiner", null, null);
         }
-        return flag;
+        return canBreak;
     }
 }
