@@ -69,7 +69,7 @@ namespace SeldaVan
 
         private bool IsDualWieldingActive
         {
-            get { return _dualWielding != null && _curWeaponIndex == _weapons.Count; }
+            get { return _dualWielding != null && _curWeaponIndex == _dualWieldingSources.Length; }
         }
 
         protected void SendLocalMessage(string msg, object w, object l)
@@ -329,7 +329,7 @@ namespace SeldaVan
                 return;
             }
 
-            var wasActive = _dualWielding != null && _curWeaponIndex == _dualWieldingSources.Length;
+            var wasActive = IsDualWieldingActive;
             if (_dualWielding != null)
             {
                 if (wasActive)
