@@ -26,6 +26,11 @@ namespace NorviLor
 		protected override void OnDeactive(UnitController uc)
 		{
 			Share<MessageCenter>.shared.UnRegister("SYSTEM_PLAYER_SET_WEAPON_INDEX", OnWeaponChanged);
+			LosePower();
+		}
+
+		private void LosePower()
+		{
 			if (hasPower)
 			{
 				hasPower = false;
@@ -37,13 +42,7 @@ namespace NorviLor
 
 		private void OnWeaponChanged(object w=null, object l=null)
 		{
-			if (hasPower)
-			{
-				hasPower = false;
-				BarrelHit.StunFx = null;
-				ownerPpc.KickForce /= powerModifier;
-				ownerPpc.abilityModifier = 1;
-			}
+			LosePower();
 
 			if (owner.Weapons.IsCurrentWeaponKarate("Foot"))
 			{
