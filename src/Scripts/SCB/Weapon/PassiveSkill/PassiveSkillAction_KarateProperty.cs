@@ -33,7 +33,7 @@ namespace NorviLor
 			RemoveBoost(uc, ref chargeDamageBoost, "PlayerChargeDamageSpecial");
 		}
 
-		void RemoveBoost(UnitController uc, ref UnitPropBoost boost, string prop)
+		static void RemoveBoost(UnitController uc, ref UnitPropBoost boost, string prop)
 		{
 			if (boost != null)
 			{
@@ -49,11 +49,7 @@ namespace NorviLor
 
 		public static void UpdateProperty(UnitController owner, int boostId, ref UnitPropBoost boost, string prop, float value)
 		{
-			if (boost != null)
-			{
-				owner.RemoveProperty(prop, boost.Id);
-				boost = null;
-			}
+			RemoveBoost(owner, ref boost, prop);
 
 			if (owner.Weapons.IsCurrentWeaponKarate("Foot"))
 			{
