@@ -28,11 +28,17 @@ public class FogEdgeDetector : MonoBehaviour
         directions[3] = new Vector2(1, 0);
         if (mainCam != null)
         {
-            directions[4] = new Vector2(-mainCam.aspect, 1);
-            directions[5] = new Vector2(-mainCam.aspect, -1);
-            directions[6] = new Vector2(mainCam.aspect, 1);
-            directions[7] = new Vector2(mainCam.aspect, -1);
+            SetDiagonals();
         }
+    }
+
+    // 斜向的射线随相机宽高比
+    void SetDiagonals()
+    {
+        directions[4] = new Vector2(-mainCam.aspect, 1);
+        directions[5] = new Vector2(-mainCam.aspect, -1);
+        directions[6] = new Vector2(mainCam.aspect, 1);
+        directions[7] = new Vector2(mainCam.aspect, -1);
     }
 
     void LateUpdate()
@@ -46,10 +52,7 @@ public class FogEdgeDetector : MonoBehaviour
                 float screenHeight = 2.0f * mainCam.orthographicSize * 0.5f;
                 float screenWidth = screenHeight * mainCam.aspect;
                 camSize = new Vector2(screenWidth, screenHeight);
-                directions[4] = new Vector2(-mainCam.aspect, 1);
-                directions[5] = new Vector2(-mainCam.aspect, -1);
-                directions[6] = new Vector2(mainCam.aspect, 1);
-                directions[7] = new Vector2(mainCam.aspect, -1);
+                SetDiagonals();
             }
             else
             {
