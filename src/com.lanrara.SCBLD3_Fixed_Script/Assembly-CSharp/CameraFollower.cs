@@ -109,11 +109,7 @@ public class CameraFollower : MonoBehaviour
 			if(Restrictions[Restrictions.Count-1]!=null){
 				return Restrictions[Restrictions.Count-1];
 			} else {
-				try{
-					RemoveRestriction(Restrictions.Count-1);
-				} catch{
-					RemoveRestriction(Restrictions.Count-1);
-				}
+				RemoveRestriction(Restrictions.Count-1);
 				return GetRestriction();
 			}
 		} else {
