@@ -504,6 +504,12 @@ public class UiMoreTests : TestWorld
         Assert.Equal(1, food.TheGrid.transform.childCount);
         Engine.Run(1.2f);
         Assert.Equal(0, food.TheGrid.transform.childCount);
+        // a fire-proof food without a duration makes him immune for good
+        var flask = new GameObject("Flask").AddComponent<SupplyPickUp>();
+        flask.FireProof = true;
+        flask.TriggerUnitController = uc;
+        flask.OnPickUp();
+        Assert.Contains(BuffMgr.BuffEnum.FIRE, uc.TheBuffMgr.Immune);
 
         // a relic with a cooldown: its countdown fills and empties, its text shows, disabled greys it
         var relic = new GameObject("Passive_7").AddComponent<PassiveSkillBase>();

@@ -450,9 +450,9 @@ namespace NorviLor
 
         protected void SetBuffProof(BuffMgr.BuffEnum buff)
         {
+            TriggerUnitController.TheBuffMgr.Immune.Add(buff);
             if (Duration <= 0.0f)
                 return;
-            TriggerUnitController.TheBuffMgr.Immune.Add(buff);
 
             LeanTween.value(0.0f, 1.0f, Duration).setOnComplete(() =>
             {
