@@ -170,6 +170,8 @@ public class DungeonTests : TestWorld
         Assert.Equal(new[] { "safe", "cave", "teleport" }, graph.Vertices.Select(m => m.Config.name));
         var block = Assert.IsType<Block>(graph.Vertices[1]);
         Assert.Equal(new[] { "hall", "side" }, block.SceneNames);
+        Assert.True(block.HasDoor(Door.Dir.Right));
+        Assert.False(block.HasDoor(Door.Dir.Up));
         Assert.True(graph.GetEdgesOfVertex(graph.Vertices[0], out var edges));
         var door = Assert.Single(edges);
         Assert.Equal(Door.Dir.Right, door.Item1.Direction);

@@ -326,6 +326,7 @@ namespace ProceduralDungeon {
                 if (doors.TryGetValue(dir.Value, out var list)) {
                     return list.Count > 0;
                 }
+                return false;
             }
             return Doors.Any();
         }
