@@ -497,6 +497,25 @@ public class BehaviorTreeTests : TestWorld, IDisposable
     }
 
     [Fact]
+    public void AVolleyAlongACurveLaysItsPrefabsOnTheArcEvenWhenTheTargetIsNear()
+    {
+        var spike = new GameObject("Spike");
+        spike.SetActive(false);
+        // an arc of about 2 units, shorter than the space between two spikes
+        var task = new BDInstantiateGameObjectAlongBezierCurve
+        {
+            Prefab = spike, InstantiateInterval = 0f, Space = 3f,
+            StartPoint = Vector3.zero, EndPoint = new Vector3(2f, 0f), ControlPoint = new Vector3(1f, 0f),
+        };
+        Tree(new GameObject("Caster"), task);
+        Engine.Step(10);
+        var spawned = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(true), t => t.name == "Spike(Clone)");
+        Assert.Equal(6, spawned.Length);
+        foreach (var t in spawned) Assert.InRange((t.position - new Vector3(1f, -2f)).magnitude, 2.2f, 2.3f);
+        Assert.Equal(TaskStatus.Success, task.OnUpdate());
+    }
+
+    [Fact]
     public void ImmunitySettingsAddAndRemoveBuffTypesOnTheUnitsBuffMgr()
     {
         var unit = Unit("Golem", 50);

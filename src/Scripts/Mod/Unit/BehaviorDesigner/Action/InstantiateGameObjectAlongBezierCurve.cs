@@ -49,7 +49,7 @@ namespace SeldaVan
                 var angle = MathUtility.AngleBetween(StartPoint.Value - center, EndPoint.Value - center);
                 var r = (StartPoint.Value - center).magnitude;
                 int count = (int) (Mathf.Abs(Mathf.PI * r * angle / 180) / Space.Value);
-                var step = angle / count;
+                var step = angle / Mathf.Max(1, count);
                 CoroutineUtil.shared.StartCoroutine(CoCreate(center, step, count));
                 valid = true;
             }
