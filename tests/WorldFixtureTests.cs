@@ -754,6 +754,12 @@ public class WorldFixtureTests : TestWorld
         Assert.Equal(1f, Reach(go.GetComponent<PolygonCollider2D>().GetPath(0)), 2);
         Assert.Equal(go.GetComponent<PolygonCollider2D>().GetPath(0), slow.GetPath(0));
         Assert.Equal(1f, detail.mesh.vertices[2].magnitude, 2);
+
+        // the room is left and entered again: the spill spreads once more to its full size
+        go.SetActive(false);
+        go.SetActive(true);
+        Engine.Run(1.3f);
+        Assert.Equal(1f, Reach(go.GetComponent<PolygonCollider2D>().GetPath(0)), 2);
         Assert.True(Errors.Count == 0, string.Join("\n", Errors));
     }
 

@@ -13,12 +13,16 @@ public class OilBarrelBezierCurve : LORVIRABezierCurve
     private List<Vector3> _v1;
     private List<Vector3> _v2;
     private List<Vector3> _v3;
+    private float _radius, _cRadius, _randomFactor;
 
     private SCBEase _ease = new SCBEase();
     public float Duration = 2;
 
     void Awake()
     {
+        _radius = Radius;
+        _cRadius = CRadius;
+        _randomFactor = RandomFactor;
         _ease.OnEasing += e =>
         {
             if (e > 0.1f && e < 0.9f)
@@ -48,6 +52,9 @@ public class OilBarrelBezierCurve : LORVIRABezierCurve
     private void OnEnable()
     {
         _m = new Mesh();
+        Radius = _radius;
+        CRadius = _cRadius;
+        RandomFactor = _randomFactor;
         _v2 = GenerateRandomVertices();
         _v3 = GenerateRandomVertices();
         Radius = RadiusStart;
