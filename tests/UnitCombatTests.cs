@@ -521,6 +521,13 @@ public class UnitCombatTests : TestWorld
             Assert.Equal(2, bombs.Count);
             Assert.Equal(new IItem[] { bombs, rope, null, null }, player.Items.ItemList);
             Assert.Same(bombs, player.Items.CurItem());
+
+            // the item bar leaves the pause message with its unit: a bomb held down as the unit goes is not thrown by a pause
+            player.Items.CurItemConsumeBtnDown();
+            Object.Destroy(player.gameObject);
+            Engine.Step();
+            MessageCenter.shared.SendMessage("PAUSE_GAME", true);
+            Assert.Equal(2, bombs.Count);
             Assert.True(Errors.Count == 0, string.Join("\n", Errors));
         }
         finally { PlayerAbility.DeleteAll(); }

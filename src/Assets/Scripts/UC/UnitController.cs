@@ -454,6 +454,7 @@ namespace SeldaVan
         protected void OnDestroy()
         {
             Singleton<UnitMgr>.shared.ListMyClientUnit.Remove(this);
+            Share<MessageCenter>.shared.UnRegister("PAUSE_GAME", Items.OnGamePaused);
         }
 
         public static event Action<GameObject> OnUnitDead;

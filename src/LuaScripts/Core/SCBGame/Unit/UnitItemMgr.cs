@@ -440,7 +440,7 @@ namespace SeldaVan
 			return _ListItem[_curItemIndex];
 		}
 
-		void OnGamePaused(object w, object l)
+		internal void OnGamePaused(object w, object l)
 		{
 			if ((bool)w)
 			{
