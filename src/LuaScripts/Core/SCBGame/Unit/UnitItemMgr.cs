@@ -148,7 +148,6 @@ namespace SeldaVan
 						{
 							if (_lastItemConsumeBtnDown != null && ReferenceEquals(_lastItemConsumeBtnDown, dropItem))
 							{
-								_lastItemConsumeBtnDown.OnConsumeBtnCancel();
 								ConsumeBtnCancel();
 							}
 							Drop(dropItem as ItemBase, dropItem.Count);
