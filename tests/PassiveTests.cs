@@ -390,6 +390,13 @@ public class PassiveTests : TestWorld
         Assert.True(PlayerDuelSystem.FightbackEnabled);
         Give<PassiveSkillBase>(uc, Skill("84", typeof(MonitorAlways)));
         Assert.False(PlayerDuelSystem.FightbackEnabled);
+
+        // the eagle eye, once lost, leaves the mini-map's marks as it found them: shown
+        var eye = Skill("85", typeof(MonitorAlways), typeof(PassiveSkillAction_PlayerAbility));
+        eye.GetComponent<PassiveSkillAction_PlayerAbility>().EagleEye = true;
+        Give<PassiveSkillBase>(uc, eye);
+        uc.ThePassiveSkillMgr.RemoveAll();
+        Assert.True(MiniMap.EagleEye);
         Assert.Empty(Errors);
     }
 

@@ -30,6 +30,7 @@ namespace NorviLor
 		public bool FireExtinguisher;
 		[Header("203 护盾")]
 		public bool AddShield;
+		private bool _eagleEyeBefore;
 
 		protected override void OnActive(UnitController uc)
 		{
@@ -52,6 +53,7 @@ namespace NorviLor
 
 			if(EagleEye)
 			{
+				_eagleEyeBefore = MiniMap.EagleEye;
 				MiniMap.EagleEye = true;
 			}
 
@@ -120,7 +122,7 @@ namespace NorviLor
 
 			if (EagleEye)
 			{
-				MiniMap.EagleEye = false;
+				MiniMap.EagleEye = _eagleEyeBefore;
 			}
 
 			if (WeaponMorphProbability > 0)
