@@ -7,11 +7,11 @@ namespace LordeTo
 {
 	public class GrassOnFireSpeedReduction : Marsh
 	{
-		private static Dictionary<GameObject, UnitController> map;
+		private static List<KeyValuePair<GameObject, UnitController>> map;
 
 		static GrassOnFireSpeedReduction()
 		{
-			GrassOnFireSpeedReduction.map = new Dictionary<GameObject, UnitController>();
+			GrassOnFireSpeedReduction.map = new List<KeyValuePair<GameObject, UnitController>>();
 		}
 
 		private void Start()
@@ -25,16 +25,16 @@ namespace LordeTo
 			{
 				return;
 			}
-			if (GrassOnFireSpeedReduction.map.ContainsKey(base.gameObject))
+			UnitController componentInParent = collision.GetComponentInParent<UnitController>();
+			if (GrassOnFireSpeedReduction.map.Contains(new KeyValuePair<GameObject, UnitController>(base.gameObject, componentInParent)))
 			{
 				return;
 			}
-			UnitController componentInParent = collision.GetComponentInParent<UnitController>();
 			if (GrassOnFireSpeedReduction.map.Count((KeyValuePair<GameObject, UnitController> m) => m.Value == componentInParent) == 0)
 			{
 				componentInParent.AddUnitProperty("IncreaseMoveSpeed", -base.UnitMoveSpeedReduction);
 			}
-			GrassOnFireSpeedReduction.map.Add(base.gameObject, componentInParent);
+			GrassOnFireSpeedReduction.map.Add(new KeyValuePair<GameObject, UnitController>(base.gameObject, componentInParent));
 		}
 
 		protected override void OnTriggerExit2D(Collider2D collision)
@@ -43,16 +43,11 @@ namespace LordeTo
 			{
 				return;
 			}
-			if (!GrassOnFireSpeedReduction.map.ContainsKey(base.gameObject))
-			{
-				return;
-			}
 			UnitController componentInParent = collision.GetComponentInParent<UnitController>();
-			if (GrassOnFireSpeedReduction.map[base.gameObject] != componentInParent)
+			if (!GrassOnFireSpeedReduction.map.Remove(new KeyValuePair<GameObject, UnitController>(base.gameObject, componentInParent)))
 			{
 				return;
 			}
-			GrassOnFireSpeedReduction.map.Remove(base.gameObject);
 			if (GrassOnFireSpeedReduction.map.Count((KeyValuePair<GameObject, UnitController> m) => m.Value == componentInParent) == 0)
 			{
 				componentInParent.AddUnitProperty("IncreaseMoveSpeed", base.UnitMoveSpeedReduction);

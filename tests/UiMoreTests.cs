@@ -600,6 +600,13 @@ public class UiMoreTests : TestWorld
         bomb.FreezeObstacle = Child(bombBt.gameObject, "Ice");
         bomb.FreezeObstacle.SetActive(false);
         bombBt.gameObject.SetActive(true);
+        var grassBt = Prop("Grass", new Vector3(100, 0, 0));
+        var grass = grassBt.gameObject.AddComponent<GrassBehaviourOptimized>();
+        grassBt.gameObject.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;   // its fire's reach is part of its body
+        grass.IgniteOthers = Child(grassBt.gameObject, "IgniteOthers", typeof(CircleCollider2D), typeof(FireRaiser));
+        grass.IgniteOthers.GetComponent<CircleCollider2D>().isTrigger = true;
+        grass.IgniteOthers.SetActive(false);
+        grassBt.gameObject.SetActive(true);
         var frozenBt = Prop("FrozenGrass", new Vector3(60, 0, 0));
         var frozen = frozenBt.gameObject.AddComponent<BombGrassBehaviourOptimized>();
         frozen.BurnDuration = new Vector2(1, 1);
@@ -624,12 +631,25 @@ public class UiMoreTests : TestWorld
 
         // set alight: fire on top, spreads after 2 s, burns out after its duration
         bomb.Ignite();
+        grass.Ignite();
         Engine.Step();
         Assert.True(bomb.IsIgnited);
         Assert.Equal(0, Index(bombBt));
         Assert.NotNull(GameObject.Find("grass_fire_grade1(Clone)"));
         Engine.Run(2.1f);
         Assert.True(bomb.IgniteOthers.activeSelf);
+        // two enemies whose feet step into the burning grass's reach are both slowed by half, and freed when they leave it
+        var treaders = new[] { Enemy(new Vector3(100, 0, 0), 10), Enemy(new Vector3(100, 0.1f, 0), 10) };
+        foreach (var e in treaders)
+        {
+            Child(e.gameObject, "Marsh", typeof(CircleCollider2D)).GetComponent<CircleCollider2D>().isTrigger = true;
+            e.gameObject.SetActive(true);
+        }
+        Engine.Step(3);
+        Assert.All(treaders, e => Assert.Equal(-0.5f, e.GetUnitProperty("IncreaseMoveSpeed"), 3));
+        foreach (var e in treaders) e.transform.position += new Vector3(0, 50, 0);
+        Engine.Step(3);
+        Assert.All(treaders, e => Assert.Equal(0f, e.GetUnitProperty("IncreaseMoveSpeed"), 3));
         Engine.Run(1f);
         Assert.Equal(4, Index(bombBt));
 
