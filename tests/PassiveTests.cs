@@ -272,6 +272,19 @@ public class PassiveTests : TestWorld
         Engine.Step();
         sword.OnHitTarget(enemy, uc.gameObject);
         Assert.Equal(905, enemy.CurrentHP);
+
+        // the cooldown relic's bonus comes and goes with an item's cooldown, and leaves a strength relic gained meanwhile alone
+        uc.ThePassiveSkillMgr.RemoveAll();
+        Resources.Register("BuffVisualEffect/AttUp", Prefab(new GameObject("AttUp", typeof(ParticleSystem))));
+        Give<PassiveSkillBase>(uc, Skill("44", typeof(MonitorAlways), typeof(PassiveSkillAction_IncDamageByCD)));
+        var strength = Skill("45", typeof(MonitorAlways), typeof(PassiveSkillAction_UnitProperty));
+        strength.GetComponent<PassiveSkillAction_UnitProperty>().DamageInc = true;
+        strength.GetComponent<PassiveSkillAction_UnitProperty>().DamageIncValue = 0.5f;
+        Give<PassiveSkillBase>(uc, strength);
+        MessageCenter.shared.SendMessage("ITEM_COOL_DOWN_START");
+        Assert.Equal(1.5f, uc.GetUnitProperty("IncreaseBaseDamage"), 3);
+        MessageCenter.shared.SendMessage("ITEM_COOL_DOWN_FINISH");
+        Assert.Equal(0.5f, uc.GetUnitProperty("IncreaseBaseDamage"), 3);
         Assert.Empty(Errors);
     }
 

@@ -25,6 +25,7 @@ namespace NorviLor {
 
         private void increaseDamage(object w, object l) {
             this._skill?.Show(Vector3.zero);
+            if (!owner.HasBoostProperty("IncreaseBaseDamage", boost)) boost = Create(extraDamageModifier);
             owner.AddProperty("IncreaseBaseDamage", boost);
         }
 
