@@ -407,6 +407,21 @@ public class BehaviorTreeTests : TestWorld, IDisposable
         }
         Assert.True((enemy.transform.position - new Vector3(1.5f, 0f)).magnitude < 0.3f, "at " + enemy.transform.position);
         Assert.True(minY < -1f);                                           // went round below the wall
+
+        // arrived, it stays arrived when sent to the same place again, and holds no path left to release
+        walk.DisableBehavior();
+        var agent = enemy.GetComponent<AstarPathAgent>();
+        var below = new Vector3(1.5f, -1f);
+        agent.SetDestination(below);
+        for (var i = 0; i < 120 && !agent.targetReached; i++)
+        {
+            enemy.transform.position = agent.CalculateNextPosition(out _);
+            Engine.Step();
+        }
+        agent.SetDestination(below);
+        Assert.True(agent.targetReached);
+        Tree(enemy.gameObject, new AstarReleasePath()).EnableBehavior();
+        Engine.Step();
         Assert.Equal("run", enemy.ActionMgr.SpineAnim.AnimationName);
         Assert.Empty(Errors);
     }

@@ -193,10 +193,10 @@ namespace SeldaVan
 
         public void SetDestination(Vector3 destination)
         {
-            hasPath = false;
-            targetReached = false;
             if (lastDestination == destination)
                 return;
+            hasPath = false;
+            targetReached = false;
 
             lastDestination = destination;
 
@@ -293,6 +293,7 @@ namespace SeldaVan
                     }
 
                     this.path = null;
+                    hasPath = false;
                 }
             }
             else
