@@ -56,8 +56,8 @@ public class PlayerDuelEffect : MonoBehaviour
         var animator = GetComponent<Animator>();
 		if (animator != null)
 		{
-			animator.SetTrigger("zoom");  
             gameObject.SetActive(true);  
+			animator.SetTrigger("zoom");  
         }
 	}
 }
