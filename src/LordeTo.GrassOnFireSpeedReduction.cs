@@ -26,7 +26,8 @@ namespace LordeTo
 				return;
 			}
 			UnitController componentInParent = collision.GetComponentInParent<UnitController>();
-			if (GrassOnFireSpeedReduction.map.Contains(new KeyValuePair<GameObject, UnitController>(base.gameObject, componentInParent)))
+			KeyValuePair<GameObject, UnitController> pair = new KeyValuePair<GameObject, UnitController>(base.gameObject, componentInParent);
+			if (GrassOnFireSpeedReduction.map.Contains(pair))
 			{
 				return;
 			}
@@ -34,7 +35,7 @@ namespace LordeTo
 			{
 				componentInParent.AddUnitProperty("IncreaseMoveSpeed", -base.UnitMoveSpeedReduction);
 			}
-			GrassOnFireSpeedReduction.map.Add(new KeyValuePair<GameObject, UnitController>(base.gameObject, componentInParent));
+			GrassOnFireSpeedReduction.map.Add(pair);
 		}
 
 		protected override void OnTriggerExit2D(Collider2D collision)
